@@ -1,0 +1,5 @@
+/// <summary>
+/// applet用関数を扱うクラス
+/// </summary>
+public class AppletAdapter : SingletonBase<AppletAdapter> {
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class EnemyProcessInvalidateBombData : AbstractEnemyProcessData {
+	/// <summary>
+	/// Takes no settings. Every call returns a new process.
+	/// </summary>
+	public override IEnemyProcess createProcess(Enemy enemy) {
+		return new EnemyProcessInvalidateBomb();
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Serialization;
+
+/// <summary>
+/// オフライン用　対戦時に表示されるUI.
+/// </summary>
+public class GPOfflineMultiBattleUI : AbstractGPMultiBattleUIBase
+{
+}

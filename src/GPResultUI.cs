@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// リザルトUI表示.
+/// </summary>
+public class GPResultUI : AbstractGPResultUIBase
+{
+}

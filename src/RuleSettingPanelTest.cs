@@ -1,0 +1,18 @@
+/**
+@file	RuleSettingPanelTest.cs
+@date	2018/03/14
+@brief	RuleSettingPanelのテスト
+*/
+//---------------------------------------------------------------------------
+
+using UnityEngine;
+
+using GUILayoutUtils;
+
+//---------------------------------------------------------------------------
+/**
+@brief	RuleSettingPanelのテスト
+*/
+public class RuleSettingPanelTest : SceneBase
+{
+}
