@@ -5,6 +5,9 @@ using UnityEngine;
  * BattleStateMachineのルールクラスです.
  */
 public abstract class AbstractGPRule {
+	public interface ITeamInfoListenerBase {}
+	public interface IMemberInfoListenerBase {}
+	public interface IRuleInfoListenerBase {}
 
 	/**
 	 * 決着の要因です。

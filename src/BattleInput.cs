@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// 各プレイヤーの入力を取得するクラス.
 /// </summary>
-public class BattleInput
+public partial class BattleInput
 {
 	/// <summary>
 	/// インプットデータ.

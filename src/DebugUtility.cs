@@ -3,6 +3,7 @@ using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Object = UnityEngine.Object;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Every method here carries Conditional("DEBUG"), so when DEBUG is not defined the calls and the

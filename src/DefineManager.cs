@@ -6,6 +6,7 @@ using System.Collections;
 /// </summary>
 public class DefineManager : SingletonBase<DefineManager>
 {
+	public static class CommonDefines { public enum CharaDefId {} }
     private BattleDefData				_battleDef;
 	private MultiBattleDefData			_multiBattleDef;
 	private InetBattleDefData			_inetBattleDef;

@@ -456,7 +456,7 @@ public class Enemy : Fire.IInvoker, AnimEventReceiver.IEffectEventInvoker
 		// axis.
 		return MapUtility.posToIndex(_go.transform.forward);
 	}
-	public void setPosWhileEntrust(Vector3 wldPos, bool isRecalcIndex)
+	public void setPosWhileEntrust(Vector3 wldPos, bool isRecalcIndex = false)
 	{
 		// Only moves the enemy while it is in the entrust state; at other times the call does
 		// nothing.

@@ -1,7 +1,7 @@
 /// <summary>
 /// Shared enums and helpers for enemy directions and process results.
 /// </summary>
-public static class EnemyDef
+public static partial class EnemyDef
 {
     public enum DIR : int
     {
@@ -16,6 +16,8 @@ public static class EnemyDef
     {
         INVALID = 0,
         RUNNING,
+        EXEC = RUNNING,
+        IN_PROCESS = RUNNING,
         SUCCESS,
         FAILURE
     }

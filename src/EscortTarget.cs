@@ -427,7 +427,7 @@ public class EscortTarget : ITrackTarget, FallState.IFallable
         return true;
     }
 
-    public void setPosWhileEntrust(Vector3 pos, bool isRecalcIndex)
+    public void setPosWhileEntrust(Vector3 pos, bool isRecalcIndex = false)
     {
         if (!fsm_.isState( STATE.ENTRUST ) || go_ == null)
         {

@@ -936,6 +936,7 @@ public class FireController
         public enum RESULT
         {
             INVALID = 0,
+            NONE = INVALID,
             NOTICE_ONLY = 1,
             PUT_FIRE = 2
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using Player;
+using static Player;
 
 /// <summary>
 /// キャラクター選択ビュー

@@ -529,12 +529,15 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 
 	private partial class CloneTeamState : GPInetFreeReadyState.AbstractState, GPInternetReadyUI.IInteractionMsgReceiver
 	{
+		// START_TYPE stands again in GPInetFreeReadyState.7.cs; that copy is built.
+#if DUPLICATE_DEFINITION
 		public enum START_TYPE
 		{
 			EMBLEM_SELECT,
 			CHARACTER_SELECT,
 			END_JOINTING
 		}
+#endif
 
 		public enum RETURN_MENU_MESSAGE_TYPE
 		{

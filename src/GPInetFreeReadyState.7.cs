@@ -27,6 +27,8 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 
 		}
 
+		// RETURN_REASON stands again in GPInetFreeReadyState.6.cs; that copy is built.
+#if DUPLICATE_DEFINITION
 		/// <summary>
 		/// ルームを戻る理由
 		/// </summary>
@@ -37,7 +39,10 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 			CHANGE_PLAYER_STATION,  //-- プレイヤーの人数が変わった
 			
 		}
+#endif
 
+		// State stands again in GPInetFreeReadyState.6.cs; that copy is built.
+#if DUPLICATE_DEFINITION
 		/// <summary>
 		/// 部隊参加での状態遷移の番号
 		/// </summary>
@@ -61,6 +66,7 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 			public int JOINTED;
 			public int END;
 		}
+#endif
 
 		//===================================================================
 		// EXEC
@@ -1202,6 +1208,8 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 	//===================================================================
 	// ENUM
 	//===================================================================
+	// State stands again in GPInetFreeReadyState.cs; that copy is built.
+#if DUPLICATE_DEFINITION
 	/// <summary>
 	/// チーム部屋作り
 	/// </summary>
@@ -1243,7 +1251,10 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 		public int END_CLONE_GOTO_BATTLE;										//-- クローンを切ってバトルに行く
 		public int END;															//-- 終了
 	}
+#endif
 
+	// SubState stands again in GPInetFreeReadyState.cs; that copy is built.
+#if DUPLICATE_DEFINITION
 	/// <summary>
 	/// サブ処理での状態遷移の番号
 	/// </summary>
@@ -1258,4 +1269,5 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 		public int CLOSE_ROOM;
 		public int CLOSE_JOINT_ROOM;
 	}
+#endif
 }

@@ -57,6 +57,8 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
     private bool _isTeamRoom = false;
     #endregion
     #region PRIVATE_ENUM
+    // DISCONNECT_REASON stands again in GPInetFreeReadyState.7.cs; that copy is built.
+#if DUPLICATE_DEFINITION
     public enum DISCONNECT_REASON
     {
         FOR_ROOM_MAX,
@@ -68,12 +70,16 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
         FOR_MIGRATION,
         FOR_INPUT_DEVICE_ERROR,
     };
+#endif
+    // START_TYPE stands again in GPInetFreeReadyState.7.cs; that copy is built.
+#if DUPLICATE_DEFINITION
     public enum START_TYPE
     {
         START,
         REMATCH,
         TEAM_REMATCH,
     };
+#endif
     #endregion
 
     private struct State

@@ -1,4 +1,4 @@
-using MoveSceneParam;
+using static MoveSceneParam;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,7 +12,7 @@ using UnityEngine.UI;
 /// 　GPNetworkReadyRoot
 /// 
 /// </summary>
-public class GPLocalNetReadyUI : AbstractGPNetworkReadyUI
+public partial class GPLocalNetReadyUI : AbstractGPNetworkReadyUI
 {
 	#region インタラクションメッセージ
 	/// <summary>
@@ -27,6 +27,7 @@ public class GPLocalNetReadyUI : AbstractGPNetworkReadyUI
 		/// <param name="param">Parameter.</param>
 		void onInteractionMsg(INTERACTION_MSG msg, IInteractionMsgParam param = null);
 	}
+	public interface IInteractionMsgParam {}
 
 	/// <summary>
 	/// インタラクションメッセージ

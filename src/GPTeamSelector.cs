@@ -2,7 +2,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using MoveSceneParam;
+using static MoveSceneParam;
 using TEAM_TYPE = MoveSceneParam.GPTeamParam.TEAM_TYPE;
 
 /// <summary>

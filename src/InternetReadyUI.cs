@@ -1010,6 +1010,7 @@ public class InternetReadyUI : AbstractNetworkReadyUI
 		void onInteractionMsg(InternetReadyUI.INTERACTION_MSG msg
 			, InternetReadyUI.IInteractionMsgParam param = null);
 	}
+	public interface IInteractionMsgParam {}
 	/// <summary>
 	/// Interaction message.
 	/// </summary>

@@ -4,7 +4,7 @@ using UnityEngine;
 /// Text rows for every screen live in one flat array and are addressed only by position; the
 /// extension methods turn screen-specific ids into that position.
 /// </summary>
-public class LocaleDataTable : AbstractExcelData<LocaleDataTable> {
+public partial class LocaleDataTable : AbstractExcelData<LocaleDataTable> {
 
 	[System.Serializable]
 	public class LocaleData {

@@ -1600,6 +1600,9 @@ public static class LocaleDef
 		NINJA = 1353,
 		TYRANNOSAURUS = 1354
 	}
+	public enum PF01 {}
+	public enum PF02 {}
+	public enum PF03 {}
 
 	/// <summary>
 	/// Texts for one further character, numbered 1355 to 1359. This is the current end of the

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Steamworks;
-using PiaPlugin;
+using static PiaPlugin;
 using XInput;
 
 public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager>

@@ -42,6 +42,8 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
     private const int START_CLONE_ARG_READY_SEND_PERIOD = 2;
 
     // 共同プレイ中のステート
+    // JointState stands again in NetworkManager.8.cs as the struct the code uses; that copy is built.
+#if DUPLICATE_DEFINITION
     private enum JointState : uint {
         INVALID, // ステートが無効
         ONLY_HOST_IS_IN_ROOM = 1U << 0, // ルームにホストが居る状態
@@ -52,6 +54,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
         REQUEST_ROOM_INFO_FOR_JOIN_STARTED = 1U << 5, // 参加者用にルーム情報の取得を開始した状態
         REQUEST_ROOM_INFO_FOR_JOIN_ENDED = 1U << 6, // 参加者用にルーム情報の取得を終了した状態
     } // ネットワークマネージャの共同プレイのステート
+#endif
     JointState JOINT_STATE;
     const uint SYNC_INPUT_DELAY_MIN = 1;
     const uint SYNC_INPUT_DELAY_MAX = 12;

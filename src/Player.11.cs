@@ -573,6 +573,8 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 		/// <summary>
 		/// 状態
 		/// </summary>
+		// SkillTemptationField.State stands again in Player.10.cs; that copy is built.
+#if DUPLICATE_DEFINITION
 		private struct State
 		{
 			/// <summary>
@@ -585,6 +587,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 			public int		POST_WAIT;
 			public int		END;
 		}
+#endif
 
 		//================================================================================
 		// クラス変数

@@ -1595,6 +1595,8 @@ public partial class Player :
 
         private readonly State STATE;
 
+        // SkillShield.State stands again in Player.10.cs; that copy is built.
+#if DUPLICATE_DEFINITION
         private struct State
         {
             public int INIT;
@@ -1603,6 +1605,7 @@ public partial class Player :
             public int POST_WAIT;
             public int END;
         }
+#endif
         
         private float _tmpTimer = 0.0f;
 

@@ -5,7 +5,7 @@ using System;
 /// Match result scene: ranks players or teams by wins, shows one winner with a random voice and
 /// line, and awards achievements.
 /// </summary>
-public class ResultScene : SceneBase {
+public partial class ResultScene : SceneBase {
  protected struct STATE {
   public const string INIT = "init";
   public const string LOAD = "load";

@@ -7,7 +7,7 @@
 
 using UnityEngine;
 
-using GUILayoutUtils;
+using static GUILayoutUtils;
 
 //---------------------------------------------------------------------------
 /**

@@ -78,7 +78,7 @@ public static class UIUtility
     /// Checks right, left, down, up in that order and returns the first that fired, so with several
     /// directions at once horizontal wins. Returns None when the input adapter does not exist.
     /// </summary>
-    public static MoveDirection getInputDirection(int playerIndex)
+    public static MoveDirection getInputDirection(int playerIndex = 0)
     {
         //とりあえずInputAdapterから取得.
         InputAdapter inputAdapter = InputAdapter.getInstance();
@@ -109,7 +109,7 @@ public static class UIUtility
     /// <summary>
     /// This and the other input queries return false when the input adapter does not exist.
     /// </summary>
-    public static bool isInputSubmit(int playerIndex)
+    public static bool isInputSubmit(int playerIndex = 0)
     {
         InputAdapter inputAdapter = InputAdapter.getInstance();
         if (inputAdapter == null)
@@ -119,7 +119,7 @@ public static class UIUtility
         return inputAdapter.getEvent(playerIndex, InputAdapter.EVENT.UI_SUBMIT);
     }
 
-    public static bool isInputCancel(int playerIndex)
+    public static bool isInputCancel(int playerIndex = 0)
     {
         InputAdapter inputAdapter = InputAdapter.getInstance();
         if (inputAdapter == null)
@@ -129,7 +129,7 @@ public static class UIUtility
         return inputAdapter.getEvent(playerIndex, InputAdapter.EVENT.UI_CANCEL);
     }
 
-    public static bool isInputUtil1(int playerIndex)
+    public static bool isInputUtil1(int playerIndex = 0)
     {
         InputAdapter inputAdapter = InputAdapter.getInstance();
         if (inputAdapter == null)
@@ -139,7 +139,7 @@ public static class UIUtility
         return inputAdapter.getEvent(playerIndex, InputAdapter.EVENT.UI_UTIL1);
     }
 
-    public static bool isInputTabL(int playerIndex)
+    public static bool isInputTabL(int playerIndex = 0)
     {
         InputAdapter inputAdapter = InputAdapter.getInstance();
         if (inputAdapter == null)
@@ -149,7 +149,7 @@ public static class UIUtility
         return inputAdapter.getEvent(playerIndex, InputAdapter.EVENT.UI_TAB_L);
     }
 
-    public static bool isInputTabR(int playerIndex)
+    public static bool isInputTabR(int playerIndex = 0)
     {
         InputAdapter inputAdapter = InputAdapter.getInstance();
         if (inputAdapter == null)
@@ -159,7 +159,7 @@ public static class UIUtility
         return inputAdapter.getEvent(playerIndex, InputAdapter.EVENT.UI_TAB_R);
     }
 
-    public static bool isInputPause(int playerIndex)
+    public static bool isInputPause(int playerIndex = 0)
     {
         InputAdapter inputAdapter = InputAdapter.getInstance();
         if (inputAdapter == null)
@@ -169,7 +169,7 @@ public static class UIUtility
         return inputAdapter.getEvent(playerIndex, InputAdapter.EVENT.UI_PAUSE);
     }
 
-    public static bool isInputAny(int playerIndex)
+    public static bool isInputAny(int playerIndex = 0)
     {
         InputAdapter inputAdapter = InputAdapter.getInstance();
         if (inputAdapter == null)

@@ -8,7 +8,7 @@
 using UnityEngine;
 
 using System.Collections.Generic;		// リスト.
-using GUILayoutUtils;
+using static GUILayoutUtils;
 
 //---------------------------------------------------------------------------
 /**

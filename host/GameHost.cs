@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The short program that does the engine's part: packs data/ into bundles as the engine's build
+/// would, maps each scene name to its root script, loads the first scene and runs frames, feeding
+/// the input script.
+/// </summary>
+public static class GameHost
+{
+	//---------------------------------------------------------
+	/// <summary>
+	/// The options of one run.
+	/// </summary>
+	public class Options
+	{
+		public string scene = "Entry";
+		public int frames = -1;
+		public string input;
+		public bool screen;
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// Reads the command line: [--scene NAME] [--frames N] [--input FILE] [--screen].
+	/// </summary>
+	public static Options parse(string[] args)
+	{
+		var o = new Options();
+		for (int i = 0; i < args.Length; ++i) {
+			switch (args[i]) {
+			case "--scene":		o.scene = args[++i]; break;
+			case "--frames":	o.frames = int.Parse(args[++i]); break;
+			case "--input":		o.input = args[++i]; break;
+			case "--screen":	o.screen = true; break;
+			default: throw new ArgumentException("unknown option " + args[i]);
+			}
+		}
+		return o;
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// The folder data/ of the checkout, found from the program's folder or the current one upwards.
+	/// </summary>
+	public static string dataDir()
+	{
+		foreach (string start in new[] { AppContext.BaseDirectory, Environment.CurrentDirectory }) {
+			for (var d = new DirectoryInfo(start); d != null; d = d.Parent) {
+				string p = Path.Combine(d.FullName, "data");
+				if (Directory.Exists(p) && File.Exists(Path.Combine(d.FullName, "Game.sln"))) {
+					return p;
+				}
+			}
+		}
+		throw new DirectoryNotFoundException("data/ not found above " + AppContext.BaseDirectory);
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// Sets the engine's folders (unless the environment names them), packs the data and maps
+	/// the scenes. Called once a process.
+	/// </summary>
+	public static void prepare()
+	{
+		string baseDir = AppContext.BaseDirectory;
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_STREAMING_PATH"))) {
+			Environment.SetEnvironmentVariable("GAME_STREAMING_PATH", Path.Combine(baseDir, "StreamingAssets"));
+		}
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_PERSISTENT_PATH"))) {
+			Environment.SetEnvironmentVariable("GAME_PERSISTENT_PATH", Path.Combine(baseDir, "save"));
+		}
+		packData(dataDir(), Path.Combine(Environment.GetEnvironmentVariable("GAME_STREAMING_PATH"), "InAppAssets", "steam"));
+		registerScenes();
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// Packs each bundle folder of data/ (a folder that holds files) into a zip of its assets,
+	/// encrypted with the game's own CryptoUtility under its path, and writes the manifest bundle
+	/// "steam" that lists them all.
+	/// </summary>
+	public static void packData(string dataDir, string outDir)
+	{
+		var bundles = new List<string>();
+		foreach (var dir in Directory.GetDirectories(dataDir, "*", SearchOption.AllDirectories).Prepend(dataDir)) {
+			if (Directory.GetFiles(dir).Length == 0 || isInsideBundle(dataDir, dir)) {
+				continue;
+			}
+			string name = Path.GetRelativePath(dataDir, dir).Replace('\\', '/');
+			bundles.Add(name);
+			var files = Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
+				.ToDictionary(f => Path.GetRelativePath(dir, f).Replace('\\', '/'), File.ReadAllBytes);
+			writeBundle(Path.Combine(outDir, name), files);
+		}
+		var manifest = new StringBuilder("{\"bundles\":{");
+		manifest.Append(string.Join(",", bundles.Select(b => "\"" + b + "\":[]")));
+		manifest.Append("}}");
+		writeBundle(Path.Combine(outDir, "steam"), new Dictionary<string, byte[]> {
+			{ "AssetBundleManifest.json", Encoding.UTF8.GetBytes(manifest.ToString()) } });
+	}
+
+	// A folder inside a bundle folder belongs to that bundle.
+	static bool isInsideBundle(string dataDir, string dir)
+	{
+		for (var d = Directory.GetParent(dir); d != null && d.FullName.Length > dataDir.TrimEnd('/').Length; d = d.Parent) {
+			if (d.GetFiles().Length > 0) {
+				return true;
+			}
+		}
+		return false;
+	}
+
+	static void writeBundle(string path, Dictionary<string, byte[]> files)
+	{
+		var ms = new MemoryStream();
+		using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true)) {
+			foreach (var kv in files) {
+				using var s = zip.CreateEntry(kv.Key).Open();
+				s.Write(kv.Value, 0, kv.Value.Length);
+			}
+		}
+		Directory.CreateDirectory(Path.GetDirectoryName(path));
+		File.WriteAllBytes(path, CryptoUtility.Crypto(path, ms.ToArray(), true));
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// Maps each scene name of SceneNames to its root script (NAME + "Scene", a suffix after "_"
+	/// dropped when no such script exists), and every root script's own class name to itself.
+	/// </summary>
+	public static void registerScenes()
+	{
+		var game = typeof(CryptoUtility).Assembly;
+		foreach (var t in game.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericType)) {
+			EngineRuntime.registerScene(t.Name, t);
+		}
+		var sceneNames = game.GetType("SceneNames");
+		if (sceneNames == null) {
+			return;
+		}
+		foreach (var f in sceneNames.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral)) {
+			string name = (string)f.GetRawConstantValue();
+			Type t = game.GetType(name + "Scene") ?? game.GetType(name.Split('_')[0] + "Scene");
+			if (t != null) {
+				EngineRuntime.registerScene(name, t);
+			}
+		}
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// Loads the first scene and runs frames (N, or until Application.Quit), feeding the input
+	/// script: "FRAME KEY down|up" (a KeyCode or a button name), "FRAME axis NAME VALUE",
+	/// "FRAME press LABEL" (a debug panel's button), "FRAME fill LABEL = TEXT" (its field).
+	/// Returns the number of frames run.
+	/// </summary>
+	public static int run(Options o)
+	{
+		var script = o.input == null ? new List<(int, string[])>() : readInput(o.input);
+		SceneManager.LoadScene(o.scene);
+		int frame = 0;
+		for (; o.frames < 0 || frame < o.frames; ++frame) {
+			foreach (var (_, a) in script.Where(s => s.Item1 == frame)) {
+				apply(a);
+			}
+			if (!EngineRuntime.step()) {
+				++frame;
+				break;
+			}
+		}
+		if (o.screen) {
+			Console.Out.Write(screen());
+		}
+		return frame;
+	}
+
+	static List<(int, string[])> readInput(string path)
+	{
+		var list = new List<(int, string[])>();
+		foreach (var raw in File.ReadAllLines(path)) {
+			string line = raw.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) {
+				continue;
+			}
+			var parts = line.Split(' ', 2);
+			list.Add((int.Parse(parts[0]), parts[1].Split(' ')));
+		}
+		return list;
+	}
+
+	static void apply(string[] a)
+	{
+		switch (a[0]) {
+		case "press":
+			GUI.pressButton(string.Join(" ", a.Skip(1)));
+			break;
+		case "fill":
+			var rest = string.Join(" ", a.Skip(1)).Split(" = ", 2);
+			GUI.fillField(rest[0], rest.Length > 1 ? rest[1] : "");
+			break;
+		case "axis":
+			Input.setAxis(a[1], float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture));
+			break;
+		default:
+			bool held = a[1] == "down";
+			if (Enum.TryParse(a[0], out KeyCode key)) {
+				Input.setKey(key, held);
+			}
+			else {
+				Input.setButton(a[0], held);
+			}
+			break;
+		}
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// What the screen would show, in words: the text of every active Text, the sprite name of
+	/// every active Image, and the labels of the debug panels drawn in the last frame.
+	/// </summary>
+	public static string screen()
+	{
+		var sb = new StringBuilder("[Screen]\n");
+		foreach (var t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>()) {
+			if (!string.IsNullOrEmpty(t.text)) {
+				sb.Append("text: ").Append(t.text).Append('\n');
+			}
+		}
+		foreach (var i in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>()) {
+			if (i.sprite != null) {
+				sb.Append("image: ").Append(i.sprite.name).Append('\n');
+			}
+		}
+		foreach (var l in GUI.drawnLabels) {
+			sb.Append("panel: ").Append(l).Append('\n');
+		}
+		return sb.ToString();
+	}
+}

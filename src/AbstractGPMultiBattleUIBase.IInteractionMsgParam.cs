@@ -1,0 +1,10 @@
+public partial class AbstractGPMultiBattleUIBase
+{
+	/// <summary>
+	/// The extra data of an interaction message; the receiver casts it to the message's own
+	/// param class.
+	/// </summary>
+	public interface IInteractionMsgParam
+	{
+	}
+}

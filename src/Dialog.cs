@@ -1,0 +1,106 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Base of the game's dialogs. open shows the dialog through its animator's IsActive flag and
+/// selects one of its items for input; close clears the flag. A dialog with no animator is shown
+/// and hidden by activating its GameObject. The UI sounds come from AbstractUIBase.
+/// </summary>
+public class Dialog : AbstractUIBase
+{
+	//--------------------------------------------------
+	// 変数
+	//--------------------------------------------------
+	/// <summary>ダイアログのルート</summary>
+	[SerializeField]
+	private GameObject	_rootObject		= null;
+
+	/// <summary>ダイアログの Animator</summary>
+	[SerializeField]
+	private Animator	_dialogAnimator	= null;
+
+	/// <summary>選択項目 (open の initIdx で選ぶ)</summary>
+	[SerializeField]
+	private GameObject[]	_selectObjects	= null;
+
+	private bool		_isOpen			= false;
+
+	//--------------------------------------------------
+	// プロパティ
+	//--------------------------------------------------
+	/// <summary>The root of the dialog's contents.</summary>
+	protected GameObject rootObject { get { return _rootObject; } }
+
+	/// <summary>The animator that shows and hides the dialog.</summary>
+	protected Animator dialogAnimator { get { return _dialogAnimator; } }
+
+	/// <summary>True from open until close.</summary>
+	public bool isOpen { get { return _isOpen; } }
+
+	/// <summary>True once the dialog is open and its opening animation has played through.</summary>
+	public bool isOpenIdle { get { return _isOpen && isAnimatorIdle(); } }
+
+	/// <summary>True once the dialog is closed and its closing animation has played through.</summary>
+	public bool isCloseIdle { get { return !_isOpen && isAnimatorIdle(); } }
+
+	//--------------------------------------------------
+	// メソッド
+	//--------------------------------------------------
+	/// <summary>
+	/// Opens the dialog and selects the item at initIdx (index of selection item); an index with
+	/// no item leaves the selection as it is.
+	/// </summary>
+	public virtual void open( int initIdx = 0 )
+	{
+		_isOpen = true;
+
+		if( !gameObject.activeSelf )
+		{
+			gameObject.SetActive( true );
+		}
+		UIUtility.setActive( _dialogAnimator, true );
+
+		EventSystem eventSystem = EventSystem.current;
+		if( eventSystem != null && _selectObjects != null && _selectObjects.isValidIndex( initIdx ) && _selectObjects[initIdx] != null )
+		{
+			eventSystem.SetSelectedGameObject( _selectObjects[initIdx] );
+		}
+	}
+
+	/// <summary>
+	/// Closes the dialog. Its animator plays the closing; with no animator the GameObject is
+	/// deactivated.
+	/// </summary>
+	public virtual void close()
+	{
+		_isOpen = false;
+
+		if( _dialogAnimator == null )
+		{
+			gameObject.SetActive( false );
+			return;
+		}
+		UIUtility.setActive( _dialogAnimator, false );
+	}
+
+	//--------------------------------------------------
+	// メソッド(private)
+	//--------------------------------------------------
+	/// <summary>
+	/// Whether the animator has settled: not in a transition, and its current state played to
+	/// the end. An animator that is missing, inactive or plays no state has nothing to wait for.
+	/// </summary>
+	private bool isAnimatorIdle()
+	{
+		if( _dialogAnimator == null || !_dialogAnimator.isActiveAndEnabled )
+		{
+			return true;
+		}
+		if( _dialogAnimator.IsInTransition( 0 ) )
+		{
+			return false;
+		}
+		AnimatorStateInfo stateInfo = _dialogAnimator.GetCurrentAnimatorStateInfo( 0 );
+		return stateInfo.shortNameHash == 0 || stateInfo.normalizedTime >= 1f;
+	}
+}

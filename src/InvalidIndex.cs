@@ -1,0 +1,7 @@
+/// <summary>
+/// The index that stands for none, e.g. a battle unit without a player.
+/// </summary>
+public enum InvalidIndex
+{
+	VALUE = -1,
+}

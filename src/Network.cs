@@ -1,0 +1,5 @@
+//------------------------------------------------------
+// Namespace imported by GPUtilityButtonPanel; no caller names a type in it.
+namespace Network
+{
+}

@@ -1,0 +1,5 @@
+//------------------------------------------------------
+// Namespace imported by GPInetFreeReadyState; no caller names a type in it.
+namespace SelectItemTypedef
+{
+}

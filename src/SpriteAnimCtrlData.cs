@@ -1,0 +1,13 @@
+// The sprite animation control data's namespaces. The scripts alias SpriteAnimCtrlData.Root,
+// .Anim and .Pattern (Player.10.cs) but use nothing from them, so they declare nothing.
+namespace SpriteAnimCtrlData.Root
+{
+}
+
+namespace SpriteAnimCtrlData.Anim
+{
+}
+
+namespace SpriteAnimCtrlData.Pattern
+{
+}

@@ -1,0 +1,135 @@
+// Stand-in for the engine's Color and Color32: RGBA colors as floats and as bytes.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	/// <summary>RGBA color with float channels (0..1); == compares as Vector4 (within 1e-5).</summary>
+	[Serializable]
+	public struct Color : IEquatable<Color>
+	{
+		public float r, g, b, a;
+
+		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+		//---------------------------------------------------------------------------
+		// named colors
+		//---------------------------------------------------------------------------
+		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
+		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
+		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
+		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
+		public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
+		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
+		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
+		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+		public static Color grey { get { return gray; } }
+		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
+
+		//---------------------------------------------------------------------------
+		// instance
+		//---------------------------------------------------------------------------
+		public float this[int index] {
+			get { switch (index) { case 0: return r; case 1: return g; case 2: return b; case 3: return a; default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); } }
+			set { switch (index) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); } }
+		}
+
+		public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
+		public float maxColorComponent { get { return Math.Max(r, Math.Max(g, b)); } }
+
+		/// <summary>sRGB (gamma) to linear, alpha kept.</summary>
+		public Color linear { get { return new Color(toLinear(r), toLinear(g), toLinear(b), a); } }
+		public Color gamma { get { return new Color(toGamma(r), toGamma(g), toGamma(b), a); } }
+
+		private static float toLinear(float c) { return c <= 0.04045f ? c / 12.92f : (float)Math.Pow((c + 0.055f) / 1.055f, 2.4f); }
+		private static float toGamma(float c) { return c <= 0.0031308f ? c * 12.92f : 1.055f * (float)Math.Pow(c, 1f / 2.4f) - 0.055f; }
+
+		//---------------------------------------------------------------------------
+		// static helpers
+		//---------------------------------------------------------------------------
+		public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
+		public static Color LerpUnclamped(Color a, Color b, float t) { return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
+
+		/// <summary>Hue, saturation, value (all 0..1) to an opaque color.</summary>
+		public static Color HSVToRGB(float H, float S, float V, bool hdr = true)
+		{
+			Color c = white;
+			if (S == 0f) { c.r = c.g = c.b = V; }
+			else if (V == 0f) { c.r = c.g = c.b = 0f; }
+			else {
+				float h = H * 6f;
+				int i = (int)Math.Floor(h);
+				float f = h - i, p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
+				switch (((i % 6) + 6) % 6) {
+				case 0: c.r = V; c.g = t; c.b = p; break;
+				case 1: c.r = q; c.g = V; c.b = p; break;
+				case 2: c.r = p; c.g = V; c.b = t; break;
+				case 3: c.r = p; c.g = q; c.b = V; break;
+				case 4: c.r = t; c.g = p; c.b = V; break;
+				default: c.r = V; c.g = p; c.b = q; break;
+				}
+				if (!hdr) { c.r = Mathf.Clamp01(c.r); c.g = Mathf.Clamp01(c.g); c.b = Mathf.Clamp01(c.b); }
+			}
+			return c;
+		}
+
+		public static void RGBToHSV(Color rgb, out float H, out float S, out float V)
+		{
+			float max = rgb.maxColorComponent, min = Math.Min(rgb.r, Math.Min(rgb.g, rgb.b)), d = max - min;
+			V = max;
+			S = max > 0f ? d / max : 0f;
+			if (d <= 0f) { H = 0f; return; }
+			if (max == rgb.r) { H = (rgb.g - rgb.b) / d; }
+			else if (max == rgb.g) { H = 2f + (rgb.b - rgb.r) / d; }
+			else { H = 4f + (rgb.r - rgb.g) / d; }
+			H /= 6f;
+			if (H < 0f) { H += 1f; }
+		}
+
+		//---------------------------------------------------------------------------
+		// operators
+		//---------------------------------------------------------------------------
+		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
+		public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
+		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
+		public static Color operator *(Color a, float f) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
+		public static Color operator *(float f, Color a) { return a * f; }
+		public static Color operator /(Color a, float f) { return new Color(a.r / f, a.g / f, a.b / f, a.a / f); }
+		public static bool operator ==(Color a, Color b) { return (Vector4)a == (Vector4)b; }
+		public static bool operator !=(Color a, Color b) { return !(a == b); }
+		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
+		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+
+		public bool Equals(Color other) { return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a); }
+		public override bool Equals(object other) { return other is Color c && Equals(c); }
+		public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
+		public override string ToString() { return ToString("F3"); }
+		public string ToString(string format) { return "RGBA(" + r.ToString(format, CultureInfo.InvariantCulture) + ", " + g.ToString(format, CultureInfo.InvariantCulture) + ", " + b.ToString(format, CultureInfo.InvariantCulture) + ", " + a.ToString(format, CultureInfo.InvariantCulture) + ")"; }
+	}
+
+	//---------------------------------------------------------------------------
+	// Color32
+	//---------------------------------------------------------------------------
+	/// <summary>RGBA color with byte channels; converts implicitly to and from Color.</summary>
+	[Serializable]
+	public struct Color32
+	{
+		public byte r, g, b, a;
+
+		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+		public static Color32 Lerp(Color32 a, Color32 b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
+		}
+
+		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
+		public static implicit operator Color32(Color c) { return new Color32(toByte(c.r), toByte(c.g), toByte(c.b), toByte(c.a)); }
+		private static byte toByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
+
+		public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
+	}
+}

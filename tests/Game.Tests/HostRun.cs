@@ -1,0 +1,60 @@
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GameTests;
+
+using System;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Runs the program as the host does, in this process: a fresh engine, its own save folder, and
+/// what it printed.
+/// </summary>
+public static class HostRun
+{
+	static bool _prepared;
+
+	/// <summary>
+	/// A new save folder for the next runs.
+	/// </summary>
+	public static string newSaveFolder()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		Environment.SetEnvironmentVariable("GAME_PERSISTENT_PATH", dir);
+		return dir;
+	}
+
+	/// <summary>
+	/// Runs the host with these arguments from a fresh engine (keeping the save folder) and
+	/// returns what it printed. An input script is given as its lines.
+	/// </summary>
+	public static string run(string args, params string[] input)
+	{
+		if (!_prepared) {
+			if (Environment.GetEnvironmentVariable("GAME_PERSISTENT_PATH") == null) {
+				newSaveFolder();
+			}
+			GameHost.prepare();
+			_prepared = true;
+		}
+		EngineRuntime.reset();
+		var argv = new System.Collections.Generic.List<string>(args.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+		if (input.Length > 0) {
+			string file = Path.GetTempFileName();
+			File.WriteAllLines(file, input);
+			argv.Add("--input");
+			argv.Add(file);
+		}
+		var old = Console.Out;
+		var sw = new StringWriter();
+		Console.SetOut(sw);
+		try {
+			GameHost.run(GameHost.parse(argv.ToArray()));
+		}
+		finally {
+			Console.SetOut(old);
+		}
+		return sw.ToString();
+	}
+}
