@@ -157,7 +157,7 @@ public static class GameHost
 
 	//---------------------------------------------------------
 	/// <summary>
-	/// Loads the first scene and runs frames (N, or until Application.Quit), feeding the input
+	/// Makes the event system, loads the first scene and runs frames (N, or until Application.Quit), feeding the input
 	/// script: "FRAME KEY down|up" (a KeyCode or a button name), "FRAME axis NAME VALUE",
 	/// "FRAME press LABEL" (a debug panel's button), "FRAME fill LABEL = TEXT" (its field).
 	/// Returns the number of frames run.
@@ -165,6 +165,9 @@ public static class GameHost
 	public static int run(Options o)
 	{
 		var script = o.input == null ? new List<(int, string[])>() : readInput(o.input);
+		// The event system that each scene of the engine holds, with the game's own input module.
+		var eventSystem = new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(CryptoUtility).Assembly.GetType("CustomInputModule"));
+		UnityEngine.Object.DontDestroyOnLoad(eventSystem);
 		SceneManager.LoadScene(o.scene);
 		int frame = 0;
 		for (; o.frames < 0 || frame < o.frames; ++frame) {

@@ -41,10 +41,11 @@ public abstract class AbstractFlyState : IFsmState
 		void onFailedFly();
 	}
 
-	struct STATE
+	internal struct STATE
 	{
 		public const string WAIT    = "wait";
 		public const string FLY     = "fly";
+		public const string POST_FLY = NEXT_STATE_NAME;
 		public const string WARP    = "warp";
 		public const string END     = "end";
 		public const string RE_FLY  = "reFly";

@@ -730,7 +730,7 @@ public abstract class AbstractNetBattleScene : AbstractMultiBattleSceneBase, Bat
 			cameras,
 			_normalCameraParams.lookAtTargets,
 			_normalCameraParams.inViewTargets,
-			!SingletonBaseWithGameObject<SaveDataManager>.getInstance().systemData.getVariousSetting(SaveDataManager.SystemData.VARIOUS_SETTING.FIX_MULTI_BATTLE_CAMERA)
+			!SingletonBaseWithGameObject<SaveDataManager>.getInstance().systemData.getVariousSetting(SaveDataManager.SystemData.VARIOUS_SETTING.FIX_MULTI_BATTLE_CAMERA), false
 		);
 		SingletonBaseWithGameObject<SoundManager>.getInstance().registerQuasi3DSoundListner(battleCamera);
 

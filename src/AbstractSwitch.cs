@@ -47,7 +47,7 @@ public abstract class AbstractSwitch : AbstractAttachGimmick
     /// By default players, bombs and enemies press the switch. Blocks (NON_MOVE) only count if a
     /// subclass sets that bit.
     /// </summary>
-    private Bit32 _checkTarget = new Bit32((int)BlockDef.Property.MOVE_ONLY, (int)BlockDef.Property.MOVE_BOMB, (int)BlockDef.Property.MOVE_ENEMY);//!< 判定する対象。
+    private Bit32 _checkTarget = new Bit32(new int[]{ (int)BlockDef.Property.MOVE_ONLY, (int)BlockDef.Property.MOVE_BOMB, (int)BlockDef.Property.MOVE_ENEMY });//!< 判定する対象。
     private bool _isPushStart = false;  //!< 初期状態でスイッチ上にオブジェクトが存在していたか。
     #endregion
 

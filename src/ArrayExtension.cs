@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 
-public static class ArrayExtension
+public static partial class ArrayExtension
 {
 	/// <summary>
 	/// Determines whether the index is valid for the specified array.

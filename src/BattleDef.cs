@@ -3,7 +3,7 @@ using UnityEngine;
 using SMathf = System.Math;
 using InGameLogType = MoveSceneParam.RuleParam.RULE_FLAG;
 
-public static class BattleDef
+public static partial class BattleDef
 {
     public enum UNIT_TYPE
     {

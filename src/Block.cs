@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class Block {
+public partial class Block {
 
 	public static readonly IntVector3 INVALID_CHILD = new IntVector3(0, 0, 0);
 

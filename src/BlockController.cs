@@ -1140,7 +1140,7 @@ public class BlockController {
         }
         int sortOrder = rendererInfo.resourceInfo.sortOrder;
         Bit32 blockProperty = rendererInfo.resourceInfo.blockProperty;
-        bool isVisible = rendererInfo.resourceInfo.mapResFlgs.isUp( (int)MapResourceData.RESOURCE_FLG.IS_VISIBLE_RESOURCE);
+        bool isVisible = rendererInfo.resourceInfo.mapResFlgs.isUp( (int)MapResourceData.MAP_RES_FLG.IS_VISIBLE);
         {
             int renderQueueOffset = sortOrder * 2; // 2 = MATERIAL_COUNT_PER_CRYSTAL_BLOCK;
             GameObject prefab = rendererInfo.resourceInfo.prefab;
@@ -1431,7 +1431,7 @@ public class BlockController {
 
     public struct ResourceInfo { // 1タイプで 1 個の共通するデータ群
         public BlockShapeData.BoolArray2D[] shapeDatas; //!< ブロック形状
-        public Bit32 mapResFlgs; //!< MapResourceData.RESOURCE_FLG　マップリソースのフラグ
+        public Bit32 mapResFlgs; //!< MapResourceData.MAP_RES_FLG　マップリソースのフラグ
         public GameObject prefab; //!< ブロックプレハブ
         public GameObject attachPrefab; //!< グラデーションなどのプレハブ
         public Bit32 blockProperty; //!< Block.PROPERTY ブロックの属性

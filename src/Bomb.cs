@@ -1093,7 +1093,7 @@ public class Bomb : FallState.IFallable, AbstractFlyState.IFlyable, IEnemyTarget
 			return;
 		}
 
-		collEventReceiver.registerCallback(onTriggerEnter);
+		collEventReceiver.registerCallback(onTriggerEnter, null);
 	}
 
 	/// <summary>
@@ -6090,28 +6090,28 @@ public class Bomb : FallState.IFallable, AbstractFlyState.IFlyable, IEnemyTarget
 		return true;
 	}
 
-	private static readonly Bit32 EXIST_CHECK_TARGETS_IN_SLIDE = new Bit32(
+	private static readonly Bit32 EXIST_CHECK_TARGETS_IN_SLIDE = new Bit32( new int[]{
 		(int)Map.MapElement.OBJ_TYPE.BLOCK,
 		(int)Map.MapElement.OBJ_TYPE.PLAYER,
 		(int)Map.MapElement.OBJ_TYPE.ENEMIES,
-		(int)Map.MapElement.OBJ_TYPE.BOMB);
+		(int)Map.MapElement.OBJ_TYPE.BOMB } );
 
-	private static readonly Bit32 EXIST_CHECK_TARGETS_IN_SLIDE_WHEN_PHANTOM = new Bit32(
-		(int)Map.MapElement.OBJ_TYPE.BLOCK);
+	private static readonly Bit32 EXIST_CHECK_TARGETS_IN_SLIDE_WHEN_PHANTOM = new Bit32( new int[]{
+		(int)Map.MapElement.OBJ_TYPE.BLOCK } );
 
-	private static readonly Bit32 EXIST_CHECK_TARGETS_IN_INIT_MAGNET_EFFECT = new Bit32(
+	private static readonly Bit32 EXIST_CHECK_TARGETS_IN_INIT_MAGNET_EFFECT = new Bit32( new int[]{
 		(int)Map.MapElement.OBJ_TYPE.BLOCK,
-		(int)Map.MapElement.OBJ_TYPE.BOMB);
+		(int)Map.MapElement.OBJ_TYPE.BOMB } );
 
 	private static readonly Bit32 EXIST_CHECK_PLAYERS_IN_SLIDE = BattleDef.ALL_PLAYER_BITS32;
 
-	private static readonly Bit32 PHANTOM_PERMIT_ACT_PRIORITY = new Bit32(
+	private static readonly Bit32 PHANTOM_PERMIT_ACT_PRIORITY = new Bit32( new int[]{
 		(int)ACT_PRIORITY.SLIDE,
 		(int)ACT_PRIORITY.PUNCH,
 		(int)ACT_PRIORITY.LIFT,
 		(int)ACT_PRIORITY.KICK,
 		(int)ACT_PRIORITY.SLIDE_FROM_PLAYER
-		);
+		} );
 
 	private struct ANIM
 	{

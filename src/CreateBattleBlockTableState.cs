@@ -266,7 +266,7 @@ public class CreateBattleBlockTableState : AbstractCreateBattleState
     Bit32 mapResFlgs = mapResInfo.mapResFlgs;
     // Prefabs are loaded only when ACTIVE_START_UP is set; otherwise prefab and attachPrefab stay
     // null.
-    bool isUpMapResFlag = mapResFlgs.isUp((uint)BlockResourceData.ResourceFlag.ACTIVE_START_UP);
+    bool isUpMapResFlag = mapResFlgs.isUp((int)BlockResourceData.ResourceFlag.ACTIVE_START_UP);
     result.resourceInfo = new BlockController.ResourceInfo {
       shapeDatas = BlockShapeData.createBoxShape(blockCommonData.size),
       mapResFlgs = mapResFlgs,

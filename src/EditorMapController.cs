@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public class EditorMapController
+public partial class EditorMapController
 {
     private const string PLAYER_NUMBER_SUFFIX = "P";
     private const int INVALID_PLAYER_NUMBER = 0;
@@ -1458,6 +1458,7 @@ public class EditorMapController
     {
         if (!string.IsNullOrEmpty(filePath))
         {
+            return loadDataAsset<MapData>(filePath);
         }
 
         return ScriptableObject.CreateInstance<MapData>();
@@ -1471,7 +1472,7 @@ public class EditorMapController
      */
     public static GameObject loadPrefab(string prefabName)
     {
-        return null;
+        return loadPrefabAsset(prefabName);
     }
 
     //------------------------------------------------------------
@@ -1487,7 +1488,7 @@ public class EditorMapController
             return null;
         }
 
-        return null;
+        return loadDataAsset<MapResourceData>(mapResourceFileName);
     }
 
     //------------------------------------------------------------
@@ -2217,6 +2218,8 @@ public class EditorMapController
                 continue;
             }
             MapResourceData.ResourceInfo    resourceInfo    = pair.value;
+            BlockCommonDataTable.BlockCommonData commonData = blockCommonDataTable.getData(Array.IndexOf(MapResourceData.MAP_RESOURCE_TYPE_TABLE, key));
+            _rendererDatas[key] = createRendererData(key, loadPrefab(resourceInfo.prefabPath), loadPrefab(resourceInfo.attachPrefabPath), commonData.blockProperty, BlockShapeData.createBoxShape(commonData.size));
         }
 
         for (int index = 0 ; index < StatueDataTable.STATUE_RESOURCE_TYPE_TABLE.Length ; ++index)
@@ -2967,12 +2970,12 @@ public class EditorMapController
 
         for (int camIndex = 0 ; camIndex < _camTargets.Length ; ++camIndex)
         {
-            var camTarget = _camTargets[camIndex];
-            if (camTarget == null)
+            var camTargetTemp = _camTargets[camIndex];
+            if (camTargetTemp == null)
             {
                 continue;
             }
-            if (camTarget.mapIndex == index)
+            if (camTargetTemp.mapIndex == index)
             {
                 return (camIndex);
             }
@@ -3174,6 +3177,9 @@ public class EditorMapController
      */
     public void save(string filePath, string assetBundleName, string mapItemDataId)
     {
+        // A data file's bundle is the data folder that holds it, so filePath places the map and
+        // assetBundleName is not kept in the map data.
+        System.IO.File.WriteAllText(filePath, JsonUtility.ToJson(createMapData(mapItemDataId), true));
     }
 
 
@@ -4127,6 +4133,7 @@ public class EditorMapController
             return false;
         }
 
+        mapResourceData = loadMapResource(_mapResourcePath);
         return (mapResourceData != null);
     }
 
@@ -4159,7 +4166,7 @@ public class EditorMapController
         {
             return string.Empty;
         }
-        return string.Empty;
+        return mapResData.name;
     }
 
     //----------------------------------------

@@ -17,8 +17,10 @@ public class FallState : IFsmState
   }
 
   // ステートの名前リスト
-  private struct STATE
+  internal struct STATE
   {
+    public const string FALL = STATE_NAME;
+    public const string POST_FALL = NEXT_STATE_NAME;
     public const string WAIT = "wait";
     public const string FALL_DETERMINATE = "fallDeterminate";
     public const string FALL_MOVE = "fallMove";

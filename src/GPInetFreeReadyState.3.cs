@@ -693,12 +693,12 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
         int playerCount = 0;
 
         // Parameters are filled for at most 8 slots; slots at or above maxPlayer are
-        // network-controlled and not counted in playerCount.
+        // left uncontrolled and not counted in playerCount.
         for (int i = 0; i < _recieveDatas.Length && i < 8 ; ++i)
         {
             NetworkManager.PlayerInfo param = _recieveDatas[i].playerInfo;
             int paramStatus = (int)param.statusId;
-            BattleDef.CONTROL_TYPE controlType = i >= inst.param.multiplayParam.maxPlayer ? BattleDef.CONTROL_TYPE.NETWORK_PLAYER : BattleDef.CONTROL_TYPE.PLAYER;
+            BattleDef.CONTROL_TYPE controlType = i >= inst.param.multiplayParam.maxPlayer ? BattleDef.CONTROL_TYPE.NONE : BattleDef.CONTROL_TYPE.PLAYER;
 
             inst.param.characterParams[i] = new MoveSceneParam.CharacterParam {
                 controlType     = controlType,

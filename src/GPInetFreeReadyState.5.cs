@@ -571,7 +571,7 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
             networkManager.createGpInetRoom(ref roomInfo, randomMatchSettings);
 
             // ルームセッティングを保存する
-            parent.setSettingFromRoomInfo(roomInfo, isAppendHistory: false);
+            parent.setSettingFromRoomInfo(roomInfo, isJointRoom: false);
 
             // マップUIの表示更新
             if (ui != null)

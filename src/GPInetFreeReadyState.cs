@@ -273,7 +273,7 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
         }
         // Maps each START_TYPE value to its first state; entry uses it only when the network
         // session has not started yet, otherwise it goes to TOP.
-        START_STATE_TABLE[(int)START_TYPE.START] = STATE.TOP;
+        START_STATE_TABLE[(int)START_TYPE.TOP] = STATE.TOP;
         START_STATE_TABLE[(int)START_TYPE.REMATCH] = STATE.RESTORE_SETTINGS_FOR_REMATCH;
         START_STATE_TABLE[(int)START_TYPE.TEAM_REMATCH] = STATE.RESTORE_SETTINGS_FOR_TEAM_REMATCH;
         // Marks the last state index up to which handling is skipped; it relies on

@@ -722,7 +722,7 @@ public class GPInetLeagueMultiBattleScene : AbstractGPNetBattleScene, GPInternet
 		public int calcLeaguePointAverage()
 		{
 			// A team with no counted members has a divisor of zero, which is left to safeDivide.
-			return MathUtility.safeDivide( totalLeaguePoint, memberCount );
+			return MathUtility.safeDivide( totalLeaguePoint, memberCount, 0 );
 		}
 	}
 }

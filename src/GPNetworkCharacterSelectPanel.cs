@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// GP[ネットワーク]キャラ選択パネル.
 /// </summary>
-public class GPNetworkCharacterSelectPanel :
+public partial class GPNetworkCharacterSelectPanel :
 	AbstractGPCharacterSelectPanel,
 	GPNetworkCharacterSelectInfo.IEntryExitCharacterSelectListener,
 	UIAnimationEvent.IUIAnimationEventListener
@@ -503,7 +503,7 @@ public class GPNetworkCharacterSelectPanel :
 			int characterIndex = i;
 			int displayIndex = characterIndex;
 
-			displayIndex = resetPlayerInfo(i, displayIndex);
+			displayIndex = resetPlayerInfo(i, displayIndex, true);
 			setUsedCharacter(characterIndex, displayIndex);
 			setEmblemIcon(characterIndex);
 

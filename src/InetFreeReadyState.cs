@@ -1201,7 +1201,7 @@ public class InetFreeReadyState : IFsmState
 	  GameObject unselectMaskObj = GameObject.Find("/InternetReady/UIRoot/Dialogs/UtilityMenuDialogCanvas/Panel/Panel/ConfirmGamertagButton/UnselectedMask");
 	  // When there is no status for user 0, the confirm button stays masked and no down navigation
 	  // leads to it.
-	  if (ConfirmGamertagDiralog.GetOtherUserStatus(0) == "") {
+	  if (ConfirmGamertagDiralog.GetOtherUserStatus(0).Length == 0) {
 	    if (unselectMaskObj != null)
 	      unselectMaskObj.SetActive(true);
 	  } else {

@@ -1181,7 +1181,7 @@ public class InfluenceMap
                     if (isExistFirePassableOverFloor(idx))
                     {
                         // 通過時のチェック
-                        if (!MapUtility.isEmpty(_map, idx, MapDef.BIT_BLOCK_AND_BOMB))
+                        if (!MapUtility.isEmpty(_map, idx, Fire.HEIGHT, MapDef.BIT_BLOCK_AND_BOMB))
                         {
                             return;
                         }
@@ -1201,7 +1201,7 @@ public class InfluenceMap
                             }
 
                             // 着地地点に他のブロックやボムが存在していないか確認
-                            if (!MapUtility.isEmpty(_map, checkIdx, MapDef.BIT_BLOCK_AND_BOMB))
+                            if (!MapUtility.isEmpty(_map, checkIdx, Fire.HEIGHT, MapDef.BIT_BLOCK_AND_BOMB))
                             {
                                 continue;
                             }
@@ -1223,7 +1223,7 @@ public class InfluenceMap
                     for (int i = 0; i < checkUpHeight; ++i, ++checkIdx.y)
                     {
                         // 足場が存在した
-                        if (!isExistFireRidableFloor(checkIdx) || !MapUtility.isEmpty(_map, checkIdx, MapDef.BIT_BLOCK_AND_BOMB))
+                        if (!isExistFireRidableFloor(checkIdx) || !MapUtility.isEmpty(_map, checkIdx, Fire.HEIGHT, MapDef.BIT_BLOCK_AND_BOMB))
                         {
                             continue;
                         }

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// 入力Adapter用テストScene.
 /// </summary>
-public class InputTest : SceneBase
+public partial class InputTest : SceneBase
 {
     /// <summary>
     /// PadVibration変数宣言.

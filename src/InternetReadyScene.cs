@@ -222,7 +222,7 @@ public class InternetReadyScene : SceneBase, InternetReadyUI.IInteractionMsgRece
             return;
         }
 
-        _fsm.setState( InetLeagueReadyState.STATE );
+        _fsm.setState( InetLeagueReadyState.STATE_NAME );
 	}
 
 	public void toFreeReady()
@@ -691,7 +691,7 @@ public class InternetReadyScene : SceneBase, InternetReadyUI.IInteractionMsgRece
 			_ui.closeConnectDialog();
 		}
 		
-		fsm.setState( InetLeagueReadyState.STATE );
+		fsm.setState( InetLeagueReadyState.STATE_NAME );
 	}
 
 	private void entryInitDirectFreeTop( FsmSystem fsm )

@@ -262,7 +262,7 @@ public class ItemController : BattleCameraController.ITargets
 						Item item = _item.getItem(lastTryExecRequest.getTargetItemIndex());
 						if (item != null)
 						{
-							item.startBounce(-player.fixForward, stop: false);
+							item.startBounce(-player.fixForward, addToOverlappingPlayerEnable: false);
 							SingletonBaseWithGameObject<SoundManager>.getInstance().play("SE_btl_cmn_60");
 						}
 					}
@@ -613,7 +613,7 @@ public class ItemController : BattleCameraController.ITargets
 					Animator component = gameObject.GetComponent<Animator>();
 					Item.Model model = new Item.Model(type, j, gameObject, component);
 					model.setParent(_itemRoot);
-					model.setActive(setActive: false);
+					model.setActive(isActive: false);
 					array[j] = model;
 					_createdItemCount++;
 					if (Time.realtimeSinceStartup >= timeLimit)
@@ -910,7 +910,7 @@ public class ItemController : BattleCameraController.ITargets
 		{
 			return false;
 		}
-		if (!item.startBounce(IntVector3.cross(forward, IntVector3.AXIS_Y), stop: false))
+		if (!item.startBounce(IntVector3.cross(forward, IntVector3.AXIS_Y), addToOverlappingPlayerEnable: false))
 		{
 			item.remove();
 			return false;
@@ -1016,7 +1016,7 @@ public class ItemController : BattleCameraController.ITargets
 		{
 			_models[num][id] = model;
 			model.setParent(_itemRoot);
-			model.setActive(setActive: false);
+			model.setActive(isActive: false);
 		}
 	}
 

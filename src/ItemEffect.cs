@@ -58,14 +58,14 @@ public static class ItemEffect
 			{
 				return false;
 			}
-			return status.setFullFire(flag: true);
+			return status.setFullFire(fullFire: true);
 		}
 
 		public void lost(Player.Status status)
 		{
 			if (status != null)
 			{
-				status.setFullFire(flag: false);
+				status.setFullFire(fullFire: false);
 			}
 		}
 	}
@@ -158,14 +158,14 @@ public static class ItemEffect
 			{
 				return false;
 			}
-			return status.setPunchable(flag: true);
+			return status.setPunchable(punchable: true);
 		}
 
 		public void lost(Player.Status status)
 		{
 			if (status != null)
 			{
-				status.setPunchable(flag: false);
+				status.setPunchable(punchable: false);
 			}
 		}
 	}
@@ -178,14 +178,14 @@ public static class ItemEffect
 			{
 				return false;
 			}
-			return status.setLiftable(flag: true);
+			return status.setLiftable(liftable: true);
 		}
 
 		public void lost(Player.Status status)
 		{
 			if (status != null)
 			{
-				status.setLiftable(flag: false);
+				status.setLiftable(liftable: false);
 			}
 		}
 	}
@@ -198,14 +198,14 @@ public static class ItemEffect
 			{
 				return false;
 			}
-			return status.setKickable(flag: true);
+			return status.setKickable(kickable: true);
 		}
 
 		public void lost(Player.Status status)
 		{
 			if (status != null)
 			{
-				status.setKickable(flag: false);
+				status.setKickable(kickable: false);
 			}
 		}
 	}

@@ -705,7 +705,7 @@ public class LocalBattleScene : AbstractMultiBattleSceneBase
 		// death, exitSudden pops it later, so the pop happens once.
 		if (_isNextSudden) return;
 
-		SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(isFade: false, duration: 0.5f); 
+		SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(playPrev: false, fadeTime: 0.5f); 
 	}
 
 	private void entrySudden(FsmSystem fsm)
@@ -753,12 +753,12 @@ public class LocalBattleScene : AbstractMultiBattleSceneBase
 
 	private void exitSudden(FsmSystem fsm)
 	{
-		SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(isFade: false, duration: 0.5f); 
+		SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(playPrev: false, fadeTime: 0.5f); 
 	}
 
 	private FsmSystem.ACTION execPostResult(FsmSystem fsm)
 	{
-		SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(isFade: false, duration: 0.5f); 
+		SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(playPrev: false, fadeTime: 0.5f); 
 
 		// The match ends once one unit's tallied wins reach the set count. Otherwise the arena is
 		// reset for another round. addWinCount has already run in onStartResult, so this count
@@ -766,7 +766,7 @@ public class LocalBattleScene : AbstractMultiBattleSceneBase
 		if ((_winner != null) && (_winner.winCount >= _setCount)) {
 			// This is a second pop, made only when the match ends. It presumably unwinds the extra
 			// BGM level that the result jingle pushed, before the Result scene loads.
-			SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(isFade: false, duration: 0.5f); 
+			SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(playPrev: false, fadeTime: 0.5f); 
 
 			GameSceneManager	gsm				= SingletonBaseWithGameObject<GameSceneManager>.getInstance();
 
@@ -804,7 +804,7 @@ public class LocalBattleScene : AbstractMultiBattleSceneBase
 				}
 			}
 
-			moveScene("Result", isAdditive: false);
+			moveScene("Result", fadeFromCurrent: false);
 			fsm.setState(STATE.END);
 
 			return FsmSystem.ACTION.END;
@@ -883,7 +883,7 @@ public class LocalBattleScene : AbstractMultiBattleSceneBase
 
 		_timer.init(_timeLimit);
 
-		SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(isFade: false, duration: 0.5f); 
+		SingletonBaseWithGameObject<SoundManager>.getInstance().popBGM(playPrev: false, fadeTime: 0.5f); 
 
 		// Start points are copied again from the map data because initStartPoints works on the
 		// array by ref, and the copy keeps the map's own array unchanged between rounds.
@@ -1127,21 +1127,21 @@ public class LocalBattleScene : AbstractMultiBattleSceneBase
 	private void toOfflineReady()
 	{
 		SoundManager				sdm	= SingletonBaseWithGameObject<SoundManager>.getInstance();
-		sdm.popBGM(isFade: false, duration: 0.5f);
+		sdm.popBGM(playPrev: false, fadeTime: 0.5f);
 
-		moveScene("OfflineReady", isAdditive: false);
+		moveScene("OfflineReady", fadeFromCurrent: false);
 		_fsm.setState(STATE.END);
 	}
 
 	private void toMainMenu()
 	{
 		SoundManager				sdm	= SingletonBaseWithGameObject<SoundManager>.getInstance();
-		sdm.popBGM(isFade: false, duration: 0.5f);
+		sdm.popBGM(playPrev: false, fadeTime: 0.5f);
 
 		if (isInvitedToGP) {
-			moveScene("GPMainMenu", isAdditive: true);
+			moveScene("GPMainMenu", fadeFromCurrent: true);
 		} else {
-			moveScene("MainMenu", isAdditive: true);
+			moveScene("MainMenu", fadeFromCurrent: true);
 		}
 
 		_fsm.setState(STATE.END);

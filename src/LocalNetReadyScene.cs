@@ -1534,7 +1534,7 @@ public class LocalNetReadyScene : SceneBase
 			}
 
 			// A slot with no valid character ID is handed to the battle as an NPC.
-			BattleDef.CONTROL_TYPE controlType = (data.playerInfo.characterId==CharacterDataManager.CharacterID.INVALID_ID) ? BattleDef.CONTROL_TYPE.NPC : BattleDef.CONTROL_TYPE.PLAYER;
+			BattleDef.CONTROL_TYPE controlType = (data.playerInfo.characterId==CharacterDataManager.CharacterID.INVALID_ID) ? BattleDef.CONTROL_TYPE.COM : BattleDef.CONTROL_TYPE.PLAYER;
 
 			// キャラデータ参照
 			gameSceneManager.param.characterParams[i] = new MoveSceneParam.CharacterParam() {

@@ -1,16 +1,16 @@
 using System.Collections;
 
 /// <summary>
-/// Every text identifier in the game gets one number here. The numbers run from 0 to 1359 with no
+/// Every text identifier in the game gets one number here. The numbers run from 0 to 1360 with no
 /// gaps and no repeats across all the enums, so each number points to exactly one localized string.
 /// Each enum continues from where the previous one stopped. When adding an entry, give it the next
-/// free number after 1359 and add the matching key to LOCALE_TABLE with the same value. Renumbering
+/// free number after 1360 and add the matching key to LOCALE_TABLE with the same value. Renumbering
 /// existing members would point them at the wrong strings.
 /// </summary>
 public static class LocaleDef
 {
 	/// <summary>
-	/// Shared labels used on many screens, numbered 0 to 55. MAX (37) and ZERO to NINE (39 to 48)
+	/// Shared labels used on many screens, numbered 0 to 55 and 1360. MAX (37) and ZERO to NINE (39 to 48)
 	/// are text identifiers like the rest. They are not counts or digit values, so they must not be
 	/// used in arithmetic.
 	/// </summary>
@@ -83,6 +83,7 @@ public static class LocaleDef
 		DISP_VERSION = 53,
 		TITLE_STANDARD = 54,
 		TITLE_GRANDPRIX = 55,
+		LEAGUE_GRADE = 1360,
 	}
 	/// <summary>
 	/// Texts for the online flow, numbered 56 to 269. Its last member has no trailing comma. Add
@@ -1605,8 +1606,8 @@ public static class LocaleDef
 	public enum PF03 {}
 
 	/// <summary>
-	/// Texts for one further character, numbered 1355 to 1359. This is the current end of the
-	/// numbering, so the next entry anywhere takes 1360.
+	/// Texts for one further character, numbered 1355 to 1359. COMMON.LEAGUE_GRADE (1360) is the current end of
+	/// the numbering, so the next entry anywhere takes 1361.
 	/// </summary>
 	public enum PF04 {
 		V001_BOMBER = 1355,
@@ -2988,6 +2989,7 @@ public static class LocaleDef
 		{"PF04_V001_BOMBER_ABILITY", 1356},
 		{"PF04_RESULT_V001_1", 1357},
 		{"PF04_RESULT_V001_2", 1358},
-		{"PF04_RESULT_V001_3", 1359}
+		{"PF04_RESULT_V001_3", 1359},
+		{"COMMON_LEAGUE_GRADE", 1360}
 	};
 }

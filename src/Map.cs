@@ -89,7 +89,8 @@ public class Map
 		return _elements[ ( y * _lengthZ + z ) * _lengthX + x ];
 	}
 
-	private bool isValidIndex( int x, int y, int z )
+	/// <summary>Whether the index (x, y, z) lies in the map.</summary>
+	public bool isValidIndex( int x, int y, int z )
 	{
 		return x >= 0 && x < _lengthX
 			&& y >= 0 && y < _lengthY

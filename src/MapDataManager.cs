@@ -840,7 +840,7 @@ public class MapDataManager
 			default:
 				// Only reached for rule types other than crystal and classic; the error is raised
 				// only when the value is also outside 0..MAX-1.
-				Assert.raiseErrorIf(true, ((int)gpMapInfo.ruleType < 0 || (int)gpMapInfo.ruleType >= (int)GPMapInfoTypedef.RULE_TYPE.MAX), "{0} : {1} <= {2} < {3} is false.", gpMapInfo.mapName, 0, gpMapInfo.ruleType, (int)GPMapInfoTypedef.RULE_TYPE.MAX);
+				Assert.raiseErrorIf(true, ((int)gpMapInfo.ruleType < 0 || (int)gpMapInfo.ruleType >= (int)GPMapInfoTypedef.RULE_TYPE.MAX), "{0} : {1} <= {2} < {3} is false.", gpMapInfo.mapNameLocaleKey, 0, gpMapInfo.ruleType, (int)GPMapInfoTypedef.RULE_TYPE.MAX);
 				return string.Empty;
 		}
 	}

@@ -8,7 +8,7 @@ using UnityEngine;
 /// Scene controller for the map editor. It owns the selection, the brush, the undo and redo list
 /// and two state machines, and it turns mouse and key input into map edits.
 /// </summary>
-public class MapEditorScene : MonoBehaviour
+public partial class MapEditorScene : MonoBehaviour
 {
   #pragma warning disable 0618
 

@@ -524,6 +524,18 @@ public partial class MapEditorUI : MonoBehaviour {
 	}
 
 	public void initUI() {
+		// インスペクタの初期化 (getMenu needs it)
+		_inspectorMenu.init();
+		hideInspector();
+
+		// 彫刻のプレハブ、彫刻データと同じ並び
+		if( _statueDataTable != null && _statueDataTable.statueDatas != null ) {
+			StatueDataTable.StatueData[] datas = _statueDataTable.statueDatas;
+			_statuePrefabs = new GameObject[ datas.Length ];
+			for( int i=0; i<datas.Length; ++i ) {
+				_statuePrefabs[ i ] = EditorMapController.loadPrefab( datas[ i ].prefabName );
+			}
+		}
 		}
 
 	public void onClickOutputShapeDataButton() {
@@ -536,16 +548,49 @@ public partial class MapEditorUI : MonoBehaviour {
 	}
 
 	public void onClickLoadButton() {
+		if( !selectLoadMapData() ) {
+			return;
+		}
+		MapData mapData = EditorMapController.loadMapData( _mapFilePath );
+
+		// マップが使うリソース: the one named by the map, next to it, else the resource setting
+		string resourcePath = findMapResourceFile( _mapFilePath, mapData.mapResourceFileName );
+		if( !string.IsNullOrEmpty( resourcePath ) || selectLoadResourceData( out resourcePath ) ) {
+			mapController.registerResourcePath( resourcePath );
+			resourceSelectorText.text = System.IO.Path.GetFileNameWithoutExtension( resourcePath );
+		}
+		mapController.createRendererDatas( null, _scene.blockCommonDataTable );
+
+		createMap( mapData );
+		_scene.focusToCenter();
 		}
 
 	public void onClickSaveButton() {
+		string path = string.Empty;
+		if( !selectSaveMapData( out path ) ) {
+			return;
+		}
+
+		mapController.save( path, assetBundleName.text, mapItemDataId.text );
+		_mapFilePath = path;
 		}
 
 
 	public void onClickOverWrite() {
+		// 開いているファイルが無ければ保存先を選ぶ
+		if( string.IsNullOrEmpty( _mapFilePath ) ) {
+			onClickSaveButton();
+			return;
+		}
+
+		mapController.save( _mapFilePath, assetBundleName.text, mapItemDataId.text );
 		}
 
 	public void onClickNewButton() {
+		// 空のマップデータから作り、床を敷く
+		createMap( EditorMapController.loadMapData( string.Empty ) );
+		_scene.initMap();
+		_mapFilePath = string.Empty;
 		}
 
 	public void onClickClearButton() {
@@ -579,6 +624,21 @@ public partial class MapEditorUI : MonoBehaviour {
 	}
 
 	public void onClickResourceButton() {
+		string path = string.Empty;
+		if( !selectLoadResourceData( out path ) ) {
+			return;
+		}
+
+		// リソースの登録と描画用データの作成
+		mapController.registerResourcePath( path );
+		mapController.createRendererDatas( null, _scene.blockCommonDataTable );
+		resourceSelectorText.text = System.IO.Path.GetFileNameWithoutExtension( path );
+
+		// パレットを作り直し、配置済みのマップにも反映
+		createPallet( null );
+		if( _isCreated ) {
+			_scene.recreateMap();
+		}
 		}
 
 	public void onClickDispArea( Toggle toggle ) {
@@ -1933,21 +1993,24 @@ public partial class MapEditorUI : MonoBehaviour {
 
 
 	private bool selectLoadMapData() {
-		// 仕様の都合上、ランド配置はだめ
-		return false;
+		// The setting names the file in place of a file dialog; it must exist.
+		string path = System.Environment.GetEnvironmentVariable( MAP_FILE_SETTING );
+		if( string.IsNullOrEmpty( path ) || !System.IO.File.Exists( path ) ) { return false; }
+		_mapFilePath = path;
+		return true;
 	}
 
 	private bool selectSaveMapData(out string path) {
-		// 仕様の都合上、ランド配置はだめ
-		path = string.Empty;
-		return false;
+		// The setting names the file in place of a file dialog.
+		path = System.Environment.GetEnvironmentVariable( MAP_FILE_SETTING ) ?? string.Empty;
+		return !string.IsNullOrEmpty( path );
 	}
 
 
 	private bool selectLoadResourceData(out string path) {
-		// 仕様の都合上、ランド配置はだめ
-		path = string.Empty;
-		return false;
+		// The setting names the file in place of a file dialog; it must exist.
+		path = System.Environment.GetEnvironmentVariable( RESOURCE_FILE_SETTING ) ?? string.Empty;
+		return System.IO.File.Exists( path );
 	}
 
 	private void onSelectCamTargetArea( int index, Inspector.MENU_TYPE menuType ) {

@@ -448,7 +448,7 @@ public class NPC
 
     public void onGetItem(ItemTypedef.TYPE itemType, bool isPosi)
     {
-        recieveMessage(isPosi ? NPCDef.MESSAGE_TYPE.ON_ITEM_POSI : NPCDef.MESSAGE_TYPE.ON_ITEM_NEGA);
+        recieveMessage(isPosi ? NPCDef.MESSAGE_TYPE.ON_ITEM_GET_POSITIVE : NPCDef.MESSAGE_TYPE.ON_ITEM_GET_NEGATIVE);
     }
 
     public void onPutBomb()
@@ -1533,7 +1533,7 @@ public class NPC
 
                 underEffectType = underElem.block.effectType;
 
-                if (underEffectType == Block.EFFECT_TYPE.ESCAPE)
+                if (underEffectType == Block.EFFECT_TYPE.NORMAL)
                 {
                     InfluenceMap.Node rightNode = node.getLinkedNode(MapDef.rotateRight(dir, 1));
                     if (rightNode != null && isEmpty(rightNode) && rightNode.bomb == null)
@@ -1572,7 +1572,7 @@ public class NPC
 
                     underEffectType = underElem.block.effectType;
 
-                    if (underEffectType == Block.EFFECT_TYPE.ESCAPE)
+                    if (underEffectType == Block.EFFECT_TYPE.NORMAL)
                     {
                         InfluenceMap.Node rightNode = node.getLinkedNode(MapDef.rotateRight(dir, 1));
                         if (rightNode != null && isEmpty(rightNode) && rightNode.bomb == null)

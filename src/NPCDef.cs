@@ -621,12 +621,12 @@ public static class NPCDef
 		/// <summary>
 		/// 行動コマンド.
 		/// </summary>
-		private Player.ACT_CMD _actCmd = Player.ACT_CMD.NON;
+		private Player.ACT_CMD _actCmd = Player.ACT_CMD.NONE;
 
 		/// <summary>
 		/// 移動コマンド.
 		/// </summary>
-		private Player.MOV_CMD _movCmd = Player.MOV_CMD.NON;
+		private Player.MOV_CMD _movCmd = Player.MOV_CMD.NONE;
 
 		/// <summary>
 		/// コンストラクタ.

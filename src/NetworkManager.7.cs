@@ -87,6 +87,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
 
 		// 結果.
 		public struct Result {
+			public static readonly Result NONE = default(Result);
 			private EResult _resultValue;
 			private ERROR_TYPE _errorType;
 

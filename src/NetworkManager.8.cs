@@ -709,6 +709,8 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
     public enum ERROR_TYPE
     {
         NONE,
+        INVALID = NONE,
+        NOT_ERROR = NONE,
         NEX_ERROR,
         /// 接続異常.
         LOST_CONNECT,
@@ -717,6 +719,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
         /// 部屋満員.
         ROOM_MAX,
         UNKNOWN,
+        SDK = NEX_ERROR,
     }
 
     private enum GAME_MODE : uint
@@ -852,6 +855,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
     {
         SYNC,
         CLONE,
+        NORMAL = SYNC,
     }
 
     public struct RandomMatchSettings

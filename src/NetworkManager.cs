@@ -13,6 +13,9 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
     public const int UDPP2P_PORT = 25002; // ポート番号
     public const int STATION_MAX = 6; // クライアントの個数
     public const int PLAYER_MAX_IN_STATION = 3; //ステーション毎の最大プレイヤ数
+    public const int PLAYER_NUM = 8; // players in a room
+    public const int STATION_NUM = 4; // stations in a local room
+    public const int CTRL_ENABLE_NUM = 2; // controllers in a station (main and sub)
     public const int INVALID_PLAYER_INDEX = -1; // 無効なプレイヤー番号
     public const uint INVALID_ROOM_ID = 0; // 無効なルームID
     private const int DEFAULT_ROOM_ID_MIN = 1; // デフォルトのルーム番号の最小値

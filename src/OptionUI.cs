@@ -782,7 +782,7 @@ public class OptionUI : AbstractUIBase
 		}
 
 		// ネットワークランダムマッチ
-		this.setSliderStep( _settingsMenus.networkRandomMatchingType, (int)NetworkManager.RandomMatchSettings.TYPE.ASAP );
+		this.setSliderStep( _settingsMenus.networkRandomMatchingType, (int)NetworkManager.RandomMatchSettings.TYPE.GOOD );
 
 		// Only sound, vibration, camera and matching settings are reset here. The graphics
 		// settings are left as they are.

@@ -83,11 +83,11 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
             {
                 if (_asset != null)
                 {
-                    _asset.effects.stopEffect((int)PlayerSkillShieldAssets.EFFECT.INVOKE_IDLE);
+                    _asset.effects.stopEffect((int)PlayerSkillShieldAssets.EFF.SHIELD);
                     // The end effect is placed at the shield area's map cell rather than at the
                     // player's current position.
                     Vector3 pos = MapUtility.indexToPos(_area.mapIdx);
-                    _asset.effects.playEffect((int)PlayerSkillShieldAssets.EFFECT.INVOKE_END, pos);
+                    _asset.effects.playEffect((int)PlayerSkillShieldAssets.EFF.POST, pos);
                 }
 
                 player._instant.deactivateInstant(_area.idx);
@@ -718,7 +718,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
             {
                 if (_asset.effects != null)
                 {
-                    _asset.effects.playEffect((int)PlayerSkillSpeedUpAssets.EFFECT.INVOKE);
+                    _asset.effects.playEffect((int)PlayerSkillSpeedUpAssets.EFF.SPEED_UP);
                 }
 
                 string seLabel = _asset.getSeLabel(PlayerSkillSpeedUpAssets.SE.SKILL_SPEED_UP);
@@ -841,7 +841,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
                 // エフェクト停止.
                 if (_asset != null && _asset.effects != null)
                 {
-                    _asset.effects.stopEffect((int)PlayerSkillSpeedUpAssets.EFFECT.INVOKE);
+                    _asset.effects.stopEffect((int)PlayerSkillSpeedUpAssets.EFF.SPEED_UP);
                 }
 
                 // 移動情報リセット.
@@ -907,9 +907,9 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
                 // 進行先に移動可能なエリアが存在するか.
                 IntVector3 d = IntVector3.ZERO;
 
-                Player.HIT_RESULT result = player.isHit(cellNo, dir, out d);
+                COH result = player.isHit(cellNo, dir, out d);
 
-                if (result != HIT_RESULT.NONE)
+                if (result != COH.NON)
                 {
                     continue;
                 }
@@ -1266,7 +1266,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
             // スキル発動エフェクト.
             if (_asset != null)
             {
-                _asset.effects.playEffect((int)PlayerSkillSwapWarpAssets.EFFECT.START_WARP, player.pos);
+                _asset.effects.playEffect((int)PlayerSkillSwapWarpAssets.EFF.INVOKER_START, player.pos);
             }
 
             // SE再生.
@@ -1399,7 +1399,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
                 return true;
             }
 
-            _asset.effects.playEffect((int)PlayerSkillSwapWarpAssets.EFFECT.WARP_VANISHING, swapTargetPlayer.pos);
+            _asset.effects.playEffect((int)PlayerSkillSwapWarpAssets.EFF.TARGET_START, swapTargetPlayer.pos);
 
             return true;
         }
@@ -1458,7 +1458,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 
             if (_asset != null)
             {
-                _asset.effects.setParent((int)PlayerSkillTemptationFieldAssets.EFFECT.TEMPTETION_AREA, root);
+                _asset.effects.setParent((int)PlayerSkillTemptationFieldAssets.EFF.TEMPTATION_FIELD, root);
             }
 
             _fsm.init(5);
@@ -1789,7 +1789,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
                 if (_asset != null
                     && _asset.effects != null)
                 {
-                    _asset.effects.playEffect((int)PlayerSkillTemptationFieldAssets.EFFECT.TEMPTETION_AREA, MapUtility.indexToPos(areaPos));
+                    _asset.effects.playEffect((int)PlayerSkillTemptationFieldAssets.EFF.TEMPTATION_FIELD, MapUtility.indexToPos(areaPos));
                 }
 
                 player.playSe(SE.INVOKE);

@@ -1003,7 +1003,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 				this.calcWarpPosAndIndex(this._warpTarget, out warpPos, out warpPosIdx);
 
 				// ワープ先インデックスの影響を受けるか判定
-				player.setPos(warpPos, isForceMapLimit : true);
+				player.setPos(warpPos, calcIndexEnable : true);
 
 				// 影響を受けるかの判定が走ると移動位置が変わるので
 				// 描画用の座標を強制的に配置先の座標に合わせる

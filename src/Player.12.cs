@@ -645,16 +645,16 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
                     }
                     else if (offsetX != 0)
                     {   //横軸移動のため当たり判定
-                        MapDef.DIR dir = offsetX > 0 ? MapDef.DIR.RIGHT : MapDef.DIR.LEFT;
-                        if (_player.isHit(index, dir, out nextIndex) != ReqMoveDirResult.RESULT.NONE)
+                        MapDef.DIR dir = offsetX > 0 ? MapDef.DIR.AXIS_X_PLUS : MapDef.DIR.AXIS_X_MINUS;
+                        if (_player.isHit(index, dir, out nextIndex) != COH.NON)
                         {
                             isFElemHit = true;
                         }
                     }
                     else
                     {   //縦軸移動のため当たり判定
-                        MapDef.DIR dir = offsetZ > 0 ? MapDef.DIR.UP : MapDef.DIR.DOWN;
-                        if (_player.isHit(index, dir, out nextIndex) != ReqMoveDirResult.RESULT.NONE)
+                        MapDef.DIR dir = offsetZ > 0 ? MapDef.DIR.AXIS_Z_PLUS : MapDef.DIR.AXIS_Z_MINUS;
+                        if (_player.isHit(index, dir, out nextIndex) != COH.NON)
                         {
                             isFElemHit = true;
                         }
@@ -1368,6 +1368,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
     public enum COD
     {
         INVALID = 0,    //死んでいない
+        NONE = INVALID,
         LAND,           //うけたダメージでおかしくなって死亡
         LEAP,           //跳ね飛ばさされて死亡
         PRESS_FROM_OTHER,//他のプレイヤーに埋められて死亡
@@ -1378,6 +1379,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
     [Flags]
     private enum COH
     {
+        NON = 0x00,
         BLOCK = 0x01,
         BOMB = 0x02,
         INSTANT = 0x04,

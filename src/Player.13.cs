@@ -121,7 +121,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 		MAX
 	}
 
-	private struct EffectParam
+	private partial struct EffectParam
 	{
 		public bool isParentRoot;
 		public bool isAutoSwitchActive;

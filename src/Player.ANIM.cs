@@ -8,6 +8,8 @@ public partial class Player
 	/// </summary>
 	public struct ANIM
 	{
+		/// <summary>How fast the legs go (the stick's tilt); it winds down when the player stops.</summary>
+		public static readonly int FLOAT_SPEED					= Animator.StringToHash("speed");
 		public static readonly int BOOL_END						= Animator.StringToHash("end");
 		public static readonly int BOOL_HAS_BOMB				= Animator.StringToHash("hasBomb");
 		public static readonly int BOOL_IS_EXEC_SPECIAL_SKILL	= Animator.StringToHash("isExecSpecialSkill");

@@ -225,8 +225,8 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 		case COD.FALL :
 			VibrationUtility.vibration( ctrlIndex, VibrationUtility.VIB_TYPE.COD_FALL, 1.4f, 0.3f, 0.5f, 0.3f );
 			break;
-		case COD.PRESS :
-		case COD.SQUASH :
+		case COD.PRESS_FROM_OTHER :
+		case COD.PRESS_FROM_BLOCK :
 			VibrationUtility.vibration( ctrlIndex, VibrationUtility.VIB_TYPE.COD_PRESS, 0.7f, 0.1f, 0.2f, 0.2f );
 			break;
 		}
@@ -621,7 +621,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 		_cmd.overMerge( cmd );
     }
 
-	public bool statusEffectRequestByPlayer( int playerIndex, StatusEffect.TYPE type, StatusEffectOption option, IRequestStatusEffectListener listener )
+	public bool statusEffectRequestByPlayer( int playerIndex, StatusEffect.TYPE type, StatusEffectOption option, IRequestStatusEffectListener listener = null )
 	{
 		return _requestByPlayer.statusEffect( playerIndex, type, option, listener );
 	}

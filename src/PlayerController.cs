@@ -82,8 +82,8 @@ public class PlayerController : BattleCameraController.ITargets
 		Player.IChangeParamsListener[] paramsListeners,
 		Player.IActionListener[] actionListeners,
 		SCENE_TYPE sceneType,
-		uint inputDelay,
-		bool repelNoWorkItems )
+		uint inputDelay = 0,
+		bool repelNoWorkItems = false )
 	{
 		// With no indices the slots stay null, so every other method returns early and isCreated
 		// reports true.

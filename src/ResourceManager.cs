@@ -258,7 +258,7 @@ public class ResourceManager : SingletonBaseWithGameObject<ResourceManager>
     }
     void unloadRequest(Resource r, bool loose)
     {
-        r.request(new Resource.Request() { type = (loose ? Resource.Request.TYPE.LOOSE_UNLOAD : Resource.Request.TYPE.UNLOAD) });
+        r.request(new Resource.Request() { type = (loose ? Resource.Request.TYPE.UNLOAD_LOOSE : Resource.Request.TYPE.UNLOAD_ALL) });
         _requests.Enqueue(r);
         updateRequest();
     }

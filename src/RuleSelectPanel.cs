@@ -375,7 +375,7 @@ public class RuleSelectPanel : PanelButtonSelector, IRuleSelect
 		// スキルオンからバトルルールに移動する時は特別処理
 		if (null != _prevSelectedButton
 		&& RuleDef.RULE_TYPE.SKILL == _prevSelectedButton.ruleType
-		&& RuleDef.RULE_TYPE.SETCOUNT == ruleButton.ruleType
+		&& RuleDef.RULE_TYPE.SET_COUNT == ruleButton.ruleType
 		&& null != _battleTypeButton)
 		{
 			rect = _battleTypeButton.rect;

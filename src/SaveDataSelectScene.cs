@@ -104,7 +104,7 @@ public class SaveDataSelectScene : SceneBase {
 		saveData.storyData.stock = story.playerStockNum;
 
 		// カメラの配置を0にしておく
-		if(saveData.systemData.storyCameraOperationType == SystemData.STORY_CAMERA_OPERATION_TYPE.MANUAL) {
+		if(saveData.systemData.storyCameraOperationType == SaveDataManager.SystemData.STORY_CAMERA_OPERATION_TYPE.MANUAL) {
 			// The camera index is reset only when the camera mode is MANUAL. Other modes keep the
 			// stored index.
 			saveData.storyData.cameraParamIndex = 0;

@@ -265,7 +265,7 @@ public class SearchRoomResultDialog : Dialog {
     if (nextRoomIndex < 0 || nextRoomIndex >= _roomCount) return;
 
     // ページ切り替えが必要かチェック
-    int nextPageNum = MathUtility.safeDivide(nextRoomIndex, _searchRoomInfos.Length) + 1;
+    int nextPageNum = MathUtility.safeDivide(nextRoomIndex, _searchRoomInfos.Length, 0) + 1;
     // Page changes repaint rows and reset arrows: both show when there are several pages, then the
     // one at an end is hidden.
     if (_currentPageNum != nextPageNum) {

@@ -83,8 +83,8 @@ public class ShopScene : SceneBase {
 
 		// 宝石が足りないとき無視
 
-		int itemPrice = productData.price;
-		int saveItemGems = saveDataManager.systemData.getGems();
+		uint itemPrice = productData.price;
+		uint saveItemGems = saveDataManager.systemData.getGems();
 		// Price equal to the gem count is allowed and leaves 0 gems.
 		if(itemPrice > saveItemGems) { return; }
 

@@ -24,6 +24,7 @@ public class Synchronizer
     public enum State
     {
         NotSynchronized = 0,
+        Ended = NotSynchronized,
         Waiting,
         Starting,
         Synchronized,

@@ -103,10 +103,10 @@ public class Trampoline : AbstractAttachGimmick {
             new FsmState ( STATE.POSTBOUNCE , null              , new FsmState.Execute( executePostBounce   )     , new FsmState.Exit( exitPostBounce )),
         } );
 
-        _targetType.up(TARGET_TYPE.ESCORT);
-        _targetType.up(TARGET_TYPE.PLAYER);
-        _targetType.up(TARGET_TYPE.BOMB);
-        _targetType.up(TARGET_TYPE.ENEMY);
+        _targetType.up((int)TARGET_TYPE.ESCORT_TARGET);
+        _targetType.up((int)TARGET_TYPE.PLAYER);
+        _targetType.up((int)TARGET_TYPE.BOMB);
+        _targetType.up((int)TARGET_TYPE.ENEMY);
 
         _velocity = VELOCITY;
 
@@ -590,7 +590,7 @@ public class Trampoline : AbstractAttachGimmick {
     private abstract class AbstractTarget {
         private Bezier _bezier = new Bezier();
         protected bool _isFailure = false;
-        protected static readonly Bit32 DEFAULT_CHECK_TARGET = new Bit32( TARGET_TYPE.BOMB, TARGET_TYPE.PLAYER, TARGET_TYPE.ENEMY );
+        protected static readonly Bit32 DEFAULT_CHECK_TARGET = new Bit32( new int[]{ (int)TARGET_TYPE.BOMB, (int)TARGET_TYPE.PLAYER, (int)TARGET_TYPE.ENEMY } );
 
         protected AbstractTarget() {
 
@@ -682,9 +682,9 @@ public class Trampoline : AbstractAttachGimmick {
                     return baseIndex + EXTEND_VECTOR;
                 }
 
-                if ( checkTarget.isUp( TARGET_TYPE.BOMB )   && t.isExistBomb() ||
-                     checkTarget.isUp( TARGET_TYPE.PLAYER ) && t.isExistPlayer ||
-                     checkTarget.isUp( TARGET_TYPE.ENEMY )  && t.isExistEnemies
+                if ( checkTarget.isUp( (int)TARGET_TYPE.BOMB )   && t.isExistBomb() ||
+                     checkTarget.isUp( (int)TARGET_TYPE.PLAYER ) && t.isExistPlayer ||
+                     checkTarget.isUp( (int)TARGET_TYPE.ENEMY )  && t.isExistEnemies
                 ) {
                     return getOffsetIndex( targetIndex );
                 }
@@ -708,9 +708,9 @@ public class Trampoline : AbstractAttachGimmick {
             IntVector3 idx = MapUtility.posToIndex( position );
             Map.MapElement elem = map.getMapElement( idx );
 
-            return  checkTarget.isUp( TARGET_TYPE.BOMB )   && elem.isExistBomb()  ||
-                    checkTarget.isUp( TARGET_TYPE.PLAYER ) && elem.isExistPlayer ||
-                    checkTarget.isUp( TARGET_TYPE.ENEMY )  && elem.isExistEnemies;
+            return  checkTarget.isUp( (int)TARGET_TYPE.BOMB )   && elem.isExistBomb()  ||
+                    checkTarget.isUp( (int)TARGET_TYPE.PLAYER ) && elem.isExistPlayer ||
+                    checkTarget.isUp( (int)TARGET_TYPE.ENEMY )  && elem.isExistEnemies;
         }
 
         /// <summary>
@@ -951,7 +951,7 @@ public class Trampoline : AbstractAttachGimmick {
                 return;
             }
 
-            _bomb.setPos( pos );
+            _bomb.setPos( pos, true );
             if ( t >= 1.0f ) {
                 IntVector3 idx = MapUtility.posToIndex( pos );
                 effectEnd( idx );
@@ -1223,7 +1223,7 @@ public class Trampoline : AbstractAttachGimmick {
     /// on the cell above the tile or on the raised cell.
     /// </summary>
     private class EffectEscortTarget : AbstractTarget {
-        private static readonly Bit32 CHECK_TARGET = new Bit32( TARGET_TYPE.BOMB, TARGET_TYPE.ENEMY);
+        private static readonly Bit32 CHECK_TARGET = new Bit32( new int[]{ (int)TARGET_TYPE.BOMB, (int)TARGET_TYPE.ENEMY } );
 
         private readonly int _targetEscortTatgetId = -1;
         private readonly EscortTargetController _escortTarget;

@@ -18,7 +18,7 @@ public static class MapUtility
         byte mapId = mapInfo.mapId;
         // Both conditions must hold: the content type must be normal play and the id must be in
         // the fixed list.
-        return MultiMapInfoDataTable.eContentType.CONTENTS_TYPE_PLAY_NORMAL == mapInfo.contentType
+        return MultiMapInfoTypedef.CONTENT_TYPE.BUILTIN == mapInfo.contentType
             && ( 0 == mapId || 8 == mapId || 16 == mapId || 28 == mapId );
     }
 

@@ -1,5 +1,4 @@
 // Stand-in for the engine's Input: key, button, axis and mouse state fed by the host, and the KeyCode enum.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,10 +13,8 @@ namespace UnityEngine
 		private static readonly HashSet<string> _buttons = new HashSet<string>(), _buttonsDown = new HashSet<string>(), _buttonsUp = new HashSet<string>();
 		private static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 
-		/// <summary>Screen position of the mouse; the host may move it.</summary>
-		public static Vector3 mousePosition { get; set; }
-		/// <summary>Characters typed this frame.</summary>
-		public static string inputString { get; set; } = "";
+		/// <summary>Screen position of the mouse: no mouse is fed, so it stays at the origin.</summary>
+		public static Vector3 mousePosition { get; private set; }
 
 		//---------------------------------------------------------------------------
 		// host feeding
@@ -36,19 +33,17 @@ namespace UnityEngine
 
 		public static void setAxis(string name, float value) { _axes[name] = Mathf.Clamp(value, -1f, 1f); }
 
-		/// <summary>Ends the frame: the Down/Up edges and the typed characters are cleared.</summary>
+		/// <summary>Ends the frame: the Down/Up edges are cleared.</summary>
 		public static void endFrame()
 		{
 			_keysDown.Clear(); _keysUp.Clear();
 			_buttonsDown.Clear(); _buttonsUp.Clear();
-			inputString = "";
 		}
 
 		/// <summary>Releases everything (EngineRuntime.reset, between runs).</summary>
 		internal static void resetState()
 		{
 			_keys.Clear(); _buttons.Clear(); _axes.Clear();
-			mousePosition = Vector3.zero;
 			endFrame();
 		}
 
@@ -58,40 +53,6 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return _keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return _keysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return _keysUp.Contains(key); }
-		public static bool GetKey(string name) { return GetKey(keyOf(name)); }
-		public static bool GetKeyDown(string name) { return GetKeyDown(keyOf(name)); }
-		public static bool GetKeyUp(string name) { return GetKeyUp(keyOf(name)); }
-		public static bool anyKey { get { return _keys.Count > 0 || _buttons.Count > 0; } }
-		public static bool anyKeyDown { get { return _keysDown.Count > 0 || _buttonsDown.Count > 0; } }
-
-		/// <summary>Maps the engine's key names ("a", "1", "up", "left shift", "joystick 1 button 0", "[0]") to KeyCode.</summary>
-		private static KeyCode keyOf(string name)
-		{
-			string n = name.Trim().ToLowerInvariant();
-			if (n.Length == 1 && n[0] >= 'a' && n[0] <= 'z') { return (KeyCode)n[0]; }
-			if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') { return KeyCode.Alpha0 + (n[0] - '0'); }
-			if (n.Length == 3 && n[0] == '[' && n[2] == ']' && n[1] >= '0' && n[1] <= '9') { return KeyCode.Keypad0 + (n[1] - '0'); }
-			if (n.StartsWith("joystick ") && n.Contains("button ")) {
-				string[] p = n.Split(' ');
-				int b = int.Parse(p[p.Length - 1]);
-				return p.Length == 3 ? KeyCode.JoystickButton0 + b : KeyCode.JoystickButton0 + int.Parse(p[1]) * 20 + b;
-			}
-			if (n.StartsWith("mouse ")) { return KeyCode.Mouse0 + int.Parse(n.Substring(6)); }
-			KeyCode k;
-			if (Enum.TryParse(n.Replace(" ", ""), true, out k)) { return k; }
-			switch (n) {
-			case "up": return KeyCode.UpArrow;
-			case "down": return KeyCode.DownArrow;
-			case "left": return KeyCode.LeftArrow;
-			case "right": return KeyCode.RightArrow;
-			case "enter": return KeyCode.KeypadEnter;
-			case "left ctrl": return KeyCode.LeftControl;
-			case "right ctrl": return KeyCode.RightControl;
-			case "left cmd": return KeyCode.LeftCommand;
-			case "right cmd": return KeyCode.RightCommand;
-			}
-			throw new ArgumentException("Input Key named: " + name + " is unknown");
-		}
 
 		//---------------------------------------------------------------------------
 		// buttons and axes
@@ -102,7 +63,6 @@ namespace UnityEngine
 
 		/// <summary>The value last set for the axis (0 when never set); no smoothing.</summary>
 		public static float GetAxis(string axisName) { float v; return _axes.TryGetValue(axisName, out v) ? v : 0f; }
-		public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0f ? 1f : (v < 0f ? -1f : 0f); }
 
 		public static string[] GetJoystickNames() { return new string[0]; }
 

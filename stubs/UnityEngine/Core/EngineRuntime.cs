@@ -128,6 +128,9 @@ namespace UnityEngine {
 			GUI.reset();
 			QualitySettings.resetState();
 			AudioListener.resetState();
+			Input.resetState();
+			Random.resetState();
+			Resources.resetState();
 			s_quit = false;
 			s_quitSent = false;
 		}

@@ -61,6 +61,11 @@ namespace UnityEngine {
 		private static Object make(Type t, string name, Transform parent, int depth, List<Type> path) {
 			if(t.IsAbstract || t.ContainsGenericParameters || path.Contains(t) || t == typeof(Object)) return null;
 			try {
+				// A scene holds one event system: every reference to it, or to its input module, is that one.
+				if(typeof(EventSystems.EventSystem).IsAssignableFrom(t) || typeof(EventSystems.BaseInputModule).IsAssignableFrom(t)) {
+					Object shared = Object.FindObjectOfType(t);
+					if(shared != null) return shared;
+				}
 				if(t == typeof(GameObject)) return newChild(name, parent, false);
 				if(typeof(Component).IsAssignableFrom(t)) {
 					if(t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) return null;

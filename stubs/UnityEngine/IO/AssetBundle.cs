@@ -15,12 +15,10 @@ namespace UnityEngine
 		private byte[] _bytes = new byte[0];
 
 		public TextAsset() { }
-		public TextAsset(string text) { _bytes = Encoding.UTF8.GetBytes(text ?? ""); }
 		internal TextAsset(byte[] bytes, string name) { _bytes = bytes; this.name = name; }
 
 		public string text { get { return Encoding.UTF8.GetString(_bytes); } }
 		public byte[] bytes { get { return _bytes; } }
-		public override string ToString() { return text; }
 	}
 
 	/// <summary>An asset load; the stand-in's loads finish at once.</summary>
@@ -46,21 +44,20 @@ namespace UnityEngine
 			}
 		}
 
-		public string[] GetAllAssetBundles() { return _bundles.Keys.ToArray(); }
 		/// <summary>The bundles with a variant: names "file.variant".</summary>
 		public string[] GetAllAssetBundlesWithVariant() { return _bundles.Keys.Where(n => n.Contains('.')).ToArray(); }
-		public string[] GetDirectDependencies(string assetBundleName) { string[] d; return _bundles.TryGetValue(assetBundleName, out d) ? (string[])d.Clone() : new string[0]; }
+		private string[] direct(string assetBundleName) { string[] d; return _bundles.TryGetValue(assetBundleName, out d) ? (string[])d.Clone() : new string[0]; }
 
 		/// <summary>Direct and indirect dependencies, each once, nearest first.</summary>
 		public string[] GetAllDependencies(string assetBundleName)
 		{
 			List<string> result = new List<string>();
-			Queue<string> open = new Queue<string>(GetDirectDependencies(assetBundleName));
+			Queue<string> open = new Queue<string>(direct(assetBundleName));
 			while (open.Count > 0) {
 				string n = open.Dequeue();
 				if (n == assetBundleName || result.Contains(n)) { continue; }
 				result.Add(n);
-				foreach (string d in GetDirectDependencies(n)) { open.Enqueue(d); }
+				foreach (string d in direct(n)) { open.Enqueue(d); }
 			}
 			return result.ToArray();
 		}
@@ -136,7 +133,6 @@ namespace UnityEngine
 		//---------------------------------------------------------------------------
 		// loading
 		//---------------------------------------------------------------------------
-		public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
 		public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
 		/// <summary>Null when no entry has that name or the entry cannot be the asked type.</summary>
@@ -146,11 +142,8 @@ namespace UnityEngine
 			return e == null ? null : load(e, type);
 		}
 
-		public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
-		public T[] LoadAllAssets<T>() where T : Object { return LoadAllAssets(typeof(T)).Cast<T>().ToArray(); }
-		public Object[] LoadAllAssets(Type type) { return _entries.Select(e => load(e, type)).Where(o => o != null).ToArray(); }
+		public Object[] LoadAllAssets() { return _entries.Select(e => load(e, typeof(Object))).Where(o => o != null).ToArray(); }
 
-		public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
 		public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
 
 		public AssetBundleRequest LoadAssetAsync(string name, Type type)

@@ -24,8 +24,6 @@ namespace UnityEngine
 		//---------------------------------------------------------------------------
 		// public API
 		//---------------------------------------------------------------------------
-		public static string ToJson(object obj) { return ToJson(obj, false); }
-
 		public static string ToJson(object obj, bool prettyPrint)
 		{
 			if (obj == null) { return ""; }

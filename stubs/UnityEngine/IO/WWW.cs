@@ -2,19 +2,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
 namespace UnityEngine
 {
 	/// <summary>Reads a file:// URL (or a plain path) at once; error holds the message when it fails.</summary>
-	public class WWW : CustomYieldInstruction, IDisposable
+	public class WWW : CustomYieldInstruction
 	{
 		private readonly byte[] _bytes;
 
 		public WWW(string url)
 		{
-			this.url = url;
-			string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? Uri.UnescapeDataString(url.Substring(7)) : url;
+			string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? url.Substring(7) : url;
 			try {
 				_bytes = File.ReadAllBytes(path);
 			} catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException) {
@@ -23,14 +21,11 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get; private set; }
 		public bool isDone { get { return true; } }
 		public float progress { get { return 1f; } }
 		public string error { get; private set; }
 		public byte[] bytes { get { return _bytes; } }
-		public string text { get { return Encoding.UTF8.GetString(_bytes); } }
 		public override bool keepWaiting { get { return false; } }
-		public void Dispose() { }
 	}
 
 	//---------------------------------------------------------------------------

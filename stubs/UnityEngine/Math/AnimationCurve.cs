@@ -1,6 +1,5 @@
 // Stand-in for the engine's AnimationCurve, Keyframe and Gradient: keyed curves evaluated over time.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -20,29 +19,10 @@ namespace UnityEngine
 	{
 		public Keyframe[] m_Curve = new Keyframe[0];
 
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-		public Keyframe[] keys {
-			get { return (Keyframe[])m_Curve.Clone(); }
-			set {
-				m_Curve = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-				Array.Sort(m_Curve, (a, b) => a.time.CompareTo(b.time));
-			}
-		}
-
-		public int length { get { return m_Curve.Length; } }
-		public Keyframe this[int index] { get { return m_Curve[index]; } }
-
-		/// <summary>Inserts the key in time order; -1 when a key already has that time.</summary>
-		public int AddKey(Keyframe key)
+		public AnimationCurve(params Keyframe[] keys)
 		{
-			List<Keyframe> list = new List<Keyframe>(m_Curve);
-			int i = 0;
-			while (i < list.Count && list[i].time < key.time) { i++; }
-			if (i < list.Count && list[i].time == key.time) { return -1; }
-			list.Insert(i, key);
-			m_Curve = list.ToArray();
-			return i;
+			m_Curve = (Keyframe[])keys.Clone();
+			Array.Sort(m_Curve, (a, b) => a.time.CompareTo(b.time));
 		}
 
 		public float Evaluate(float time)
@@ -59,22 +39,6 @@ namespace UnityEngine
 			if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) { return a.value; }
 			float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
 			return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * dt * a.outTangent + (-2f * t3 + 3f * t2) * b.value + (t3 - t2) * dt * b.inTangent;
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float s = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		}
-
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
 		}
 	}
 
@@ -106,28 +70,24 @@ namespace UnityEngine
 		public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 		public GradientMode mode = GradientMode.Blend;
 
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
-
 		public Color Evaluate(float time)
 		{
-			Color c = Color.white;
 			int n = colorKeys == null ? 0 : colorKeys.Length;
-			for (int ch = 0; ch < 3; ch++) {
-				c[ch] = sample(n, i => colorKeys[i].time, i => colorKeys[i].color[ch], time, c[ch]);
-			}
-			c.a = sample(alphaKeys == null ? 0 : alphaKeys.Length, i => alphaKeys[i].time, i => alphaKeys[i].alpha, time, 1f);
-			return c;
+			Func<int, float> at = i => colorKeys[i].time;
+			return new Color(
+				sample(n, at, i => colorKeys[i].color.r, time), sample(n, at, i => colorKeys[i].color.g, time), sample(n, at, i => colorKeys[i].color.b, time),
+				sample(alphaKeys == null ? 0 : alphaKeys.Length, i => alphaKeys[i].time, i => alphaKeys[i].alpha, time));
 		}
 
-		private float sample(int n, Func<int, float> timeOf, Func<int, float> valueOf, float time, float fallback)
+		private float sample(int n, Func<int, float> timeOf, Func<int, float> valueOf, float time)
 		{
-			if (n == 0) { return fallback; }
+			if (n == 0) { return 1f; }
 			if (time <= timeOf(0)) { return valueOf(0); }
 			for (int i = 1; i < n; i++) {
 				if (time <= timeOf(i)) {
 					if (mode == GradientMode.Fixed) { return valueOf(i); }
 					float span = timeOf(i) - timeOf(i - 1);
-					return Mathf.LerpUnclamped(valueOf(i - 1), valueOf(i), span <= 0f ? 1f : (time - timeOf(i - 1)) / span);
+					return Mathf.Lerp(valueOf(i - 1), valueOf(i), span <= 0f ? 1f : (time - timeOf(i - 1)) / span);
 				}
 			}
 			return valueOf(n - 1);

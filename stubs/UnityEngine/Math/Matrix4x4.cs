@@ -1,6 +1,5 @@
 // Stand-in for the engine's Matrix4x4: a 4x4 float matrix (column vectors, v' = M * v).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -18,7 +17,6 @@ namespace UnityEngine
 			m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
 		}
 
-		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
 		public static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f }; } }
 
 		//---------------------------------------------------------------------------
@@ -47,11 +45,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector4 GetColumn(int index) { return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]); }
-		public Vector4 GetRow(int index) { return new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]); }
-		public void SetColumn(int index, Vector4 column) { this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w; }
-		public void SetRow(int index, Vector4 row) { this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w; }
-
 		//---------------------------------------------------------------------------
 		// construction
 		//---------------------------------------------------------------------------
@@ -63,24 +56,6 @@ namespace UnityEngine
 		}
 
 		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-		public static Matrix4x4 Translate(Vector3 v) { return TRS(v, Quaternion.identity, Vector3.one); }
-		public static Matrix4x4 Rotate(Quaternion q) { return TRS(Vector3.zero, q, Vector3.one); }
-		public static Matrix4x4 Scale(Vector3 v) { return TRS(Vector3.zero, Quaternion.identity, v); }
-
-		/// <summary>Projection as the engine builds it (OpenGL convention, camera looks down -z).</summary>
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f), d = zNear - zFar;
-			return new Matrix4x4 { m00 = f / aspect, m11 = f, m22 = (zFar + zNear) / d, m23 = 2f * zFar * zNear / d, m32 = -1f };
-		}
-
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			return new Matrix4x4 {
-				m00 = 2f / (right - left), m03 = -(right + left) / (right - left),
-				m11 = 2f / (top - bottom), m13 = -(top + bottom) / (top - bottom),
-				m22 = -2f / (zFar - zNear), m23 = -(zFar + zNear) / (zFar - zNear), m33 = 1f };
-		}
 
 		//---------------------------------------------------------------------------
 		// products
@@ -127,16 +102,8 @@ namespace UnityEngine
 		}
 
 		//---------------------------------------------------------------------------
-		// inverse / transpose
+		// inverse
 		//---------------------------------------------------------------------------
-		public Matrix4x4 transpose {
-			get {
-				Matrix4x4 r = new Matrix4x4();
-				for (int i = 0; i < 16; i++) { r[i / 4, i % 4] = this[i % 4, i / 4]; }
-				return r;
-			}
-		}
-
 		/// <summary>General inverse by cofactors; zero when the matrix is singular, as the engine returns.</summary>
 		public Matrix4x4 inverse {
 			get {
@@ -166,8 +133,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 Inverse(Matrix4x4 m) { return m.inverse; }
-
 		public static bool operator ==(Matrix4x4 a, Matrix4x4 b) { return a.Equals(b); }
 		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !a.Equals(b); }
 
@@ -178,15 +143,6 @@ namespace UnityEngine
 		}
 
 		public override bool Equals(object other) { return other is Matrix4x4 m && Equals(m); }
-		public override int GetHashCode() { return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1); }
-
-		public override string ToString()
-		{
-			string s = "";
-			for (int r = 0; r < 4; r++) {
-				for (int c = 0; c < 4; c++) { s += this[r, c].ToString("F5", CultureInfo.InvariantCulture) + (c < 3 ? "\t" : "\n"); }
-			}
-			return s;
-		}
+		public override int GetHashCode() { int h = 0; for (int i = 0; i < 16; i++) { h = h * 31 + this[i].GetHashCode(); } return h; }
 	}
 }

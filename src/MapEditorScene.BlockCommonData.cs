@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public partial class MapEditorScene
+{
+  /// <summary>
+  /// The block size and properties of each map resource type, from the common battle pack that
+  /// the init state loads; null until that pack is loaded.
+  /// </summary>
+  public BlockCommonDataTable blockCommonDataTable
+  {
+    get
+    {
+      var resourceManager = SingletonBaseWithGameObject<ResourceManager>.getInstance();
+      return resourceManager.getAsset<BlockCommonDataTable>(_comBattleResHdl, "BlockCommonDataTable");
+    }
+  }
+}
