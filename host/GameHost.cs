@@ -77,7 +77,11 @@ public static class GameHost
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_PERSISTENT_PATH"))) {
 			Environment.SetEnvironmentVariable("GAME_PERSISTENT_PATH", Path.Combine(baseDir, "save"));
 		}
-		packData(dataDir(), Path.Combine(Environment.GetEnvironmentVariable("GAME_STREAMING_PATH"), "InAppAssets", "steam"));
+		// The game's build reads InAppAssets/steam/ (manifest "steam"); its tool scenes read
+		// InAppAssets/ (manifest "InAppAssets").
+		string assets = Path.Combine(Environment.GetEnvironmentVariable("GAME_STREAMING_PATH"), "InAppAssets");
+		packData(dataDir(), Path.Combine(assets, "steam"), "steam");
+		packData(dataDir(), assets, "InAppAssets");
 		registerScenes();
 	}
 
@@ -85,9 +89,9 @@ public static class GameHost
 	/// <summary>
 	/// Packs each bundle folder of data/ (a folder that holds files) into a zip of its assets,
 	/// encrypted with the game's own CryptoUtility under its path, and writes the manifest bundle
-	/// "steam" that lists them all.
+	/// of that name that lists them all.
 	/// </summary>
-	public static void packData(string dataDir, string outDir)
+	public static void packData(string dataDir, string outDir, string manifestName)
 	{
 		var bundles = new List<string>();
 		foreach (var dir in Directory.GetDirectories(dataDir, "*", SearchOption.AllDirectories).Prepend(dataDir)) {
@@ -103,7 +107,7 @@ public static class GameHost
 		var manifest = new StringBuilder("{\"bundles\":{");
 		manifest.Append(string.Join(",", bundles.Select(b => "\"" + b + "\":[]")));
 		manifest.Append("}}");
-		writeBundle(Path.Combine(outDir, "steam"), new Dictionary<string, byte[]> {
+		writeBundle(Path.Combine(outDir, manifestName), new Dictionary<string, byte[]> {
 			{ "AssetBundleManifest.json", Encoding.UTF8.GetBytes(manifest.ToString()) } });
 	}
 

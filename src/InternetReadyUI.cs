@@ -1108,6 +1108,7 @@ public class InternetReadyUI : AbstractNetworkReadyUI
 
 	private void commonInit(InternetReadyScene scene)
 	{
+		_scene = scene;
 		// Without a top panel nothing is set up, including the stage select cancel callback.
 		if (_topPanel == null) { return; }
 		

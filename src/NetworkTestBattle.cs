@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Empty placeholder component; it holds no behaviour.
+/// Network battle test: its debug panel (NetworkTestBattle.Panel.cs) syncs the battle input with another process.
 /// </summary>
-public class NetworkTestBattle : MonoBehaviour
+public partial class NetworkTestBattle : MonoBehaviour
 {
 }

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Empty placeholder component; it holds no behaviour.
+/// Network ready test: its debug panel (NetworkTestReady.Panel.cs) starts the network and matches with another process.
 /// </summary>
-public class NetworkTestReady : MonoBehaviour
+public partial class NetworkTestReady : MonoBehaviour
 {
 }

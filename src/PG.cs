@@ -7,15 +7,15 @@ public static class PG
 	public static class Input
 	{
 		/// <summary>
-		/// The map directions of the stick (up is +z), as bit indexes: the MapDef.DIR values, which
-		/// KeepOutArea's entry bits use.
+		/// The map directions of the stick (up is +z), as Bit8 masks: the bit of each MapDef.DIR
+		/// value, which KeepOutArea's entry bits test; directions combine with |.
 		/// </summary>
 		public static class MAP_DIR
 		{
-			public const int FRONT = (int)MapDef.DIR.AXIS_Z_PLUS;
-			public const int RIGHT = (int)MapDef.DIR.AXIS_X_PLUS;
-			public const int BACK  = (int)MapDef.DIR.AXIS_Z_MINUS;
-			public const int LEFT  = (int)MapDef.DIR.AXIS_X_MINUS;
+			public const byte FRONT = 1 << (int)MapDef.DIR.AXIS_Z_PLUS;
+			public const byte RIGHT = 1 << (int)MapDef.DIR.AXIS_X_PLUS;
+			public const byte BACK  = 1 << (int)MapDef.DIR.AXIS_Z_MINUS;
+			public const byte LEFT  = 1 << (int)MapDef.DIR.AXIS_X_MINUS;
 		}
 	}
 }

@@ -166,13 +166,13 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
         private static readonly KeepOutArea.EntryDir SHIELD_DENAY_DIR_LF = new KeepOutArea.EntryDir()
         {
             // プレイヤー.
-            player = new Bit8(PG.Input.MAP_DIR.LEFT, PG.Input.MAP_DIR.FRONT),
+            player = new Bit8(PG.Input.MAP_DIR.LEFT | PG.Input.MAP_DIR.FRONT),
             // エネミー.
-            enemy = new Bit8(PG.Input.MAP_DIR.LEFT, PG.Input.MAP_DIR.FRONT),
+            enemy = new Bit8(PG.Input.MAP_DIR.LEFT | PG.Input.MAP_DIR.FRONT),
             // 火柱.
-            fire = new Bit8(PG.Input.MAP_DIR.LEFT, PG.Input.MAP_DIR.FRONT),
+            fire = new Bit8(PG.Input.MAP_DIR.LEFT | PG.Input.MAP_DIR.FRONT),
             // 爆弾.
-            bomb = new Bit8(PG.Input.MAP_DIR.LEFT, PG.Input.MAP_DIR.FRONT),
+            bomb = new Bit8(PG.Input.MAP_DIR.LEFT | PG.Input.MAP_DIR.FRONT),
         };
 
         // 正面の方向ベクトル.
@@ -187,10 +187,10 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
         // 右コーナーの方向ベクトル.
         private static readonly KeepOutArea.EntryDir SHIELD_DENAY_DIR_RF = new KeepOutArea.EntryDir()
         {
-            player = new Bit8(PG.Input.MAP_DIR.RIGHT, PG.Input.MAP_DIR.FRONT),
-            enemy = new Bit8(PG.Input.MAP_DIR.RIGHT, PG.Input.MAP_DIR.FRONT),
-            fire = new Bit8(PG.Input.MAP_DIR.RIGHT, PG.Input.MAP_DIR.FRONT),
-            bomb = new Bit8(PG.Input.MAP_DIR.RIGHT, PG.Input.MAP_DIR.FRONT),
+            player = new Bit8(PG.Input.MAP_DIR.RIGHT | PG.Input.MAP_DIR.FRONT),
+            enemy = new Bit8(PG.Input.MAP_DIR.RIGHT | PG.Input.MAP_DIR.FRONT),
+            fire = new Bit8(PG.Input.MAP_DIR.RIGHT | PG.Input.MAP_DIR.FRONT),
+            bomb = new Bit8(PG.Input.MAP_DIR.RIGHT | PG.Input.MAP_DIR.FRONT),
         };
 
         // 左の方向ベクトル.
@@ -214,10 +214,10 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
         // 左奥コーナーの方向ベクトル.
         private static readonly KeepOutArea.EntryDir SHIELD_DENAY_DIR_LB = new KeepOutArea.EntryDir()
         {
-            player = new Bit8(PG.Input.MAP_DIR.LEFT, PG.Input.MAP_DIR.BACK),
-            enemy = new Bit8(PG.Input.MAP_DIR.LEFT, PG.Input.MAP_DIR.BACK),
-            fire = new Bit8(PG.Input.MAP_DIR.LEFT, PG.Input.MAP_DIR.BACK),
-            bomb = new Bit8(PG.Input.MAP_DIR.LEFT, PG.Input.MAP_DIR.BACK),
+            player = new Bit8(PG.Input.MAP_DIR.LEFT | PG.Input.MAP_DIR.BACK),
+            enemy = new Bit8(PG.Input.MAP_DIR.LEFT | PG.Input.MAP_DIR.BACK),
+            fire = new Bit8(PG.Input.MAP_DIR.LEFT | PG.Input.MAP_DIR.BACK),
+            bomb = new Bit8(PG.Input.MAP_DIR.LEFT | PG.Input.MAP_DIR.BACK),
         };
 
         // 背後の方向ベクトル.
@@ -233,10 +233,10 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
         // 右奥コーナーの方向ベクトル.
         private static readonly KeepOutArea.EntryDir SHIELD_DENAY_DIR_RB = new KeepOutArea.EntryDir()
         {
-            player = new Bit8(PG.Input.MAP_DIR.RIGHT, PG.Input.MAP_DIR.BACK),
-            enemy = new Bit8(PG.Input.MAP_DIR.RIGHT, PG.Input.MAP_DIR.BACK),
-            fire = new Bit8(PG.Input.MAP_DIR.RIGHT, PG.Input.MAP_DIR.BACK),
-            bomb = new Bit8(PG.Input.MAP_DIR.RIGHT, PG.Input.MAP_DIR.BACK),
+            player = new Bit8(PG.Input.MAP_DIR.RIGHT | PG.Input.MAP_DIR.BACK),
+            enemy = new Bit8(PG.Input.MAP_DIR.RIGHT | PG.Input.MAP_DIR.BACK),
+            fire = new Bit8(PG.Input.MAP_DIR.RIGHT | PG.Input.MAP_DIR.BACK),
+            bomb = new Bit8(PG.Input.MAP_DIR.RIGHT | PG.Input.MAP_DIR.BACK),
         };
 
         // プレイヤー8方シールドの方向.

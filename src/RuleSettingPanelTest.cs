@@ -13,6 +13,6 @@ using static GUILayoutUtils;
 /**
 @brief	RuleSettingPanelのテスト
 */
-public class RuleSettingPanelTest : SceneBase
+public partial class RuleSettingPanelTest : SceneBase
 {
 }

@@ -13,6 +13,6 @@ using static GUILayoutUtils;
 /**
  * @brief セーブデータのテスト
  */
-public class SaveDataTest : SceneBase
+public partial class SaveDataTest : SceneBase
 {
 }

@@ -33,9 +33,9 @@ public static class StringBuilderExtension
 	/// <returns>resulting string</returns>
 	public static string getString( this StringBuilder sb )
 	{
-		// Depends on the runtime having a private instance field named _str; without it
-		// _strFieldInfo is null and this throws NullReferenceException.
-		object val		= _strFieldInfo.GetValue( sb );
+		// Reads the runtime's private instance field _str where it has one; without it the
+		// builder's own ToString gives the string.
+		object val		= _strFieldInfo != null ? _strFieldInfo.GetValue( sb ) : sb.ToString();
 		return val as string;
 	}
 

@@ -15,6 +15,20 @@ public static class HostRun
 	static bool _prepared;
 
 	/// <summary>
+	/// The game's managers start anew, as in a new process.
+	/// </summary>
+	static void resetSingletons()
+	{
+		foreach (var t in typeof(CryptoUtility).Assembly.GetTypes()) {
+			var b = t.BaseType;
+			if (b != null && b.IsGenericType && !t.IsGenericType
+				&& (b.GetGenericTypeDefinition() == typeof(SingletonBase<>) || b.GetGenericTypeDefinition() == typeof(SingletonBaseWithGameObject<>))) {
+				b.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+			}
+		}
+	}
+
+	/// <summary>
 	/// A new save folder for the next runs.
 	/// </summary>
 	public static string newSaveFolder()
@@ -39,6 +53,7 @@ public static class HostRun
 			_prepared = true;
 		}
 		EngineRuntime.reset();
+		resetSingletons();
 		var argv = new System.Collections.Generic.List<string>(args.Split(' ', StringSplitOptions.RemoveEmptyEntries));
 		if (input.Length > 0) {
 			string file = Path.GetTempFileName();
