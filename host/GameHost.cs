@@ -163,6 +163,7 @@ public static class GameHost
 	/// <summary>
 	/// Makes the event system, loads the first scene and runs frames (N, or until Application.Quit), feeding the input
 	/// script: "FRAME KEY down|up" (a KeyCode or a button name), "FRAME axis NAME VALUE",
+	/// "FRAME mouse X Y" (the pointer on the screen),
 	/// "FRAME press LABEL" (a debug panel's button), "FRAME fill LABEL = TEXT" (its field).
 	/// Returns the number of frames run.
 	/// </summary>
@@ -212,6 +213,9 @@ public static class GameHost
 		case "fill":
 			var rest = string.Join(" ", a.Skip(1)).Split(" = ", 2);
 			GUI.fillField(rest[0], rest.Length > 1 ? rest[1] : "");
+			break;
+		case "mouse":
+			Input.setMousePosition(float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture));
 			break;
 		case "axis":
 			Input.setAxis(a[1], float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture));

@@ -8,6 +8,12 @@ public partial class NetworkTestBattle
 	private BattleInput.InputData[] _recieveDatas = new BattleInput.InputData[BattleDef.PLAYER_MAX];
 	private bool[] _isRecieved = new bool[BattleDef.PLAYER_MAX];
 	private bool _isInit = false;
+	private bool _isBattleRequested = false;
+
+	/// <summary>
+	/// This station's controllers that take part.
+	/// </summary>
+	private static readonly bool[] CTRL_ENABLES = { true };
 
 	//---------------------------------------------------------
 	/// <summary>
@@ -34,9 +40,26 @@ public partial class NetworkTestBattle
 	}
 
 	/// <summary>
-	/// ネットワークバトルパネル: the room buttons; in a room, Battle starts the battle sync, in
-	/// which each station sends its controller's battle input, and every player's received input
-	/// is shown.
+	/// Starts the battle sync once the ready sync has ended: each station sends its controller's
+	/// battle input.
+	/// </summary>
+	private void Update()
+	{
+		NetworkManager network = SingletonBaseWithGameObject<NetworkManager>.getInstance();
+		if(!_isBattleRequested || !network.isReady || network.isSync)
+		{
+			return;
+		}
+		_isBattleRequested = false;
+		network.setSendCBs(new NetworkManager.SendCBs() { inputData = onSendInputData, ctrlEnable = onSendCtrlEnable });
+		network.setRecieveCBs(new NetworkManager.RecieveCBs() { inputData = onRecieveInputData });
+		network.startSyncInStdBattle(network.getPlayerCount(), NetworkManager.convStdInetRttToInputDelay(0));
+	}
+
+	/// <summary>
+	/// ネットワークバトルパネル: the room buttons; in a room, Ready starts the ready sync that
+	/// decides the players, Battle ends it and starts the battle sync, and every player's
+	/// received battle input is shown.
 	/// </summary>
 	private void OnGUI()
 	{
@@ -46,11 +69,19 @@ public partial class NetworkTestBattle
 		}
 		NetworkManager network = SingletonBaseWithGameObject<NetworkManager>.getInstance();
 		NetworkTestPanel.onGUI(network);
+		if(GUILayout.Button("Ready"))
+		{
+			network.setSendCBs(new NetworkManager.SendCBs() { ctrlEnable = onSendCtrlEnable });
+			network.setRecieveCBs(null);
+			network.startSyncInReady(NetworkTestPanel.PLAYER_COUNT_IN_STATION);
+		}
 		if(GUILayout.Button("Battle"))
 		{
-			network.setSendCBs(new NetworkManager.SendCBs() { inputData = onSendInputData, ctrlEnable = onSendCtrlEnable });
-			network.setRecieveCBs(new NetworkManager.RecieveCBs() { inputData = onRecieveInputData });
-			network.startSyncInStdBattle(network.getStationCount() * NetworkTestPanel.PLAYER_COUNT_IN_STATION, NetworkManager.convStdInetRttToInputDelay(0));
+			// The players decided in the ready sync are kept for the battle, as the ready scenes
+			// do before the battle scene.
+			network.fixHostData(CTRL_ENABLES, 0);
+			network.endSync();
+			_isBattleRequested = true;
 		}
 		GUILayout.Label("frame : " + network.getFrameCount());
 		for(int i = 0; i < _recieveDatas.Length; i++)

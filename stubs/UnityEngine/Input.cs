@@ -13,12 +13,14 @@ namespace UnityEngine
 		private static readonly HashSet<string> _buttons = new HashSet<string>(), _buttonsDown = new HashSet<string>(), _buttonsUp = new HashSet<string>();
 		private static readonly Dictionary<string, float> _axes = new Dictionary<string, float>();
 
-		/// <summary>Screen position of the mouse: no mouse is fed, so it stays at the origin.</summary>
+		/// <summary>Screen position of the mouse, as the host feeds it.</summary>
 		public static Vector3 mousePosition { get; private set; }
 
 		//---------------------------------------------------------------------------
 		// host feeding
 		//---------------------------------------------------------------------------
+		public static void setMousePosition(float x, float y) { mousePosition = new Vector3(x, y, 0f); }
+
 		public static void setKey(KeyCode key, bool held)
 		{
 			if (held && _keys.Add(key)) { _keysDown.Add(key); }
@@ -43,7 +45,7 @@ namespace UnityEngine
 		/// <summary>Releases everything (EngineRuntime.reset, between runs).</summary>
 		internal static void resetState()
 		{
-			_keys.Clear(); _buttons.Clear(); _axes.Clear();
+			_keys.Clear(); _buttons.Clear(); _axes.Clear(); mousePosition = Vector3.zero;
 			endFrame();
 		}
 
