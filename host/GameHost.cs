@@ -48,11 +48,12 @@ public static class GameHost
 
 	//---------------------------------------------------------
 	/// <summary>
-	/// The folder data/ of the checkout, found from the program's folder or the current one upwards.
+	/// The folder data/ of the checkout, found from the program's folder, the current one or the
+	/// shell's upwards.
 	/// </summary>
 	public static string dataDir()
 	{
-		foreach (string start in new[] { AppContext.BaseDirectory, Environment.CurrentDirectory }) {
+		foreach (string start in new[] { AppContext.BaseDirectory, Environment.CurrentDirectory, Environment.GetEnvironmentVariable("PWD") ?? "/" }) {
 			for (var d = new DirectoryInfo(start); d != null; d = d.Parent) {
 				string p = Path.Combine(d.FullName, "data");
 				if (Directory.Exists(p) && File.Exists(Path.Combine(d.FullName, "Game.sln"))) {
@@ -83,6 +84,10 @@ public static class GameHost
 		packData(dataDir(), Path.Combine(assets, "steam"), "steam");
 		packData(dataDir(), assets, "InAppAssets");
 		registerScenes();
+		// The scenes that bundles carry (a file NAME.unity) hold art alone: they load empty.
+		foreach (var f in Directory.GetFiles(dataDir(), "*.unity", SearchOption.AllDirectories)) {
+			EngineRuntime.registerScene(Path.GetFileNameWithoutExtension(f), null);
+		}
 	}
 
 	//---------------------------------------------------------

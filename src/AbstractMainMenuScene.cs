@@ -13,7 +13,7 @@ using static SettingTypedef;
 /// The base flow for main menus: init, open, the three new-content notice loops, main, then scene
 /// change. Subclasses supply the state indices and build the FSM in initState.
 /// </summary>
-public abstract class AbstractMainMenuScene : SceneBase
+public abstract partial class AbstractMainMenuScene : SceneBase
 {
     private const string PREVIOUS_SCENE = "Title";
 
@@ -165,6 +165,7 @@ public abstract class AbstractMainMenuScene : SceneBase
 
     private void Awake()
     {
+        layoutScene();
         initState();
     }
 

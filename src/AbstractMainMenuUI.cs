@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// メインメニューシーンのUIロジッククラス.
 /// </summary>
-public abstract class AbstractMainMenuUI : AbstractUIBase {
+public abstract partial class AbstractMainMenuUI : AbstractUIBase {
 	// AocCharacter くん追加
 	private const int USABLE_AOC_CHARACTER_KEY = 329;
     /// <summary>

@@ -47,6 +47,14 @@ public class Dialog : AbstractUIBase
 	// メソッド
 	//--------------------------------------------------
 	/// <summary>
+	/// Sets the items that open selects from (the scene's set-up).
+	/// </summary>
+	public void setSelectObjects( params GameObject[] selectObjects )
+	{
+		_selectObjects = selectObjects;
+	}
+
+	/// <summary>
 	/// Opens the dialog and selects the item at initIdx (index of selection item); an index with
 	/// no item leaves the selection as it is.
 	/// </summary>

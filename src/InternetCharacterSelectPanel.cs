@@ -39,7 +39,7 @@ public class InternetCharacterSelectPanel : PanelButtonSelector, ICharacterDataC
     [SerializeField]
     private InternetReadyUI _ui;        // ゲーム準備画面UIクラス.
     [SerializeField]
-    private InternetCharacterInfo[] _characterSelectPlayerInfos;    // キャラクター選択情報.
+    private InternetCharacterInfo[] _characterSelectPlayerInfos = new InternetCharacterInfo[8];    // キャラクター選択情報.
 
     [SerializeField]
     private CharacterSelectObjectViewer[] _characterViewers = new CharacterSelectObjectViewer[8]; // キャラクター表示.

@@ -45,7 +45,7 @@ public class LocalNetCharacterSelectPanel : PanelButtonSelector, ICharacterDataC
     private LocalNetReadyUI _ui;
 
     [SerializeField]
-    private LocalNetCharacterInfo[] _characterSelectPlayerInfos;
+    private LocalNetCharacterInfo[] _characterSelectPlayerInfos = new LocalNetCharacterInfo[8];
 
     [SerializeField]
     private GameObject[] _hostIcons;

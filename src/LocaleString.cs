@@ -7,6 +7,7 @@ using UnityEngine.UI;
 /// through a replace proc that fills its placeholders. The key set in the inspector is shown at
 /// Start unless code has set the text before.
 /// </summary>
+[RequireComponent(typeof(Text))]
 public class LocaleString : MonoBehaviour
 {
 	//--------------------------------------------------

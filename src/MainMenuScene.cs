@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// メインメニュー画面.
 /// </summary>
-public class MainMenuScene : AbstractMainMenuScene {
+public partial class MainMenuScene : AbstractMainMenuScene {
 	// ステート.
 	private struct State {
 		/// <summary>

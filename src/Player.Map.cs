@@ -13,7 +13,9 @@ public partial class Player
 	//--------------------------------------------------------------------------------
 	/// <summary>
 	/// Puts the player in the cell at index: it becomes the current index and the cell holds the
-	/// player's bit. A change of cell marks the player as straddling cells for this frame.
+	/// player's bit. A change of cell marks the player as straddling cells for this frame. An item
+	/// lying in the cell is asked for: the item controller hands it over on its next update (one
+	/// taker when several players reach it together).
 	/// </summary>
 	private void entryMap( IntVector3 index )
 	{
@@ -26,6 +28,9 @@ public partial class Player
 		Map.MapElement elem = _map.getMapElement( index );
 		if( elem != null ) {
 			elem.entryPlayer( _playerIndex );
+			if( elem.isExistItem && _item != null ) {
+				_item.addItemToPlayerRequest( elem.item, _playerIndex );
+			}
 		}
 	}
 

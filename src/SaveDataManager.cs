@@ -393,8 +393,8 @@ public class SaveDataManager : SingletonBaseWithGameObject<SaveDataManager>
 		}
 
 		/// <summary>
-		/// Grades are bought in order: a grade is buyable when it is not opened yet and the grade
-		/// below it is.
+		/// Grades start at 1 and are bought in order: a grade is buyable when it is not opened yet
+		/// and it is grade 1 or the grade below it is opened.
 		/// </summary>
 		public bool isBuyableAccessory(int bit, int grade)
 		{
@@ -532,7 +532,7 @@ public class SaveDataManager : SingletonBaseWithGameObject<SaveDataManager>
 			if (isGradeOpened(grades, bit, grade)) {
 				return false;
 			}
-			return grade == 0 || isGradeOpened(grades, bit, grade - 1);
+			return grade == 1 || isGradeOpened(grades, bit, grade - 1);
 		}
 
 		private static void openGrade(ushort[] grades, int bit, int grade)

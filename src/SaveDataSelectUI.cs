@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// セーブデータ選択UI.
 /// </summary>
-public class SaveDataSelectUI : AbstractUIBase {
+public partial class SaveDataSelectUI : AbstractUIBase {
 	[SerializeField]
 	private Image _characterIconImage = null;
 	[SerializeField]

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 /// タイトルシーン用UI.
 /// コンポーネントがアタッチされているゲームオブジェクトの子要素を総入れ替えする事で画面遷移を実現する
 /// </summary>
-public class TitleUI : AbstractUIBase
+public partial class TitleUI : AbstractUIBase
 {
 	/*=====================================================
 	 * 定数関連

@@ -78,7 +78,7 @@ namespace UnityEngine {
 		internal static bool s_quit;
 		private static bool s_quitSent;
 
-		/// <summary>Loading scene <paramref name="sceneName"/> makes a GameObject of that name holding <paramref name="rootScript"/>.</summary>
+		/// <summary>Loading scene <paramref name="sceneName"/> makes a GameObject of that name holding <paramref name="rootScript"/> (none when null).</summary>
 		public static void registerScene(string sceneName, Type rootScript) {
 			s_sceneScripts[sceneName] = rootScript;
 		}

@@ -9,7 +9,8 @@ namespace UnityEngine {
 	/// Fills the null serialized references of an object: a component field gets a new child GameObject holding
 	/// that component, a GameObject field a new child, an art field a blank instance. Arrays and lists keep their
 	/// length (null ones become empty); their empty slots are filled. Placeholders are filled in turn, down to
-	/// MAX_DEPTH, never with a type already on the path.
+	/// MAX_DEPTH, never with a type already on the path: a reference to such a game type is the object on the
+	/// path that holds it, as a scene's parts refer back to the script that owns them.
 	/// </summary>
 	internal static class Placeholders {
 		private const int MAX_DEPTH = 4;
@@ -17,12 +18,12 @@ namespace UnityEngine {
 
 		/// <summary>Fills <paramref name="target"/>; new objects go under its transform when it is a component.</summary>
 		internal static void fill(object target) {
-			fill(target, (target as Component)?.transform, 0, new List<Type>());
+			fill(target, (target as Component)?.transform, 0, new List<object>());
 		}
 
-		private static void fill(object target, Transform parent, int depth, List<Type> path) {
+		private static void fill(object target, Transform parent, int depth, List<object> path) {
 			if(target == null || depth >= MAX_DEPTH) return;
-			path.Add(target.GetType());
+			path.Add(target);
 			foreach(FieldInfo f in serializedFields(target.GetType())) {
 				Type ft = f.FieldType;
 				object v = f.GetValue(target);
@@ -48,18 +49,20 @@ namespace UnityEngine {
 		}
 
 		/// <summary>The value to keep in a slot: a placeholder for a missing reference, the filled plain value otherwise.</summary>
-		private static object fillValue(Type type, object v, string name, Transform parent, int depth, List<Type> path) {
+		private static object fillValue(Type type, object v, string name, Transform parent, int depth, List<object> path) {
 			if(isObject(type)) {
 				if(v as Object != null) return v;
 				return make(type, name, parent, depth, path) ?? v;
 			}
-			if(v == null || path.Contains(v.GetType())) return v;
+			if(v == null || onPath(path, v.GetType())) return v;
 			fill(v, parent, depth + 1, path);
 			return v;
 		}
 
-		private static Object make(Type t, string name, Transform parent, int depth, List<Type> path) {
-			if(t.IsAbstract || t.ContainsGenericParameters || path.Contains(t) || t == typeof(Object)) return null;
+		private static Object make(Type t, string name, Transform parent, int depth, List<object> path) {
+			Object owner = t.Assembly == typeof(Object).Assembly ? null : path.FindLast(o => o is Object && t.IsInstanceOfType(o)) as Object;
+			if(owner != null) return owner;
+			if(t.IsAbstract || t.ContainsGenericParameters || onPath(path, t) || t == typeof(Object)) return null;
 			try {
 				// A scene holds one event system: every reference to it, or to its input module, is that one.
 				if(typeof(EventSystems.EventSystem).IsAssignableFrom(t) || typeof(EventSystems.BaseInputModule).IsAssignableFrom(t)) {
@@ -106,6 +109,8 @@ namespace UnityEngine {
 				}
 			}
 		}
+
+		private static bool onPath(List<object> path, Type t) { return path.Exists(o => o.GetType() == t); }
 
 		private static bool isObject(Type t) { return typeof(Object).IsAssignableFrom(t); }
 

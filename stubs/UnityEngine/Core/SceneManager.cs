@@ -51,6 +51,8 @@ namespace UnityEngine.SceneManagement {
 		/// <summary>Where new objects go while a scene's root is being made.</summary>
 		private static SceneData s_loading;
 		internal static SceneData dontDestroyScene = new SceneData { name = "DontDestroyOnLoad" };
+		/// <summary>The scenes that the loaded bundles hold as prefab trees, by name.</summary>
+		internal static readonly Dictionary<string, Func<GameObject>> s_contents = new Dictionary<string, Func<GameObject>>();
 
 		public static event UnityAction<Scene, Scene> activeSceneChanged;
 
@@ -133,6 +135,7 @@ namespace UnityEngine.SceneManagement {
 				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been registered.");
 				return;
 			}
+			if(root == null) { makeContent(sceneName, data); return; }	// a scene of art alone: only what its bundle holds
 			SceneData before = s_loading;
 			s_loading = data;
 			try {
@@ -141,6 +144,19 @@ namespace UnityEngine.SceneManagement {
 				Component script = go.attach(root);
 				Placeholders.fill(script);
 				go.SetActive(true);
+			} finally {
+				s_loading = before;
+			}
+		}
+
+		/// <summary>A bundle's scene written as a prefab tree (NAME.unity that is not empty), made anew at each load.</summary>
+		private static void makeContent(string sceneName, SceneData data) {
+			Func<GameObject> content;
+			if(!s_contents.TryGetValue(sceneName, out content)) return;
+			SceneData before = s_loading;
+			s_loading = data;
+			try {
+				Object.Instantiate(content()).name = sceneName;
 			} finally {
 				s_loading = before;
 			}
@@ -171,6 +187,7 @@ namespace UnityEngine.SceneManagement {
 			s_pending.Clear();
 			s_active = null;
 			s_loading = null;
+			s_contents.Clear();
 			activeSceneChanged = null;
 			dontDestroyScene = new SceneData { name = "DontDestroyOnLoad" };
 		}

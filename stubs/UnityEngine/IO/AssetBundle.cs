@@ -70,7 +70,8 @@ namespace UnityEngine
 	/// A zip of assets; an entry's asset name is its path without extension, and a name matches an entry
 	/// by its path or its file name, with or without extension, ignoring case. By extension: .json is a
 	/// data asset (a ScriptableObject filled from it, a TextAsset, or the manifest), .prefab a template
-	/// GameObject tree, .txt/.bytes/.csv/.xml a TextAsset, anything else a blank object of the asked type.
+	/// GameObject tree, .txt/.bytes/.csv/.xml a TextAsset, .unity a scene (one that is not empty is a prefab tree
+	/// that loading the scene makes), anything else a blank object of the asked type.
 	/// Each asset is made once per asked type.
 	/// </summary>
 	public class AssetBundle : Object
@@ -104,7 +105,10 @@ namespace UnityEngine
 						string full = z.FullName.Replace('\\', '/');
 						string ext = Path.GetExtension(full).ToLowerInvariant();
 						string path = full.Substring(0, full.Length - ext.Length);
-						bundle._entries.Add(new Entry { path = path, ext = ext, file = path.Substring(path.LastIndexOf('/') + 1), data = ms.ToArray() });
+						Entry e = new Entry { path = path, ext = ext, file = path.Substring(path.LastIndexOf('/') + 1), data = ms.ToArray() };
+						bundle._entries.Add(e);
+						// a scene that holds more than art is a prefab tree: loading the scene makes it
+						if (ext == ".unity" && e.data.Length > 0) { SceneManagement.SceneManager.s_contents[e.file] = () => PrefabReader.build(e.data, e.file, bundle); }
 					}
 				}
 				return bundle;

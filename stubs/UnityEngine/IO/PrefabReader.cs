@@ -10,7 +10,8 @@ namespace UnityEngine
 	/// Prefab entry: {"name": "...", "active": true, "tag": "...", "components": ["TypeName", ...],
 	/// "fields": {"TypeName": {serialized fields}}, "children": [same shape]}. A string given for an
 	/// engine-object field names a child path in the prefab ("" the root) or else an asset of the bundle;
-	/// a JSON object given for one is an embedded ScriptableObject ("$type" names a subclass).
+	/// a JSON object given for one is an embedded ScriptableObject, or an art object set by its properties
+	/// (a Mesh with its vertices and triangles); "$type" names its type.
 	/// </summary>
 	internal static class PrefabReader
 	{
@@ -91,6 +92,12 @@ namespace UnityEngine
 				Type ct = v.TryGetProperty("$type", out tn) ? findType(tn.GetString()) : t;
 				if (ct != null && t.IsAssignableFrom(ct) && typeof(ScriptableObject).IsAssignableFrom(ct) && !ct.IsAbstract) {
 					return createScriptable(ct, v, bundle, prefabRoot);
+				}
+				// an embedded art object (a Mesh with its vertices...): a blank one with the given properties
+				if (ct != null && t.IsAssignableFrom(ct) && !ct.IsAbstract && !typeof(Component).IsAssignableFrom(ct) && ct != typeof(GameObject) && ct.GetConstructor(Type.EmptyTypes) != null) {
+					Object art = (Object)Activator.CreateInstance(ct);
+					JsonUtility.fill(art, v, (x, xt) => resolve(x, xt, bundle, prefabRoot));
+					return art;
 				}
 			}
 			return null;

@@ -1,10 +1,10 @@
 // Stand-in for the engine's post-processing package: the behaviour, its profile and models as plain settings.
 namespace UnityEngine.PostProcessing
 {
-	/// <summary>The camera's post-processing stack; nothing is rendered.</summary>
+	/// <summary>The camera's post-processing stack; nothing is rendered. It holds a profile of its own, as a scene's does.</summary>
 	public class PostProcessingBehaviour : MonoBehaviour
 	{
-		public PostProcessingProfile profile;
+		public PostProcessingProfile profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
 	}
 
 	/// <summary>The settings of each effect.</summary>

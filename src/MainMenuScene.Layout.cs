@@ -1,0 +1,83 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// The main menu's set-up, which its scene holds: the mode buttons, the multiplay selection and
+/// the texts of the player's gems and name.
+/// </summary>
+public partial class MainMenuScene
+{
+	[SerializeField] private MainMenuUI _mainMenuUI;
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// Story, multiplay, shop and option, top to bottom, story first; cancel on them goes back
+	/// to the title. Multiplay opens the selection of offline, local and online battle, whose
+	/// cancel closes it again.
+	/// </summary>
+	protected override AbstractMainMenuUI layoutUI( GameObject firstSelected )
+	{
+		MainMenuUI ui = _mainMenuUI;
+		if( ui == null ) {
+			return null;
+		}
+		Transform canvas = child( ui.transform, "Canvas" );
+		Transform multiMenu = child( child( canvas, "MovableObjects" ), "MultiMenu" );
+		// The selection's animation ends with the event that turns UI input on (at once with a
+		// blank animator).
+		UIAnimationEvent selectionEvent = ui.gameObject.AddComponent<UIAnimationEvent>();
+
+		Button offline = SceneLayout.button( child( multiMenu, "Offline" ), "Offline", ui.moveToOfflineBattle );
+		Button local = SceneLayout.button( child( multiMenu, "Local" ), "Local", ui.moveToLocalBattle );
+		Button online = SceneLayout.button( child( multiMenu, "Online" ), "Online", ui.selectOnlineBattle );
+		Button story = SceneLayout.button( firstSelected, ui.moveToStory );
+		Button multi = SceneLayout.button( canvas, "MultiPlay", () => {
+			ui.triggerMultiPlayAnimator( offline.gameObject );
+			selectionEvent.activateEventSystem();
+		} );
+		Button shop = SceneLayout.button( canvas, "Shop", ui.moveToShop );
+		Button option = SceneLayout.button( canvas, "Option", ui.moveToOption );
+		SceneLayout.column( story, multi, shop, option );
+		SceneLayout.column( offline, local, online );
+
+		foreach( Button b in new[] { story, multi, shop, option } ) {
+			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, ui.onCancel );
+		}
+		foreach( Button b in new[] { offline, local, online } ) {
+			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, () => {
+				ui.triggerMultiPlayAnimator( multi.gameObject );
+				selectionEvent.activateEventSystem();
+			} );
+		}
+		ui.layoutDialogs();
+		return ui;
+	}
+
+	/// <summary>
+	/// Shows the player's gems and name.
+	/// </summary>
+	protected override void entryInit( FsmSystem fsm )
+	{
+		base.entryInit( fsm );
+		if( _gemsText != null ) {
+			_gemsText.text = SingletonBaseWithGameObject<SaveDataManager>.getInstance().systemData.getGems().ToString();
+		}
+		if( _gamerTagText != null ) {
+			_gamerTagText.text = SingletonBaseWithGameObject<AccountManager>.getInstance().getNickname();
+		}
+	}
+
+	/// <summary>
+	/// The child of parent named name, made when there is none.
+	/// </summary>
+	private static Transform child( Transform parent, string name )
+	{
+		Transform t = parent.Find( name );
+		if( t == null ) {
+			t = new GameObject( name, typeof(RectTransform) ).transform;
+			t.SetParent( parent, false );
+		}
+		return t;
+	}
+}

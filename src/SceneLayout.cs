@@ -1,0 +1,63 @@
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// The wiring that a scene's set-up holds and its scripts do not: a control's click, the events
+/// set on it (cancel, select), its neighbours. The scenes, loaded with blank placeholders, make it
+/// in code.
+/// </summary>
+public static class SceneLayout
+{
+	//---------------------------------------------------------
+	/// <summary>
+	/// The button of go (added when it has none), running onClick when it is submitted.
+	/// </summary>
+	public static Button button( GameObject go, UnityAction onClick )
+	{
+		Button b = go.GetComponent<Button>();
+		if( b == null ) {
+			b = go.AddComponent<Button>();
+		}
+		b.onClick.AddListener( onClick );
+		return b;
+	}
+
+	/// <summary>
+	/// A new button named name under parent, running onClick when it is submitted.
+	/// </summary>
+	public static Button button( Transform parent, string name, UnityAction onClick )
+	{
+		GameObject go = new GameObject( name, typeof(RectTransform) );
+		go.transform.SetParent( parent, false );
+		return button( go, onClick );
+	}
+
+	/// <summary>
+	/// Runs call when an event of type id is sent to go (the event trigger set on it).
+	/// </summary>
+	public static void on( GameObject go, EventTriggerType id, UnityAction call )
+	{
+		EventTrigger trigger = go.GetComponent<EventTrigger>();
+		if( trigger == null ) {
+			trigger = go.AddComponent<EventTrigger>();
+		}
+		EventTrigger.Entry entry = new EventTrigger.Entry { eventID = id };
+		entry.callback.AddListener( _ => call() );
+		trigger.triggers.Add( entry );
+	}
+
+	/// <summary>
+	/// Links the controls top to bottom: up and down go to the neighbours, nowhere past the ends.
+	/// </summary>
+	public static void column( params Selectable[] items )
+	{
+		for( int i = 0; i < items.Length; ++i ) {
+			Navigation nav = new Navigation { mode = Navigation.Mode.Explicit };
+			nav.selectOnUp = i > 0 ? items[i - 1] : null;
+			nav.selectOnDown = i + 1 < items.Length ? items[i + 1] : null;
+			items[i].navigation = nav;
+		}
+	}
+}

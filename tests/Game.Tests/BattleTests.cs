@@ -1,0 +1,273 @@
+namespace GameTests;
+
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The offline battle: from the ready screen through LocalBattle to the result and back, and the
+/// rules it rests on, each played in a running battle through the game's own controllers.
+/// Two fighters stand in opposite corners of the 15 x 13 map: player 1 at (1,2,1), player 2 at
+/// (13,2,11). Beside player 1, (2,2,1) is free, (3,2,1) and (4,2,1) are soft blocks and (2,2,2)
+/// is a hard pillar.
+/// </summary>
+public class BattleTests
+{
+	//---------------------------------------------------------
+	// the whole battle
+	//---------------------------------------------------------
+	[Fact]
+	public void aBattleFromTheReadyScreenEndsWithItsWinnerOnTheResultScreenAndReturns()
+	{
+		boot();
+		// As the main menu leaves for the offline battle: its default map, then the ready screen.
+		var gsm = GameSceneManager.getInstance();
+		gsm.param.mapParam.set(SingletonBase<MapDataManager>.getInstance().getMultiMapInfo(BattleDef.OFFLINE_MULTI_BATTLE_DEFAULT_MAP));
+		gsm.moveScene("OfflineReady");
+		string log = frames(150);
+		Assert.Contains("[Scene] load OfflineReady", log);
+		// Any key closes the controller notice; rule, stage and fighters are chosen in turn.
+		press(KeyCode.Z);
+		var ready = UnityEngine.Object.FindObjectOfType<OfflineReadyScene>();
+		Assert.Equal("ruleSelect", state(ready));
+		ready.onSubmitRuleSelect();
+		ready.onSubmitStageSelect();
+		Assert.Equal("characterSelect", state(ready));
+		setFighters(BattleDef.CONTROL_TYPE.PLAYER, BattleDef.CONTROL_TYPE.COM);
+		gsm.param.ruleParam.setSetCount(1);
+		gsm.moveScene("LocalBattle");
+		log = framesUntil(() => battleState() == "battle", 900);
+		Assert.Contains("[Scene] load LocalBattle", log);
+
+		// Player 1 puts a bomb and stays in its blast: the computer wins.
+		press(KeyCode.Z);
+		log = framesUntil(() => UnityEngine.Object.FindObjectOfType<ResultScene>() != null, 900);
+		Assert.Contains("[Scene] load Result", log);
+		Assert.Equal(1, gsm.param.winnerNumber);
+		frames(60);
+		Assert.Contains("text: " + gsm.param.multiplayParam.playerParams[1].playerName + "\n", GameHost.screen());
+
+		// The result steps on with any key; its "back to setup" choice returns to the ready screen.
+		for (int i = 0; i < 4; ++i) {
+			press(KeyCode.Z);
+			frames(30);
+		}
+		UnityEngine.Object.FindObjectOfType<ResultUI>().backToSetup();
+		log = frames(120);
+		Assert.Contains("[Scene] load OfflineReady", log);
+	}
+
+	//---------------------------------------------------------
+	// the rules
+	//---------------------------------------------------------
+	[Fact]
+	public void fireReachesAsFarAsTheFirepowerAndStopsAtTheFirstBlock()
+	{
+		startBattle();
+		var map = get<Map>(scene(), "map");
+		Assert.Equal(2, player(0).status.firepower);
+		// A bomb at (2,2,1); player 1 hides at (1,2,2), out of its lines.
+		hold(KeyCode.RightArrow, 30);
+		press(KeyCode.Z);
+		hold(KeyCode.LeftArrow, 30);
+		hold(KeyCode.UpArrow, 30);
+		frames(240);
+		// The soft block in reach breaks; the one behind it and the pillar stand.
+		Assert.False(map.getMapElement(3, 2, 1).isExistBlock);
+		Assert.True(map.getMapElement(4, 2, 1).isExistBlock);
+		Assert.True(map.getMapElement(2, 2, 2).isExistBlock);
+		Assert.False(player(0).isDead);
+	}
+
+	[Fact]
+	public void aBombPastTheBombLimitIsNotPut()
+	{
+		startBattle();
+		var map = get<Map>(scene(), "map");
+		Player p = player(0);
+		int max = p.status.bombMax;
+		// One bomb a cell along the free cells (1,2,2), (1,2,1), (2,2,1); the walls end each walk.
+		var walks = new[] { KeyCode.DownArrow, KeyCode.RightArrow };
+		Assert.InRange(max, 1, walks.Length);
+		hold(KeyCode.UpArrow, 30);
+		for (int i = 0; i < max; ++i) {
+			press(KeyCode.Z);
+			hold(walks[i], 30);
+		}
+		Assert.Equal(max, p.status.bombCount);
+		IntVector3 at = get<IntVector3>(p, "_curIndex");
+		press(KeyCode.Z);
+		Assert.Equal(max, p.status.bombCount);
+		Assert.Null(map.getMapElement(at).bomb);
+	}
+
+	[Fact]
+	public void anItemPickedUpRaisesThePlayersStatus()
+	{
+		startBattle();
+		Player p = player(0);
+		var items = get<ItemController>(scene(), "item");
+		Assert.True(items.put(ItemTypedef.TYPE.FIRE_UP, new IntVector3(2, 2, 1), out _));
+		Assert.True(items.put(ItemTypedef.TYPE.BOMB_UP, new IntVector3(1, 2, 2), out _));
+		int fire = p.status.firepower, bombs = p.status.bombMax;
+		hold(KeyCode.RightArrow, 30);
+		hold(KeyCode.LeftArrow, 30);
+		hold(KeyCode.UpArrow, 30);
+		frames(10);
+		Assert.Equal(fire + 1, p.status.firepower);
+		Assert.Equal(bombs + 1, p.status.bombMax);
+		Assert.Null(get<Map>(scene(), "map").getMapElement(2, 2, 1).item);
+	}
+
+	[Fact]
+	public void aPlayerInTheFireDies()
+	{
+		startBattle();
+		press(KeyCode.Z);
+		frames(150);
+		Assert.False(player(0).isDead);
+		frames(60);
+		Assert.True(player(0).isDead);
+		Assert.False(player(1).isDead);
+	}
+
+	[Fact]
+	public void theLastOneStandingWinsTheRoundAndATimeOutWithBothStandingIsADraw()
+	{
+		// Set count 2: a won round counts one win and the match goes on to the next round.
+		startBattle(setCount: 2);
+		press(KeyCode.Z);
+		framesUntil(() => battleState() == "result", 600);
+		var units = get<object[]>(scene(), "_battleUnits");
+		Assert.Equal(1, get<int>(get<object>(scene(), "_winner"), "unitIndex"));
+		Assert.Equal(0, get<int>(units[0], "winCount"));
+		Assert.Equal(1, get<int>(units[1], "winCount"));
+
+		// The next round runs out its minute with both standing: no winner, nobody's count moves,
+		// and a new round starts.
+		framesUntil(() => battleState() == "battle", 1500);
+		framesUntil(() => battleState() == "result", 60 * 75);
+		Assert.Null(get<object>(scene(), "_winner"));
+		Assert.False(player(0).isDead);
+		Assert.False(player(1).isDead);
+		framesUntil(() => battleState() == "preStartReBattle", 600);
+		Assert.Equal(0, get<int>(units[0], "winCount"));
+		Assert.Equal(1, get<int>(units[1], "winCount"));
+		Assert.Null(UnityEngine.Object.FindObjectOfType<ResultScene>());
+	}
+
+	//---------------------------------------------------------
+	// helpers
+	//---------------------------------------------------------
+	/// <summary>From Entry to the title, in a new save folder.</summary>
+	static void boot()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 200");
+	}
+
+	/// <summary>
+	/// A one-minute battle of two players that only this test moves (player 1 on the keyboard),
+	/// on the default map, without the revenge cart and the pressure blocks; runs until "GO".
+	/// </summary>
+	static void startBattle(int setCount = 1)
+	{
+		boot();
+		var gsm = GameSceneManager.getInstance();
+		gsm.param.mapParam.set(SingletonBase<MapDataManager>.getInstance().getMultiMapInfo(BattleDef.OFFLINE_MULTI_BATTLE_DEFAULT_MAP));
+		gsm.param.ruleParam.setSetCount(setCount);
+		gsm.param.ruleParam.setTimeLimit(1);
+		gsm.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.REVENGE_CART, false);
+		gsm.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_PRESSURE_BLOCK, false);
+		setFighters(BattleDef.CONTROL_TYPE.PLAYER, BattleDef.CONTROL_TYPE.PLAYER);
+		gsm.moveScene("LocalBattle");
+		framesUntil(() => battleState() == "battle", 900);
+		Assert.Equal("battle", battleState());
+	}
+
+	/// <summary>
+	/// The fighters as the ready screen's character panel writes them (its setPlayerInfo): the
+	/// first characters in order, each with its normal status, named by its slot.
+	/// </summary>
+	static void setFighters(params BattleDef.CONTROL_TYPE[] types)
+	{
+		ref MoveSceneParam p = ref GameSceneManager.getInstance().param;
+		var characters = SingletonBase<CharacterDataManager>.getInstance();
+		var locale = SingletonBase<LocaleManager>.getInstance();
+		p.resetCharacterParams();
+		p.multiplayParam.reset();
+		p.multiplayParam.maxPlayer = 4;
+		for (int i = 0; i < types.Length; ++i) {
+			var info = characters.getCharacterInfoFromSorted(i);
+			p.characterParams[i].controlType = types[i];
+			p.characterParams[i].characterId = CharacterDataManager.getCharacterId(info);
+			p.characterParams[i].statusId = info.normalStatusId;
+			p.multiplayParam.playerParams[i].playerName = locale.tbl.getLocaleDataVal(BattleDef.DISP_PLAYER_INDEX_LOCALE_KEYS[i]);
+		}
+		p.playerCount = types.Length;
+		p.npcCount = Array.FindAll(types, t => t == BattleDef.CONTROL_TYPE.COM).Length;
+	}
+
+	static LocalBattleScene scene() { return UnityEngine.Object.FindObjectOfType<LocalBattleScene>(); }
+
+	static Player player(int index) { return get<PlayerController>(scene(), "player").getPlayer(index); }
+
+	static string battleState() { return scene() == null ? null : state(scene()); }
+
+	/// <summary>The name of the current state of the object's own _fsm.</summary>
+	static string state(object o)
+	{
+		var fsm = get<FsmSystem>(o, "_fsm");
+		var states = get<System.Collections.IList>(fsm, "_states");
+		return ((IFsmState)states[fsm.curStateIndex]).name;
+	}
+
+	/// <summary>A field or property of the object or its base classes, public or not.</summary>
+	static T get<T>(object o, string name)
+	{
+		const BindingFlags ALL = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		for (Type t = o.GetType(); t != null; t = t.BaseType) {
+			FieldInfo f = t.GetField(name, ALL);
+			if (f != null) { return (T)f.GetValue(o); }
+			PropertyInfo p = t.GetProperty(name, ALL);
+			if (p != null) { return (T)p.GetValue(o); }
+		}
+		throw new MissingMemberException(o.GetType().Name, name);
+	}
+
+	/// <summary>Runs frames and returns what they printed.</summary>
+	static string frames(int count)
+	{
+		return framesUntil(() => false, count);
+	}
+
+	/// <summary>Runs frames until the condition holds (at most max) and returns what they printed.</summary>
+	static string framesUntil(Func<bool> done, int max)
+	{
+		var old = Console.Out;
+		var sw = new StringWriter();
+		Console.SetOut(sw);
+		try {
+			for (int i = 0; i < max && !done(); ++i) {
+				EngineRuntime.step();
+			}
+		}
+		finally {
+			Console.SetOut(old);
+		}
+		return sw.ToString();
+	}
+
+	/// <summary>Holds the key for that many frames, then lets it go for one.</summary>
+	static void hold(KeyCode key, int count)
+	{
+		Input.setKey(key, true);
+		frames(count);
+		Input.setKey(key, false);
+		frames(1);
+	}
+
+	static void press(KeyCode key) { hold(key, 1); }
+}

@@ -1,0 +1,108 @@
+namespace GameTests;
+
+using System.Reflection;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The gem shop: a purchase spends the gems, unlocks the item and saves; too few gems are
+/// refused; add-on content that the platform does not grant stays locked.
+/// </summary>
+public class ShopTests
+{
+	static void steps(int n)
+	{
+		for (int i = 0; i < n; ++i) {
+			EngineRuntime.step();
+		}
+	}
+
+	/// <summary>
+	/// From Entry to the title, then the move that the main menu's shop button makes.
+	/// </summary>
+	static ShopUI openShop()
+	{
+		HostRun.run("--frames 400");
+		Assert.Equal("Title", SceneManager.GetActiveScene().name);
+		GameSceneManager.getInstance().moveScene("Shop", SceneTransition.TransitionType.FADE);
+		steps(120);
+		Assert.Equal("Shop", SceneManager.GetActiveScene().name);
+		return Object.FindObjectOfType<ShopUI>();
+	}
+
+	/// <summary>
+	/// The selected icon's button, the purchase dialog's yes and the finished dialog's close.
+	/// </summary>
+	static void buySelected(ShopUI ui)
+	{
+		ui.onPressProductIcon();
+		Assert.True(ui.isOpenedDialog);
+		ui.onPressBuy();
+		steps(90);
+		ui.onFinishedPurchase();
+		steps(2);
+	}
+
+	static TopKnotInfoDataTable.TopKnotInfoData topKnot(ushort id)
+	{
+		return CharacterDataManager.getInstance().getTopKnotInfo(new CharacterDataManager.TopKnotID { contentType = TopKnotInfoTypedef.CONTENT_TYPE.BUILTIN, topKnotId = id });
+	}
+
+	[Fact]
+	public void twoPurchasesSpendTheGemsAndAreUnlockedOnTheNextStart()
+	{
+		HostRun.newSaveFolder();
+		ShopUI ui = openShop();
+		Assert.Equal(1400u, SaveDataManager.getInstance().systemData.getGems());
+		// Grade 1 of the first accessory category, then its grade 2, which the first opens.
+		buySelected(ui);
+		buySelected(ui);
+		Assert.Equal(800u, SaveDataManager.getInstance().systemData.getGems());
+
+		HostRun.run("--frames 400");
+		var characters = CharacterDataManager.getInstance();
+		Assert.Equal(800u, SaveDataManager.getInstance().systemData.getGems());
+		Assert.True(characters.isUsableTopKnot(topKnot(1)));
+		Assert.True(characters.isUsableTopKnot(topKnot(2)));
+		Assert.False(characters.isUsableTopKnot(topKnot(3)));
+	}
+
+	[Fact]
+	public void tooFewGemsAreRefused()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 400");
+		var save = SaveDataManager.getInstance();
+		save.systemData.gems = 150;
+		save.startSystemSave();
+		steps(5);
+
+		ShopUI ui = openShop();
+		// The icon's button opens no dialog, and a buy asked all the same spends nothing.
+		ui.onPressProductIcon();
+		Assert.False(ui.isOpenedDialog);
+		var icons = (ShopUI.ProductIconData[])typeof(ShopUI).GetField("_productIcons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui);
+		Object.FindObjectOfType<ShopScene>().buy(icons[0].productData);
+		steps(30);
+		Assert.Equal(150u, SaveDataManager.getInstance().systemData.getGems());
+		Assert.False(CharacterDataManager.getInstance().isUsableTopKnot(topKnot(1)));
+	}
+
+	[Fact]
+	public void addOnContentThatThePlatformDoesNotGrantStaysLocked()
+	{
+		HostRun.newSaveFolder();
+		SteamApps.setDlcOwnedForTest(3001u, false);
+		HostRun.run("--frames 400");
+		var aoc = SingletonBase<AddOnContentManager>.getInstance();
+		Assert.False(aoc.isExistsCharacterRight(0, "aoc_character"));
+		Assert.Equal(0u, (uint)SaveDataManager.getInstance().systemData.permitUseAocCharacterBits.bits);
+		// Nor does a purchase in the shop open it.
+		ShopUI ui = openShop();
+		buySelected(ui);
+		Assert.False(aoc.isExistsCharacterRight(0, "aoc_character"));
+		Assert.Equal(0u, (uint)SaveDataManager.getInstance().systemData.permitUseAocCharacterBits.bits);
+	}
+}
