@@ -6,10 +6,8 @@ using System.Collections.Generic;
 /// sounds and voices through the BossRobotController, pad rumble, and the attack colliders and
 /// objects of the model switched on and off.
 /// </summary>
-public class BossRobotAnimEventInvoker :
+public class BossRobotAnimEventInvoker : BossRobotNpcAnimEventInvoker,
 	AnimEventReceiver.IEffectEventInvoker,
-	AnimEventReceiver.ISoundEventInvoker,
-	AnimEventReceiver.IVoiceEventInvoker,
 	AnimEventReceiver.IVibrationEventInvoker,
 	AnimEventReceiver.IColliderEventInvoker,
 	AnimEventReceiver.IObjectEventInvoker
@@ -29,11 +27,7 @@ public class BossRobotAnimEventInvoker :
 	//--------------------------------------------------------------------------------
 	private Transform _root;
 	private Transform _robotTrans;
-	private BossRobotController _controller;
 	private List<PlayingEffect> _effects = new List<PlayingEffect>();
-	/// <summary> Key: SE label, value: the sound instance playing it. </summary>
-	private Dictionary<string, int> _playingSeIds = new Dictionary<string, int>();
-	private int _playingVoiceId = SoundManager.INVALID_ID;
 	/// <summary> The colliders that the clips switch, with their enabled state at init. </summary>
 	private Dictionary<Collider, bool> _defaultColliderActives = new Dictionary<Collider, bool>();
 
@@ -48,7 +42,7 @@ public class BossRobotAnimEventInvoker :
 	{
 		_root = root;
 		_robotTrans = robotTrans;
-		_controller = controller;
+		init(controller);
 		_defaultColliderActives.Clear();
 
 		if (animator == null || animator.runtimeAnimatorController == null || robotTrans == null)
@@ -217,7 +211,7 @@ public class BossRobotAnimEventInvoker :
 	}
 
 	/// <summary> stringParameter: the SE label; floatParameter: the delay. A label plays once at a time. </summary>
-	public void playSe(AnimationEvent animEvent)
+	public override void playSe(AnimationEvent animEvent)
 	{
 		if (animEvent == null || string.IsNullOrEmpty(animEvent.stringParameter) || _controller == null)
 		{
@@ -230,46 +224,6 @@ public class BossRobotAnimEventInvoker :
 			SoundManager.getInstance().stop(playingId);
 		}
 		_playingSeIds[label] = _controller.playSe(label, animEvent.floatParameter);
-	}
-
-	/// <summary> stringParameter: the SE label; floatParameter: the fade time. </summary>
-	public void stopSe(AnimationEvent animEvent)
-	{
-		if (animEvent == null || string.IsNullOrEmpty(animEvent.stringParameter))
-		{
-			return;
-		}
-		int playingId;
-		if (!_playingSeIds.TryGetValue(animEvent.stringParameter, out playingId) || playingId == SoundManager.INVALID_ID)
-		{
-			return;
-		}
-		SoundManager.getInstance().stop(playingId, animEvent.floatParameter);
-		_playingSeIds[animEvent.stringParameter] = SoundManager.INVALID_ID;
-	}
-
-	/// <summary> stringParameter: the key of the boss's voice table; floatParameter: the delay. </summary>
-	public void playVoice(AnimationEvent animEvent)
-	{
-		if (animEvent == null || _controller == null)
-		{
-			return;
-		}
-		if (_playingVoiceId != SoundManager.INVALID_ID)
-		{
-			SoundManager.getInstance().stop(_playingVoiceId);
-		}
-		_playingVoiceId = _controller.playVoice(animEvent.stringParameter, animEvent.floatParameter);
-	}
-
-	public void stopVoice(AnimationEvent animEvent)
-	{
-		if (_playingVoiceId == SoundManager.INVALID_ID)
-		{
-			return;
-		}
-		SoundManager.getInstance().stop(_playingVoiceId, (animEvent != null) ? animEvent.floatParameter : -1f);
-		_playingVoiceId = SoundManager.INVALID_ID;
 	}
 
 	/// <summary> intParameter: the VibrationUtility.VIB_TYPE; floatParameter: how long. Every connected pad shakes. </summary>

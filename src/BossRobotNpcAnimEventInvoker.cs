@@ -12,9 +12,9 @@ public class BossRobotNpcAnimEventInvoker :
 	//--------------------------------------------------------------------------------
 	// 変数
 	//--------------------------------------------------------------------------------
-	private BossRobotController _controller;
+	protected BossRobotController _controller;
 	/// <summary> Key: SE label, value: the sound instance playing it. </summary>
-	private Dictionary<string, int> _playingSeIds = new Dictionary<string, int>();
+	protected Dictionary<string, int> _playingSeIds = new Dictionary<string, int>();
 	private int _playingVoiceId = SoundManager.INVALID_ID;
 
 	//--------------------------------------------------------------------------------
@@ -26,7 +26,7 @@ public class BossRobotNpcAnimEventInvoker :
 	}
 
 	/// <summary> stringParameter: the SE label; floatParameter: the delay. </summary>
-	public void playSe(AnimationEvent animEvent)
+	public virtual void playSe(AnimationEvent animEvent)
 	{
 		if (animEvent == null || string.IsNullOrEmpty(animEvent.stringParameter) || _controller == null)
 		{

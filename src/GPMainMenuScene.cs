@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// GPメインメニューシーン.
 /// </summary>
-public class GPMainMenuScene : AbstractMainMenuScene
+public partial class GPMainMenuScene : AbstractMainMenuScene
 {
 	//=========================================================================
 	// 定義

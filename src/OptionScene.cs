@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class OptionScene : SceneBase
+public partial class OptionScene : SceneBase
 {
 	private struct STATE
 	{

@@ -20,7 +20,7 @@ using UnityEngine.UI;
  *	@date	2017.2.24 Fri.
  */
 //=============================================================================
-public class OptionUI : AbstractUIBase
+public partial class OptionUI : AbstractUIBase
 {
 	//==============================================================================
 	// 定数

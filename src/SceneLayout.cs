@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -46,6 +47,14 @@ public static class SceneLayout
 		EventTrigger.Entry entry = new EventTrigger.Entry { eventID = id };
 		entry.callback.AddListener( _ => call() );
 		trigger.triggers.Add( entry );
+	}
+
+	/// <summary>
+	/// Sets the serialized reference name of c (a field the scene fills) to value.
+	/// </summary>
+	public static void link( Component c, string name, object value )
+	{
+		c.GetType().GetField( name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic ).SetValue( c, value );
 	}
 
 	/// <summary>

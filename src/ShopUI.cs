@@ -6,7 +6,7 @@ using System;
 /// <summary>
 /// ショップUI
 /// </summary>
-public class ShopUI : AbstractUIBase {
+public partial class ShopUI : AbstractUIBase {
 	#region 定義
 
 	/// <summary>

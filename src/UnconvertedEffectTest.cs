@@ -30,6 +30,11 @@ public class UnconvertedEffectTest : MonoBehaviour
 		{
 			return;
 		}
+		// Each effect under the root is a toggle: on plays it (again whenever it has ended), off
+		// stops it.
+		Effect[] effects = _effectRoot.GetComponentsInChildren<Effect>(true);
+		_effects.init(effects, (i, effect) => effect.name, (i, effect) => effect.play(), (i, effect) => effect.stop(),
+					  (i, effect, isOn) => { if(isOn && !effect.isPlaying()) { effect.play(); } });
 	}
 	
 	/// <summary>

@@ -59,6 +59,31 @@ public class BattleTests
 		Assert.Contains("[Scene] load OfflineReady", log);
 	}
 
+
+	[Fact]
+	public void zzScratch()
+	{
+		HostRun.newSaveFolder();
+		string log = HostRun.run("--frames 800", "300 Z down","302 Z up","480 Z down","482 Z up","540 Z down","542 Z up","660 DownArrow down","662 DownArrow up","690 Z down","692 Z up","720 Z down","722 Z up");
+		var ready = UnityEngine.Object.FindObjectOfType<OfflineReadyScene>();
+		W("SCRATCH state " + state(ready));
+		var es = UnityEngine.EventSystems.EventSystem.current;
+		W("SCRATCH sel " + es.currentSelectedGameObject?.name + " module " + es.currentInputModule?.enabled);
+		press(KeyCode.Z);
+		frames(30);
+		W("SCRATCH state " + state(ready));
+		W("SCRATCH sel " + es.currentSelectedGameObject?.name + " module " + es.currentInputModule?.enabled);
+		dump(ready.transform, 0);
+	}
+	static void W(string s) { File.AppendAllText("/tmp/bwire/scratch.log", s + "\n"); }
+	static void dump(Transform t, int d)
+	{
+		if (d > 5) return;
+		var cs = string.Join(",", System.Array.ConvertAll(t.GetComponents<Component>(), c => c.GetType().Name));
+		W("SCRATCH " + new string(' ', d*2) + t.name + (t.gameObject.activeSelf ? "" : " (off)") + " [" + cs + "]");
+		foreach (Transform c in t) dump(c, d + 1);
+	}
+
 	//---------------------------------------------------------
 	// the rules
 	//---------------------------------------------------------

@@ -246,10 +246,17 @@ namespace UnityEngine.UI {
 	//--------------------------------------------------------------
 	/// <summary>A value between minValue and maxValue; left and right moves step it, as in the engine.</summary>
 	public class Slider : Selectable {
+		[Serializable]
+		public class SliderEvent : UnityEvent<float> {}
+
 		[SerializeField] private float m_MinValue = 0f;
 		[SerializeField] private float m_MaxValue = 1f;
 		[SerializeField] private bool m_WholeNumbers;
 		[SerializeField] private float m_Value;
+		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+
+		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; set(m_Value); } }
 
 		public float minValue { get { return m_MinValue; } set { m_MinValue = value; set(m_Value); } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; set(m_Value); } }
@@ -266,9 +273,15 @@ namespace UnityEngine.UI {
 
 		private float stepSize { get { return m_WholeNumbers ? 1f : (m_MaxValue - m_MinValue) * 0.1f; } }
 
+		/// <summary>Clamps (and rounds) the value; a change is announced.</summary>
 		private void set(float input) {
 			float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-			m_Value = m_WholeNumbers ? Mathf.Round(v) : v;
+			v = m_WholeNumbers ? Mathf.Round(v) : v;
+			if (m_Value == v) {
+				return;
+			}
+			m_Value = v;
+			m_OnValueChanged.Invoke(v);
 		}
 
 		/// <summary>A horizontal slider takes left and right itself.</summary>

@@ -1,0 +1,74 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// The grand prix main menu's set-up, which its scene holds: the multiplay page and its selection
+/// of offline, local and online battle.
+/// </summary>
+public partial class GPMainMenuScene
+{
+	[SerializeField] private GPMainMenuUI _gpMainMenuUI;
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// The multiplay page is selected first; it opens the selection (offline, local, online left
+	/// to right, under UIRoot/BgCanvas/MovableObjects/MultiMenu where entryInit looks for them),
+	/// whose cancel closes it again. Cancel on the page goes back to the title.
+	/// </summary>
+	protected override AbstractMainMenuUI layoutUI( GameObject firstSelected )
+	{
+		GPMainMenuUI ui = _gpMainMenuUI;
+		if( ui == null ) {
+			return null;
+		}
+		Transform multiMenu = child( child( child( child( transform, "UIRoot" ), "BgCanvas" ), "MovableObjects" ), "MultiMenu" );
+		// The selection's animation ends with the event that turns UI input on (at once with a
+		// blank animator).
+		UIAnimationEvent selectionEvent = ui.gameObject.AddComponent<UIAnimationEvent>();
+
+		Button offline = SceneLayout.button( child( multiMenu, "Offline" ).gameObject, ui.moveToOfflineBattle );
+		Button local = SceneLayout.button( child( multiMenu, "Local" ).gameObject, ui.moveToLocalBattle );
+		Button online = SceneLayout.button( child( multiMenu, "Online" ).gameObject, ui.selectOnlineBattle );
+		Button multi = SceneLayout.button( firstSelected, () => {
+			ui.triggerMultiPlayAnimator( offline.gameObject );
+			selectionEvent.activateEventSystem();
+		} );
+		SceneLayout.on( multi.gameObject, EventTriggerType.Cancel, ui.onCancel );
+		row( offline, local, online );
+		foreach( Button b in new[] { offline, local, online } ) {
+			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, () => {
+				ui.triggerMultiPlayAnimator( multi.gameObject );
+				selectionEvent.activateEventSystem();
+			} );
+		}
+		ui.layoutDialogs();
+		return ui;
+	}
+
+	/// <summary>
+	/// Links the controls left to right: left and right go to the neighbours, nowhere past the ends.
+	/// </summary>
+	private static void row( params Selectable[] items )
+	{
+		for( int i = 0; i < items.Length; ++i ) {
+			Navigation nav = new Navigation { mode = Navigation.Mode.Explicit };
+			nav.selectOnLeft = i > 0 ? items[i - 1] : null;
+			nav.selectOnRight = i + 1 < items.Length ? items[i + 1] : null;
+			items[i].navigation = nav;
+		}
+	}
+
+	/// <summary>
+	/// The child of parent named name, made when there is none.
+	/// </summary>
+	private static Transform child( Transform parent, string name )
+	{
+		Transform t = parent.Find( name );
+		if( t == null ) {
+			t = new GameObject( name, typeof(RectTransform) ).transform;
+			t.SetParent( parent, false );
+		}
+		return t;
+	}
+}

@@ -1,0 +1,71 @@
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// The shop screen's set-up, which its scene holds: the product icons' buttons, the purchase
+/// dialogs' buttons and the opening's event that turns UI input on.
+/// </summary>
+public partial class ShopUI
+{
+	// Whether the opening has turned UI input on.
+	private bool _isUIInputOn = false;
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// Each product icon asks to buy its product when submitted (the scene moves the cursor among
+	/// them itself); cancel on an icon or on the sold-out view leaves the shop. The purchase
+	/// dialog's yes buys, its no (or cancel) closes it and gives the icons back; the finished
+	/// dialog's OK (or cancel) closes it.
+	/// </summary>
+	private void Awake()
+	{
+		foreach( ProductIconData icon in _productIcons ) {
+			if( icon.productIcon == null ) {
+				continue;
+			}
+			Button b = SceneLayout.button( icon.productIcon.gameObject, onPressProductIcon );
+			b.navigation = new Navigation { mode = Navigation.Mode.None };
+			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, () => _scene.exitScene() );
+		}
+		if( _soldOutView != null ) {
+			SceneLayout.on( _soldOutView, EventTriggerType.Cancel, () => _scene.exitScene() );
+		}
+		if( _purchaseDialog != null ) {
+			Button yes = SceneLayout.button( _purchaseDialog.transform, "Yes", onPressBuy );
+			Button no = SceneLayout.button( _purchaseDialog.transform, "No", cancelPurchase );
+			SceneLayout.on( yes.gameObject, EventTriggerType.Cancel, cancelPurchase );
+			SceneLayout.on( no.gameObject, EventTriggerType.Cancel, cancelPurchase );
+			SceneLayout.column( yes, no );
+			_purchaseDialog.setSelectObjects( yes.gameObject );
+		}
+		if( _purchaseFinishedDialog != null ) {
+			Button ok = SceneLayout.button( _purchaseFinishedDialog.transform, "OK", onFinishedPurchase );
+			SceneLayout.on( ok.gameObject, EventTriggerType.Cancel, onFinishedPurchase );
+			_purchaseFinishedDialog.setSelectObjects( ok.gameObject );
+		}
+	}
+
+	/// <summary>
+	/// The purchase dialog's no: closes it, and the icons take the cursor again.
+	/// </summary>
+	private void cancelPurchase()
+	{
+		playCancelSE();
+		closeDialog( _purchaseDialog );
+		_scene.setOperable( true );
+		refleshSelectingIcon();
+	}
+
+	/// <summary>
+	/// The screen's opening animation ends with the event that turns UI input on (at once with
+	/// a blank animator), once the shop is operable and faded in.
+	/// </summary>
+	private void LateUpdate()
+	{
+		if( _isUIInputOn || _scene == null || !_scene.getOperable() || SingletonBaseWithGameObject<GameSceneManager>.getInstance().isFade ) {
+			return;
+		}
+		_isUIInputOn = true;
+		_scene.enableUIInput();
+	}
+}
