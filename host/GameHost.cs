@@ -170,11 +170,14 @@ public static class GameHost
 	/// script: "FRAME KEY down|up" (a KeyCode or a button name), "FRAME axis NAME VALUE",
 	/// "FRAME mouse X Y" (the pointer on the screen),
 	/// "FRAME press LABEL" (a debug panel's button), "FRAME fill LABEL = TEXT" (its field).
-	/// Returns the number of frames run.
+	/// With GAME_REALTIME=1 each frame takes at least 1/60 s of wall time, so that two processes
+	/// run at the same rate. Returns the number of frames run.
 	/// </summary>
 	public static int run(Options o)
 	{
 		var script = o.input == null ? new List<(int, string[])>() : readInput(o.input);
+		bool realtime = Environment.GetEnvironmentVariable("GAME_REALTIME") == "1";
+		var clock = System.Diagnostics.Stopwatch.StartNew();
 		// The event system that each scene of the engine holds, with the game's own input module.
 		var eventSystem = new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(CryptoUtility).Assembly.GetType("CustomInputModule"));
 		UnityEngine.Object.DontDestroyOnLoad(eventSystem);
@@ -187,6 +190,12 @@ public static class GameHost
 			if (!EngineRuntime.step()) {
 				++frame;
 				break;
+			}
+			if (realtime) {
+				var due = TimeSpan.FromSeconds((frame + 1) / 60.0) - clock.Elapsed;
+				if (due > TimeSpan.Zero) {
+					System.Threading.Thread.Sleep(due);
+				}
 			}
 		}
 		if (o.screen) {

@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 /// running total, counts the saved gem balance up from its pre-match value, then opens the rematch
 /// / setup / top buttons. Subclasses supply the button actions and the signed-number format.
 /// </summary>
-public abstract class AbstractResultUIBase : AbstractUIBase
+public abstract partial class AbstractResultUIBase : AbstractUIBase
 {
     // [SerializeField] および必要な変数宣言
     [SerializeField] private Animator _buttonAnim;

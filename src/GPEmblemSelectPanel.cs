@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using System;
-public class GPEmblemSelectPanel : PanelButtonSelector, GPEmblemSelector.IEmblemController
+public partial class GPEmblemSelectPanel : PanelButtonSelector, GPEmblemSelector.IEmblemController
 {
     /**
     構造体

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// マップ選択パネルクラス.
 /// </summary>
-public class GPMapSelectPanel : PanelButtonSelector, OnMoveMenuItem.IOnMoveListener, UIAnimationEvent.IUIAnimationEventListener
+public partial class GPMapSelectPanel : PanelButtonSelector, OnMoveMenuItem.IOnMoveListener, UIAnimationEvent.IUIAnimationEventListener
 {
     //==============================================================
     // 変数(SerializeField)

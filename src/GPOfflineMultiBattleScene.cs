@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 
 // GP用オフライン対戦シーンクラス.
-public class GPOfflineMultiBattleScene : AbstractGPBattleSceneBase,AbstractGPMultiBattleUIBase.IInteractionMsgReceiver {
+public partial class GPOfflineMultiBattleScene : AbstractGPBattleSceneBase,AbstractGPMultiBattleUIBase.IInteractionMsgReceiver {
 	// フォーカスの外れ時に停止するプレイヤーのインデックス.
 	private const int PAUSE_PLAYER_INDEX_WHEN_APP_FOCUS_OUT = 0;
 

@@ -5,6 +5,6 @@ using UnityEngine.Serialization;
 /// <summary>
 /// オフライン用　対戦時に表示されるUI.
 /// </summary>
-public class GPOfflineMultiBattleUI : AbstractGPMultiBattleUIBase
+public partial class GPOfflineMultiBattleUI : AbstractGPMultiBattleUIBase
 {
 }

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// GPオフラインレディUI.
 /// </summary>
-public class GPOfflineReadyUI : AbstractUIBase, GPUtilityButtonPanel.IInputUtility
+public partial class GPOfflineReadyUI : AbstractUIBase, GPUtilityButtonPanel.IInputUtility
 {
 	/// <summary>
 	/// 無効なプレイヤーインデックス.

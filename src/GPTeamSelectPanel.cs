@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /**
  * @brief バーサス準備画面　チームセレクトパネル
  */
-public class GPTeamSelectPanel : PanelButtonSelector {
+public partial class GPTeamSelectPanel : PanelButtonSelector {
   //--------------------------------------------------
   // private struct
   //--------------------------------------------------

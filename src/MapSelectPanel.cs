@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 /*
 * ステージ選択パネルのUI.
 */
-public class MapSelectPanel : PanelButtonSelector, ISpriteController {
+public partial class MapSelectPanel : PanelButtonSelector, ISpriteController {
 
 	/** FSM の状態. */
 	private struct STATE {

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 //|                    　　  オフライン_キャラクター選択パネル　　                    |*
 //*----------------------------------------------------------------------------*/
 
-public class OfflineCharacterSelectPanel : PanelButtonSelector, ICharacterDataController, ITopknotDataController
+public partial class OfflineCharacterSelectPanel : PanelButtonSelector, ICharacterDataController, ITopknotDataController
 {
 	#region CONST
 	/// <summary> キャラクターIDが不正の場合のインデックス値 </summary>

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// closes the rule, stage and character panels, each step skipped when its serialized reference is
 /// unset.
 /// </summary>
-public class OfflineReadyUI : AbstractUIBase
+public partial class OfflineReadyUI : AbstractUIBase
 {
 	[SerializeField]
 	private OfflineReadyScene _scene;

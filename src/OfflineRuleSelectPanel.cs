@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 /// Rule list that writes every button's value into the shared scene parameters when it closes, and
 /// scrolls the list so the selected button stays inside the mask.
 /// </summary>
-public class OfflineRuleSelectPanel : PanelButtonSelector, IRuleSelect
+public partial class OfflineRuleSelectPanel : PanelButtonSelector, IRuleSelect
 {
 	private struct STATE
 	{

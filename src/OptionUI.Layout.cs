@@ -97,10 +97,11 @@ public partial class OptionUI
 		} );
 		copyRight.setSelectObjects( scroll );
 
-		Button exit = menu( _optionMenus.gameExitMenu, null, "OPTION_CAPTION_GAME_EXIT", () => {
+		Button exit = null;
+		exit = menu( _optionMenus.gameExitMenu, null, "OPTION_CAPTION_GAME_EXIT", () => {
 			setConfirmDialogModeGameExit();
 			setConfirmationDialogText( "OPTION_DIALOG_GAME_EXIT" );
-			confirmFrom = _optionMenus.gameExitMenu.transform.Find( "Button" ).gameObject;
+			confirmFrom = exit.gameObject;
 			openDialog( confirm );
 		} );
 

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 ///     結果UI
 /// </summary>
-public class ResultUI : AbstractResultUIBase {
+public partial class ResultUI : AbstractResultUIBase {
     [SerializeField]
     private Image _characterImage = null;
 

@@ -36,6 +36,21 @@ public static class SceneLayout
 	}
 
 	/// <summary>
+	/// A new part of type T named name under parent, its own references blank placeholders as a
+	/// loaded scene's (a part deeper than the scene's placeholders reach).
+	/// </summary>
+	public static T part<T>( Transform parent, string name ) where T : Component
+	{
+		GameObject go = new GameObject( name, typeof(RectTransform) );
+		go.SetActive( false );
+		go.transform.SetParent( parent, false );
+		T c = go.AddComponent<T>();
+		EngineRuntime.fillPlaceholders( c );
+		go.SetActive( true );
+		return c;
+	}
+
+	/// <summary>
 	/// Runs call when an event of type id is sent to go (the event trigger set on it).
 	/// </summary>
 	public static void on( GameObject go, EventTriggerType id, UnityAction call )
@@ -50,11 +65,16 @@ public static class SceneLayout
 	}
 
 	/// <summary>
-	/// Sets the serialized reference name of c (a field the scene fills) to value.
+	/// Sets the serialized reference name of c (a field the scene fills, declared on c's class or
+	/// a base class) to value.
 	/// </summary>
 	public static void link( Component c, string name, object value )
 	{
-		c.GetType().GetField( name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic ).SetValue( c, value );
+		System.Type t = c.GetType();
+		while( t.GetField( name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) == null ) {
+			t = t.BaseType;
+		}
+		t.GetField( name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ).SetValue( c, value );
 	}
 
 	/// <summary>

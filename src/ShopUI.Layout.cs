@@ -50,7 +50,6 @@ public partial class ShopUI
 	/// </summary>
 	private void cancelPurchase()
 	{
-		playCancelSE();
 		closeDialog( _purchaseDialog );
 		_scene.setOperable( true );
 		refleshSelectingIcon();

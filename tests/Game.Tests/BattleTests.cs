@@ -21,25 +21,34 @@ public class BattleTests
 	[Fact]
 	public void aBattleFromTheReadyScreenEndsWithItsWinnerOnTheResultScreenAndReturns()
 	{
-		boot();
-		// As the main menu leaves for the offline battle: its default map, then the ready screen.
-		var gsm = GameSceneManager.getInstance();
-		gsm.param.mapParam.set(SingletonBase<MapDataManager>.getInstance().getMultiMapInfo(BattleDef.OFFLINE_MULTI_BATTLE_DEFAULT_MAP));
-		gsm.moveScene("OfflineReady");
-		string log = frames(150);
+		// From a fresh save through the title and the main menu's offline battle to the ready screen.
+		HostRun.newSaveFolder();
+		string log = HostRun.run("--frames 800", keys(300, "Z", 480, "Z", 540, "Z", 660, "DownArrow", 690, "Z", 720, "Z"));
 		Assert.Contains("[Scene] load OfflineReady", log);
-		// Any key closes the controller notice; rule, stage and fighters are chosen in turn.
-		press(KeyCode.Z);
+		var gsm = GameSceneManager.getInstance();
 		var ready = UnityEngine.Object.FindObjectOfType<OfflineReadyScene>();
+		// Any key closes the controller notice; rule, stage and fighters are chosen in turn.
+		tap(KeyCode.Z);
 		Assert.Equal("ruleSelect", state(ready));
-		ready.onSubmitRuleSelect();
-		ready.onSubmitStageSelect();
+		// One set: down past battle type, player max and NPC type to the set count, from 3 to 1.
+		foreach (var key in new[] { KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.Z }) {
+			tap(key);
+		}
+		Assert.Equal(1, gsm.param.ruleParam.getSetCount());
+		Assert.Equal("stageSelect", state(ready));
+		// The first stage.
+		tap(KeyCode.Z);
 		Assert.Equal("characterSelect", state(ready));
-		setFighters(BattleDef.CONTROL_TYPE.PLAYER, BattleDef.CONTROL_TYPE.COM);
-		gsm.param.ruleParam.setSetCount(1);
-		gsm.moveScene("LocalBattle");
+		Assert.Equal(BattleDef.OFFLINE_MULTI_BATTLE_DEFAULT_MAP.mapId, gsm.param.mapParam.multiMapId.mapId);
+		// Player 1 takes the character shown and the standard costume; then, for the other seats,
+		// a computer and two left empty.
+		foreach (var key in new[] { KeyCode.Z, KeyCode.Z, KeyCode.Z, KeyCode.RightArrow, KeyCode.Z, KeyCode.RightArrow, KeyCode.Z }) {
+			tap(key);
+		}
 		log = framesUntil(() => battleState() == "battle", 900);
 		Assert.Contains("[Scene] load LocalBattle", log);
+		Assert.Equal(2, gsm.param.playerCount);
+		Assert.Equal(1, gsm.param.npcCount);
 
 		// Player 1 puts a bomb and stays in its blast: the computer wins.
 		press(KeyCode.Z);
@@ -49,39 +58,11 @@ public class BattleTests
 		frames(60);
 		Assert.Contains("text: " + gsm.param.multiplayParam.playerParams[1].playerName + "\n", GameHost.screen());
 
-		// The result steps on with any key; its "back to setup" choice returns to the ready screen.
-		for (int i = 0; i < 4; ++i) {
-			press(KeyCode.Z);
-			frames(30);
-		}
-		UnityEngine.Object.FindObjectOfType<ResultUI>().backToSetup();
-		log = frames(120);
-		Assert.Contains("[Scene] load OfflineReady", log);
-	}
-
-
-	[Fact]
-	public void zzScratch()
-	{
-		HostRun.newSaveFolder();
-		string log = HostRun.run("--frames 800", "300 Z down","302 Z up","480 Z down","482 Z up","540 Z down","542 Z up","660 DownArrow down","662 DownArrow up","690 Z down","692 Z up","720 Z down","722 Z up");
-		var ready = UnityEngine.Object.FindObjectOfType<OfflineReadyScene>();
-		W("SCRATCH state " + state(ready));
-		var es = UnityEngine.EventSystems.EventSystem.current;
-		W("SCRATCH sel " + es.currentSelectedGameObject?.name + " module " + es.currentInputModule?.enabled);
+		// The result's choices, top to bottom: rematch, back to the set-up, back to the top.
+		tap(KeyCode.DownArrow);
 		press(KeyCode.Z);
-		frames(30);
-		W("SCRATCH state " + state(ready));
-		W("SCRATCH sel " + es.currentSelectedGameObject?.name + " module " + es.currentInputModule?.enabled);
-		dump(ready.transform, 0);
-	}
-	static void W(string s) { File.AppendAllText("/tmp/bwire/scratch.log", s + "\n"); }
-	static void dump(Transform t, int d)
-	{
-		if (d > 5) return;
-		var cs = string.Join(",", System.Array.ConvertAll(t.GetComponents<Component>(), c => c.GetType().Name));
-		W("SCRATCH " + new string(' ', d*2) + t.name + (t.gameObject.activeSelf ? "" : " (off)") + " [" + cs + "]");
-		foreach (Transform c in t) dump(c, d + 1);
+		log = frames(150);
+		Assert.Contains("[Scene] load OfflineReady", log);
 	}
 
 	//---------------------------------------------------------
@@ -295,4 +276,22 @@ public class BattleTests
 	}
 
 	static void press(KeyCode key) { hold(key, 1); }
+
+	/// <summary>A press on a menu, then the frames it takes to settle.</summary>
+	static void tap(KeyCode key)
+	{
+		press(key);
+		frames(30);
+	}
+
+	/// <summary>An input script of a press and release of each key at its frame: FRAME, KEY, ...</summary>
+	static string[] keys(params object[] frameKeys)
+	{
+		var lines = new System.Collections.Generic.List<string>();
+		for (int i = 0; i < frameKeys.Length; i += 2) {
+			lines.Add((int)frameKeys[i] + " " + frameKeys[i + 1] + " down");
+			lines.Add(((int)frameKeys[i] + 2) + " " + frameKeys[i + 1] + " up");
+		}
+		return lines.ToArray();
+	}
 }

@@ -2,20 +2,84 @@ namespace GameTests;
 
 using System;
 using System.Collections;
+using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 using TEAM = MoveSceneParam.GPTeamParam.TEAM_TYPE;
 
 /// <summary>
-/// Grand prix offline: a match of each rule played against the computer to its result, then the
+/// Grand prix offline: the presses from the title to the ready screen and its settings, a team
+/// left empty refused; a match of each rule played against the computer to its result, then the
 /// rules' scoring and win decision on the game's own rule tables. Two teams of two: players 0 and
 /// 1 blue, 2 and 3 red; player 0 is the one at the controller.
 /// </summary>
 public class GrandPrixTests
 {
 	const BindingFlags ANY = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+
+	//---------------------------------------------------------
+	// the ready screen, by presses
+	//---------------------------------------------------------
+	/// <summary>Presses from the start to grand prix, its multiplay page, Offline, and the controller notice closed.</summary>
+	static readonly string[] TO_READY = press(300, "Z", 480, "Z", 540, "Z", 660, "X", 810, "Z", 960, "DownArrow", 990, "Z", 1400, "Z", 1430, "Z", 1800, "Z");
+
+	[Fact]
+	public void thePressesGoToTheReadyScreenWhichTakesTheClassicRuleAMapTwoTeamsAndTheirEmblems()
+	{
+		HostRun.newSaveFolder();
+		string log = HostRun.run("--frames 1830", TO_READY);
+		Assert.Equal(new[] { "Entry", "Title", "MainMenu", "Title", "CommonMoviePlay", "GPMainMenu", "GPOfflineReady" },
+			Regex.Matches(log, @"\[Scene\] load (\S+)").Select(m => m.Groups[1].Value).ToArray());
+		var ui = UnityEngine.Object.FindObjectOfType<GPOfflineReadyUI>();
+		Assert.True(panel<GPOfflineRulePanel>(ui).isOpen);
+		Assert.Equal("GPRule", EventSystem.current.currentSelectedGameObject.name);
+
+		// Rule: classic (right), two a team (down, left); the map; teams blue, blue, red, red.
+		pressWithPanels("RightArrow", "DownArrow", "LeftArrow", "Z");
+		Assert.True(panel<GPMapSelectPanel>(ui).isOpen);
+		pressWithPanels("Z");
+		Assert.True(panel<GPTeamSelectPanel>(ui).isOpen);
+		pressWithPanels("LeftArrow", "Z", "LeftArrow", "Z", "RightArrow", "Z", "RightArrow", "Z", "Z");
+		// Emblems: blue two to the right, red as it stands; then on to the fighters.
+		Assert.True(panel<GPEmblemSelectPanel>(ui).isOpen);
+		pressWithPanels("RightArrow", "RightArrow", "Z", "Z", "Z");
+		Assert.True(panel<GPOfflineCharacterselectPanel>(ui).isOpen);
+
+		var param = GameSceneManager.getInstance().param;
+		Assert.Equal(GPMapInfoTypedef.RULE_TYPE.CLASSIC, param.gpRuleParam.ruleType);
+		Assert.Equal(2, param.gpRuleParam.teamMemberCount);
+		Assert.Equal(4, param.multiplayParam.maxPlayer);
+		Assert.Equal(GPMapInfoTypedef.RULE_TYPE.CLASSIC, SingletonBase<MapDataManager>.getInstance().getGpMapInfo(param.mapParam.gpMapId).ruleType);
+		Assert.Equal(new[] { TEAM.BLUE, TEAM.BLUE, TEAM.RED, TEAM.RED }, param.multiplayParam.playerParams.Take(4).Select(p => (TEAM)p.team).ToArray());
+		Assert.Equal(2, param.gpTeamParams[0].emblemId.emblemId);
+		Assert.Equal(1, param.gpTeamParams[1].emblemId.emblemId);
+	}
+
+	[Fact]
+	public void aThirdPlayerForATeamOfTwoIsRefusedSoNoTeamIsLeftEmpty()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 1830", TO_READY);
+		var ui = UnityEngine.Object.FindObjectOfType<GPOfflineReadyUI>();
+		pressWithPanels("RightArrow", "DownArrow", "LeftArrow", "Z", "Z");
+		var selectors = (GPTeamSelector[])field(panel<GPTeamSelectPanel>(ui), typeof(GPTeamSelectPanel), "_teamSelectors");
+
+		// Two blue, then a third blue: refused, the slot stays open and the panel stays.
+		pressWithPanels("LeftArrow", "Z", "LeftArrow", "Z", "LeftArrow", "Z", "Z");
+		Assert.True(selectors[0].isFix && selectors[1].isFix);
+		Assert.False(selectors[2].isFix);
+		Assert.True(panel<GPTeamSelectPanel>(ui).isOpen);
+		Assert.False(panel<GPEmblemSelectPanel>(ui).isOpen);
+
+		// Red is taken.
+		pressWithPanels("RightArrow", "Z");
+		Assert.True(selectors[2].isFix);
+		Assert.Equal((int)TEAM.RED, selectors[2].getTeamIndex());
+	}
 
 	//---------------------------------------------------------
 	// a whole match
@@ -63,6 +127,11 @@ public class GrandPrixTests
 		var param = field(matchResult, matchResult.GetType().BaseType, "_matchResultParam");
 		Assert.Equal(winner, field(param, param.GetType(), "matchWinnerTeamType"));
 		Assert.Equal(AbstractGPRule.CAUSE_OF_SETTLEMENT.TOTAL_POINT, field(param, param.GetType(), "causeOfSettlement"));
+		// The result screen shows that team's win.
+		var resultUI = field(UnityEngine.Object.FindObjectOfType<GPOfflineMultiBattleUI>(), typeof(AbstractGPMultiBattleUIBase), "_resultUI");
+		var resultAnimator = (Animator)field(resultUI, typeof(AbstractGPResultUIBase), "_resultAnimator");
+		Assert.Equal(winner == TEAM.BLUE, resultAnimator.GetBool("BlueWin"));
+		Assert.Equal(winner == TEAM.RED, resultAnimator.GetBool("RedWin"));
 	}
 
 	//---------------------------------------------------------
@@ -164,6 +233,48 @@ public class GrandPrixTests
 	//---------------------------------------------------------
 	// helpers
 	//---------------------------------------------------------
+	/// <summary>A press and release of each key at its frame: FRAME KEY, FRAME KEY, ...</summary>
+	static string[] press(params object[] frameKeys)
+	{
+		var lines = new System.Collections.Generic.List<string>();
+		for (int i = 0; i < frameKeys.Length; i += 2) {
+			lines.Add((int)frameKeys[i] + " " + frameKeys[i + 1] + " down");
+			lines.Add(((int)frameKeys[i] + 2) + " " + frameKeys[i + 1] + " up");
+		}
+		return lines.ToArray();
+	}
+
+	static readonly int PANEL_DISPLAY = Animator.StringToHash("NetworkReadyPanelDisplay");
+
+	/// <summary>
+	/// Presses each key for 2 frames, 30 frames apart (10 frames into each 30). Each frame a shown panel's animator is put
+	/// in its display state, as the panel controller's transition on IsActive would: the engine
+	/// stand-in's Animator has no transitions, so without this the panels never leave their open
+	/// state.
+	/// </summary>
+	static void pressWithPanels(params string[] keys)
+	{
+		foreach (string key in keys) {
+			var code = Enum.Parse<KeyCode>(key);
+			for (int f = 0; f < 30; ++f) {
+				if (f == 10 || f == 12) {
+					Input.setKey(code, f == 10);
+				}
+				foreach (var p in UnityEngine.Object.FindObjectsOfType<PanelButtonSelector>()) {
+					Animator a = p.animator;
+					if (a != null && a.isActiveAndEnabled && a.GetBool(UIUtility.ISACTIVE_BOOL) && a.GetCurrentAnimatorStateInfo(0).shortNameHash != PANEL_DISPLAY) {
+						a.Play(PANEL_DISPLAY);
+					}
+				}
+				EngineRuntime.step();
+			}
+		}
+	}
+
+	static T panel<T>(GPOfflineReadyUI ui) where T : PanelButtonSelector
+	{
+		return ui.GetComponentsInChildren<T>(true).Single();
+	}
 	static readonly TEAM[] TEAMS = { TEAM.BLUE, TEAM.BLUE, TEAM.RED, TEAM.RED };
 
 	static GPMapInfoDataTable.GPMapInfoData gpMap(byte mapId)

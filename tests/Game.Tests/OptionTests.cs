@@ -21,11 +21,6 @@ public class OptionTests
 		}
 	}
 
-	static T field<T>(object o, string name)
-	{
-		return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-	}
-
 	/// <summary>
 	/// From Entry to the title, then the move that the main menu's option button makes.
 	/// </summary>
@@ -36,42 +31,43 @@ public class OptionTests
 		GameSceneManager.getInstance().moveScene("Option_Steam", SceneTransition.TransitionType.FADE);
 		steps(120);
 		Assert.Equal("Option_Steam", SceneManager.GetActiveScene().name);
-		// The end of the screen's opening animation turns the menu input back on.
-		Object.FindObjectOfType<OptionScene>().enableUIInput();
 		return Object.FindObjectOfType<OptionUI>();
+	}
+
+	/// <summary>
+	/// Each key pressed at its frame and let go two frames later.
+	/// </summary>
+	static string[] presses(params (int frame, string key)[] keys)
+	{
+		var lines = new System.Collections.Generic.List<string>();
+		foreach (var (frame, key) in keys) {
+			lines.Add(frame + " " + key + " down");
+			lines.Add((frame + 2) + " " + key + " up");
+		}
+		return lines.ToArray();
 	}
 
 	[Fact]
 	public void aChangedVolumeAndLanguageAreSavedAndInForceOnTheNextStart()
 	{
 		string dir = HostRun.newSaveFolder();
-		OptionUI ui = openOptions();
-
-		// The volume slider, moved with the pad as far as it goes and past its end.
-		Slider bgm = field<OptionUI.SettingsMenus>(ui, "_settingsMenus").bgmSlider;
-		EventSystem.current.SetSelectedGameObject(bgm.gameObject);
-		for (int i = 0; i < 4; ++i) {
-			Input.setKey(KeyCode.LeftArrow, true);
-			steps(2);
-			Input.setKey(KeyCode.LeftArrow, false);
-			steps(2);
-			ui.onChangeBgmVolume(bgm);
-		}
-		Assert.Equal(0.5f, SoundManager.getInstance().getMasterVolume("BGM"), 3);
-
-		// Leaving saves the volume and goes back where the screen was opened from.
-		ui.movePreviousScene();
-		steps(120);
-		Assert.Equal("Title", SceneManager.GetActiveScene().name);
+		string log = HostRun.run("--frames 1700", presses(
+			// To the main menu, then its option button.
+			(300, "Z"), (480, "Z"), (540, "Z"), (660, "DownArrow"), (690, "DownArrow"), (720, "DownArrow"), (750, "Z"),
+			// The settings; the music volume (0.9) moved past its top end, where it stays, then
+			// five steps down; its dialog closed and the screen left, which saves the volume.
+			(900, "Z"), (910, "RightArrow"), (920, "RightArrow"), (930, "RightArrow"),
+			(940, "LeftArrow"), (950, "LeftArrow"), (960, "LeftArrow"), (970, "LeftArrow"), (980, "LeftArrow"),
+			(990, "X"), (1020, "X"),
+			// Back in from the main menu: the language, one to the left of English, confirmed.
+			// It is saved at once, then the game restarts.
+			(1180, "DownArrow"), (1210, "DownArrow"), (1240, "DownArrow"), (1270, "Z"),
+			(1420, "DownArrow"), (1450, "Z"), (1480, "LeftArrow"), (1510, "Z"), (1540, "Z")));
+		Assert.Contains("[Scene] load Option_Steam\n[Log] [Scene] load MainMenu\n[Log] [Scene] load Option_Steam\n[Log] [Scene] load Reset", log.Replace("\r", ""));
 		using (var json = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(dir, "system.json")))) {
 			Assert.Equal(0.5, json.RootElement.GetProperty("bgmVolume").GetDouble(), 3);
+			Assert.Equal((int)LocaleManager.LANGUAGE.JA, json.RootElement.GetProperty("language").GetInt32());
 		}
-
-		// Back in, the language chosen and confirmed: saved at once, then the game restarts.
-		GameSceneManager.getInstance().moveScene("Option_Steam", SceneTransition.TransitionType.FADE);
-		steps(120);
-		Object.FindObjectOfType<OptionScene>().changeLanguage(LocaleManager.LANGUAGE.JA);
-		steps(120);
 
 		// The next start reads both back from the save file.
 		HostRun.run("--frames 400");

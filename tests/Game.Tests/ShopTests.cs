@@ -3,6 +3,7 @@ namespace GameTests;
 using System.Reflection;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -50,15 +51,33 @@ public class ShopTests
 		return CharacterDataManager.getInstance().getTopKnotInfo(new CharacterDataManager.TopKnotID { contentType = TopKnotInfoTypedef.CONTENT_TYPE.BUILTIN, topKnotId = id });
 	}
 
+	/// <summary>
+	/// Each key pressed at its frame and let go two frames later; the first ones go from Entry
+	/// through the main menu's shop button.
+	/// </summary>
+	static string[] toShopAndPress(params (int frame, string key)[] keys)
+	{
+		var lines = new System.Collections.Generic.List<string>();
+		var all = new System.Collections.Generic.List<(int, string)> { (300, "Z"), (480, "Z"), (540, "Z"), (660, "DownArrow"), (690, "DownArrow"), (720, "Z") };
+		all.AddRange(keys);
+		foreach (var (frame, key) in all) {
+			lines.Add(frame + " " + key + " down");
+			lines.Add((frame + 2) + " " + key + " up");
+		}
+		return lines.ToArray();
+	}
+
 	[Fact]
 	public void twoPurchasesSpendTheGemsAndAreUnlockedOnTheNextStart()
 	{
 		HostRun.newSaveFolder();
-		ShopUI ui = openShop();
-		Assert.Equal(1400u, SaveDataManager.getInstance().systemData.getGems());
-		// Grade 1 of the first accessory category, then its grade 2, which the first opens.
-		buySelected(ui);
-		buySelected(ui);
+		// Twice: the first icon, the purchase dialog's yes, and after the save the finished
+		// dialog's OK. Grade 1 of the first accessory category, then its grade 2, which the
+		// first opens.
+		string log = HostRun.run("--frames 1300", toShopAndPress((900, "Z"), (930, "Z"), (1050, "Z"), (1080, "Z"), (1110, "Z"), (1230, "Z")));
+		Assert.Contains("[Scene] load Shop", log);
+		Assert.Equal("Shop", SceneManager.GetActiveScene().name);
+		Assert.False(Object.FindObjectOfType<ShopUI>().isOpenedDialog);
 		Assert.Equal(800u, SaveDataManager.getInstance().systemData.getGems());
 
 		HostRun.run("--frames 400");
@@ -79,11 +98,15 @@ public class ShopTests
 		save.startSystemSave();
 		steps(5);
 
-		ShopUI ui = openShop();
-		// The icon's button opens no dialog, and a buy asked all the same spends nothing.
-		ui.onPressProductIcon();
-		Assert.False(ui.isOpenedDialog);
+		// The selected icon's button, pressed, opens no dialog, and a buy asked all the same
+		// spends nothing.
+		HostRun.run("--frames 960", toShopAndPress((900, "Z")));
+		Assert.Equal("Shop", SceneManager.GetActiveScene().name);
+		ShopUI ui = Object.FindObjectOfType<ShopUI>();
 		var icons = (ShopUI.ProductIconData[])typeof(ShopUI).GetField("_productIcons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ui);
+		Assert.Equal(icons[0].productIcon.gameObject, EventSystem.current.currentSelectedGameObject);
+		Assert.True(Object.FindObjectOfType<ShopScene>().getUIInputStatus());
+		Assert.False(ui.isOpenedDialog);
 		Object.FindObjectOfType<ShopScene>().buy(icons[0].productData);
 		steps(30);
 		Assert.Equal(150u, SaveDataManager.getInstance().systemData.getGems());

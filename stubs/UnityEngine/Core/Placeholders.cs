@@ -5,6 +5,13 @@ using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine {
+	public static partial class EngineRuntime {
+		/// <summary>Fills a scene part that a scene's layout code adds, as a loaded scene's parts are filled.</summary>
+		public static void fillPlaceholders(Component part) {
+			Placeholders.fill(part);
+		}
+	}
+
 	/// <summary>
 	/// Fills the null serialized references of an object: a component field gets a new child GameObject holding
 	/// that component, a GameObject field a new child, an art field a blank instance. Arrays and lists keep their
@@ -54,6 +61,8 @@ namespace UnityEngine {
 				if(v as Object != null) return v;
 				return make(type, name, parent, depth, path) ?? v;
 			}
+			// The engine's serializer never leaves a serializable class field null.
+			if(v == null && !type.IsValueType && !type.IsAbstract && !onPath(path, type) && type.GetConstructor(FIELDS & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null) v = Activator.CreateInstance(type, true);
 			if(v == null || onPath(path, v.GetType())) return v;
 			fill(v, parent, depth + 1, path);
 			return v;
