@@ -81,11 +81,13 @@ namespace Steamworks
 		public static void LeaveLobby(CSteamID steamIDLobby)
 		{
 			ulong id = steamIDLobby.m_SteamID;
+			// The user is read before the lock: reading it may start the platform, which takes the lock too.
+			ulong self = me;
 			_joined.Remove(id);
 			using (LobbyDirectory.lockAll()) {
 				var lobby = LobbyDirectory.fresh(id);
-				if (lobby != null && lobby.members.Contains(me)) {
-					LobbyDirectory.removeMember(lobby, me);
+				if (lobby != null && lobby.members.Contains(self)) {
+					LobbyDirectory.removeMember(lobby, self);
 					LobbyDirectory.save(lobby);
 				}
 			}
