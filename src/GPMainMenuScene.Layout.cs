@@ -22,14 +22,14 @@ public partial class GPMainMenuScene
 		if( ui == null ) {
 			return null;
 		}
-		Transform multiMenu = child( child( child( child( transform, "UIRoot" ), "BgCanvas" ), "MovableObjects" ), "MultiMenu" );
+		Transform multiMenu = SceneLayout.child( SceneLayout.child( SceneLayout.child( SceneLayout.child( transform, "UIRoot" ), "BgCanvas" ), "MovableObjects" ), "MultiMenu" );
 		// The selection's animation ends with the event that turns UI input on (at once with a
 		// blank animator).
 		UIAnimationEvent selectionEvent = ui.gameObject.AddComponent<UIAnimationEvent>();
 
-		Button offline = SceneLayout.button( child( multiMenu, "Offline" ).gameObject, ui.moveToOfflineBattle );
-		Button local = SceneLayout.button( child( multiMenu, "Local" ).gameObject, ui.moveToLocalBattle );
-		Button online = SceneLayout.button( child( multiMenu, "Online" ).gameObject, ui.selectOnlineBattle );
+		Button offline = SceneLayout.button( SceneLayout.child( multiMenu, "Offline" ).gameObject, ui.moveToOfflineBattle );
+		Button local = SceneLayout.button( SceneLayout.child( multiMenu, "Local" ).gameObject, ui.moveToLocalBattle );
+		Button online = SceneLayout.button( SceneLayout.child( multiMenu, "Online" ).gameObject, ui.selectOnlineBattle );
 		Button multi = SceneLayout.button( firstSelected, () => {
 			ui.triggerMultiPlayAnimator( offline.gameObject );
 			selectionEvent.activateEventSystem();
@@ -57,18 +57,5 @@ public partial class GPMainMenuScene
 			nav.selectOnRight = i + 1 < items.Length ? items[i + 1] : null;
 			items[i].navigation = nav;
 		}
-	}
-
-	/// <summary>
-	/// The child of parent named name, made when there is none.
-	/// </summary>
-	private static Transform child( Transform parent, string name )
-	{
-		Transform t = parent.Find( name );
-		if( t == null ) {
-			t = new GameObject( name, typeof(RectTransform) ).transform;
-			t.SetParent( parent, false );
-		}
-		return t;
 	}
 }

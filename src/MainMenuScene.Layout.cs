@@ -22,15 +22,15 @@ public partial class MainMenuScene
 		if( ui == null ) {
 			return null;
 		}
-		Transform canvas = child( ui.transform, "Canvas" );
-		Transform multiMenu = child( child( canvas, "MovableObjects" ), "MultiMenu" );
+		Transform canvas = SceneLayout.child( ui.transform, "Canvas" );
+		Transform multiMenu = SceneLayout.child( SceneLayout.child( canvas, "MovableObjects" ), "MultiMenu" );
 		// The selection's animation ends with the event that turns UI input on (at once with a
 		// blank animator).
 		UIAnimationEvent selectionEvent = ui.gameObject.AddComponent<UIAnimationEvent>();
 
-		Button offline = SceneLayout.button( child( multiMenu, "Offline" ), "Offline", ui.moveToOfflineBattle );
-		Button local = SceneLayout.button( child( multiMenu, "Local" ), "Local", ui.moveToLocalBattle );
-		Button online = SceneLayout.button( child( multiMenu, "Online" ), "Online", ui.selectOnlineBattle );
+		Button offline = SceneLayout.button( SceneLayout.child( multiMenu, "Offline" ), "Offline", ui.moveToOfflineBattle );
+		Button local = SceneLayout.button( SceneLayout.child( multiMenu, "Local" ), "Local", ui.moveToLocalBattle );
+		Button online = SceneLayout.button( SceneLayout.child( multiMenu, "Online" ), "Online", ui.selectOnlineBattle );
 		Button story = SceneLayout.button( firstSelected, ui.moveToStory );
 		Button multi = SceneLayout.button( canvas, "MultiPlay", () => {
 			ui.triggerMultiPlayAnimator( offline.gameObject );
@@ -66,18 +66,5 @@ public partial class MainMenuScene
 		if( _gamerTagText != null ) {
 			_gamerTagText.text = SingletonBaseWithGameObject<AccountManager>.getInstance().getNickname();
 		}
-	}
-
-	/// <summary>
-	/// The child of parent named name, made when there is none.
-	/// </summary>
-	private static Transform child( Transform parent, string name )
-	{
-		Transform t = parent.Find( name );
-		if( t == null ) {
-			t = new GameObject( name, typeof(RectTransform) ).transform;
-			t.SetParent( parent, false );
-		}
-		return t;
 	}
 }

@@ -36,6 +36,19 @@ public static class SceneLayout
 	}
 
 	/// <summary>
+	/// The child of parent named name, made when there is none.
+	/// </summary>
+	public static Transform child( Transform parent, string name )
+	{
+		Transform t = parent.Find( name );
+		if( t == null ) {
+			t = new GameObject( name, typeof(RectTransform) ).transform;
+			t.SetParent( parent, false );
+		}
+		return t;
+	}
+
+	/// <summary>
 	/// A new part of type T named name under parent, its own references blank placeholders as a
 	/// loaded scene's (a part deeper than the scene's placeholders reach).
 	/// </summary>
