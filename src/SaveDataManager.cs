@@ -629,11 +629,12 @@ public class SaveDataManager : SingletonBaseWithGameObject<SaveDataManager>
 		// 関数
 		//---------------------------------------------------------
 		/// <summary>
-		/// Records the flow position in the world and makes it the current world.
+		/// Records the flow position in the world and makes it the current world and flow.
 		/// </summary>
 		public void setStoryFlowId(int worldId, int storyFlowId)
 		{
 			this.worldId = worldId;
+			mainStoryFlowId = storyFlowId;
 			if (_storyFlowIds.isValidIndex(worldId)) {
 				_storyFlowIds[worldId] = storyFlowId;
 			}
