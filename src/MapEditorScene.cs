@@ -1495,6 +1495,7 @@ public partial class MapEditorScene : MonoBehaviour
   #region System Functions
   private void Start()
   {
+    layoutScene();
     // The UI stays hidden until the init state has loaded the resources it needs.
     if (_mapEditorUI != null)
     {

@@ -12,7 +12,8 @@ using Xunit;
 /// <summary>
 /// The map editor started as its own scene: blocks and units placed with the mouse, undo and redo,
 /// the eraser, and a map saved and loaded again. The scene's wiring that the scene file holds in
-/// the real program (the main camera, the pallet prefab, the menu buttons) is given here.
+/// the real program (the main camera, the pallet prefab, the menu buttons) is the game's own
+/// (MapEditorScene.Layout.cs, MapEditorUI.Layout.cs).
 /// </summary>
 public class MapEditorTests
 {
@@ -48,8 +49,8 @@ public class MapEditorTests
 	}
 
 	/// <summary>
-	/// Runs the scene with a map file and the editor's resource file set, wires it, and presses
-	/// the resource button; returns the scene, the UI and the New, Save and Load buttons.
+	/// Runs the scene with a map file and the editor's resource file set (the scene wires itself)
+	/// and presses the resource button; returns the scene, the UI and the New, Save and Load buttons.
 	/// </summary>
 	static (MapEditorScene, MapEditorUI, Button[]) start(string mapFile)
 	{
@@ -59,20 +60,8 @@ public class MapEditorTests
 		Environment.SetEnvironmentVariable("GAME_MAP_EDITOR_RESOURCE_FILE", "data/map_editor/map_res_editor_01.json");
 		HostRun.run("--scene MapEditorScene --frames 1");
 		var scene = UnityEngine.Object.FindObjectOfType<MapEditorScene>();
-		var cam = (IsometricViewCamera)get(scene, "_camera");
-		cam.gameObject.AddComponent<Camera>();
-		cam.gameObject.tag = "MainCamera";
 		var ui = (MapEditorUI)get(scene, "_mapEditorUI");
-		var palletPrefab = (GameObject)get(ui, "_palletPrefab");
-		palletPrefab.AddComponent<Toggle>();
-		new GameObject("Label", typeof(Text)).transform.SetParent(palletPrefab.transform);
-		var eraser = (Toggle)get(ui, "_eraserToggle");
-		eraser.onValueChanged.AddListener(on => ui.onClickEraser(eraser));
-		Button[] buttons = new UnityEngine.Events.UnityAction[] { ui.onClickResourceButton, ui.onClickNewButton, ui.onClickSaveButton, ui.onClickLoadButton }.Select(a => {
-			var b = new GameObject("Button", typeof(Button)).GetComponent<Button>();
-			b.onClick.AddListener(a);
-			return b;
-		}).ToArray();
+		Button[] buttons = new[] { "ResourceButton", "NewButton", "SaveButton", "LoadButton" }.Select(n => ui.transform.Find(n).GetComponent<Button>()).ToArray();
 		steps(10);
 		submit(buttons[0]);
 		return (scene, ui, buttons.Skip(1).ToArray());
