@@ -35,7 +35,7 @@ public partial class GPMainMenuScene
 			selectionEvent.activateEventSystem();
 		} );
 		SceneLayout.on( multi.gameObject, EventTriggerType.Cancel, ui.onCancel );
-		row( offline, local, online );
+		SceneLayout.row( offline, local, online );
 		foreach( Button b in new[] { offline, local, online } ) {
 			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, () => {
 				ui.triggerMultiPlayAnimator( multi.gameObject );
@@ -44,18 +44,5 @@ public partial class GPMainMenuScene
 		}
 		ui.layoutDialogs();
 		return ui;
-	}
-
-	/// <summary>
-	/// Links the controls left to right: left and right go to the neighbours, nowhere past the ends.
-	/// </summary>
-	private static void row( params Selectable[] items )
-	{
-		for( int i = 0; i < items.Length; ++i ) {
-			Navigation nav = new Navigation { mode = Navigation.Mode.Explicit };
-			nav.selectOnLeft = i > 0 ? items[i - 1] : null;
-			nav.selectOnRight = i + 1 < items.Length ? items[i + 1] : null;
-			items[i].navigation = nav;
-		}
 	}
 }

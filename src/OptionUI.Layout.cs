@@ -26,12 +26,7 @@ public partial class OptionUI
 			confirm.close();
 			EventSystem.current.SetSelectedGameObject( confirmFrom );
 		};
-		Button yes = SceneLayout.button( confirm.transform, "Yes", onSubmitConfirmationDialog );
-		Button no = SceneLayout.button( confirm.transform, "No", back );
-		SceneLayout.on( yes.gameObject, EventTriggerType.Cancel, back );
-		SceneLayout.on( no.gameObject, EventTriggerType.Cancel, back );
-		SceneLayout.column( yes, no );
-		confirm.setSelectObjects( yes.gameObject );
+		SceneLayout.yesNo( confirm, onSubmitConfirmationDialog, back );
 
 		// Sound, vibration, camera and matching.
 		SettingsMenus m = _settingsMenus;

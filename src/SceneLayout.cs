@@ -91,6 +91,20 @@ public static class SceneLayout
 	}
 
 	/// <summary>
+	/// The yes and no buttons of a confirmation dialog, top to bottom, yes selected first; cancel
+	/// on either runs no.
+	/// </summary>
+	public static void yesNo( Dialog dialog, UnityAction yes, UnityAction no )
+	{
+		Button yesButton = button( dialog.transform, "Yes", yes );
+		Button noButton = button( dialog.transform, "No", no );
+		on( yesButton.gameObject, EventTriggerType.Cancel, no );
+		on( noButton.gameObject, EventTriggerType.Cancel, no );
+		column( yesButton, noButton );
+		dialog.setSelectObjects( yesButton.gameObject );
+	}
+
+	/// <summary>
 	/// Links the controls top to bottom: up and down go to the neighbours, nowhere past the ends.
 	/// </summary>
 	public static void column( params Selectable[] items )
@@ -99,6 +113,19 @@ public static class SceneLayout
 			Navigation nav = new Navigation { mode = Navigation.Mode.Explicit };
 			nav.selectOnUp = i > 0 ? items[i - 1] : null;
 			nav.selectOnDown = i + 1 < items.Length ? items[i + 1] : null;
+			items[i].navigation = nav;
+		}
+	}
+
+	/// <summary>
+	/// Links the controls left to right: left and right go to the neighbours, nowhere past the ends.
+	/// </summary>
+	public static void row( params Selectable[] items )
+	{
+		for( int i = 0; i < items.Length; ++i ) {
+			Navigation nav = new Navigation { mode = Navigation.Mode.Explicit };
+			nav.selectOnLeft = i > 0 ? items[i - 1] : null;
+			nav.selectOnRight = i + 1 < items.Length ? items[i + 1] : null;
 			items[i].navigation = nav;
 		}
 	}

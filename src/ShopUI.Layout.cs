@@ -31,12 +31,7 @@ public partial class ShopUI
 			SceneLayout.on( _soldOutView, EventTriggerType.Cancel, () => _scene.exitScene() );
 		}
 		if( _purchaseDialog != null ) {
-			Button yes = SceneLayout.button( _purchaseDialog.transform, "Yes", onPressBuy );
-			Button no = SceneLayout.button( _purchaseDialog.transform, "No", cancelPurchase );
-			SceneLayout.on( yes.gameObject, EventTriggerType.Cancel, cancelPurchase );
-			SceneLayout.on( no.gameObject, EventTriggerType.Cancel, cancelPurchase );
-			SceneLayout.column( yes, no );
-			_purchaseDialog.setSelectObjects( yes.gameObject );
+			SceneLayout.yesNo( _purchaseDialog, onPressBuy, cancelPurchase );
 		}
 		if( _purchaseFinishedDialog != null ) {
 			Button ok = SceneLayout.button( _purchaseFinishedDialog.transform, "OK", onFinishedPurchase );
