@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 /*
 * パネルボタンセレクターのベース.
 */
-public class PanelButtonSelector : MonoBehaviour {
+public partial class PanelButtonSelector : MonoBehaviour {
 
 	/** FSM の状態. */
 	protected struct STATE_BASE {

@@ -244,13 +244,9 @@ public class GrandPrixTests
 		return lines.ToArray();
 	}
 
-	static readonly int PANEL_DISPLAY = Animator.StringToHash("NetworkReadyPanelDisplay");
 
 	/// <summary>
-	/// Presses each key for 2 frames, 30 frames apart (10 frames into each 30). Each frame a shown panel's animator is put
-	/// in its display state, as the panel controller's transition on IsActive would: the engine
-	/// stand-in's Animator has no transitions, so without this the panels never leave their open
-	/// state.
+	/// Presses each key for 2 frames, 30 frames apart (10 frames into each 30).
 	/// </summary>
 	static void pressWithPanels(params string[] keys)
 	{
@@ -259,12 +255,6 @@ public class GrandPrixTests
 			for (int f = 0; f < 30; ++f) {
 				if (f == 10 || f == 12) {
 					Input.setKey(code, f == 10);
-				}
-				foreach (var p in UnityEngine.Object.FindObjectsOfType<PanelButtonSelector>()) {
-					Animator a = p.animator;
-					if (a != null && a.isActiveAndEnabled && a.GetBool(UIUtility.ISACTIVE_BOOL) && a.GetCurrentAnimatorStateInfo(0).shortNameHash != PANEL_DISPLAY) {
-						a.Play(PANEL_DISPLAY);
-					}
 				}
 				EngineRuntime.step();
 			}

@@ -30,12 +30,30 @@ namespace UnityEngine
 		public Object objectReferenceParameter;
 	}
 
-	/// <summary>An animator controller placeholder: the clips that it plays.</summary>
+	/// <summary>
+	/// An animator controller: the clips that it plays and, for a controller that a scene would hold, the state
+	/// that layer 0 enters first and the transitions between states (from null: from any state).
+	/// </summary>
 	public class RuntimeAnimatorController : Object
 	{
+		/// <summary>A move to a state when a bool holds a value or a trigger is set, or once the state has played through.</summary>
+		internal class Transition { public string from, to, parameter; public bool value, exitTime; }
+
 		protected List<AnimationClip> _clips = new List<AnimationClip>();
+		internal readonly List<Transition> _transitions = new List<Transition>();
 
 		public RuntimeAnimatorController() { }
+		public RuntimeAnimatorController(string entryState) { this.entryState = entryState; }
+
+		/// <summary>The state that layer 0 enters when the animator first runs (null: none, states change only through Play).</summary>
+		public string entryState { get; private set; }
+
+		/// <summary>Adds a transition from a state (null: any state) to another, on a bool's value or a set trigger, or at the end of the state's clip.</summary>
+		public RuntimeAnimatorController transition(string from, string to, string parameter = null, bool value = true, bool exitTime = false)
+		{
+			_transitions.Add(new Transition { from = from, to = to, parameter = parameter, value = value, exitTime = exitTime });
+			return this;
+		}
 
 		public virtual AnimationClip[] animationClips
 		{

@@ -45,7 +45,9 @@ namespace UnityEngine
 	/// <summary>
 	/// Holds parameters by name hash and, per layer, the state entered by Play. A state's length is that of
 	/// the controller's clip of the same name (1 s when there is none); its time grows by deltaTime * speed each frame.
-	/// No transition graph exists: triggers and bools are only held, and a state changes only through Play.
+	/// A controller with an entry state enters it on layer 0 when the animator first runs, and each frame takes the first of its
+	/// transitions out of the current state whose bool holds its value or whose trigger is set (using the trigger up); without
+	/// one, triggers and bools are only held, and a state changes only through Play.
 	/// Clip events are sent to the MonoBehaviours of the GameObject as their time passes; state machine behaviours get
 	/// Enter/Update/Exit.
 	/// </summary>
@@ -243,6 +245,8 @@ namespace UnityEngine
 
 		void advance(float deltaTime)
 		{
+			RuntimeAnimatorController controller = runtimeAnimatorController;
+			if (controller != null && controller.entryState != null && !layer(0).entered) { enter(controller.entryState, 0, float.NegativeInfinity); }
 			for (int i = 0; i < _layers.Count; ++i) {
 				Layer l = _layers[i];
 				if (!l.entered) { continue; }
@@ -250,6 +254,22 @@ namespace UnityEngine
 				l.time += deltaTime * speed;
 				fireEvents(l.clip, from, l.time, i);
 				foreach (StateMachineBehaviour b in behaviours.ToArray()) { b.OnStateUpdate(this, info(i), i); }
+			}
+			if (controller != null && controller.entryState != null) { transit(controller); }
+		}
+
+		/// <summary>Takes the first transition out of layer 0's state, or out of any state to another, whose condition holds.</summary>
+		void transit(RuntimeAnimatorController controller)
+		{
+			Layer l = layer(0);
+			foreach (RuntimeAnimatorController.Transition t in controller._transitions) {
+				if (t.from != null ? t.from != l.name : t.to == l.name) { continue; }
+				if (t.exitTime && info(0).normalizedTime < 1f) { continue; }
+				Param p = t.parameter == null ? null : _params.Find(x => x.hash == StringToHash(t.parameter));
+				if (t.parameter != null && (p != null ? p.value != 0f : false) != t.value) { continue; }
+				if (p != null && p.type == AnimatorControllerParameterType.Trigger) { p.value = 0f; }
+				enter(t.to, 0, 0f);
+				return;
 			}
 		}
 
