@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// アニメーションイベントのテスト
 ///
 /// </summary>
-public class AnimationEventTest : MonoBehaviour,
+public partial class AnimationEventTest : MonoBehaviour,
 	AnimEventReceiver.IEffectEventInvoker,
 	AnimEventReceiver.ISoundEventInvoker,
 	AnimEventReceiver.IVoiceEventInvoker,

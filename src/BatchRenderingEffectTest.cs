@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class BatchRenderingEffectTest : MonoBehaviour {
+public partial class BatchRenderingEffectTest : MonoBehaviour {
 
 	//------------------------------------------------------------
 	/// 変数

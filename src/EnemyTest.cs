@@ -9,7 +9,7 @@ using System.Collections.Generic;
 /// ・敵のインターフェース用なので、出来次第クリエイター向けに現場に配置する想定
 /// 
 /// </summary>
-public class EnemyTest : MonoBehaviour {
+public partial class EnemyTest : MonoBehaviour {
 	//============================================================
 	//	定数
 	//============================================================

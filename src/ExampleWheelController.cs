@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ExampleWheelController : MonoBehaviour
+public partial class ExampleWheelController : MonoBehaviour
 {
     public float acceleration;
     public Renderer motionVectorRenderer;		// add for meshmotionvectors sample

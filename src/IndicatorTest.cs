@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 /// インジケータークラス.
 /// </summary>
 [RequireComponent(typeof(RectTransform))]
-public class IndicatorTest : MonoBehaviour
+public partial class IndicatorTest : MonoBehaviour
 {
     /// <summary> スティック入力の最小値. </summary>
     private const float     INPUT_THRESHOLD     = 0.6f;

@@ -7,7 +7,7 @@ using UnityEngine;
 /// <summary>
 /// Instancingレンダリングテストクラス.
 /// </summary>
-public class InstancingRenderingTest : MonoBehaviour
+public partial class InstancingRenderingTest : MonoBehaviour
 {
     /// <summary> MeshBatching用レンダラー. </summary>
     [SerializeField]

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Runtime.InteropServices;
 
-public class ParticleBatchRenderingTest : MonoBehaviour
+public partial class ParticleBatchRenderingTest : MonoBehaviour
 {
     /// <summary>
     /// Field order and types define the element layout of the compute buffer; the shader reading

@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// プレイヤーネームテストメインクラス.
 /// </summary>
-public class PlayerNameTest : MonoBehaviour
+public partial class PlayerNameTest : MonoBehaviour
 {
     /// <summary> 移動量最大値. </summary>
     private const float     MOVE_DISTANCE       = 0.2f;

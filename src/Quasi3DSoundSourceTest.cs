@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// 疑似3Dサウンドソーステスト用クラス.
 /// </summary>
-public class Quasi3DSoundSourceTest : MonoBehaviour
+public partial class Quasi3DSoundSourceTest : MonoBehaviour
 {
     /// <summary> ボタン幅. </summary>
     private const float     BUTTON_WIDTH        = 200.0f;

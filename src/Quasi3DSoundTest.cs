@@ -6,7 +6,7 @@ using System.Collections;
 /// <summary>
 /// 3Desque サウンドテスト用クラス.
 /// </summary>
-public class Quasi3DSoundTest : MonoBehaviour, SoundManager.IQuasi3DSoundListner
+public partial class Quasi3DSoundTest : MonoBehaviour, SoundManager.IQuasi3DSoundListner
 {
     /// <summary> ズーム速度. </summary>
     public const float TARGET_LENGTH_CHANGE_SPEED   = 20.0f;

@@ -79,9 +79,9 @@ public static class SceneLayout
 
 	/// <summary>
 	/// Sets the serialized reference name of c (a field the scene fills, declared on c's class or
-	/// a base class) to value.
+	/// a base class; c a component or an asset the scene holds) to value.
 	/// </summary>
-	public static void link( Component c, string name, object value )
+	public static void link( object c, string name, object value )
 	{
 		System.Type t = c.GetType();
 		while( t.GetField( name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) == null ) {

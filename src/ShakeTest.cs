@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ShakeTest : MonoBehaviour
+public partial class ShakeTest : MonoBehaviour
 {
     [SerializeField]
     private float       _time;

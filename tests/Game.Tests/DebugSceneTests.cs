@@ -92,48 +92,102 @@ public class DebugSceneTests
 	}
 
 	[Fact]
-	public void shakeTestShakesItsObjectOnXOverEachCycle()
+	public void enemyTestSpawnsThePickedEnemyAndResetsItsAnimator()
 	{
-		HostRun.run("--scene DebugNPC --frames 1");
-		var shake = scene<ShakeTest>(new GameObject("ShakeTest"), ("_time", 1f), ("_shake", new Shake(1f, 1f, 0f)));
-		for (int i = 0; i < 45; ++i) {
-			EngineRuntime.step();
-		}
-		// A quarter of the way past the cycle's middle: sin(pi / 2).
-		Assert.Equal(1f, shake.transform.position.x, 3);
+		string screen = HostRun.run("--scene EnemyTest --frames 120 --screen", "30 press enemy_walk", "90 press Reset");
+		Assert.Contains("panel: enemy_walk\npanel: Reset\n", screen);
+		var test = UnityEngine.Object.FindObjectOfType<EnemyTest>();
+		Assert.NotNull(test.transform.Find("Enemy/model_enemy_walk(Clone)"));
+		Assert.True(field<Enemy>(test, "_enemy").anim.GetCurrentAnimatorStateInfo(0).IsName("idle"));
 	}
 
 	[Fact]
-	public void exampleWheelControllerSpinsTheWheelWhileUpIsHeld()
+	public void shakeTestShakesItsObjectOnXAndDiesDownOverEachCycle()
 	{
-		HostRun.run("--scene DebugNPC --frames 1");
-		var go = new GameObject("Wheel", typeof(Rigidbody));
-		var wheel = scene<ExampleWheelController>(go);
-		wheel.acceleration = 60f;
-		Input.setKey(KeyCode.UpArrow, true);
-		for (int i = 0; i < 30; ++i) {
-			EngineRuntime.step();
-		}
-		Assert.Equal(-30f, go.GetComponent<Rigidbody>().angularVelocity.x, 3);
+		HostRun.run("--scene ShakeTest --frames 45");
+		// Three quarters into the cycle: sin(pi / 2), less the decay's 0.5 * 0.75.
+		Assert.Equal(0.625f, UnityEngine.Object.FindObjectOfType<ShakeTest>().transform.position.x, 3);
+	}
+
+	[Fact]
+	public void exampleWheelControllerSpinsTheWheelWhileUpIsHeldAndShowsTheSpin()
+	{
+		HostRun.run("--scene ExampleWheelController --frames 30", "0 UpArrow down");
+		var wheel = UnityEngine.Object.FindObjectOfType<ExampleWheelController>();
+		Assert.Equal(-30f, wheel.GetComponent<Rigidbody>().angularVelocity.x, 3);
+		Assert.Equal(0.25f, wheel.motionVectorRenderer.material.GetFloat("_MotionAmount"));
 	}
 
 	[Fact]
 	public void indicatorTestMarksTheTargetThatTheStickSteppedTo()
 	{
-		HostRun.run("--scene DebugNPC --frames 1");
-		var targets = new RectTransform[3];
-		for (int i = 0; i < targets.Length; ++i) {
-			targets[i] = (RectTransform)new GameObject("target" + i, typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform;
-			targets[i].position = new Vector3(100f, 100f * i - 100f, 0f);
-		}
-		scene<IndicatorTest>(new GameObject("IndicatorTest", typeof(RectTransform)), ("_targetObject", targets));
-		EngineRuntime.step();
-		Input.setKey(KeyCode.UpArrow, true);
-		EngineRuntime.step();
-		Input.setKey(KeyCode.UpArrow, false);
-		EngineRuntime.step();
+		HostRun.run("--scene IndicatorTest --frames 6", "2 UpArrow down", "4 UpArrow up");
+		var targets = field<RectTransform[]>(UnityEngine.Object.FindObjectOfType<IndicatorTest>(), "_targetObject");
 		var sprites = System.Array.ConvertAll(targets, t => t.GetComponent<UnityEngine.UI.Image>().sprite.name);
 		Assert.Equal(new[] { "top_starback_004", "top_star_004", "top_starback_004" }, sprites);
+	}
+
+	[Fact]
+	public void playerNameTestKeepsThePlateOverTheTargetAndOnScreen()
+	{
+		HostRun.run("--scene PlayerNameTest --frames 10", "0 UpArrow down");
+		var test = UnityEngine.Object.FindObjectOfType<PlayerNameTest>();
+		var target = field<GameObject>(test, "_target").transform.position;
+		Assert.Equal(2f, target.z, 3);
+		Assert.Equal(Camera.main.WorldToScreenPoint(target).y, field<RectTransform>(test, "_namePlateTransform").position.y, 3);
+		for (int i = 0; i < 200; ++i) {
+			EngineRuntime.step();
+		}
+		// Far ahead the target leaves the top of the view; the plate stays half its height below.
+		Assert.Equal(new Vector3(960f, 1060f, field<RectTransform>(test, "_namePlateTransform").position.z), field<RectTransform>(test, "_namePlateTransform").position);
+	}
+
+	[Fact]
+	public void quasi3DSoundTestHearsTheNearSourceInItsCameraThatTheWheelZooms()
+	{
+		HostRun.run("--scene Quasi3DSoundTest --frames 30", "10 axis TOOL_CAMERA_ZOOM 0.1", "13 axis TOOL_CAMERA_ZOOM 0");
+		var test = UnityEngine.Object.FindObjectOfType<Quasi3DSoundTest>();
+		Assert.Equal(4f, field<IsometricViewCamera>(test, "_iCamera").targetLength, 3);
+		Assert.Same(test, field<object>(SoundManager.getInstance(), "_quasi3DSoundListner"));
+		float distance;
+		Assert.True(test.isInMinRolloffRange(Vector3.zero, out distance));
+		Assert.False(test.isInMaxRolloffRange(new Vector3(40f, 0f, 0f), out distance));
+	}
+
+	[Fact]
+	public void animationEventTestSwitchesTheModelsPartsOnItsClipsEvents()
+	{
+		HostRun.run("--scene AnimationEventTest --frames 30");
+		var model = UnityEngine.Object.FindObjectOfType<AnimationEventTest>().transform.Find("EventTestModel(Clone)");
+		Assert.False(model.Find("Weapon").gameObject.activeSelf);
+		Assert.True(model.Find("HitBox").gameObject.activeSelf);
+		for (int i = 0; i < 40; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.True(model.Find("Weapon").gameObject.activeSelf);
+		Assert.False(model.Find("HitBox").gameObject.activeSelf);
+		Assert.True(model.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Idle"));
+	}
+
+	[Fact]
+	public void batchRenderingEffectTestPlaysAnEffectWhereAClickHitsTheGround()
+	{
+		string screen = HostRun.run("--scene BatchRenderingEffectTest --frames 30 --screen", "10 mouse 960 540", "20 Mouse0 down", "22 Mouse0 up", "24 mouse 960 1070", "24 Mouse0 down", "26 Mouse0 up");
+		// The second click is above the horizon: it hits nothing.
+		Assert.Contains("panel: Particles : 1 / 1000", screen);
+	}
+
+	[Fact]
+	public void batchRenderingScenesFillTheirShapesAndPoints()
+	{
+		HostRun.run("--scene ParticleBatchRenderingTest --frames 2");
+		var mesh = field<Mesh>(UnityEngine.Object.FindObjectOfType<ParticleBatchRenderingTest>(), "_mesh");
+		Assert.Equal(255 * 255, mesh.vertexCount);
+		Assert.Equal(new Vector3(254f, 0f, 254f), mesh.bounds.max);
+		HostRun.run("--scene InstancingRenderingTest --frames 10", "2 W down", "3 W up", "4 W down", "5 W up", "6 Q down", "7 Q up");
+		var test = UnityEngine.Object.FindObjectOfType<InstancingRenderingTest>();
+		Assert.Equal(99, field<System.Collections.Generic.List<IHandle>>(test, "_shapeIds").Count);
+		Assert.Equal(99, field<int>(UnityEngine.Object.FindObjectOfType<MeshBatchingRenderer>(), "_shapeCount"));
 	}
 
 	[Fact]
