@@ -169,7 +169,8 @@ public static class GameHost
 	/// Makes the event system, loads the first scene and runs frames (N, or until Application.Quit), feeding the input
 	/// script: "FRAME KEY down|up" (a KeyCode or a button name), "FRAME axis NAME VALUE",
 	/// "FRAME mouse X Y" (the pointer on the screen),
-	/// "FRAME press LABEL" (a debug panel's button), "FRAME fill LABEL = TEXT" (its field).
+	/// "FRAME press LABEL" (a UI button or toggle named or labelled so, else a debug panel's button),
+	/// "FRAME fill LABEL = TEXT" (a UI input field named so, else a debug panel's field).
 	/// With GAME_REALTIME=1 each frame takes at least 1/60 s of wall time, so that two processes
 	/// run at the same rate. Returns the number of frames run.
 	/// </summary>
@@ -222,11 +223,24 @@ public static class GameHost
 	{
 		switch (a[0]) {
 		case "press":
-			GUI.pressButton(string.Join(" ", a.Skip(1)));
+			string label = string.Join(" ", a.Skip(1));
+			var control = findControl<UnityEngine.UI.Selectable>(label, c => c is UnityEngine.EventSystems.ISubmitHandler);
+			if (control == null) {
+				GUI.pressButton(label);
+			}
+			else {
+				UnityEngine.EventSystems.ExecuteEvents.Execute(control.gameObject, new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.submitHandler);
+			}
 			break;
 		case "fill":
 			var rest = string.Join(" ", a.Skip(1)).Split(" = ", 2);
-			GUI.fillField(rest[0], rest.Length > 1 ? rest[1] : "");
+			var field = findControl<UnityEngine.UI.InputField>(rest[0], c => c.name == rest[0]);
+			if (field == null) {
+				GUI.fillField(rest[0], rest.Length > 1 ? rest[1] : "");
+			}
+			else {
+				field.text = rest.Length > 1 ? rest[1] : "";
+			}
 			break;
 		case "mouse":
 			Input.setMousePosition(float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(a[2], System.Globalization.CultureInfo.InvariantCulture));
@@ -244,6 +258,20 @@ public static class GameHost
 			}
 			break;
 		}
+	}
+
+	/// <summary>
+	/// The active, interactable UI control of type T named label or labelled so by its Text, that
+	/// fits; selected, as the pointer's click selects it. Null when there is none.
+	/// </summary>
+	static T findControl<T>(string label, Func<T, bool> fits) where T : UnityEngine.UI.Selectable
+	{
+		var c = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(s => s.IsInteractable() && fits(s)
+			&& (s.name == label || s.GetComponentInChildren<UnityEngine.UI.Text>()?.text == label));
+		if (c != null) {
+			UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(c.gameObject);
+		}
+		return c;
 	}
 
 	//---------------------------------------------------------
