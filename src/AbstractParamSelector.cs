@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// 横スワイプ選択の抽象クラス
 /// </summary>
-public abstract class AbstractParamSelector : MonoBehaviour
+public abstract partial class AbstractParamSelector : MonoBehaviour
 {
     /// <summary>
     /// 初期表示されているボタンのインデックス

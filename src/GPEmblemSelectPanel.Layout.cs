@@ -8,21 +8,11 @@ public partial class GPEmblemSelectPanel
 {
 	//---------------------------------------------------------
 	/// <summary>
-	/// Two emblem slots, blue then red, each a ring of emblem buttons made from one button
-	/// template (kept inactive, as a template), the emblem shown and its fixed mark.
+	/// Two emblem slots, blue then red, each a ring of emblem buttons (made from the selector's
+	/// button template), the emblem shown and its fixed mark.
 	/// </summary>
 	public void layout()
 	{
-		GameObject template = new GameObject( "EmblemButton", typeof(RectTransform) );
-		template.transform.SetParent( transform, false );
-		template.SetActive( false );
-		SelectionButton selection = template.AddComponent<SelectionButton>();
-		SceneLayout.link( selection, "_rect", template.transform );
-		SceneLayout.link( selection, "_button", template.AddComponent<Button>() );
-		SceneLayout.link( selection, "_buttonInfo", template.AddComponent<ListItemBase>() );
-		SceneLayout.link( selection, "_locale", template.AddComponent<LocaleString>() );
-		SceneLayout.link( selection, "_text", template.AddComponent<Text>() );
-
 		_emblemSelectors = new GPEmblemSelector[2];
 		for( int i = 0; i < _emblemSelectors.Length; ++i ) {
 			GameObject go = new GameObject( "EmblemSelector" + i, typeof(RectTransform) );
@@ -30,7 +20,6 @@ public partial class GPEmblemSelectPanel
 			GPEmblemSelector selector = go.AddComponent<GPEmblemSelector>();
 			SceneLayout.link( selector, "_contentTransform", part( go.transform, "Content" ) );
 			SceneLayout.link( selector, "_selectedObjectPosition", part( go.transform, "SelectedPosition" ) );
-			SceneLayout.link( selector, "_buttonPrefab", template.transform );
 			SceneLayout.link( selector, "_emblemImage", part( go.transform, "Emblem" ).gameObject.AddComponent<Image>() );
 			SceneLayout.link( selector, "_fixImage", part( go.transform, "Fix" ).gameObject.AddComponent<Image>() );
 			_emblemSelectors[i] = selector;

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The offline grand prix ready screen's set-up, which its scene holds: the rule buttons, the map
-/// item, the team and emblem slots, each panel's submit and cancel going to this UI.
+/// item, the team, emblem and character slots, each panel's submit and cancel going to this UI.
 /// </summary>
 public partial class GPOfflineReadyUI
 {
@@ -33,6 +33,29 @@ public partial class GPOfflineReadyUI
 		if( _emblemPanel != null ) {
 			_emblemPanel.layout();
 		}
+		if( _characterPanel != null ) {
+			layoutCharacterPanel();
+		}
+	}
+
+	/// <summary>
+	/// The character panel holds six slots in display order (blue 0, 2, 4; red 1, 3, 5), each its
+	/// selection area and its character viewer showing the team's emblem.
+	/// </summary>
+	private void layoutCharacterPanel()
+	{
+		Transform panel = _characterPanel.transform;
+		var infos = new AbstractGPCharacterSelectInfo[6];
+		var viewers = new GPCharacterSelectViewer[infos.Length];
+		var emblems = new Image[infos.Length];
+		for( int i = 0; i < infos.Length; ++i ) {
+			infos[i] = SceneLayout.part<GPOfflineCharacterSelectInfo>( panel, "PlayerInfo" + i );
+			viewers[i] = SceneLayout.part<GPCharacterSelectViewer>( panel, "CharacterViewer" + i );
+			emblems[i] = SceneLayout.part<Image>( viewers[i].transform, "Emblem" );
+		}
+		SceneLayout.link( _characterPanel, "_playerInfos", infos );
+		SceneLayout.link( _characterPanel, "_characterViewers", viewers );
+		SceneLayout.link( _characterPanel, "_emblems", emblems );
 	}
 
 	/// <summary>

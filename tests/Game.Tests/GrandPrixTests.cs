@@ -12,9 +12,9 @@ using Xunit;
 using TEAM = MoveSceneParam.GPTeamParam.TEAM_TYPE;
 
 /// <summary>
-/// Grand prix offline: the presses from the title to the ready screen and its settings, a team
-/// left empty refused; a match of each rule played against the computer to its result, then the
-/// rules' scoring and win decision on the game's own rule tables. Two teams of two: players 0 and
+/// Grand prix offline: a team left empty refused on the ready screen; a match of each rule set up
+/// by presses from the title and played against the computer to its result; then the rules'
+/// scoring and win decision on the game's own rule tables. Two teams of two: players 0 and
 /// 1 blue, 2 and 3 red; player 0 is the one at the controller.
 /// </summary>
 public class GrandPrixTests
@@ -26,38 +26,6 @@ public class GrandPrixTests
 	//---------------------------------------------------------
 	/// <summary>Presses from the start to grand prix, its multiplay page, Offline, and the controller notice closed.</summary>
 	static readonly string[] TO_READY = press(300, "Z", 480, "Z", 540, "Z", 660, "X", 810, "Z", 960, "DownArrow", 990, "Z", 1400, "Z", 1430, "Z", 1800, "Z");
-
-	[Fact]
-	public void thePressesGoToTheReadyScreenWhichTakesTheClassicRuleAMapTwoTeamsAndTheirEmblems()
-	{
-		HostRun.newSaveFolder();
-		string log = HostRun.run("--frames 1830", TO_READY);
-		Assert.Equal(new[] { "Entry", "Title", "MainMenu", "Title", "CommonMoviePlay", "GPMainMenu", "GPOfflineReady" },
-			Regex.Matches(log, @"\[Scene\] load (\S+)").Select(m => m.Groups[1].Value).ToArray());
-		var ui = UnityEngine.Object.FindObjectOfType<GPOfflineReadyUI>();
-		Assert.True(panel<GPOfflineRulePanel>(ui).isOpen);
-		Assert.Equal("GPRule", EventSystem.current.currentSelectedGameObject.name);
-
-		// Rule: classic (right), two a team (down, left); the map; teams blue, blue, red, red.
-		pressWithPanels("RightArrow", "DownArrow", "LeftArrow", "Z");
-		Assert.True(panel<GPMapSelectPanel>(ui).isOpen);
-		pressWithPanels("Z");
-		Assert.True(panel<GPTeamSelectPanel>(ui).isOpen);
-		pressWithPanels("LeftArrow", "Z", "LeftArrow", "Z", "RightArrow", "Z", "RightArrow", "Z", "Z");
-		// Emblems: blue two to the right, red as it stands; then on to the fighters.
-		Assert.True(panel<GPEmblemSelectPanel>(ui).isOpen);
-		pressWithPanels("RightArrow", "RightArrow", "Z", "Z", "Z");
-		Assert.True(panel<GPOfflineCharacterselectPanel>(ui).isOpen);
-
-		var param = GameSceneManager.getInstance().param;
-		Assert.Equal(GPMapInfoTypedef.RULE_TYPE.CLASSIC, param.gpRuleParam.ruleType);
-		Assert.Equal(2, param.gpRuleParam.teamMemberCount);
-		Assert.Equal(4, param.multiplayParam.maxPlayer);
-		Assert.Equal(GPMapInfoTypedef.RULE_TYPE.CLASSIC, SingletonBase<MapDataManager>.getInstance().getGpMapInfo(param.mapParam.gpMapId).ruleType);
-		Assert.Equal(new[] { TEAM.BLUE, TEAM.BLUE, TEAM.RED, TEAM.RED }, param.multiplayParam.playerParams.Take(4).Select(p => (TEAM)p.team).ToArray());
-		Assert.Equal(2, param.gpTeamParams[0].emblemId.emblemId);
-		Assert.Equal(1, param.gpTeamParams[1].emblemId.emblemId);
-	}
 
 	[Fact]
 	public void aThirdPlayerForATeamOfTwoIsRefusedSoNoTeamIsLeftEmpty()
@@ -85,38 +53,46 @@ public class GrandPrixTests
 	// a whole match
 	//---------------------------------------------------------
 	[Theory]
-	[InlineData(2, GPMapInfoTypedef.RULE_TYPE.CLASSIC)]
-	[InlineData(0, GPMapInfoTypedef.RULE_TYPE.CRYSTAL)]
-	public void aMatchAgainstTheComputerPlaysEveryRoundAndTheResultShowsTheTeamWithMorePoints(byte mapId, GPMapInfoTypedef.RULE_TYPE ruleType)
+	[InlineData(GPMapInfoTypedef.RULE_TYPE.CLASSIC)]
+	[InlineData(GPMapInfoTypedef.RULE_TYPE.CRYSTAL)]
+	public void aMatchSetUpByPressesIsPlayedAgainstTheComputerAndTheResultShowsTheTeamWithMorePoints(GPMapInfoTypedef.RULE_TYPE ruleType)
 	{
 		HostRun.newSaveFolder();
-		HostRun.run("--frames 200");
-		var gsm = GameSceneManager.getInstance();
-		var map = SingletonBase<MapDataManager>.getInstance().getGpMapInfo(new MapDataManager.GPMapID { mapContentType = GPMapInfoTypedef.CONTENT_TYPE.BUILTIN, mapId = mapId });
-		Assert.Equal(ruleType, map.ruleType);
-		// As the ready screen leaves the settings: rule, map, teams, fighters.
-		gsm.param.mapParam.set(map);
-		gsm.param.gpRuleParam.ruleType = ruleType;
-		gsm.param.gpRuleParam.teamMemberCount = 2;
-		gsm.param.multiplayParam.maxPlayer = 4;
-		gsm.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_TEAM_BATTLE, true);
-		var chara = CharacterDataManager.getInstance();
-		for (int i = 0; i < 4; ++i) {
-			var info = chara.getCharacterInfoFromSorted(i % 3);
-			gsm.param.characterParams[i].controlType = i == 0 ? BattleDef.CONTROL_TYPE.PLAYER : BattleDef.CONTROL_TYPE.COM;
-			gsm.param.characterParams[i].characterId = new CharacterDataManager.CharacterID { characterId = info.charId, contentType = info.contentType };
-			gsm.param.multiplayParam.playerParams[i].team = i < 2 ? (int)TEAM.BLUE : (int)TEAM.RED;
+		string log = HostRun.run("--frames 1830", TO_READY);
+		Assert.Equal(new[] { "Entry", "Title", "MainMenu", "Title", "CommonMoviePlay", "GPMainMenu", "GPOfflineReady" },
+			Regex.Matches(log, @"\[Scene\] load (\S+)").Select(m => m.Groups[1].Value).ToArray());
+		var ui = UnityEngine.Object.FindObjectOfType<GPOfflineReadyUI>();
+		Assert.Equal("GPRule", EventSystem.current.currentSelectedGameObject.name);
+		// The rule (classic to the right of crystal), two a team (down, left); the map; teams
+		// blue, blue, red, red; the blue emblem two to the right, the red as it stands.
+		if (ruleType == GPMapInfoTypedef.RULE_TYPE.CLASSIC) {
+			pressWithPanels("RightArrow");
 		}
-		gsm.param.playerCount = 4;
-		gsm.param.npcCount = 3;
-		gsm.param.gpTeamParams[0].leaderIndex = 0;
-		gsm.moveScene("GPOfflineMultiBattle");
+		pressWithPanels("DownArrow", "LeftArrow", "Z", "Z", "LeftArrow", "Z", "LeftArrow", "Z", "RightArrow", "Z", "RightArrow", "Z", "Z");
+		pressWithPanels("RightArrow", "RightArrow", "Z", "Z", "Z");
+		// Player 1 takes the next character with its standard costume; each computer's is drawn
+		// at a press, drawn again (after the clash notice) while a teammate has it; then to battle.
+		var characters = panel<GPOfflineCharacterselectPanel>(ui);
+		Assert.True(characters.isOpen);
+		pressWithPanels("RightArrow", "Z", "Z");
+		for (int i = 0; i < 30 && stateName(field(characters, typeof(PanelButtonSelector), "_fsm")) != "allFix"; ++i) {
+			pressWithPanels("Z");
+		}
+		pressWithPanels("Z");
 
-		var scene = framesUntil(() => UnityEngine.Object.FindObjectOfType<GPOfflineMultiBattleScene>(), 300);
+		var scene = framesUntil(() => UnityEngine.Object.FindObjectOfType<GPOfflineMultiBattleScene>(), 600);
+		var p = GameSceneManager.getInstance().param;
+		Assert.Equal((ruleType, 2, 4), (p.gpRuleParam.ruleType, p.gpRuleParam.teamMemberCount, p.multiplayParam.maxPlayer));
+		Assert.Equal(ruleType, SingletonBase<MapDataManager>.getInstance().getGpMapInfo(p.mapParam.gpMapId).ruleType);
+		Assert.Equal(new[] { TEAM.BLUE, TEAM.BLUE, TEAM.RED, TEAM.RED }, p.multiplayParam.playerParams.Take(4).Select(pp => (TEAM)pp.team).ToArray());
+		Assert.Equal((2, 1), ((int)p.gpTeamParams[0].emblemId.emblemId, (int)p.gpTeamParams[1].emblemId.emblemId));
+		Assert.Equal((4, 3), (p.playerCount, p.npcCount));
+		Assert.Equal(BattleDef.CONTROL_TYPE.PLAYER, p.characterParams[0].controlType);
+		Assert.Equal(CharacterDataManager.getCharacterId(CharacterDataManager.getInstance().getCharacterInfoFromSorted(1)), p.characterParams[0].characterId);
 		framesUntil(() => stateName(field(scene, typeof(AbstractGPBattleSceneBase), "_fsm")) == "matchResult/resultSlideIn", 45000);
 		var rule = (AbstractGPRule)field(scene, typeof(AbstractGPBattleSceneBase), "_rule");
 
-		// Every round was played; the computers scored on both sides.
+		// Every round was played; the computers scored.
 		Assert.Equal(3, rule.currentSetCount);
 		int blue = rule.getTeamPoint(TEAM.BLUE), red = rule.getTeamPoint(TEAM.RED);
 		Assert.True(blue + red > 0);
