@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Holds the per-enemy effect settings assigned in the Inspector and read by EnemyEffect.init.
 /// </summary>
-public class EnemyComponent : AbstractUnitComponent
+public partial class EnemyComponent : AbstractUnitComponent
 {
     [SerializeField]
     private EffectInfo[] _effectInfos = null;

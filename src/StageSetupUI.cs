@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// ストーリーステージセットアップUI.
 /// </summary>
-public class StageSetupUI : AbstractUIBase {
+public partial class StageSetupUI : AbstractUIBase {
 
     /// <summary>
     /// プレイヤー情報.

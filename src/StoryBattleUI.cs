@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 /// Story-mode HUD driven by a three-state machine (wait, main, pause); pause input is only polled
 /// in the main state, so starting a pause outside it is ignored.
 /// </summary>
-public class StoryBattleUI : AbstractUIBase
+public partial class StoryBattleUI : AbstractUIBase
 {
 	public struct UI_ANIMATOR_HASH
 	{

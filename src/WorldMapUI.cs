@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// <summary>
 /// ワールドマップUIクラス.
 /// </summary>
-public class WorldMapUI : AbstractUIBase
+public partial class WorldMapUI : AbstractUIBase
 {
 	/// <summary>
 	/// ワールド7移動専用ワールドのワールドID

@@ -1,14 +1,110 @@
 namespace GameTests;
 
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Story mode: the open-goal conditions of a stage, an enemy's states driven by its AI data, and
+/// Story mode: the first world played by presses from the title (its two stages, the world result,
+/// a lost stage), the open-goal conditions of a stage, an enemy's states driven by its AI data, and
 /// the story progress kept in the save.
 /// </summary>
 public class StoryTests
 {
+	/// <summary>
+	/// Title, main menu, story, from the beginning, the opening movie played out, the difficulty
+	/// dialog (normal) and the world; the stage set-up's character, outfit and start; the tutorial.
+	/// </summary>
+	static readonly int[] TO_FIRST_BATTLE = { 300, 480, 540, 660, 780, 1200, 1300, 1500, 1560, 1620, 1680, 1740, 1800, 2300 };
+
+	/// <summary>
+	/// Stage 1 (defeat the enemies): a bomb where the left row's enemy comes, one where the bottom
+	/// row's comes, each fled; then to the goal at (7, 11).
+	/// </summary>
+	static readonly object[] STAGE_1 = {
+		3115, "UpArrow", 70, 3190, "Z", 3, 3195, "RightArrow", 35, 3240, "DownArrow", 35,
+		3375, "LeftArrow", 35, 3412, "Z", 3, 3415, "UpArrow", 52,
+		3600, "UpArrow", 15, 3620, "RightArrow", 105, 3730, "UpArrow", 75,
+	};
+
+	/// <summary>
+	/// The world map and set-up again for stage 2 (the goal opens after 60 seconds): waiting in
+	/// the middle at (7, 5), then up to the goal; the world result and the world's clear movie.
+	/// </summary>
+	static readonly object[] STAGE_2 = {
+		4100, "Z", 2, 4200, "Z", 2, 4400, "Z", 2, 4460, "Z", 2, 4520, "Z", 2, 4580, "Z", 2, 4640, "Z", 2, 4700, "Z", 2,
+		5000, "UpArrow", 70, 5075, "RightArrow", 100, 8500, "UpArrow", 110, 10100, "Z", 2, 10300, "Z", 2,
+	};
+
+	/// <summary>Each key pressed at its frame and held for its frames: FRAME, KEY, HOLD, ...</summary>
+	static string[] hold(params object[] keys)
+	{
+		var lines = new System.Collections.Generic.List<string>();
+		for (int i = 0; i < keys.Length; i += 3) {
+			lines.Add(keys[i] + " " + keys[i + 1] + " down");
+			lines.Add(((int)keys[i] + (int)keys[i + 2]) + " " + keys[i + 1] + " up");
+		}
+		return lines.ToArray();
+	}
+
+	static string[] toFirstBattle()
+	{
+		return hold(TO_FIRST_BATTLE.SelectMany(f => new object[] { f, "Z", 2 }).ToArray());
+	}
+
+	static string[] scenes(string log)
+	{
+		return Regex.Matches(log, @"\[Scene\] load (\S+)").Select(m => m.Groups[1].Value).ToArray();
+	}
+
+	[Fact]
+	public void theFirstWorldIsPlayedThroughByPresses()
+	{
+		HostRun.newSaveFolder();
+		string log = HostRun.run("--frames 12500", toFirstBattle().Concat(hold(STAGE_1)).Concat(hold(STAGE_2)).ToArray());
+		Assert.DoesNotContain("[Error]", log);
+		Assert.Equal(new[] {
+			"Entry", "Title", "MainMenu", "SaveDataSelect", "MoviePlay",
+			"WorldMap", "StageSetup", "StoryBattle", "env_story_01",
+			"WorldMap", "StageSetup", "StoryBattle", "env_story_01",
+			"WorldResult", "MoviePlay", "MainMenu" }, scenes(log));
+		// The world result added its gems; the clear of world 1 on normal and its score are saved.
+		var save = SaveDataManager.getInstance();
+		uint gems = save.systemData.getGems();
+		HostRun.run("--frames 300");
+		save = SaveDataManager.getInstance();
+		Assert.True(save.systemData.isCleared(1, 1));
+		Assert.True(save.systemData.getWorldScore(1, 1) > 0);
+		Assert.Equal(gems, save.systemData.getGems());
+		Assert.True(gems > 1400);
+	}
+
+	[Fact]
+	public void aClearedStageIsSavedAndTheNextRunOffersTheNextStage()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 4050", toFirstBattle().Concat(hold(STAGE_1)).ToArray());
+		// The second run's save-data screen offers to continue at world 1, stage 2.
+		string log = HostRun.run("--frames 800", hold(300, "Z", 2, 480, "Z", 2, 540, "Z", 2, 660, "Z", 2));
+		Assert.Equal("SaveDataSelect", scenes(log).Last());
+		Assert.True(SaveDataManager.getInstance().isExistsStoryData());
+		var story = SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam;
+		Assert.Equal(1, story.worldId);
+		Assert.Equal(2, story.stageId);
+	}
+
+	[Fact]
+	public void losingEveryLifeOpensTheContinueDialog()
+	{
+		HostRun.newSaveFolder();
+		// Standing at the start, the enemies walk into the player four times.
+		string log = HostRun.run("--frames 6300 --screen", toFirstBattle());
+		Assert.Equal(0u, StoryManager.getInstance().playerStockNum);
+		Assert.True(Object.FindObjectOfType<StoryBattleUI>().isDispContinueDialog);
+		Assert.Contains("text: STORYBATTLE_DIALOG_CONTINUE", log);
+	}
+
 	static StoryMapInfoDataTable.StoryMapInfoData mapInfo(int stageId)
 	{
 		var mapId = new MapDataManager.StoryMapID { worldId = 1, stageId = (byte)stageId };
@@ -61,6 +157,7 @@ public class StoryTests
 		Assert.Equal("appear", ai.appearStateName);
 		Assert.Equal("wait", ai.defaultStateName);
 		var enemy = new Enemy();
+		typeof(Enemy).GetField("_life", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(enemy, 1);
 		var fsm = new FsmSystem();
 		fsm.init(ai.createStates(enemy));
 		fsm.setState(ai.appearStateName);
@@ -76,6 +173,10 @@ public class StoryTests
 		}
 		Assert.True(fsm.isState("wait"));
 		Assert.True(enemy.tmpF < 1f);
+		// A hit that takes its last life sends it to its death, whatever it was doing.
+		enemy.damage();
+		fsm.execute();
+		Assert.True(fsm.isState("death"));
 	}
 
 	[Fact]
