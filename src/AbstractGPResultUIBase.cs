@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 /// 分岐型剣バトルのリザルト演出UI
 /// 概ね分岐型剣バトルのリザルト画面の制御
 /// </summary>
-public class AbstractGPResultUIBase : AbstractResultUIBase
+public partial class AbstractGPResultUIBase : AbstractResultUIBase
 {
 	private const int MAX_I2S_ACTIVETION = 3;
 

@@ -9,7 +9,7 @@ public abstract partial class AbstractResultUIBase
 	//---------------------------------------------------------
 	/// <summary>
 	/// Rematch (selected first), back to the set-up and back to the top, top to bottom, in the
-	/// button panel.
+	/// button panel, which stays hidden until the choices open.
 	/// </summary>
 	protected void layoutButtons()
 	{
@@ -20,5 +20,6 @@ public abstract partial class AbstractResultUIBase
 		Button setupButton = SceneLayout.button( _buttonPanel.transform, "BackToSetup", backToSetup );
 		Button topButton = SceneLayout.button( _buttonPanel.transform, "BackToTop", backToTop );
 		SceneLayout.column( rematchButton, setupButton, topButton );
+		_buttonPanel.SetActive( false );
 	}
 }

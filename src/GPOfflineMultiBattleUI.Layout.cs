@@ -9,11 +9,11 @@ public partial class GPOfflineMultiBattleUI
 
 	//---------------------------------------------------------
 	/// <summary>
-	/// A field of the abstract result UI type gets no placeholder, so the UI gives its own.
+	/// The result UI field's placeholder is of its declared base type, so the UI gives its own.
 	/// </summary>
 	protected override void Awake()
 	{
-		if( _resultUI == null ) {
+		if( _gpResultUI != null ) {
 			_resultUI = _gpResultUI;
 		}
 		base.Awake();

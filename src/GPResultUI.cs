@@ -4,6 +4,6 @@ using UnityEngine.UI;
 /// <summary>
 /// リザルトUI表示.
 /// </summary>
-public class GPResultUI : AbstractGPResultUIBase
+public partial class GPResultUI : AbstractGPResultUIBase
 {
 }

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 using TEAM = MoveSceneParam.GPTeamParam.TEAM_TYPE;
@@ -52,10 +53,14 @@ public class GrandPrixTests
 	//---------------------------------------------------------
 	// a whole match
 	//---------------------------------------------------------
+	/// <summary>
+	/// The player at the controller stands still: in the classic match no one bombs him, in the
+	/// crystal match he is bombed more than once, which the maps' gem condition asks (dead_by_other_1).
+	/// </summary>
 	[Theory]
-	[InlineData(GPMapInfoTypedef.RULE_TYPE.CLASSIC)]
-	[InlineData(GPMapInfoTypedef.RULE_TYPE.CRYSTAL)]
-	public void aMatchSetUpByPressesIsPlayedAgainstTheComputerAndTheResultShowsTheTeamWithMorePoints(GPMapInfoTypedef.RULE_TYPE ruleType)
+	[InlineData(GPMapInfoTypedef.RULE_TYPE.CLASSIC, 0, "GPOfflineReady")]
+	[InlineData(GPMapInfoTypedef.RULE_TYPE.CRYSTAL, 10, "GPMainMenu")]
+	public void aMatchSetUpByPressesIsPlayedAgainstTheComputerAndTheResultShowsTheTeamWithMorePoints(GPMapInfoTypedef.RULE_TYPE ruleType, int gems, string back)
 	{
 		HostRun.newSaveFolder();
 		string log = HostRun.run("--frames 1830", TO_READY);
@@ -63,6 +68,8 @@ public class GrandPrixTests
 			Regex.Matches(log, @"\[Scene\] load (\S+)").Select(m => m.Groups[1].Value).ToArray());
 		var ui = UnityEngine.Object.FindObjectOfType<GPOfflineReadyUI>();
 		Assert.Equal("GPRule", EventSystem.current.currentSelectedGameObject.name);
+		var save = SaveDataManager.getInstance().systemData;
+		uint gemsBefore = save.getGems();
 		// The rule (classic to the right of crystal), two a team (down, left); the map; teams
 		// blue, blue, red, red; the blue emblem two to the right, the red as it stands.
 		if (ruleType == GPMapInfoTypedef.RULE_TYPE.CLASSIC) {
@@ -108,6 +115,25 @@ public class GrandPrixTests
 		var resultAnimator = (Animator)field(resultUI, typeof(AbstractGPResultUIBase), "_resultAnimator");
 		Assert.Equal(winner == TEAM.BLUE, resultAnimator.GetBool("BlueWin"));
 		Assert.Equal(winner == TEAM.RED, resultAnimator.GetBool("RedWin"));
+
+		// The winner's presentation ends by turning input on and starting the count of the gems
+		// for taking part, saved at once; a press ends the count (none: no count) and the closing
+		// choices come up.
+		var resultFsm = field(resultUI, typeof(AbstractResultUIBase), "_fsm");
+		framesUntil(() => stateName(resultFsm) is "waitForDispReturn" or "retrunSelect", 600);
+		Assert.Equal(winner == TEAM.BLUE ? "BlueWin" : "RedWin", resultAnimator.GetCurrentAnimatorClipInfo(0)[0].clip.name);
+		Assert.Equal(gemsBefore + (uint)gems, save.getGems());
+		// Offline the league score is only noted, never changed.
+		Assert.Equal((0u, 0u), (p.multiBattleScoreParam.beforeGpLeagueScore, save.gpLeagueScore));
+		if (gems > 0) {
+			Assert.Equal("waitForDispReturn", stateName(resultFsm));
+			pressWithPanels("Z");
+		}
+		Assert.Equal("retrunSelect", stateName(resultFsm));
+		Assert.Equal("_firstSelectedButton", EventSystem.current.currentSelectedGameObject.name);
+		// Rematch, back to the set-up, back to the top.
+		pressWithPanels(back == "GPOfflineReady" ? new[] { "DownArrow", "Z" } : new[] { "DownArrow", "DownArrow", "Z" });
+		framesUntil(() => SceneManager.GetActiveScene().name == back, 600);
 	}
 
 	//---------------------------------------------------------
