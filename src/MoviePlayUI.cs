@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// 動画再生用UI
 /// </summary>
-public class MoviePlayUI : AbstractUIBase
+public partial class MoviePlayUI : AbstractUIBase
 {
 #region serialize
 	[SerializeField]

@@ -9,7 +9,8 @@ public partial class SaveDataSelectUI
 	//---------------------------------------------------------
 	/// <summary>
 	/// Continue above from-the-beginning, each showing its caption when selected; cancel on
-	/// either goes back. The confirmation dialog's OK starts over, its cancel closes it.
+	/// either goes back, and continue is selected first (an empty slot's init hides it and selects
+	/// from-the-beginning). The confirmation dialog's OK starts over, its cancel closes it.
 	/// </summary>
 	private void Start()
 	{
@@ -23,6 +24,9 @@ public partial class SaveDataSelectUI
 		SceneLayout.on( _continueButton.gameObject, EventTriggerType.Cancel, onCancel );
 		SceneLayout.on( _beginningButton.gameObject, EventTriggerType.Cancel, onCancel );
 		SceneLayout.column( _continueButton, _beginningButton );
+		if( _continueButton.gameObject.activeInHierarchy ) {
+			EventSystem.current.SetSelectedGameObject( _continueButton.gameObject );
+		}
 
 		if( _confirmationDialog != null ) {
 			Button ok = SceneLayout.button( _confirmationDialog.transform, "OK", forceFromBeginning );

@@ -18,6 +18,12 @@ public class StoryTests
 	/// </summary>
 	static readonly int[] TO_FIRST_BATTLE = { 300, 480, 540, 660, 780, 1200, 1300, 1500, 1560, 1620, 1680, 1740, 1800, 2300 };
 
+	/// <summary>Title, main menu, story and, on the save-data screen, continue (selected first).</summary>
+	static readonly object[] CONTINUE = { 300, "Z", 2, 480, "Z", 2, 540, "Z", 2, 660, "Z", 2, 780, "Z", 2 };
+
+	/// <summary>The opening movie paused and skipped from its pause dialog (resume, skip).</summary>
+	static readonly object[] SKIP_MOVIE = { 940, "Return", 2, 960, "DownArrow", 2, 980, "Z", 2 };
+
 	/// <summary>
 	/// Stage 1 (defeat the enemies): a bomb where the left row's enemy comes, one where the bottom
 	/// row's comes, each fled; then to the goal at (7, 11).
@@ -62,7 +68,7 @@ public class StoryTests
 	public void theFirstWorldIsPlayedThroughByPresses()
 	{
 		HostRun.newSaveFolder();
-		string log = HostRun.run("--frames 12500", toFirstBattle().Concat(hold(STAGE_1)).Concat(hold(STAGE_2)).ToArray());
+		string log = HostRun.run("--frames 12500", toFirstBattle().Concat(hold(SKIP_MOVIE)).Concat(hold(STAGE_1)).Concat(hold(STAGE_2)).ToArray());
 		Assert.DoesNotContain("[Error]", log);
 		Assert.Equal(new[] {
 			"Entry", "Title", "MainMenu", "SaveDataSelect", "MoviePlay",
@@ -72,7 +78,10 @@ public class StoryTests
 		// The world result added its gems; the clear of world 1 on normal and its score are saved.
 		var save = SaveDataManager.getInstance();
 		uint gems = save.systemData.getGems();
-		HostRun.run("--frames 300");
+		// The story saved at its end continues from the world's start: the world map, stage 1.
+		log = HostRun.run("--frames 1000", hold(CONTINUE));
+		Assert.Equal("WorldMap", scenes(log).Last());
+		Assert.Equal(1, SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam.stageId);
 		save = SaveDataManager.getInstance();
 		Assert.True(save.systemData.isCleared(1, 1));
 		Assert.True(save.systemData.getWorldScore(1, 1) > 0);
@@ -85,10 +94,9 @@ public class StoryTests
 	{
 		HostRun.newSaveFolder();
 		HostRun.run("--frames 4050", toFirstBattle().Concat(hold(STAGE_1)).ToArray());
-		// The second run's save-data screen offers to continue at world 1, stage 2.
-		string log = HostRun.run("--frames 800", hold(300, "Z", 2, 480, "Z", 2, 540, "Z", 2, 660, "Z", 2));
-		Assert.Equal("SaveDataSelect", scenes(log).Last());
-		Assert.True(SaveDataManager.getInstance().isExistsStoryData());
+		// The second run continues into the world map at world 1, stage 2.
+		string log = HostRun.run("--frames 1000", hold(CONTINUE));
+		Assert.Equal(new[] { "SaveDataSelect", "WorldMap" }, scenes(log).TakeLast(2));
 		var story = SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam;
 		Assert.Equal(1, story.worldId);
 		Assert.Equal(2, story.stageId);
@@ -103,6 +111,17 @@ public class StoryTests
 		Assert.Equal(0u, StoryManager.getInstance().playerStockNum);
 		Assert.True(Object.FindObjectOfType<StoryBattleUI>().isDispContinueDialog);
 		Assert.Contains("text: STORYBATTLE_DIALOG_CONTINUE", log);
+		// With the gems, the dialog opens on continue: a press pays them and gives the lives back.
+		uint gems = SaveDataManager.getInstance().systemData.getGems();
+		Input.setKey(KeyCode.Z, true);
+		EngineRuntime.step();
+		Input.setKey(KeyCode.Z, false);
+		for (int i = 0; i < 60; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.False(Object.FindObjectOfType<StoryBattleUI>().isDispContinueDialog);
+		Assert.Equal(3u, StoryManager.getInstance().playerStockNum);
+		Assert.Equal(gems - 50, SaveDataManager.getInstance().systemData.getGems());
 	}
 
 	static StoryMapInfoDataTable.StoryMapInfoData mapInfo(int stageId)
