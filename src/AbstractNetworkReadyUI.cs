@@ -12,7 +12,7 @@ using UnityEngine;
  * 
  * 当然、アプリケーションの状態遷移と完全にリンクさせて行かねばならない
  * */
-public abstract class AbstractNetworkReadyUI : AbstractUIBase {
+public abstract partial class AbstractNetworkReadyUI : AbstractUIBase {
 
 	[SerializeField]
 	NotificationDialog				_processingDialog = null;

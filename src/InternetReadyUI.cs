@@ -6,7 +6,7 @@ using System;
 /// <summary>
 /// インターネット対戦準備UI管理クラス.
 /// </summary>
-public class InternetReadyUI : AbstractNetworkReadyUI
+public partial class InternetReadyUI : AbstractNetworkReadyUI
 {
 	private const int INVALID_CHARACTER_INDEX = -1;
 	private const int INVALID_DISP_INDEX = -1;
@@ -1104,6 +1104,7 @@ public class InternetReadyUI : AbstractNetworkReadyUI
 
 	private void Awake()
 	{
+		layout();
 	}
 
 	private void commonInit(InternetReadyScene scene)

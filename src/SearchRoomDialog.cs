@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 /// Room-search dialog: takes a room number from the software keyboard and moves focus to the search
 /// button once one is entered.
 /// </summary>
-public class SearchRoomDialog : Dialog {
+public partial class SearchRoomDialog : Dialog {
 
     /// <summary>
     /// 入力文字数制限

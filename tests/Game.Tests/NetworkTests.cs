@@ -21,9 +21,10 @@ public class NetworkTests
 	//---------------------------------------------------------
 	/// <summary>
 	/// Runs the creating side here (user 1001) and the matching side (user 1002) as a second host
-	/// process, in NetworkTestBattle, sharing a fresh lobby folder. Returns both screens.
+	/// process, from scene (NetworkTestBattle unless named), each with a fresh save, sharing a fresh
+	/// lobby folder. Returns both screens.
 	/// </summary>
-	static (string here, string child) runPair(int frames, string[] input, int childFrames, string[] childInput)
+	static (string here, string child) runPair(int frames, string[] input, int childFrames, string[] childInput, string scene = "NetworkTestBattle")
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-net-" + Guid.NewGuid().ToString("N"));
 		string lobby = Path.Combine(dir, "lobby");
@@ -35,7 +36,7 @@ public class NetworkTests
 			RedirectStandardOutput = true,
 			RedirectStandardError = true,
 		};
-		foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--scene", "NetworkTestBattle", "--frames", childFrames.ToString(), "--input", childInputFile, "--screen" }) {
+		foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--scene", scene, "--frames", childFrames.ToString(), "--input", childInputFile, "--screen" }) {
 			info.ArgumentList.Add(a);
 		}
 		info.Environment["GAME_REALTIME"] = "1";
@@ -59,7 +60,7 @@ public class NetworkTests
 			child = Process.Start(info);
 			var childOut = child.StandardOutput.ReadToEndAsync();
 			var childErr = child.StandardError.ReadToEndAsync();
-			string here = HostRun.run("--scene NetworkTestBattle --screen --frames " + frames, input);
+			string here = HostRun.run("--scene " + scene + " --screen --frames " + frames, input);
 			bool exited = child.WaitForExit(CHILD_TIMEOUT_MS);
 			Assert.True(exited, "the second process did not end in time");
 			return (here, childOut.Result + childErr.Result);
@@ -83,7 +84,104 @@ public class NetworkTests
 		}
 	}
 
+	/// <summary>
+	/// Key presses as input lines: each key down at its frame, up two frames later.
+	/// </summary>
+	static string[] keys(params (int frame, string key)[] presses)
+	{
+		var lines = new List<string>();
+		foreach (var (f, k) in presses) {
+			lines.Add(f + " " + k + " down");
+			lines.Add((f + 2) + " " + k + " up");
+		}
+		return lines.ToArray();
+	}
+
+	/// <summary>
+	/// From a fresh save to internet free battle's menu: the title, the main menu's multiplay,
+	/// online, the policy's agree, the controller notice, then free battle.
+	/// </summary>
+	static readonly (int, string)[] TO_FREE_BATTLE = {
+		(300, "Z"), (480, "Z"), (540, "Z"), (660, "DownArrow"), (690, "Z"), (720, "DownArrow"), (750, "DownArrow"),
+		(780, "Z"), (950, "Z"), (1050, "Z"), (1150, "DownArrow"), (1180, "Z") };
+
+	/// <summary>
+	/// The room number keys typed from key 0 (left and right along the row), then OK and search.
+	/// </summary>
+	static (int, string)[] typeRoomNumber(int frame, string number)
+	{
+		var presses = new List<(int, string)>();
+		int cur = 0;
+		foreach (char c in number + "BO") {
+			int d = c == 'B' ? 11 : c == 'O' ? -1 : c - '0';
+			for (; d >= 0 && cur != d; frame += 10) {
+				presses.Add((frame, d > cur ? "RightArrow" : "LeftArrow"));
+				cur += d > cur ? 1 : -1;
+			}
+			presses.Add((frame, "Z"));
+			frame += 30;
+		}
+		return presses.ToArray();
+	}
+
 	//---------------------------------------------------------
+	[Fact]
+	public void aRoomByNumberCreatedInInternetFreeBattleIsJoinedFromTheOtherProcessAndBothPlayItToTheSameResult()
+	{
+		// Here: create room, room type "by number" (down twice, left), one set (down, left twice),
+		// decide, the first stage; then the character shown and the standard costume; once both
+		// are fixed, to battle. In battle a bomb to the right, then away from it, left and up.
+		var create = new List<(int, string)>(TO_FREE_BATTLE) {
+			(1240, "DownArrow"), (1270, "Z"), (1330, "DownArrow"), (1340, "DownArrow"), (1350, "LeftArrow"), (1360, "DownArrow"),
+			(1370, "LeftArrow"), (1380, "LeftArrow"), (1390, "Z"), (1450, "Z"), (2450, "Z"), (2480, "Z"), (2620, "Z") };
+		var here = new List<string>(keys(create.ToArray())) {
+			"4450 RightArrow down", "4480 RightArrow up", "4481 Z down", "4483 Z up", "4484 LeftArrow down", "4514 LeftArrow up",
+			"4515 UpArrow down", "4545 UpArrow up" };
+		// There: search by number, open the keys, type the number that the room got; the notice of
+		// the room's type, the character and costume; in battle a bomb where it stands.
+		var search = new List<(int, string)>(TO_FREE_BATTLE) { (1240, "DownArrow"), (1250, "DownArrow"), (1270, "Z"), (1330, "Z") };
+		search.AddRange(typeRoomNumber(1360, "299312"));
+		search.AddRange(new[] { (2480, "Z"), (2510, "Z"), (2540, "Z"), (4480, "Z") });
+		var (hereScreen, child) = runPair(5060, here.ToArray(), 5020, keys(search.ToArray()), "Entry");
+		foreach (var screen in new[] { hereScreen, child }) {
+			Assert.Contains("[Scene] load InetFreeBattle", screen);
+			Assert.Contains("[Scene] load InetFreeResult", screen);
+			// The winner on both: the one who got away from its bomb.
+			Assert.Contains("[Screen]\ntext: alice\n", screen);
+		}
+	}
+
+	[Fact]
+	public void aSearchByNumberWithNoRoomOpenSaysNoneWasFoundAndItsOkGoesBackToTheMenu()
+	{
+		string lobby = Path.Combine(Path.GetTempPath(), "game-net-" + Guid.NewGuid().ToString("N"));
+		string saved = Environment.GetEnvironmentVariable("GAME_STEAM_LOBBY_DIR");
+		try {
+			Environment.SetEnvironmentVariable("GAME_STEAM_LOBBY_DIR", lobby);
+			HostRun.newSaveFolder();
+			var search = new List<(int, string)>(TO_FREE_BATTLE) { (1240, "DownArrow"), (1250, "DownArrow"), (1270, "Z"), (1330, "Z") };
+			search.AddRange(typeRoomNumber(1360, "299312"));
+			string screen = HostRun.run("--screen --frames 2280", keys(search.ToArray()));
+			// The search opened a session of its own, found no other station in it and left it.
+			Assert.Contains("text: NETWORKREADY_ROOMSEARCH_NO_ROOM\n", screen);
+			var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+			Assert.Equal("_roomNotFoundDialog", selected.transform.parent.name);
+			Input.setKey(KeyCode.Z, true);
+			EngineRuntime.step();
+			Input.setKey(KeyCode.Z, false);
+			EngineRuntime.step();
+			Assert.Equal("_freeTopPanel", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform.parent.name);
+			UnityEngine.Object.DestroyImmediate(SingletonBaseWithGameObject<NetworkManager>.getInstance().gameObject);
+			EngineRuntime.reset();
+		}
+		finally {
+			Environment.SetEnvironmentVariable("GAME_STEAM_LOBBY_DIR", saved);
+			if (Directory.Exists(lobby)) {
+				Directory.Delete(lobby, true);
+			}
+		}
+	}
+
 	[Fact]
 	public void aRoomCreatedHereIsJoinedByASecondProcessAndEachSidesBattleInputReachesTheOther()
 	{
