@@ -73,17 +73,11 @@ public partial class InternetReadyUI
 			"_startPointButton", "_revengeCartButton", "_pressureBlockButton", "_skullButton", "_skillButton" };
 		RuleID[] types = { RuleID.TEAM_BATTLE, RuleID.PLAYER_MAX, RuleID.ROOM_TYPE, RuleID.SET_COUNT, RuleID.TIME,
 			RuleID.START_POINT, RuleID.REVENGE_CART, RuleID.PRESSURE_BLOCK, RuleID.SKULL, RuleID.SKILL };
-		Selectable[] buttons = new Selectable[names.Length];
+		RuleButton[] rules = new RuleButton[names.Length];
 		for( int i = 0; i < names.Length; ++i ) {
-			RuleButton rule = SceneLayout.part<RuleButton>( _ruleselectPanel.transform, names[i] );
-			SceneLayout.link( _ruleselectPanel, names[i], rule );
-			rule.setRuleType( types[i] );
-			buttons[i] = SceneLayout.button( rule.gameObject, onDecideRuleSetting );
-			SceneLayout.link( rule, "_button", buttons[i] );
-			SceneLayout.on( rule.gameObject, EventTriggerType.Cancel, onCancelRuleSetting );
-			SceneLayout.on( rule.gameObject, EventTriggerType.Select, rule.OnSelect );
+			rules[i] = SceneLayout.part<RuleButton>( _ruleselectPanel.transform, names[i] );
+			SceneLayout.link( _ruleselectPanel, names[i], rules[i] );
 		}
-		SceneLayout.column( buttons );
-		_ruleselectPanel.firstSelectedObject = buttons[0].gameObject;
+		_ruleselectPanel.firstSelectedObject = SceneLayout.rules( rules, types, onDecideRuleSetting, onCancelRuleSetting );
 	}
 }

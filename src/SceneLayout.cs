@@ -105,6 +105,25 @@ public static class SceneLayout
 	}
 
 	/// <summary>
+	/// A rule panel's buttons, top to bottom: each shows its own rule and is a button on its own
+	/// object (left and right change its value); submit goes on, cancel goes back, selecting one
+	/// shows its caption. Gives the first, which the panel selects when it opens.
+	/// </summary>
+	public static GameObject rules( RuleButton[] rules, RuleDef.RULE_TYPE[] types, UnityAction onSubmit, UnityAction onCancel )
+	{
+		Selectable[] buttons = new Selectable[rules.Length];
+		for( int i = 0; i < rules.Length; ++i ) {
+			rules[i].setRuleType( types[i] );
+			buttons[i] = button( rules[i].gameObject, onSubmit );
+			link( rules[i], "_button", buttons[i] );
+			on( rules[i].gameObject, EventTriggerType.Cancel, onCancel );
+			on( rules[i].gameObject, EventTriggerType.Select, rules[i].OnSelect );
+		}
+		column( buttons );
+		return buttons[0].gameObject;
+	}
+
+	/// <summary>
 	/// Links the controls top to bottom: up and down go to the neighbours, nowhere past the ends.
 	/// </summary>
 	public static void column( params Selectable[] items )
