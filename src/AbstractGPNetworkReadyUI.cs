@@ -1,7 +1,7 @@
 using UnityEngine;
 
 
-public abstract class AbstractGPNetworkReadyUI :
+public abstract partial class AbstractGPNetworkReadyUI :
 	AbstractUIBase,
 	GPUtilityButtonPanel.IInputUtility,
 	GPSearchRoomResultDialog.ISearchRoomResultListener

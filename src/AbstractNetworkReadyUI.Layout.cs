@@ -34,7 +34,7 @@ public abstract partial class AbstractNetworkReadyUI
 	/// <summary>
 	/// The OK button of dialog (submit or cancel on it runs onOk), selected when it opens.
 	/// </summary>
-	protected static void ok( Dialog dialog, UnityAction onOk )
+	internal static void ok( Dialog dialog, UnityAction onOk )
 	{
 		if( dialog == null ) {
 			return;

@@ -13,17 +13,26 @@ public partial class GPEmblemSelectPanel
 	/// </summary>
 	public void layout()
 	{
-		_emblemSelectors = new GPEmblemSelector[2];
-		for( int i = 0; i < _emblemSelectors.Length; ++i ) {
+		_emblemSelectors = selectors<GPEmblemSelector>( transform );
+	}
+
+	/// <summary>
+	/// The two emblem slots of type T under panel.
+	/// </summary>
+	internal static GPEmblemSelector[] selectors<T>( Transform panel ) where T : GPEmblemSelector
+	{
+		GPEmblemSelector[] emblemSelectors = new GPEmblemSelector[2];
+		for( int i = 0; i < emblemSelectors.Length; ++i ) {
 			GameObject go = new GameObject( "EmblemSelector" + i, typeof(RectTransform) );
-			go.transform.SetParent( transform, false );
-			GPEmblemSelector selector = go.AddComponent<GPEmblemSelector>();
+			go.transform.SetParent( panel, false );
+			T selector = go.AddComponent<T>();
 			SceneLayout.link( selector, "_contentTransform", part( go.transform, "Content" ) );
 			SceneLayout.link( selector, "_selectedObjectPosition", part( go.transform, "SelectedPosition" ) );
 			SceneLayout.link( selector, "_emblemImage", part( go.transform, "Emblem" ).gameObject.AddComponent<Image>() );
 			SceneLayout.link( selector, "_fixImage", part( go.transform, "Fix" ).gameObject.AddComponent<Image>() );
-			_emblemSelectors[i] = selector;
+			emblemSelectors[i] = selector;
 		}
+		return emblemSelectors;
 	}
 
 	/// <summary>

@@ -34,28 +34,28 @@ public partial class GPOfflineReadyUI
 			_emblemPanel.layout();
 		}
 		if( _characterPanel != null ) {
-			layoutCharacterPanel();
+			layoutCharacterPanel<GPOfflineCharacterSelectInfo>( _characterPanel );
 		}
 	}
 
 	/// <summary>
 	/// The character panel holds six slots in display order (blue 0, 2, 4; red 1, 3, 5), each its
-	/// selection area and its character viewer showing the team's emblem.
+	/// selection area (of type T) and its character viewer showing the team's emblem.
 	/// </summary>
-	private void layoutCharacterPanel()
+	internal static void layoutCharacterPanel<T>( AbstractGPCharacterSelectPanel characterPanel ) where T : AbstractGPCharacterSelectInfo
 	{
-		Transform panel = _characterPanel.transform;
+		Transform panel = characterPanel.transform;
 		var infos = new AbstractGPCharacterSelectInfo[6];
 		var viewers = new GPCharacterSelectViewer[infos.Length];
 		var emblems = new Image[infos.Length];
 		for( int i = 0; i < infos.Length; ++i ) {
-			infos[i] = SceneLayout.part<GPOfflineCharacterSelectInfo>( panel, "PlayerInfo" + i );
+			infos[i] = SceneLayout.part<T>( panel, "PlayerInfo" + i );
 			viewers[i] = SceneLayout.part<GPCharacterSelectViewer>( panel, "CharacterViewer" + i );
 			emblems[i] = SceneLayout.part<Image>( viewers[i].transform, "Emblem" );
 		}
-		SceneLayout.link( _characterPanel, "_playerInfos", infos );
-		SceneLayout.link( _characterPanel, "_characterViewers", viewers );
-		SceneLayout.link( _characterPanel, "_emblems", emblems );
+		SceneLayout.link( characterPanel, "_playerInfos", infos );
+		SceneLayout.link( characterPanel, "_characterViewers", viewers );
+		SceneLayout.link( characterPanel, "_emblems", emblems );
 	}
 
 	/// <summary>

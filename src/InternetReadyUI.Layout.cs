@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -47,7 +48,7 @@ public partial class InternetReadyUI
 	/// The panel's items top to bottom, the first on the panel's first selected object; cancel
 	/// on any of them runs onCancel.
 	/// </summary>
-	private static void menu( PanelButtonSelector panel, UnityEngine.Events.UnityAction onCancel, params (string name, UnityEngine.Events.UnityAction onClick)[] items )
+	internal static void menu( PanelButtonSelector panel, UnityEngine.Events.UnityAction onCancel, params (string name, UnityEngine.Events.UnityAction onClick)[] items )
 	{
 		Transform buttons = SceneLayout.child( panel.transform, "MenuButton" );
 		Button[] column = new Button[items.Length];
@@ -69,15 +70,22 @@ public partial class InternetReadyUI
 	/// </summary>
 	private void layoutRules()
 	{
+		layoutRules( _ruleselectPanel, onDecideRuleSetting, onCancelRuleSetting );
+	}
+
+	/// <summary>The network rule panel's buttons, as above (the local screen's too); gives them top to bottom.</summary>
+	internal static RuleButton[] layoutRules( RuleSelectPanel panel, UnityAction onSubmit, UnityAction onCancel )
+	{
 		string[] names = { "_battleTypeButton", "_playerMaxButton", "_roomTypeButton", "_setCountButton", "_timeLimitButton",
 			"_startPointButton", "_revengeCartButton", "_pressureBlockButton", "_skullButton", "_skillButton" };
 		RuleID[] types = { RuleID.TEAM_BATTLE, RuleID.PLAYER_MAX, RuleID.ROOM_TYPE, RuleID.SET_COUNT, RuleID.TIME,
 			RuleID.START_POINT, RuleID.REVENGE_CART, RuleID.PRESSURE_BLOCK, RuleID.SKULL, RuleID.SKILL };
 		RuleButton[] rules = new RuleButton[names.Length];
 		for( int i = 0; i < names.Length; ++i ) {
-			rules[i] = SceneLayout.part<RuleButton>( _ruleselectPanel.transform, names[i] );
-			SceneLayout.link( _ruleselectPanel, names[i], rules[i] );
+			rules[i] = SceneLayout.part<RuleButton>( panel.transform, names[i] );
+			SceneLayout.link( panel, names[i], rules[i] );
 		}
-		_ruleselectPanel.firstSelectedObject = SceneLayout.rules( rules, types, onDecideRuleSetting, onCancelRuleSetting );
+		panel.firstSelectedObject = SceneLayout.rules( rules, types, onSubmit, onCancel );
+		return rules;
 	}
 }

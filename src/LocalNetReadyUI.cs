@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 /*
 ** 対人戦準備画面用のUI.
  */
-public class LocalNetReadyUI : AbstractNetworkReadyUI {
+public partial class LocalNetReadyUI : AbstractNetworkReadyUI {
 	/** 無効なキャラクタのインデックス. */
 	private const int INVALID_CHARACTER_INDEX = -1;
 
@@ -71,6 +71,7 @@ public class LocalNetReadyUI : AbstractNetworkReadyUI {
 	) {
 		// Shared panels are set up before netTypeInit, so an override can rely on them. The battle
 		// setting panel always starts hidden.
+		layout(scene);
 		commonInit(scene, equipmentItemPointType, equipmentItemPoint);
 		netTypeInit();
 		setBattleSettingPanelDisplay(false);

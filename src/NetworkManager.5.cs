@@ -19,16 +19,14 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
             CTRL_TYPE _ctrlType = CTRL_TYPE_TBL[stationIndex, subIndex];
             byte ctrlType = (byte)_ctrlType;
 
-            // Each control type may be given to only one player slot; if it is already used, the
-            // call does nothing and the slot is left unchanged.
-            if (ctrlTypes.findIndex(ctrlType) >= 0)
+            // Each control type may be given to only one player slot; if it is already used, or
+            // the seat is empty (player index -1), the call does nothing.
+            if (ctrlTypes.findIndex(ctrlType) >= 0 || playerIndex < 0)
             {
                 // Already used.
                 return;
             }
 
-            // playerIndex must be a valid index into ctrlTypes, because no range check is made
-            // here.
             ctrlTypes[playerIndex] = ctrlType;
         }
 

@@ -23,7 +23,7 @@ public class BattleTests
 	{
 		// From a fresh save through the title and the main menu's offline battle to the ready screen.
 		HostRun.newSaveFolder();
-		string log = HostRun.run("--frames 800", keys(300, "Z", 480, "Z", 540, "Z", 660, "DownArrow", 690, "Z", 720, "Z"));
+		string log = HostRun.run("--frames 800", HostRun.press(300, "Z", 480, "Z", 540, "Z", 660, "DownArrow", 690, "Z", 720, "Z"));
 		Assert.Contains("[Scene] load OfflineReady", log);
 		var gsm = GameSceneManager.getInstance();
 		var ready = UnityEngine.Object.FindObjectOfType<OfflineReadyScene>();
@@ -284,14 +284,4 @@ public class BattleTests
 		frames(30);
 	}
 
-	/// <summary>An input script of a press and release of each key at its frame: FRAME, KEY, ...</summary>
-	static string[] keys(params object[] frameKeys)
-	{
-		var lines = new System.Collections.Generic.List<string>();
-		for (int i = 0; i < frameKeys.Length; i += 2) {
-			lines.Add((int)frameKeys[i] + " " + frameKeys[i + 1] + " down");
-			lines.Add(((int)frameKeys[i] + 2) + " " + frameKeys[i + 1] + " up");
-		}
-		return lines.ToArray();
-	}
 }

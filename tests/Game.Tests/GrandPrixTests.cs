@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static GameTests.HostRun;
 
 using TEAM = MoveSceneParam.GPTeamParam.TEAM_TYPE;
 
@@ -235,16 +236,6 @@ public class GrandPrixTests
 	//---------------------------------------------------------
 	// helpers
 	//---------------------------------------------------------
-	/// <summary>A press and release of each key at its frame: FRAME KEY, FRAME KEY, ...</summary>
-	static string[] press(params object[] frameKeys)
-	{
-		var lines = new System.Collections.Generic.List<string>();
-		for (int i = 0; i < frameKeys.Length; i += 2) {
-			lines.Add((int)frameKeys[i] + " " + frameKeys[i + 1] + " down");
-			lines.Add(((int)frameKeys[i] + 2) + " " + frameKeys[i + 1] + " up");
-		}
-		return lines.ToArray();
-	}
 
 
 	/// <summary>

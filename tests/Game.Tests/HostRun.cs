@@ -39,6 +39,17 @@ public static class HostRun
 		return dir;
 	}
 
+	/// <summary>An input script of a press and release (2 frames later) of each key at its frame: FRAME, KEY, ...</summary>
+	public static string[] press(params object[] frameKeys)
+	{
+		var lines = new System.Collections.Generic.List<string>();
+		for (int i = 0; i < frameKeys.Length; i += 2) {
+			lines.Add((int)frameKeys[i] + " " + frameKeys[i + 1] + " down");
+			lines.Add(((int)frameKeys[i] + 2) + " " + frameKeys[i + 1] + " up");
+		}
+		return lines.ToArray();
+	}
+
 	/// <summary>
 	/// Runs the host with these arguments from a fresh engine (keeping the save folder) and
 	/// returns what it printed. An input script is given as its lines.

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static GameTests.HostRun;
 
 /// <summary>
 /// The first screens driven by presses: the title (its auto-save caution, the prompt, the mode
@@ -15,17 +16,6 @@ public class MenuTests
 	/// <summary>Presses from the start: close the auto-save caution, press a button, standard mode.</summary>
 	static readonly string[] TO_MAIN_MENU = press(300, "Z", 480, "Z", 540, "Z");
 
-	/// <summary>A press and release of each key at its frame: FRAME KEY, FRAME KEY, ...</summary>
-	static string[] press(params object[] frameKeys)
-	{
-		var lines = new System.Collections.Generic.List<string>();
-		for (int i = 0; i < frameKeys.Length; i += 2) {
-			int f = (int)frameKeys[i];
-			lines.Add(f + " " + frameKeys[i + 1] + " down");
-			lines.Add((f + 2) + " " + frameKeys[i + 1] + " up");
-		}
-		return lines.ToArray();
-	}
 
 	static string[] scenes(string log)
 	{

@@ -151,6 +151,38 @@ public class NetworkTests
 		}
 	}
 
+	/// <summary>
+	/// From a fresh save to the grand prix internet free menu: the title's grand prix, the multiplay
+	/// page, online, the policy's agree, the controller notice, then free.
+	/// </summary>
+	static readonly (int, string)[] TO_GP_FREE = {
+		(300, "Z"), (480, "Z"), (540, "Z"), (660, "X"), (810, "Z"), (960, "DownArrow"), (990, "Z"), (1400, "Z"),
+		(1430, "RightArrow"), (1460, "Z"), (1600, "Z"), (1750, "Z"), (1820, "DownArrow"), (1850, "Z") };
+
+	[Fact]
+	public void aGrandPrixRoomByNumberIsJoinedFromTheOtherProcessAndBothSetUpAndStartTheSameBattle()
+	{
+		// Here: create room, one controller, all players; one a team (down, left twice), room type
+		// "by number" (down, left), decide, the first map; blue; the emblem; character, costume,
+		// head; once all are fixed, to battle.
+		var create = new List<(int, string)>(TO_GP_FREE) {
+			(1900, "DownArrow"), (1930, "Z"), (1990, "Z"), (2050, "Z"), (2110, "DownArrow"), (2120, "LeftArrow"), (2130, "LeftArrow"),
+			(2140, "DownArrow"), (2150, "LeftArrow"), (2170, "Z"), (2230, "Z"), (2900, "LeftArrow"), (2920, "Z"), (3000, "Z"),
+			(3100, "Z"), (3200, "Z"), (3300, "Z"), (3330, "Z"), (3450, "Z"), (3550, "Z") };
+		// There: search room, by number, the keys, the number that the room got; red; the emblem;
+		// character, costume, head.
+		var search = new List<(int, string)>(TO_GP_FREE) { (1900, "DownArrow"), (1910, "DownArrow"), (1930, "Z"), (1990, "Z"), (2050, "Z") };
+		search.AddRange(typeRoomNumber(2080, "299312"));
+		search.AddRange(new[] { (2900, "RightArrow"), (2920, "Z"), (3100, "Z"), (3200, "Z"), (3300, "Z"), (3330, "Z"), (3450, "Z") });
+		var (hereScreen, child) = runPair(4240, keys(create.ToArray()), 4240, keys(search.ToArray()), "Entry");
+		foreach (var screen in new[] { hereScreen, child }) {
+			Assert.Contains("[Scene] load GPInetFreeMultiBattle", screen);
+			// Both stations start the battle's frames together.
+			Assert.Contains("syncStart stations=0x3", screen);
+			Assert.Contains("sync->synchronized", screen);
+		}
+	}
+
 	[Fact]
 	public void aSearchByNumberWithNoRoomOpenSaysNoneWasFoundAndItsOkGoesBackToTheMenu()
 	{

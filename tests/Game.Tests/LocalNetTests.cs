@@ -1,0 +1,106 @@
+namespace GameTests;
+
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using static GameTests.HostRun;
+
+/// <summary>
+/// Local play by input from the main menu: the set-up screen's top menu, rules and stage, and the
+/// room's creation and search, which this build's network answers with its error state.
+/// </summary>
+public class LocalNetTests
+{
+	/// <summary>
+	/// To the main menu, multi play, local; then any key on the recommended-controller notice.
+	/// </summary>
+	static readonly string[] TO_LOCAL_TOP = press(300, "Z", 480, "Z", 540, "Z", 660, "DownArrow", 690, "Z", 720, "DownArrow", 750, "Z", 900, "Z");
+
+
+	static string[] scenes(string log)
+	{
+		return Regex.Matches(log, @"\[Scene\] load (\S+)").Select(m => m.Groups[1].Value).ToArray();
+	}
+
+	/// <summary>The name of the current state of the scene's _fsm.</summary>
+	static string sceneState()
+	{
+		object fsm = typeof(LocalNetReadyScene).GetField("_fsm", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Object.FindObjectOfType<LocalNetReadyScene>());
+		var states = (System.Collections.IList)typeof(FsmSystem).GetField("_states", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fsm);
+		return ((IFsmState)states[((FsmSystem)fsm).curStateIndex]).name;
+	}
+
+	static string[] openDialogs()
+	{
+		return Object.FindObjectsOfType<Dialog>().Where(d => d.isOpen).Select(d => d.name).OrderBy(n => n).ToArray();
+	}
+
+	/// <summary>Runs frames until the next scene has loaded; returns what they printed.</summary>
+	static string untilSceneLoads(int max)
+	{
+		var old = System.Console.Out;
+		var sw = new System.IO.StringWriter();
+		System.Console.SetOut(sw);
+		try {
+			for (int i = 0; i < max && !sw.ToString().Contains("[Scene] load"); ++i) {
+				EngineRuntime.step();
+			}
+		}
+		finally {
+			System.Console.SetOut(old);
+		}
+		return sw.ToString();
+	}
+
+	/// <summary>A press and release, then the frames it takes to settle.</summary>
+	static void tap(KeyCode key)
+	{
+		Input.setKey(key, true);
+		EngineRuntime.step();
+		EngineRuntime.step();
+		Input.setKey(key, false);
+		for (int i = 0; i < 15; ++i) {
+			EngineRuntime.step();
+		}
+	}
+
+	//---------------------------------------------------------
+	[Fact]
+	public void creatingARoomShowsTheConnectingDialogThenTheNetworkErrorLeadsBackToTheMainMenu()
+	{
+		HostRun.newSaveFolder();
+		// Create room, the rules as they are, the first stage.
+		string log = HostRun.run("--frames 1082", TO_LOCAL_TOP.Concat(press(960, "Z", 1020, "Z", 1080, "Z")).ToArray());
+		Assert.Equal(new[] { "Entry", "Title", "MainMenu", "LocalNetReady" }, scenes(log));
+		// The error has no type to show: no error notice, only the connecting dialog stays up.
+		Assert.Equal("error", sceneState());
+		Assert.Equal(NetworkManager.ERROR_TYPE.NONE, SingletonBaseWithGameObject<NetworkManager>.getInstance().showErrorApplet());
+		Assert.Equal(new[] { "_connectingDialog" }, openDialogs());
+		// And the scene ends the network and fades back to the main menu.
+		Assert.Contains("[Scene] load MainMenu", untilSceneLoads(120));
+		Assert.True(SingletonBaseWithGameObject<NetworkManager>.getInstance().isInit);
+	}
+
+	[Fact]
+	public void searchingWithNoNumberSaysNoRoomAndOkGoesToTheTopWithANumberTheErrorLeadsBackToTheMainMenu()
+	{
+		HostRun.newSaveFolder();
+		// Search room, search with the number left empty.
+		HostRun.run("--frames 1040", TO_LOCAL_TOP.Concat(press(960, "DownArrow", 980, "Z", 1010, "DownArrow", 1030, "Z")).ToArray());
+		Assert.Equal(new[] { "_roomNotFoundDialog" }, openDialogs());
+		Assert.Equal("OK", EventSystem.current.currentSelectedGameObject.name);
+
+		// OK: back on the top menu. Then search room, the number 0 from the keys, search.
+		tap(KeyCode.Z);
+		Assert.Equal("localTop", sceneState());
+		Assert.Empty(openDialogs());
+		foreach (KeyCode k in new[] { KeyCode.DownArrow, KeyCode.Z, KeyCode.Z, KeyCode.Z, KeyCode.X, KeyCode.Z }) {
+			tap(k);
+		}
+		Assert.Equal(new[] { "_processingDialog" }, openDialogs());
+		Assert.Contains("[Scene] load MainMenu", untilSceneLoads(120));
+	}
+}
