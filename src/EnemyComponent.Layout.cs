@@ -16,6 +16,7 @@ public partial class EnemyComponent
 			return;
 		}
 		anim.runtimeAnimatorController = new RuntimeAnimatorController( "idle" )
+			.parameter( "Dead", AnimatorControllerParameterType.Trigger )
 			.transition( null, "death", "Dead" );
 	}
 }

@@ -92,12 +92,17 @@ public class DebugSceneTests
 	}
 
 	[Fact]
-	public void enemyTestSpawnsThePickedEnemyAndResetsItsAnimator()
+	public void enemyTestSpawnsThePickedEnemyAndItsMenusDriveItsAnimator()
 	{
-		string screen = HostRun.run("--scene EnemyTest --frames 120 --screen", "30 press enemy_walk", "90 press Reset");
-		Assert.Contains("panel: enemy_walk\npanel: Reset\n", screen);
+		// The menus are the Reset and those of the parameters that the enemy's controller has (Dead).
+		string screen = HostRun.run("--scene EnemyTest --frames 80 --screen", "30 press enemy_walk", "60 press Dead");
+		Assert.Contains("panel: enemy_walk\npanel: Reset\npanel: Dead\n", screen);
 		var test = UnityEngine.Object.FindObjectOfType<EnemyTest>();
 		Assert.NotNull(test.transform.Find("Enemy/model_enemy_walk(Clone)"));
+		Assert.True(field<Enemy>(test, "_enemy").anim.GetCurrentAnimatorStateInfo(0).IsName("death"));
+
+		HostRun.run("--scene EnemyTest --frames 120", "30 press enemy_walk", "60 press Dead", "90 press Reset");
+		test = UnityEngine.Object.FindObjectOfType<EnemyTest>();
 		Assert.True(field<Enemy>(test, "_enemy").anim.GetCurrentAnimatorStateInfo(0).IsName("idle"));
 	}
 

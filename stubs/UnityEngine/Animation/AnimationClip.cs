@@ -41,12 +41,20 @@ namespace UnityEngine
 
 		protected List<AnimationClip> _clips = new List<AnimationClip>();
 		internal readonly List<Transition> _transitions = new List<Transition>();
+		internal readonly List<AnimatorControllerParameter> _parameters = new List<AnimatorControllerParameter>();
 
 		public RuntimeAnimatorController() { }
 		public RuntimeAnimatorController(string entryState) { this.entryState = entryState; }
 
 		/// <summary>The state that layer 0 enters when the animator first runs (null: none, states change only through Play).</summary>
 		public string entryState { get; private set; }
+
+		/// <summary>Declares a parameter, which the animator lists before any value is set.</summary>
+		public RuntimeAnimatorController parameter(string name, AnimatorControllerParameterType type)
+		{
+			_parameters.Add(new AnimatorControllerParameter { name = name, type = type });
+			return this;
+		}
 
 		/// <summary>Adds a transition from a state (null: any state) to another, on a bool's value or a set trigger, or at the end of the state's clip.</summary>
 		public RuntimeAnimatorController transition(string from, string to, string parameter = null, bool value = true, bool exitTime = false)

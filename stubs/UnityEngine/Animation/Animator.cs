@@ -100,16 +100,18 @@ namespace UnityEngine
 		//---------------------------------------------------------------------------
 		// parameters
 		//---------------------------------------------------------------------------
-		/// <summary>Every parameter that has been set, in order of first use.</summary>
+		/// <summary>The controller's declared parameters, then every other parameter that has been set, in order of first use.</summary>
 		public AnimatorControllerParameter[] parameters
 		{
 			get {
-				AnimatorControllerParameter[] result = new AnimatorControllerParameter[_params.Count];
-				for (int i = 0; i < result.Length; ++i) {
-					Param p = _params[i];
-					result[i] = new AnimatorControllerParameter { name = p.name, type = p.type };
+				List<AnimatorControllerParameter> result = new List<AnimatorControllerParameter>();
+				if (runtimeAnimatorController != null) {
+					foreach (AnimatorControllerParameter d in runtimeAnimatorController._parameters) { result.Add(new AnimatorControllerParameter { name = d.name, type = d.type }); }
 				}
-				return result;
+				foreach (Param p in _params) {
+					if (!result.Exists(x => x.name == p.name)) { result.Add(new AnimatorControllerParameter { name = p.name, type = p.type }); }
+				}
+				return result.ToArray();
 			}
 		}
 
