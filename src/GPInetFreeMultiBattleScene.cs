@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 //<summary>
 // インターネット　フリー対戦シーン
 //</summary>
-public class GPInetFreeMultiBattleScene : AbstractGPNetBattleScene, GPInternetResultUI.IGetGpLeagueIcon
+public partial class GPInetFreeMultiBattleScene : AbstractGPNetBattleScene, GPInternetResultUI.IGetGpLeagueIcon
 {
 	///<summary>準備シーン名</summary>
 	protected override string readySceneName { get{ return "GPInternetReady"; } }

@@ -1,7 +1,7 @@
 /// <summary>
 /// グランプリインターネット対戦バトルUIクラス
 /// </summary>
-public class GPInternetMultiBattleUI : AbstractGPNetworkMultiBattleUIBase
+public partial class GPInternetMultiBattleUI : AbstractGPNetworkMultiBattleUIBase
 {
     /// <summary>
     /// Passes the interface on only when the result UI is a GPInternetResultUI; otherwise it does

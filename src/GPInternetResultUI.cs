@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class GPInternetResultUI : AbstractGPResultUIBase
+public partial class GPInternetResultUI : AbstractGPResultUIBase
 {
     public struct GP_LEAGUE_BONUS_PENALTY_TEXT
     {

@@ -160,26 +160,33 @@ public class NetworkTests
 		(1430, "RightArrow"), (1460, "Z"), (1600, "Z"), (1750, "Z"), (1820, "DownArrow"), (1850, "Z") };
 
 	[Fact]
-	public void aGrandPrixRoomByNumberIsJoinedFromTheOtherProcessAndBothSetUpAndStartTheSameBattle()
+	public void aGrandPrixRoomByNumberIsJoinedFromTheOtherProcessAndBothPlayTheMatchToTheSameResult()
 	{
-		// Here: create room, one controller, all players; one a team (down, left twice), room type
-		// "by number" (down, left), decide, the first map; blue; the emblem; character, costume,
-		// head; once all are fixed, to battle.
+		// Here: create room, one controller, all players; the classic rule (right), one a team
+		// (down, left twice), room type "by number" (down, left), decide, the first classic map
+		// (three rounds, three lives); blue; the emblem; character, costume, head; once all are
+		// fixed, to battle. At the result, past the league score to the closing choices.
 		var create = new List<(int, string)>(TO_GP_FREE) {
-			(1900, "DownArrow"), (1930, "Z"), (1990, "Z"), (2050, "Z"), (2110, "DownArrow"), (2120, "LeftArrow"), (2130, "LeftArrow"),
-			(2140, "DownArrow"), (2150, "LeftArrow"), (2170, "Z"), (2230, "Z"), (2900, "LeftArrow"), (2920, "Z"), (3000, "Z"),
-			(3100, "Z"), (3200, "Z"), (3300, "Z"), (3330, "Z"), (3450, "Z"), (3550, "Z") };
+			(1900, "DownArrow"), (1930, "Z"), (1990, "Z"), (2050, "Z"), (2100, "RightArrow"), (2110, "DownArrow"), (2120, "LeftArrow"),
+			(2130, "LeftArrow"), (2140, "DownArrow"), (2150, "LeftArrow"), (2170, "Z"), (2230, "Z"), (2900, "LeftArrow"), (2920, "Z"),
+			(3000, "Z"), (3100, "Z"), (3200, "Z"), (3300, "Z"), (3330, "Z"), (3450, "Z"), (3550, "Z"), (9700, "Z") };
 		// There: search room, by number, the keys, the number that the room got; red; the emblem;
-		// character, costume, head.
+		// character, costume, head. In each round (from frames 4400, 6151, 7902) a bomb where it
+		// stands, three times, each as soon as it is back: each round ends on its third miss.
 		var search = new List<(int, string)>(TO_GP_FREE) { (1900, "DownArrow"), (1910, "DownArrow"), (1930, "Z"), (1990, "Z"), (2050, "Z") };
 		search.AddRange(typeRoomNumber(2080, "299312"));
 		search.AddRange(new[] { (2900, "RightArrow"), (2920, "Z"), (3100, "Z"), (3200, "Z"), (3300, "Z"), (3330, "Z"), (3450, "Z") });
-		var (hereScreen, child) = runPair(4240, keys(create.ToArray()), 4240, keys(search.ToArray()), "Entry");
+		foreach (int round in new[] { 4400, 6151, 7902 }) {
+			search.AddRange(new[] { (round + 30, "Z"), (round + 500, "Z"), (round + 970, "Z") });
+		}
+		var (hereScreen, child) = runPair(9720, keys(create.ToArray()), 9680, keys(search.ToArray()), "Entry");
 		foreach (var screen in new[] { hereScreen, child }) {
 			Assert.Contains("[Scene] load GPInetFreeMultiBattle", screen);
-			// Both stations start the battle's frames together.
-			Assert.Contains("syncStart stations=0x3", screen);
-			Assert.Contains("sync->synchronized", screen);
+			// Both stations start the battle's frames together, once a round.
+			Assert.Equal(3, screen.Split("syncStart stations=0x3").Length - 1);
+			// The same totals on both: blue 15 points (3 misses of red and the perfect bonus of 2,
+			// a round) and no miss; red no point and 9 misses.
+			Assert.Contains("text: GPBATTLE_ROUND_END\ntext: 15\ntext: 0\ntext: 0\ntext: 9\n", screen);
 		}
 	}
 
