@@ -1,4 +1,6 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 /// <summary>
 /// The main menus' set-up, which their scenes hold: the UI and the menu's controls, made before
@@ -24,5 +26,26 @@ public abstract partial class AbstractMainMenuScene
 	protected virtual AbstractMainMenuUI layoutUI( GameObject firstSelected )
 	{
 		return null;
+	}
+
+	/// <summary>
+	/// The multiplay button on multiPlay, which opens the selection of items at its first; cancel
+	/// on an item closes it again, back to the button. The selection's animation ends with the
+	/// event that turns UI input on (at once with a blank animator).
+	/// </summary>
+	protected static Button layoutMultiPlay( AbstractMainMenuUI ui, GameObject multiPlay, params Button[] items )
+	{
+		UIAnimationEvent selectionEvent = ui.gameObject.AddComponent<UIAnimationEvent>();
+		Button multi = SceneLayout.button( multiPlay, () => {
+			ui.triggerMultiPlayAnimator( items[0].gameObject );
+			selectionEvent.activateEventSystem();
+		} );
+		foreach( Button b in items ) {
+			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, () => {
+				ui.triggerMultiPlayAnimator( multi.gameObject );
+				selectionEvent.activateEventSystem();
+			} );
+		}
+		return multi;
 	}
 }

@@ -23,25 +23,12 @@ public partial class GPMainMenuScene
 			return null;
 		}
 		Transform multiMenu = SceneLayout.child( SceneLayout.child( SceneLayout.child( SceneLayout.child( transform, "UIRoot" ), "BgCanvas" ), "MovableObjects" ), "MultiMenu" );
-		// The selection's animation ends with the event that turns UI input on (at once with a
-		// blank animator).
-		UIAnimationEvent selectionEvent = ui.gameObject.AddComponent<UIAnimationEvent>();
-
 		Button offline = SceneLayout.button( SceneLayout.child( multiMenu, "Offline" ).gameObject, ui.moveToOfflineBattle );
 		Button local = SceneLayout.button( SceneLayout.child( multiMenu, "Local" ).gameObject, ui.moveToLocalBattle );
 		Button online = SceneLayout.button( SceneLayout.child( multiMenu, "Online" ).gameObject, ui.selectOnlineBattle );
-		Button multi = SceneLayout.button( firstSelected, () => {
-			ui.triggerMultiPlayAnimator( offline.gameObject );
-			selectionEvent.activateEventSystem();
-		} );
+		Button multi = layoutMultiPlay( ui, firstSelected, offline, local, online );
 		SceneLayout.on( multi.gameObject, EventTriggerType.Cancel, ui.onCancel );
 		SceneLayout.row( offline, local, online );
-		foreach( Button b in new[] { offline, local, online } ) {
-			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, () => {
-				ui.triggerMultiPlayAnimator( multi.gameObject );
-				selectionEvent.activateEventSystem();
-			} );
-		}
 		ui.layoutDialogs();
 		return ui;
 	}

@@ -24,18 +24,11 @@ public partial class MainMenuScene
 		}
 		Transform canvas = SceneLayout.child( ui.transform, "Canvas" );
 		Transform multiMenu = SceneLayout.child( SceneLayout.child( canvas, "MovableObjects" ), "MultiMenu" );
-		// The selection's animation ends with the event that turns UI input on (at once with a
-		// blank animator).
-		UIAnimationEvent selectionEvent = ui.gameObject.AddComponent<UIAnimationEvent>();
-
 		Button offline = SceneLayout.button( SceneLayout.child( multiMenu, "Offline" ), "Offline", ui.moveToOfflineBattle );
 		Button local = SceneLayout.button( SceneLayout.child( multiMenu, "Local" ), "Local", ui.moveToLocalBattle );
 		Button online = SceneLayout.button( SceneLayout.child( multiMenu, "Online" ), "Online", ui.selectOnlineBattle );
 		Button story = SceneLayout.button( firstSelected, ui.moveToStory );
-		Button multi = SceneLayout.button( canvas, "MultiPlay", () => {
-			ui.triggerMultiPlayAnimator( offline.gameObject );
-			selectionEvent.activateEventSystem();
-		} );
+		Button multi = layoutMultiPlay( ui, SceneLayout.child( canvas, "MultiPlay" ).gameObject, offline, local, online );
 		Button shop = SceneLayout.button( canvas, "Shop", ui.moveToShop );
 		Button option = SceneLayout.button( canvas, "Option", ui.moveToOption );
 		SceneLayout.column( story, multi, shop, option );
@@ -43,12 +36,6 @@ public partial class MainMenuScene
 
 		foreach( Button b in new[] { story, multi, shop, option } ) {
 			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, ui.onCancel );
-		}
-		foreach( Button b in new[] { offline, local, online } ) {
-			SceneLayout.on( b.gameObject, EventTriggerType.Cancel, () => {
-				ui.triggerMultiPlayAnimator( multi.gameObject );
-				selectionEvent.activateEventSystem();
-			} );
 		}
 		ui.layoutDialogs();
 		return ui;
