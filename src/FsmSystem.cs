@@ -146,8 +146,9 @@ public class FsmSystem
 
 	/// <summary>
 	/// Runs the machine for this frame. A pending change is taken first (exit of the left state,
-	/// entry of the new one). When an entry asks for another state, that change is taken at once
-	/// and the entered state's execute is skipped. Then the current state's execute runs; when it
+	/// entry of the new one). When an entry asks for another state, the entered state's execute is
+	/// skipped and that change is taken at the next execute(), so what the entry asked of others
+	/// has a frame to happen. Then the current state's execute runs; when it
 	/// returns CONTINUE after asking for a change, the change is taken and the new state runs in
 	/// this same call. END, or CONTINUE with no change asked, ends the call.
 	/// </summary>
@@ -186,11 +187,7 @@ public class FsmSystem
 			{
 				_isEntered = true;
 				state.entry( this );
-				if( _nextIndex != NONE )
-				{
-					continue;
-				}
-				if( _curIndex == NONE )
+				if( _nextIndex != NONE || _curIndex == NONE )
 				{
 					return;
 				}
