@@ -2,8 +2,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// The shop screen's set-up, which its scene holds: the product icons' buttons, the purchase
-/// dialogs' buttons and the opening's event that turns UI input on.
+/// The shop screen's set-up, which its scene holds: the tabs, the product icons' buttons, the
+/// purchase dialogs' buttons and the opening's event that turns UI input on.
 /// </summary>
 public partial class ShopUI
 {
@@ -19,6 +19,7 @@ public partial class ShopUI
 	/// </summary>
 	private void Awake()
 	{
+		setupTabDatas();
 		foreach( ProductIconData icon in _productIcons ) {
 			if( icon.productIcon == null ) {
 				continue;
@@ -37,6 +38,20 @@ public partial class ShopUI
 			Button ok = SceneLayout.button( _purchaseFinishedDialog.transform, "OK", onFinishedPurchase );
 			SceneLayout.on( ok.gameObject, EventTriggerType.Cancel, onFinishedPurchase );
 			_purchaseFinishedDialog.setSelectObjects( ok.gameObject );
+		}
+	}
+
+	/// <summary>
+	/// One tab a product type, in the order of the types (the index that the products are shown
+	/// by): its panel, and its caption's key.
+	/// </summary>
+	private void setupTabDatas()
+	{
+		string[] names = System.Enum.GetNames( typeof( ProductTypedef.TYPE ) );
+		_tabDatas = new TabData[names.Length];
+		for( int i = 0; i < names.Length; ++i ) {
+			_tabDatas[i].tabPanel = SceneLayout.child( transform, "Tab" + names[i] ).gameObject;
+			_tabDatas[i].captionLocaleKey = "SHOP_CAPTION_" + names[i];
 		}
 	}
 
