@@ -6,9 +6,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Story mode: the first world played by presses from the title (its two stages, the world result,
-/// a lost stage), the open-goal conditions of a stage, an enemy's states driven by its AI data, and
-/// the story progress kept in the save.
+/// Story mode: the first world played by presses from the title (its two stages, the world result
+/// and its reward, a lost stage), the open-goal conditions of a stage, an enemy's states driven by
+/// its AI data, and the story progress kept in the save.
 /// </summary>
 public class StoryTests
 {
@@ -59,6 +59,17 @@ public class StoryTests
 		return hold(TO_FIRST_BATTLE.SelectMany(f => new object[] { f, "Z", 2 }).ToArray());
 	}
 
+	/// <summary>Z pressed for a frame, then a second for it to take.</summary>
+	static void pressZ()
+	{
+		Input.setKey(KeyCode.Z, true);
+		EngineRuntime.step();
+		Input.setKey(KeyCode.Z, false);
+		for (int i = 0; i < 60; ++i) {
+			EngineRuntime.step();
+		}
+	}
+
 	static string[] scenes(string log)
 	{
 		return Regex.Matches(log, @"\[Scene\] load (\S+)").Select(m => m.Groups[1].Value).ToArray();
@@ -68,13 +79,20 @@ public class StoryTests
 	public void theFirstWorldIsPlayedThroughByPresses()
 	{
 		HostRun.newSaveFolder();
-		string log = HostRun.run("--frames 12500", toFirstBattle().Concat(hold(SKIP_MOVIE)).Concat(hold(STAGE_1)).Concat(hold(STAGE_2)).ToArray());
+		string log = HostRun.run("--frames 12500 --screen", toFirstBattle().Concat(hold(SKIP_MOVIE)).Concat(hold(STAGE_1)).Concat(hold(STAGE_2)).ToArray());
 		Assert.DoesNotContain("[Error]", log);
 		Assert.Equal(new[] {
 			"Entry", "Title", "MainMenu", "SaveDataSelect", "MoviePlay",
 			"WorldMap", "StageSetup", "StoryBattle", "env_story_01",
 			"WorldMap", "StageSetup", "StoryBattle", "env_story_01",
 			"WorldResult", "MoviePlay", "MainMenu" }, scenes(log));
+		// The world's reward, the red character, may now be bought in the shop: the main menu
+		// tells so, and its OK closes the notice.
+		var red = CharacterDataManager.getInstance().getCharacterInfo(new CharacterDataManager.CharacterID { contentType = CharacterInfoTypedef.CONTENT_TYPE.BUILTIN, characterId = 2 });
+		Assert.True(CharacterDataManager.getInstance().isBuyableCharacter(red));
+		Assert.Contains("text: MAINMENU_DIALOG_BUYABLE_ITEM", log);
+		pressZ();
+		Assert.False(Object.FindObjectOfType<MainMenuUI>().isDispNewNotification);
 		// The world result added its gems; the clear of world 1 on normal and its score are saved.
 		var save = SaveDataManager.getInstance();
 		uint gems = save.systemData.getGems();
@@ -113,12 +131,7 @@ public class StoryTests
 		Assert.Contains("text: STORYBATTLE_DIALOG_CONTINUE", log);
 		// With the gems, the dialog opens on continue: a press pays them and gives the lives back.
 		uint gems = SaveDataManager.getInstance().systemData.getGems();
-		Input.setKey(KeyCode.Z, true);
-		EngineRuntime.step();
-		Input.setKey(KeyCode.Z, false);
-		for (int i = 0; i < 60; ++i) {
-			EngineRuntime.step();
-		}
+		pressZ();
 		Assert.False(Object.FindObjectOfType<StoryBattleUI>().isDispContinueDialog);
 		Assert.Equal(3u, StoryManager.getInstance().playerStockNum);
 		Assert.Equal(gems - 50, SaveDataManager.getInstance().systemData.getGems());
