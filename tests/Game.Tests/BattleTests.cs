@@ -65,6 +65,37 @@ public class BattleTests
 		Assert.Contains("[Scene] load OfflineReady", log);
 	}
 
+	[Fact]
+	public void aBoughtMapIsOnTheSpecialTabAndPlayedWithABoughtCharacter()
+	{
+		// A save in which the shop's red character and special stage map were bought.
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 400");
+		var characters = CharacterDataManager.getInstance();
+		var maps = MapDataManager.getInstance();
+		characters.toUsableCharacter(characters.getCharacterInfo(new CharacterDataManager.CharacterID { contentType = CharacterInfoTypedef.CONTENT_TYPE.BUILTIN, characterId = 2 }));
+		maps.toUsableMultiMap(maps.getMultiMapInfo(new MapDataManager.MultiMapID { mapContentType = MultiMapInfoTypedef.CONTENT_TYPE.BUILTIN, mapId = 2 }));
+		SaveDataManager.getInstance().startSystemSave();
+		frames(5);
+		HostRun.run("--frames 800", HostRun.press(300, "Z", 480, "Z", 540, "Z", 660, "DownArrow", 690, "Z", 720, "Z"));
+		var gsm = GameSceneManager.getInstance();
+		// The notice, the rules as they are; at the stage list, tab right (W) to the special tab.
+		tap(KeyCode.Z);
+		tap(KeyCode.Z);
+		tap(KeyCode.W);
+		Assert.Contains("text: MULTIPLAY_MAP_SP_VS4_01\n", GameHost.screen());
+		tap(KeyCode.Z);
+		Assert.Equal(2, gsm.param.mapParam.multiMapId.mapId);
+		// Player 1 steps right twice to the red character and takes it; the other seats as in
+		// the battle above.
+		foreach (var key in new[] { KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.Z, KeyCode.Z, KeyCode.Z, KeyCode.RightArrow, KeyCode.Z, KeyCode.RightArrow, KeyCode.Z }) {
+			tap(key);
+		}
+		string log = framesUntil(() => battleState() == "battle", 900);
+		Assert.Contains("[Scene] load env_multi_02", log);
+		Assert.Equal(2, gsm.param.characterParams[0].characterId.characterId);
+	}
+
 	//---------------------------------------------------------
 	// the rules
 	//---------------------------------------------------------
