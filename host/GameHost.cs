@@ -170,7 +170,7 @@ public static class GameHost
 	/// script: "FRAME KEY down|up" (a KeyCode or a button name), "FRAME axis NAME VALUE",
 	/// "FRAME mouse X Y" (the pointer on the screen),
 	/// "FRAME press LABEL" (a UI button or toggle named or labelled so, else a debug panel's button),
-	/// "FRAME fill LABEL = TEXT" (a UI input field named so, else a debug panel's field).
+	/// "FRAME fill LABEL = TEXT" (a UI input field named so, else a debug panel's field; TEXT may be empty).
 	/// With GAME_REALTIME=1 each frame takes at least 1/60 s of wall time, so that two processes
 	/// run at the same rate. Returns the number of frames run.
 	/// </summary>
@@ -233,7 +233,9 @@ public static class GameHost
 			}
 			break;
 		case "fill":
-			var rest = string.Join(" ", a.Skip(1)).Split(" = ", 2);
+			// An empty TEXT leaves "LABEL =", the line's end trimmed.
+			string fill = string.Join(" ", a.Skip(1));
+			var rest = (fill.EndsWith(" =") ? fill + " " : fill).Split(" = ", 2);
 			var field = findControl<UnityEngine.UI.InputField>(rest[0], c => c.name == rest[0]);
 			if (field == null) {
 				GUI.fillField(rest[0], rest.Length > 1 ? rest[1] : "");

@@ -8,11 +8,15 @@ public partial class MapEditorUI
 {
 	//---------------------------------------------------------
 	/// <summary>
-	/// The pallet prefab is a toggle with a label; the eraser toggle runs onClickEraser; the
-	/// Resource, New, Save and Load buttons run their handlers.
+	/// The pallet prefab is a toggle with a label; the eraser toggle, in no group (another pallet
+	/// switches it off), runs onClickEraser; the Resource, New, Save and Load buttons run their
+	/// handlers; the inspector holds the enemy selector.
 	/// </summary>
 	public void layoutScene()
 	{
+		Dropdown enemySelector = new GameObject( "EnemySelector", typeof(RectTransform), typeof(Dropdown) ).GetComponent<Dropdown>();
+		enemySelector.transform.SetParent( transform, false );
+		SceneLayout.link( _inspectorMenu, "_menus", new Inspector.Menu[] { new Inspector.Menu( Inspector.MENU_TYPE.ENEMY_SELECTOR, enemySelector ) } );
 		if( _palletPrefab != null ) {
 			if( _palletPrefab.GetComponent<Toggle>() == null ) {
 				_palletPrefab.AddComponent<Toggle>();
@@ -24,11 +28,26 @@ public partial class MapEditorUI
 		}
 		if( _eraserToggle != null ) {
 			Toggle eraser = _eraserToggle;
+			eraser.group = null;
 			eraser.onValueChanged.AddListener( _ => onClickEraser( eraser ) );
 		}
 		SceneLayout.button( transform, "ResourceButton", onClickResourceButton );
 		SceneLayout.button( transform, "NewButton", onClickNewButton );
 		SceneLayout.button( transform, "SaveButton", onClickSaveButton );
 		SceneLayout.button( transform, "LoadButton", onClickLoadButton );
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// The enemy selector's options are the enemies of the scene's enemy data, which the scene
+	/// has loaded when it first shows the UI.
+	/// </summary>
+	private void Start()
+	{
+		Dropdown enemySelector = _inspectorMenu.getMenu<Dropdown>( Inspector.MENU_TYPE.ENEMY_SELECTOR );
+		EnemyDataTable enemies = _scene.enemyDataTable;
+		for( int i = 0; i < enemies.enemyDataCount; ++i ) {
+			enemySelector.options.Add( new Dropdown.OptionData { text = enemies.getEnemyData( i ).name } );
+		}
 	}
 }

@@ -8,14 +8,16 @@ using Xunit;
 
 /// <summary>
 /// The map editor started as its own scene and played by an input script: the Resource, New, Save
-/// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks and a
-/// unit placed with the mouse, undo (Z) and redo (Y), the eraser, and a map saved and loaded again.
+/// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks, the
+/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, and a map saved and
+/// loaded again.
 /// </summary>
 public class MapEditorTests
 {
-	// The screen points of the top faces of cells (2,0,3), (4,0,3), (6,0,3) of a new 10x10 map, and
-	// of (20,-1,20), outside it (the base collider below the map).
-	const string CELL_2_3 = "1122.9 654.2", CELL_4_3 = "1285.8 654.2", CELL_6_3 = "1448.7 654.2", OUTSIDE = "1632.8 747.9";
+	// The screen points of the top faces of cells (2,0,3), (4,0,3), (6,0,3) of a new 10x10 map, of
+	// (8,0,3) from frame 43 (the camera draws back after New), and of (20,-1,20), outside it (the
+	// base collider below the map).
+	const string CELL_2_3 = "1122.9 654.2", CELL_4_3 = "1285.8 654.2", CELL_6_3 = "1448.7 654.2", CELL_8_3 = "1553.0 644.0", OUTSIDE = "1632.8 747.9";
 	static readonly string[] NEW_MAP = { "10 press ResourceButton", "12 fill _xSize = 10", "12 fill _zSize = 10", "13 press NewButton" };
 
 	//--------------------------------------------------
@@ -47,24 +49,24 @@ public class MapEditorTests
 	// tests
 	//--------------------------------------------------
 	[Fact]
-	public void blocksAndAUnitArePlacedUndoneRedoneSavedAndLoaded()
+	public void blocksThePlayerAndAnEnemyArePlacedUndoneRedoneSavedAndLoaded()
 	{
 		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_01.json");
 		string[][] input = { NEW_MAP, new[] { "15 press HARD_A_1" }, click(16, CELL_2_3), click(20, CELL_4_3),
 			new[] { "24 press プレイヤー" }, click(25, CELL_6_3), key(29, "Z"), key(33, "Y"),
-			new[] { "37 press _eraserToggle" }, click(38, OUTSIDE), new[] { "42 press SaveButton" } };
-		string all = "(2,1,3)HARD_A_1 (4,1,3)HARD_A_1 (6,1,3)PLAYER";
+			new[] { "37 press _eraserToggle" }, click(38, OUTSIDE), new[] { "42 press エネミー" }, click(43, CELL_8_3), new[] { "47 press SaveButton" } };
+		string all = "(2,1,3)HARD_A_1 (4,1,3)HARD_A_1 (6,1,3)PLAYER (8,1,3)ENEMY";
 
 		Assert.Equal("(2,1,3)HARD_A_1 (4,1,3)HARD_A_1", placed(run(mapFile, 32, input)));
-		// the eraser outside the map took nothing: the floor's 100 cells and the 6 that the three take
-		var c = run(mapFile, 45, input);
+		// the eraser outside the map took nothing: the floor's 100 cells and the 8 that the four take
+		var c = run(mapFile, 50, input);
 		Assert.Equal(all, placed(c));
-		Assert.Equal(106, c.getAllIndex().Length);
-		Assert.True(File.Exists(mapFile));
+		Assert.Equal(108, c.getAllIndex().Length);
+		Assert.Contains("\"enemy_walk\"", File.ReadAllText(mapFile));
 
 		c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
 		Assert.Equal(all, placed(c));
-		Assert.Equal(106, c.getAllIndex().Length);
+		Assert.Equal(108, c.getAllIndex().Length);
 	}
 
 	[Fact]
@@ -79,9 +81,11 @@ public class MapEditorTests
 	}
 
 	[Fact]
-	public void loadWithoutAMapFileKeepsTheEditorEmpty()
+	public void aNewMapOfASizeTypedEmptyTakesTheFloorAway()
 	{
-		var c = run(Path.Combine(HostRun.newSaveFolder(), "none.json"), 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
-		Assert.Empty(c.getAllIndex());
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_03.json");
+		string[][] input = { NEW_MAP, new[] { "15 fill _zSize = ", "16 press NewButton" } };
+		Assert.Equal(100, run(mapFile, 15, input).getAllIndex().Length);
+		Assert.Empty(run(mapFile, 18, input).getAllIndex());
 	}
 }
