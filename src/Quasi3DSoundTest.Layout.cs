@@ -13,11 +13,12 @@ public partial class Quasi3DSoundTest
 
 	//---------------------------------------------------------
 	/// <summary>
-	/// The sound view camera is the main camera that the isometric controls move, and the sound
-	/// sources stand around its focus.
+	/// The sound view camera is the main camera that the isometric controls move, the sound
+	/// sources stand around its focus, and the pack that holds their sounds is loaded.
 	/// </summary>
 	private void Awake()
 	{
+		_soundPacks.Add( "sound/snd_se_btl_cmn_pack" );
 		Camera camera = _iCamera.GetComponent<Camera>();
 		if( camera == null ) {
 			camera = _iCamera.gameObject.AddComponent<Camera>();

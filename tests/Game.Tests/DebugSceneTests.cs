@@ -148,15 +148,15 @@ public class DebugSceneTests
 	}
 
 	[Fact]
-	public void quasi3DSoundTestHearsTheNearSourceInItsCameraThatTheWheelZooms()
+	public void quasi3DSoundTestPlaysTheSourceInViewOfItsCameraThatTheWheelZoomsAndTheOneOutOfViewSilent()
 	{
-		HostRun.run("--scene Quasi3DSoundTest --frames 30", "10 axis TOOL_CAMERA_ZOOM 0.1", "13 axis TOOL_CAMERA_ZOOM 0");
-		var test = UnityEngine.Object.FindObjectOfType<Quasi3DSoundTest>();
-		Assert.Equal(4f, field<IsometricViewCamera>(test, "_iCamera").targetLength, 3);
-		Assert.Same(test, field<object>(SoundManager.getInstance(), "_quasi3DSoundListner"));
-		float distance;
-		Assert.True(test.isInMinRolloffRange(Vector3.zero, out distance));
-		Assert.False(test.isInMaxRolloffRange(new Vector3(40f, 0f, 0f), out distance));
+		HostRun.run("--scene Quasi3DSoundTest --frames 30", "10 axis TOOL_CAMERA_ZOOM 0.1", "13 axis TOOL_CAMERA_ZOOM 0", "20 press SE_btl_u", "20 press SE_btl_yuka");
+		Assert.Equal(4f, field<IsometricViewCamera>(UnityEngine.Object.FindObjectOfType<Quasi3DSoundTest>(), "_iCamera").targetLength, 3);
+		var playing = System.Linq.Enumerable.ToDictionary(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.clip.name, s => s.isPlaying ? s.volume : -1f);
+		// The loops play, the near one at the master volume, the one 40 to the side of the view at none.
+		Assert.Equal(2, playing.Count);
+		Assert.Equal(SoundManager.DEFAULT_MASTER_VOLUME, playing["SE_btl_u"], 3);
+		Assert.Equal(0f, playing["SE_btl_yuka"], 3);
 	}
 
 	[Fact]
