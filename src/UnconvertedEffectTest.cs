@@ -14,7 +14,7 @@ using static GUILayoutUtils;
 /**
  * @brief エフェクトの表示テスト
  */
-public class UnconvertedEffectTest : MonoBehaviour
+public partial class UnconvertedEffectTest : MonoBehaviour
 {
 	[SerializeField]
 	private GameObject	_effectRoot;			///< 3Dモデルを保持しているオブジェクト

@@ -196,20 +196,15 @@ public class DebugSceneTests
 	}
 
 	[Fact]
-	public void unconvertedEffectTestListsTheEffectsUnderItsRootAndTogglesThem()
+	public void unconvertedEffectTestListsTheEffectsOfItsPackAndTogglesThem()
 	{
-		HostRun.run("--scene DebugNPC --frames 1");
-		var root = new GameObject("effects");
-		new GameObject("eff_a", typeof(Effect)).transform.SetParent(root.transform);
-		new GameObject("eff_b", typeof(Effect)).transform.SetParent(root.transform);
-		var test = scene<UnconvertedEffectTest>(new GameObject("UnconvertedEffectTest"), ("_effectRoot", root));
-		EngineRuntime.step();
-		Assert.Equal(new[] { "eff_a", "eff_b" }, GUI.drawnLabels);
-		var effects = field<GUILayoutUtils.ToggleList<Effect>>(test, "_effects");
-		GUI.pressButton("eff_a");
-		GUI.pressButton("eff_b");
-		EngineRuntime.step();
-		Assert.True(effects.isSelectedAll);
+		// The 24 effects of the battles' common pack.
+		string screen = HostRun.run("--scene UnconvertedEffectTest --frames 10 --screen");
+		string[] effects = System.Linq.Enumerable.ToArray(GUI.drawnLabels);
+		Assert.Equal(24, effects.Length);
+		Assert.Contains("panel: eff_exp000\n", screen);
+		HostRun.run("--scene UnconvertedEffectTest --frames 12", System.Array.ConvertAll(effects, e => "10 press " + e));
+		Assert.True(field<GUILayoutUtils.ToggleList<Effect>>(UnityEngine.Object.FindObjectOfType<UnconvertedEffectTest>(), "_effects").isSelectedAll);
 	}
 
 	[Fact]
