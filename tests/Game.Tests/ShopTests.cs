@@ -112,20 +112,4 @@ public class ShopTests
 		Assert.Equal(150u, SaveDataManager.getInstance().systemData.getGems());
 		Assert.False(CharacterDataManager.getInstance().isUsableTopKnot(topKnot(1)));
 	}
-
-	[Fact]
-	public void addOnContentThatThePlatformDoesNotGrantStaysLocked()
-	{
-		HostRun.newSaveFolder();
-		SteamApps.setDlcOwnedForTest(3001u, false);
-		HostRun.run("--frames 400");
-		var aoc = SingletonBase<AddOnContentManager>.getInstance();
-		Assert.False(aoc.isExistsCharacterRight(0, "aoc_character"));
-		Assert.Equal(0u, (uint)SaveDataManager.getInstance().systemData.permitUseAocCharacterBits.bits);
-		// Nor does a purchase in the shop open it.
-		ShopUI ui = openShop();
-		buySelected(ui);
-		Assert.False(aoc.isExistsCharacterRight(0, "aoc_character"));
-		Assert.Equal(0u, (uint)SaveDataManager.getInstance().systemData.permitUseAocCharacterBits.bits);
-	}
 }

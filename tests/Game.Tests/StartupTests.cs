@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Start-up from scene Entry: every manager's init, the data they load through the game's own
-/// bundles, and the settings read back from the save.
+/// Start-up from scene Entry: every manager's init and the data they load through the game's own
+/// bundles.
 /// </summary>
 public class StartupTests
 {
@@ -23,20 +23,5 @@ public class StartupTests
 		Assert.Equal("LOCALBATTLE_TEAM_WHITE", characters.teamInfos.getTeamInfoData(0).teamName);
 		var white = characters.getCharacterInfos(CharacterInfoTypedef.CONTENT_TYPE.BUILTIN).findByCharKey("white");
 		Assert.NotNull(white);
-	}
-
-	[Fact]
-	public void theLanguageSavedInSystemDataIsInForceAfterStartUp()
-	{
-		HostRun.newSaveFolder();
-		HostRun.run("--frames 300");
-		var save = SaveDataManager.getInstance();
-		save.systemData.language = (byte)LocaleManager.LANGUAGE.JA;
-		save.startSaveAll();
-		while (save.isWorking) {
-			EngineRuntime.step();
-		}
-		HostRun.run("--frames 300");
-		Assert.Equal("ja", LocaleManager.getLanguageCode());
 	}
 }

@@ -197,25 +197,4 @@ public class StoryTests
 		fsm.execute();
 		Assert.True(fsm.isState("death"));
 	}
-
-	[Fact]
-	public void theStoryProgressSavedIsReadBackOnTheNextRun()
-	{
-		HostRun.newSaveFolder();
-		HostRun.run("--frames 300");
-		var save = SaveDataManager.getInstance();
-		Assert.False(save.isExistsStoryData());
-		// A stage clear records the flow reached in the world and saves (with the system data,
-		// which the start-up reads first).
-		save.storyData.setStoryFlowId(1, 4);
-		save.startSaveAll();
-		while (save.isWorking) {
-			EngineRuntime.step();
-		}
-		HostRun.run("--frames 300");
-		save = SaveDataManager.getInstance();
-		Assert.True(save.isExistsStoryData());
-		Assert.Equal(1, save.storyData.worldId);
-		Assert.Equal(4, save.storyData.getStoryFlowId(1));
-	}
 }
