@@ -148,15 +148,15 @@ public class DebugSceneTests
 	}
 
 	[Fact]
-	public void quasi3DSoundTestHearsTheNearSourceInItsCameraThatTheWheelZooms()
+	public void quasi3DSoundTestPlaysTheSourceInViewOfItsCameraThatTheWheelZoomsAndTheOneOutOfViewSilent()
 	{
-		HostRun.run("--scene Quasi3DSoundTest --frames 30", "10 axis TOOL_CAMERA_ZOOM 0.1", "13 axis TOOL_CAMERA_ZOOM 0");
-		var test = UnityEngine.Object.FindObjectOfType<Quasi3DSoundTest>();
-		Assert.Equal(4f, field<IsometricViewCamera>(test, "_iCamera").targetLength, 3);
-		Assert.Same(test, field<object>(SoundManager.getInstance(), "_quasi3DSoundListner"));
-		float distance;
-		Assert.True(test.isInMinRolloffRange(Vector3.zero, out distance));
-		Assert.False(test.isInMaxRolloffRange(new Vector3(40f, 0f, 0f), out distance));
+		HostRun.run("--scene Quasi3DSoundTest --frames 30", "10 axis TOOL_CAMERA_ZOOM 0.1", "13 axis TOOL_CAMERA_ZOOM 0", "20 press SE_btl_u", "20 press SE_btl_yuka");
+		Assert.Equal(4f, field<IsometricViewCamera>(UnityEngine.Object.FindObjectOfType<Quasi3DSoundTest>(), "_iCamera").targetLength, 3);
+		var playing = System.Linq.Enumerable.ToDictionary(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.clip.name, s => s.isPlaying ? s.volume : -1f);
+		// The loops play, the near one at the master volume, the one 40 to the side of the view at none.
+		Assert.Equal(2, playing.Count);
+		Assert.Equal(SoundManager.DEFAULT_MASTER_VOLUME, playing["SE_btl_u"], 3);
+		Assert.Equal(0f, playing["SE_btl_yuka"], 3);
 	}
 
 	[Fact]
@@ -196,20 +196,15 @@ public class DebugSceneTests
 	}
 
 	[Fact]
-	public void unconvertedEffectTestListsTheEffectsUnderItsRootAndTogglesThem()
+	public void unconvertedEffectTestListsTheEffectsOfItsPackAndTogglesThem()
 	{
-		HostRun.run("--scene DebugNPC --frames 1");
-		var root = new GameObject("effects");
-		new GameObject("eff_a", typeof(Effect)).transform.SetParent(root.transform);
-		new GameObject("eff_b", typeof(Effect)).transform.SetParent(root.transform);
-		var test = scene<UnconvertedEffectTest>(new GameObject("UnconvertedEffectTest"), ("_effectRoot", root));
-		EngineRuntime.step();
-		Assert.Equal(new[] { "eff_a", "eff_b" }, GUI.drawnLabels);
-		var effects = field<GUILayoutUtils.ToggleList<Effect>>(test, "_effects");
-		GUI.pressButton("eff_a");
-		GUI.pressButton("eff_b");
-		EngineRuntime.step();
-		Assert.True(effects.isSelectedAll);
+		// The 24 effects of the battles' common pack.
+		string screen = HostRun.run("--scene UnconvertedEffectTest --frames 10 --screen");
+		string[] effects = System.Linq.Enumerable.ToArray(GUI.drawnLabels);
+		Assert.Equal(24, effects.Length);
+		Assert.Contains("panel: eff_exp000\n", screen);
+		HostRun.run("--scene UnconvertedEffectTest --frames 12", System.Array.ConvertAll(effects, e => "10 press " + e));
+		Assert.True(field<GUILayoutUtils.ToggleList<Effect>>(UnityEngine.Object.FindObjectOfType<UnconvertedEffectTest>(), "_effects").isSelectedAll);
 	}
 
 	[Fact]
