@@ -1,7 +1,6 @@
 namespace GameTests;
 
 using System.Reflection;
-using Steamworks;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -9,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// The gem shop: a purchase on each tab spends the gems, unlocks the item and saves; too few
-/// gems are refused; add-on content that the platform does not grant stays locked.
+/// gems are refused.
 /// </summary>
 public class ShopTests
 {
@@ -18,32 +17,6 @@ public class ShopTests
 		for (int i = 0; i < n; ++i) {
 			EngineRuntime.step();
 		}
-	}
-
-	/// <summary>
-	/// From Entry to the title, then the move that the main menu's shop button makes.
-	/// </summary>
-	static ShopUI openShop()
-	{
-		HostRun.run("--frames 400");
-		Assert.Equal("Title", SceneManager.GetActiveScene().name);
-		GameSceneManager.getInstance().moveScene("Shop", SceneTransition.TransitionType.FADE);
-		steps(120);
-		Assert.Equal("Shop", SceneManager.GetActiveScene().name);
-		return Object.FindObjectOfType<ShopUI>();
-	}
-
-	/// <summary>
-	/// The selected icon's button, the purchase dialog's yes and the finished dialog's close.
-	/// </summary>
-	static void buySelected(ShopUI ui)
-	{
-		ui.onPressProductIcon();
-		Assert.True(ui.isOpenedDialog);
-		ui.onPressBuy();
-		steps(90);
-		ui.onFinishedPurchase();
-		steps(2);
 	}
 
 	static TopKnotInfoDataTable.TopKnotInfoData topKnot(ushort id)
