@@ -124,6 +124,46 @@ public static class SceneLayout
 	}
 
 	/// <summary>
+	/// Items that slide through the centre, left to right (the last on to the first when ring):
+	/// a move goes to the neighbour through its menu item, not through a button's own
+	/// neighbours. Each item's animator slides it out of or into the centre on the trigger of the
+	/// move; the slide out ends with the event that its listener is waiting for.
+	/// </summary>
+	public static OnMoveMenuItem[] slides( bool ring, params GameObject[] items )
+	{
+		string[] moves = { "CenterToLeft", "CenterToRight", "LeftToCenter", "RightToCenter" };
+		OnMoveMenuItem[] slides = new OnMoveMenuItem[items.Length];
+		for( int i = 0; i < items.Length; ++i ) {
+			Selectable selectable = items[i].GetComponent<Selectable>();
+			if( selectable != null ) {
+				selectable.navigation = new Navigation { mode = Navigation.Mode.None };
+			}
+			RuntimeAnimatorController controller = new RuntimeAnimatorController( "Center" );
+			AnimationClip[] clips = new AnimationClip[moves.Length];
+			for( int m = 0; m < moves.Length; ++m ) {
+				controller.transition( null, moves[m], moves[m] );
+				clips[m] = new AnimationClip { name = moves[m], length = 0.25f };
+			}
+			for( int m = 0; m < 2; ++m ) {
+				clips[m].events = new[] { new AnimationEvent { time = clips[m].length, functionName = "onCallbackEvent", stringParameter = "SlideEnd" } };
+			}
+			controller.animationClips = clips;
+			items[i].AddComponent<Animator>().runtimeAnimatorController = controller;
+			items[i].AddComponent<UIAnimationEvent>();
+			slides[i] = items[i].AddComponent<OnMoveMenuItem>();
+		}
+		for( int i = 0; i < items.Length; ++i ) {
+			int left = ring ? ( i + items.Length - 1 ) % items.Length : i - 1;
+			int right = ring ? ( i + 1 ) % items.Length : i + 1;
+			link( slides[i], "_navigation", new OnMoveMenuItem.Navigation {
+				selectOnLeft = left >= 0 ? items[left] : null,
+				selectOnRight = right < items.Length ? items[right] : null,
+			} );
+		}
+		return slides;
+	}
+
+	/// <summary>
 	/// Links the controls top to bottom: up and down go to the neighbours, nowhere past the ends.
 	/// </summary>
 	public static void column( params Selectable[] items )

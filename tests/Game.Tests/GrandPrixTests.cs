@@ -51,6 +51,49 @@ public class GrandPrixTests
 		Assert.Equal((int)TEAM.RED, selectors[2].getTeamIndex());
 	}
 
+	/// <summary>Right on the map step shows the rule's second map, which the match is played on.</summary>
+	[Theory]
+	[InlineData(GPMapInfoTypedef.RULE_TYPE.CRYSTAL, 1)]
+	[InlineData(GPMapInfoTypedef.RULE_TYPE.CLASSIC, 3)]
+	public void theMapStepChoosesTheRulesSecondMapAndTheMatchIsPlayedOnIt(GPMapInfoTypedef.RULE_TYPE ruleType, int mapId)
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 1830", TO_READY);
+		var ui = UnityEngine.Object.FindObjectOfType<GPOfflineReadyUI>();
+		pressWithPanels(ruleType == GPMapInfoTypedef.RULE_TYPE.CLASSIC ? new[] { "RightArrow", "DownArrow", "LeftArrow", "Z" } : new[] { "DownArrow", "LeftArrow", "Z" });
+		pressWithPanels("RightArrow");
+		Assert.True(panel<GPMapSelectPanel>(ui).isOpen);
+		Assert.Equal("RightMapSelectItem", EventSystem.current.currentSelectedGameObject.name);
+		pressWithPanels("Z");
+		Assert.Equal(gpMap((byte)mapId), SingletonBase<MapDataManager>.getInstance().getGpMapInfo(GameSceneManager.getInstance().param.mapParam.gpMapId));
+		toBattle(ui, 2, "RightArrow");
+		Assert.Equal(mapId, GameSceneManager.getInstance().param.mapParam.gpMapId.mapId);
+	}
+
+	/// <summary>
+	/// Player 1 on the first character, or on the third (the sorted fourth: the third is not yet
+	/// bought), in a team of two and of three: the computers' draws end on characters that their
+	/// teammates don't hold, and the match starts.
+	/// </summary>
+	[Theory]
+	[InlineData(GPMapInfoTypedef.RULE_TYPE.CRYSTAL, 2, 0)]
+	[InlineData(GPMapInfoTypedef.RULE_TYPE.CLASSIC, 3, 3, "RightArrow", "RightArrow")]
+	public void aMatchStartsWithPlayer1OnTheFirstOrTheThirdCharacter(GPMapInfoTypedef.RULE_TYPE ruleType, int members, int sorted, params string[] character)
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 1830", TO_READY);
+		var ui = UnityEngine.Object.FindObjectOfType<GPOfflineReadyUI>();
+		// Classic to the right of crystal; three a team as it stands, two to the left of it.
+		pressWithPanels(((ruleType == GPMapInfoTypedef.RULE_TYPE.CLASSIC ? "RightArrow " : "") + (members == 2 ? "DownArrow LeftArrow " : "") + "Z Z").Split(' '));
+		toBattle(ui, members, character);
+		var p = GameSceneManager.getInstance().param;
+		Assert.Equal(members * 2, p.playerCount);
+		Assert.Equal(CharacterDataManager.getCharacterId(CharacterDataManager.getInstance().getCharacterInfoFromSorted(sorted)), p.characterParams[0].characterId);
+		foreach (var team in Enumerable.Range(0, p.playerCount).GroupBy(i => p.multiplayParam.playerParams[i].team)) {
+			Assert.Equal(members, team.Select(i => p.characterParams[i].characterId).Distinct().Count());
+		}
+	}
+
 	//---------------------------------------------------------
 	// a whole match
 	//---------------------------------------------------------
@@ -76,19 +119,10 @@ public class GrandPrixTests
 		if (ruleType == GPMapInfoTypedef.RULE_TYPE.CLASSIC) {
 			pressWithPanels("RightArrow");
 		}
-		pressWithPanels("DownArrow", "LeftArrow", "Z", "Z", "LeftArrow", "Z", "LeftArrow", "Z", "RightArrow", "Z", "RightArrow", "Z", "Z");
-		pressWithPanels("RightArrow", "RightArrow", "Z", "Z", "Z");
 		// Player 1 takes the next character with its standard costume; each computer's is drawn
 		// at a press, drawn again (after the clash notice) while a teammate has it; then to battle.
-		var characters = panel<GPOfflineCharacterselectPanel>(ui);
-		Assert.True(characters.isOpen);
-		pressWithPanels("RightArrow", "Z", "Z");
-		for (int i = 0; i < 30 && stateName(field(characters, typeof(PanelButtonSelector), "_fsm")) != "allFix"; ++i) {
-			pressWithPanels("Z");
-		}
-		pressWithPanels("Z");
-
-		var scene = framesUntil(() => UnityEngine.Object.FindObjectOfType<GPOfflineMultiBattleScene>(), 600);
+		pressWithPanels("DownArrow", "LeftArrow", "Z", "Z");
+		var scene = toBattle(ui, 2, "RightArrow");
 		var p = GameSceneManager.getInstance().param;
 		Assert.Equal((ruleType, 2, 4), (p.gpRuleParam.ruleType, p.gpRuleParam.teamMemberCount, p.multiplayParam.maxPlayer));
 		Assert.Equal(ruleType, SingletonBase<MapDataManager>.getInstance().getGpMapInfo(p.mapParam.gpMapId).ruleType);
@@ -252,6 +286,29 @@ public class GrandPrixTests
 				EngineRuntime.step();
 			}
 		}
+	}
+
+	/// <summary>
+	/// From the map step: the teams, blue ones first, of members each; the emblems; player 1 takes
+	/// the character that the presses show, the computers theirs; the battle scene is loaded.
+	/// </summary>
+	static GPOfflineMultiBattleScene toBattle(GPOfflineReadyUI ui, int members, params string[] character)
+	{
+		foreach (string team in new[] { "LeftArrow", "RightArrow" }) {
+			for (int i = 0; i < members; ++i) {
+				pressWithPanels(team, "Z");
+			}
+		}
+		pressWithPanels("Z");
+		pressWithPanels("RightArrow", "RightArrow", "Z", "Z", "Z");
+		var characters = panel<GPOfflineCharacterselectPanel>(ui);
+		Assert.True(characters.isOpen);
+		pressWithPanels(character.Concat(new[] { "Z", "Z" }).ToArray());
+		for (int i = 0; i < 30 && stateName(field(characters, typeof(PanelButtonSelector), "_fsm")) != "allFix"; ++i) {
+			pressWithPanels("Z");
+		}
+		pressWithPanels("Z");
+		return framesUntil(() => UnityEngine.Object.FindObjectOfType<GPOfflineMultiBattleScene>(), 600);
 	}
 
 	static T panel<T>(GPOfflineReadyUI ui) where T : PanelButtonSelector
