@@ -9,16 +9,38 @@ using Xunit;
 using static GameTests.HostRun;
 
 /// <summary>
-/// Local play by input from the main menu: the set-up screen's top menu, rules and stage, and the
-/// room's creation and search, which this build's network answers with its error state.
+/// Local play by input, its set-up screen reached by name from the main menu: the top menu, rules
+/// and stage, and the room's creation and search, which this build's network answers with its error state.
 /// </summary>
 public class LocalNetTests
 {
 	/// <summary>
-	/// To the main menu, multi play, local; then any key on the recommended-controller notice.
+	/// To the main menu; then local play by its scene name, as the main menu's multiplay selection
+	/// no longer offers it; then any key on the recommended-controller notice. What was printed.
 	/// </summary>
-	static readonly string[] TO_LOCAL_TOP = press(300, "Z", 480, "Z", 540, "Z", 660, "DownArrow", 690, "Z", 720, "DownArrow", 750, "Z", 900, "Z");
+	static string toLocalTop()
+	{
+		HostRun.newSaveFolder();
+		string log = HostRun.run("--frames 650", press(300, "Z", 480, "Z", 540, "Z"));
+		Object.FindObjectOfType<MainMenuScene>().moveToLocalBattle();
+		log += untilSceneLoads(300);
+		keys(150, KeyCode.Z);
+		return log;
+	}
 
+	/// <summary>Each key pressed for 2 frames after that many frames.</summary>
+	static void keys(int frames, params KeyCode[] keys)
+	{
+		foreach (KeyCode key in keys) {
+			for (int i = 0; i < frames; ++i) {
+				EngineRuntime.step();
+			}
+			Input.setKey(key, true);
+			EngineRuntime.step();
+			EngineRuntime.step();
+			Input.setKey(key, false);
+		}
+	}
 
 	static string[] scenes(string log)
 	{
@@ -71,9 +93,9 @@ public class LocalNetTests
 	[Fact]
 	public void creatingARoomShowsTheConnectingDialogThenTheNetworkErrorLeadsBackToTheMainMenu()
 	{
-		HostRun.newSaveFolder();
 		// Create room, the rules as they are, the first stage.
-		string log = HostRun.run("--frames 1082", TO_LOCAL_TOP.Concat(press(960, "Z", 1020, "Z", 1080, "Z")).ToArray());
+		string log = toLocalTop();
+		keys(58, KeyCode.Z, KeyCode.Z, KeyCode.Z);
 		Assert.Equal(new[] { "Entry", "Title", "MainMenu", "LocalNetReady" }, scenes(log));
 		// The error has no type to show: no error notice, only the connecting dialog stays up.
 		Assert.Equal("error", sceneState());
@@ -87,9 +109,12 @@ public class LocalNetTests
 	[Fact]
 	public void searchingWithNoNumberSaysNoRoomAndOkGoesToTheTopWithANumberTheErrorLeadsBackToTheMainMenu()
 	{
-		HostRun.newSaveFolder();
 		// Search room, search with the number left empty.
-		HostRun.run("--frames 1040", TO_LOCAL_TOP.Concat(press(960, "DownArrow", 980, "Z", 1010, "DownArrow", 1030, "Z")).ToArray());
+		toLocalTop();
+		keys(58, KeyCode.DownArrow);
+		keys(18, KeyCode.Z);
+		keys(28, KeyCode.DownArrow);
+		keys(18, KeyCode.Z);
 		Assert.Equal(new[] { "_roomNotFoundDialog" }, openDialogs());
 		Assert.Equal("OK", EventSystem.current.currentSelectedGameObject.name);
 

@@ -78,6 +78,18 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void theMultiplaySelectionOffersOfflineAndOnlineAndMovesGoFromOneToTheOther()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 760", TO_MAIN_MENU.Concat(press(660, "DownArrow", 690, "Z", 720, "DownArrow")).ToArray());
+		Assert.Equal("Online", selected());
+		var multiMenu = EventSystem.current.currentSelectedGameObject.transform.parent.parent;
+		Assert.Equal(new[] { "Offline", "Online" }, multiMenu.GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.name).ToArray());
+		HostRun.run("--frames 790", TO_MAIN_MENU.Concat(press(660, "DownArrow", 690, "Z", 720, "DownArrow", 750, "UpArrow")).ToArray());
+		Assert.Equal("Offline", selected());
+	}
+
+	[Fact]
 	public void multiplayOpensItsSelectionAndOnlineAsksForThePolicyFirst()
 	{
 		HostRun.newSaveFolder();
@@ -88,7 +100,7 @@ public class MenuTests
 		Assert.Equal("MultiPlay", selected());
 
 		// Online first shows the user policy; its cancel drops it and the menu starts again at story.
-		string log = HostRun.run("--frames 900", TO_MAIN_MENU.Concat(press(660, "DownArrow", 690, "Z", 720, "DownArrow", 750, "DownArrow", 780, "Z", 840, "X")).ToArray());
+		string log = HostRun.run("--frames 900", TO_MAIN_MENU.Concat(press(660, "DownArrow", 690, "Z", 720, "DownArrow", 780, "Z", 840, "X")).ToArray());
 		Assert.Equal(new[] { "Entry", "Title", "MainMenu" }, scenes(log));
 		Assert.Equal("_firstSelectedObj", selected());
 		Assert.False(SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.isOpenUserPolicy);
