@@ -26,8 +26,22 @@ public class GrandPrixTests
 	//---------------------------------------------------------
 	// the ready screen, by presses
 	//---------------------------------------------------------
-	/// <summary>Presses from the start to grand prix, its multiplay page, Offline, and the controller notice closed.</summary>
-	static readonly string[] TO_READY = press(300, "Z", 480, "Z", 540, "Z", 660, "X", 810, "Z", 960, "DownArrow", 990, "Z", 1400, "Z", 1430, "Z", 1800, "Z");
+	/// <summary>Presses from the start to the grand prix menu (after its opening movie).</summary>
+	static readonly string[] TO_MENU = press(300, "Z", 480, "Z", 540, "Z", 660, "X", 810, "Z", 960, "DownArrow", 990, "Z");
+	/// <summary>Then its multiplay page, Offline, and the controller notice closed.</summary>
+	static readonly string[] TO_READY = TO_MENU.Concat(press(1400, "Z", 1430, "Z", 1800, "Z")).ToArray();
+
+	[Fact]
+	public void theMenusPageToTheRightPlaysThePrologueWhichComesBackToTheMenu()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 1430", TO_MENU.Concat(press(1400, "RightArrow")).ToArray());
+		Assert.Equal("Prologue", EventSystem.current.currentSelectedGameObject.name);
+		pressWithPanels("Z");
+		framesUntil(() => SceneManager.GetActiveScene().name == "CommonMoviePlay", 600);
+		Assert.Equal(GPMainMenuScene.GP_PROLOGUE_MOVIE_KEY, GameSceneManager.getInstance().param.commonMoviePlaySceneParam.movieParam.movieKey);
+		framesUntil(() => SceneManager.GetActiveScene().name == "GPMainMenu", 3000);
+	}
 
 	[Fact]
 	public void aThirdPlayerForATeamOfTwoIsRefusedSoNoTeamIsLeftEmpty()
