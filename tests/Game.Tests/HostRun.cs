@@ -13,6 +13,8 @@ using UnityEngine;
 public static class HostRun
 {
 	static bool _prepared;
+	/// <summary>The game's static fields and their values before the first run.</summary>
+	static System.Collections.Generic.List<(System.Reflection.FieldInfo field, object value)> _statics;
 
 	/// <summary>
 	/// The game's managers start anew, as in a new process.
@@ -25,6 +27,31 @@ public static class HostRun
 				&& (b.GetGenericTypeDefinition() == typeof(SingletonBase<>) || b.GetGenericTypeDefinition() == typeof(SingletonBaseWithGameObject<>))) {
 				b.GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			}
+		}
+	}
+
+	/// <summary>
+	/// The game's static fields back to their values before the first run (an array as a copy of
+	/// it), as in a new process: a buffer or a shuffled table that a run left is not the next one's.
+	/// </summary>
+	static void resetStatics()
+	{
+		if (_statics == null) {
+			_statics = new();
+			foreach (var t in typeof(CryptoUtility).Assembly.GetTypes()) {
+				if (t.ContainsGenericParameters) {
+					continue;
+				}
+				foreach (var f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)) {
+					if (!f.IsLiteral && !f.IsInitOnly) {
+						_statics.Add((f, (f.GetValue(null) as Array)?.Clone() ?? f.GetValue(null)));
+					}
+				}
+			}
+			return;
+		}
+		foreach (var (field, value) in _statics) {
+			field.SetValue(null, (value as Array)?.Clone() ?? value);
 		}
 	}
 
@@ -65,6 +92,7 @@ public static class HostRun
 		}
 		EngineRuntime.reset();
 		resetSingletons();
+		resetStatics();
 		var argv = new System.Collections.Generic.List<string>(args.Split(' ', StringSplitOptions.RemoveEmptyEntries));
 		if (input.Length > 0) {
 			string file = Path.GetTempFileName();
