@@ -1028,7 +1028,7 @@ public class InetLeagueReadyState : IFsmState, InternetReadyUI.IInteractionMsgRe
 			}
 
 			BattleDef.CONTROL_TYPE ctrlType =
-				(data.charaId == CharacterDataManager.CharacterID.INVALID_ID ? BattleDef.CONTROL_TYPE.COM : BattleDef.CONTROL_TYPE.PLAYER);
+				(data.charaId == CharacterDataManager.CharacterID.INVALID_ID ? BattleDef.CONTROL_TYPE.NONE : BattleDef.CONTROL_TYPE.PLAYER);
 			gameSceneMng.param.characterParams[i] = new MoveSceneParam.CharacterParam
 			{
 				controlType	= ctrlType,
@@ -1044,8 +1044,8 @@ public class InetLeagueReadyState : IFsmState, InternetReadyUI.IInteractionMsgRe
 				winCount		= 0,
 			};
 
-			// Only slots with a character count toward playerCount. Computer slots still get
-			// parameters written, with an empty name taken from the nicknames.
+			// Only slots with a character count toward playerCount. Empty slots (no control) still
+			// get parameters written, with an empty name taken from the nicknames.
 			if(ctrlType != BattleDef.CONTROL_TYPE.PLAYER)
 			{
 				continue;

@@ -151,6 +151,25 @@ public class NetworkTests
 		}
 	}
 
+	[Fact]
+	public void aLeagueMatchOfTwoStartsAtItsTimeLimitAndBothPlayItToTheSameResult()
+	{
+		// Both: league, the first of the internet menu; there a little later, so that it finds the
+		// room opened here. With two of four the match starts at its time limit; there a bomb where
+		// it stands in each round: two sets to the one here.
+		var toLeague = new List<(int, string)>(TO_FREE_BATTLE[..^2]) { (1180, "Z") };
+		var there = new List<(int, string)>();
+		foreach (var (f, k) in toLeague) {
+			there.Add((f + 300, k));
+		}
+		there.AddRange(new[] { (9300, "Z"), (10100, "Z") });
+		var (hereScreen, child) = runPair(10900, keys(toLeague.ToArray()), 10860, keys(there.ToArray()), "Entry");
+		foreach (var screen in new[] { hereScreen, child }) {
+			Assert.Contains("[Scene] load InetLeagueResult", screen);
+			Assert.Contains("[Screen]\ntext: alice\ntext: RESULT_RESULT_WHITE_1\n", screen);
+		}
+	}
+
 	/// <summary>
 	/// From a fresh save to the grand prix internet free menu: the title's grand prix, the multiplay
 	/// page, online, the policy's agree, the controller notice, then free.
