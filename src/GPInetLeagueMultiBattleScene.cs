@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 //<summary>
 // インターネット　リーグ対戦シーン
 //</summary>
-public class GPInetLeagueMultiBattleScene : AbstractGPNetBattleScene, GPInternetResultUI.IGetGpLeagueIcon
+public partial class GPInetLeagueMultiBattleScene : AbstractGPNetBattleScene, GPInternetResultUI.IGetGpLeagueIcon
 {
 	///<summary>準備シーン名</summary>
 	protected override string readySceneName { get{ return "GPInternetReady"; } }

@@ -26,51 +26,70 @@ public class NetworkTests
 	/// </summary>
 	static (string here, string child) runPair(int frames, string[] input, int childFrames, string[] childInput, string scene = "NetworkTestBattle")
 	{
+		var (here, children) = runStations(frames, input, new[] { (childFrames, childInput) }, scene);
+		return (here, children[0]);
+	}
+
+	/// <summary>
+	/// Runs one side here (user 1001) and each other side (users 1002, 1003, ...) as a host process
+	/// of its own, from scene, each with a fresh save, sharing a fresh lobby folder. Returns the
+	/// screens, here and of each other process.
+	/// </summary>
+	static (string here, string[] children) runStations(int frames, string[] input, (int frames, string[] input)[] others, string scene)
+	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-net-" + Guid.NewGuid().ToString("N"));
 		string lobby = Path.Combine(dir, "lobby");
 		Directory.CreateDirectory(lobby);
-		string childInputFile = Path.Combine(dir, "child-input.txt");
-		File.WriteAllLines(childInputFile, childInput);
-		var info = new ProcessStartInfo("dotnet") {
-			WorkingDirectory = Path.GetDirectoryName(GameHost.dataDir()),
-			RedirectStandardOutput = true,
-			RedirectStandardError = true,
-		};
-		foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--scene", scene, "--frames", childFrames.ToString(), "--input", childInputFile, "--screen" }) {
-			info.ArgumentList.Add(a);
+		var infos = new List<ProcessStartInfo>();
+		for (int i = 0; i < others.Length; ++i) {
+			string childInputFile = Path.Combine(dir, "child-input" + i + ".txt");
+			File.WriteAllLines(childInputFile, others[i].input);
+			var info = new ProcessStartInfo("dotnet") {
+				WorkingDirectory = Path.GetDirectoryName(GameHost.dataDir()),
+				RedirectStandardOutput = true,
+				RedirectStandardError = true,
+			};
+			foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--scene", scene, "--frames", others[i].frames.ToString(), "--input", childInputFile, "--screen" }) {
+				info.ArgumentList.Add(a);
+			}
+			info.Environment["GAME_REALTIME"] = "1";
+			info.Environment["GAME_STEAM_ID"] = (1002 + i).ToString();
+			info.Environment["GAME_STEAM_NAME"] = i == 0 ? "bob" : "bob" + (i + 1);
+			info.Environment["GAME_PERSISTENT_PATH"] = Path.Combine(dir, "save-child" + i);
+			info.Environment["GAME_STREAMING_PATH"] = Path.Combine(dir, "assets-child" + i);
+			info.Environment["GAME_STEAM_LOBBY_DIR"] = lobby;
+			infos.Add(info);
 		}
-		info.Environment["GAME_REALTIME"] = "1";
-		info.Environment["GAME_STEAM_ID"] = "1002";
-		info.Environment["GAME_STEAM_NAME"] = "bob";
-		info.Environment["GAME_PERSISTENT_PATH"] = Path.Combine(dir, "save-child");
-		info.Environment["GAME_STREAMING_PATH"] = Path.Combine(dir, "assets-child");
-		info.Environment["GAME_STEAM_LOBBY_DIR"] = lobby;
 
 		var saved = new Dictionary<string, string>();
 		foreach (var name in ENV) {
 			saved[name] = Environment.GetEnvironmentVariable(name);
 		}
-		Process child = null;
+		var children = new List<(Process process, System.Threading.Tasks.Task<string> output, System.Threading.Tasks.Task<string> error)>();
 		try {
 			Environment.SetEnvironmentVariable("GAME_REALTIME", "1");
 			Environment.SetEnvironmentVariable("GAME_STEAM_ID", "1001");
 			Environment.SetEnvironmentVariable("GAME_STEAM_NAME", "alice");
 			Environment.SetEnvironmentVariable("GAME_PERSISTENT_PATH", Path.Combine(dir, "save"));
 			Environment.SetEnvironmentVariable("GAME_STEAM_LOBBY_DIR", lobby);
-			child = Process.Start(info);
-			var childOut = child.StandardOutput.ReadToEndAsync();
-			var childErr = child.StandardError.ReadToEndAsync();
+			foreach (var info in infos) {
+				var child = Process.Start(info);
+				children.Add((child, child.StandardOutput.ReadToEndAsync(), child.StandardError.ReadToEndAsync()));
+			}
 			string here = HostRun.run("--scene " + scene + " --screen --frames " + frames, input);
-			bool exited = child.WaitForExit(CHILD_TIMEOUT_MS);
-			Assert.True(exited, "the second process did not end in time");
-			return (here, childOut.Result + childErr.Result);
+			var screens = new List<string>();
+			foreach (var (child, output, error) in children) {
+				Assert.True(child.WaitForExit(CHILD_TIMEOUT_MS), "another process did not end in time");
+				screens.Add(output.Result + error.Result);
+			}
+			return (here, screens.ToArray());
 		}
 		finally {
 			// This side leaves its room while the platform is up (the platform's shutdown comes
 			// first in a reset), then the platform, before its lobby folder goes.
 			UnityEngine.Object.DestroyImmediate(SingletonBaseWithGameObject<NetworkManager>.getInstance().gameObject);
 			EngineRuntime.reset();
-			if (child != null) {
+			foreach (var (child, _, _) in children) {
 				if (!child.HasExited) {
 					child.Kill(true);
 					child.WaitForExit();
@@ -187,6 +206,27 @@ public class NetworkTests
 			// The same totals on both: blue 15 points (3 misses of red and the perfect bonus of 2,
 			// a round) and no miss; red no point and 9 misses.
 			Assert.Contains("text: GPBATTLE_ROUND_END\ntext: 15\ntext: 0\ntext: 0\ntext: 9\n", screen);
+		}
+	}
+
+	[Fact]
+	public void sixGrandPrixLeaguePlayersOfSixProcessesMeetInOneRoomAndPlayTheMatchToTheSameResult()
+	{
+		// Each: to the grand prix internet menu, then league, each 150 frames after the one before
+		// so that no two look for a room at once: the first opens the room, the others join it.
+		// The league's teams want six stations; character select runs out its time and gives each
+		// a character; the drawn crystal map's two rounds run out their time.
+		var stations = new List<string[]>();
+		for (int i = 0; i < 6; ++i) {
+			stations.Add(keys(new List<(int, string)>(TO_GP_FREE[..^2]) { (1850 + 150 * i, "Z") }.ToArray()));
+		}
+		var (hereScreen, children) = runStations(31000, stations[0], stations.GetRange(1, 5).ConvertAll(input => (31000, input)).ToArray(), "Entry");
+		foreach (var screen in new List<string>(children) { hereScreen }) {
+			Assert.Contains("[Scene] load GPInetLeagueMultiBattle", screen);
+			// All six stations start the battle's frames together, once a round.
+			Assert.Equal(2, screen.Split("syncStart stations=0x3f").Length - 1);
+			// The same totals on all: no crystal and no miss on either side, a draw.
+			Assert.Contains("[Screen]\ntext: GPBATTLE_ROUND_END\ntext: 0\ntext: 0\ntext: 0\ntext: 0\ntext: 0\ntext: 0\ntext: 0\ntext: GPBATTLE_CLYSTAL_TEXT\n", screen);
 		}
 	}
 
