@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Network battle test: its debug panel (NetworkTestBattle.Panel.cs) syncs the battle input with another process.
+/// Empty placeholder component; it holds no behaviour.
 /// </summary>
-public partial class NetworkTestBattle : MonoBehaviour
+public class NetworkTestBattle : MonoBehaviour
 {
 }

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Network ready test: its debug panel (NetworkTestReady.Panel.cs) starts the network and matches with another process.
+/// Empty placeholder component; it holds no behaviour.
 /// </summary>
-public partial class NetworkTestReady : MonoBehaviour
+public class NetworkTestReady : MonoBehaviour
 {
 }

@@ -13,6 +13,6 @@ using static GUILayoutUtils;
 /**
 @brief	RuleSettingPanelのテスト
 */
-public partial class RuleSettingPanelTest : SceneBase
+public class RuleSettingPanelTest : SceneBase
 {
 }

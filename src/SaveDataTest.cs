@@ -13,6 +13,6 @@ using static GUILayoutUtils;
 /**
  * @brief セーブデータのテスト
  */
-public partial class SaveDataTest : SceneBase
+public class SaveDataTest : SceneBase
 {
 }

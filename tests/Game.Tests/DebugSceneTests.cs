@@ -24,24 +24,6 @@ public class DebugSceneTests
 	}
 
 	[Fact]
-	public void saveDataTestWritesTheSaveDataAndReadsItBack()
-	{
-		HostRun.newSaveFolder();
-		HostRun.run("--scene SaveDataTest --frames 10", "2 fill gems = 1234", "4 press Save");
-		string screen = HostRun.run("--scene SaveDataTest --frames 10 --screen", "4 fill gems = 7", "6 press Load");
-		Assert.Contains("panel: exists : True / True", screen);
-		Assert.Contains("panel: gems\npanel: 1234\n", screen);
-	}
-
-	[Fact]
-	public void ruleSettingPanelTestChangesARule()
-	{
-		string screen = HostRun.run("--scene RuleSettingPanelTest --frames 30 --screen", "20 press SKILL", "22 RightArrow down", "23 RightArrow up", "26 press Apply");
-		Assert.Contains("panel: > True", screen);
-		Assert.Contains("panel: USE_SKILL : True", screen);
-	}
-
-	[Fact]
 	public void ono3DUITestSceneStepsBothAnimatorsOnSubmit()
 	{
 		HostRun.run("--scene Ono3DUITestScene --frames 3", "1 Z down");

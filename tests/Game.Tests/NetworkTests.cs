@@ -21,10 +21,10 @@ public class NetworkTests
 	//---------------------------------------------------------
 	/// <summary>
 	/// Runs the creating side here (user 1001) and the matching side (user 1002) as a second host
-	/// process, from scene (NetworkTestBattle unless named), each with a fresh save, sharing a fresh
-	/// lobby folder. Returns both screens.
+	/// process, from scene Entry, each with a fresh save, sharing a fresh lobby folder; checkHere
+	/// looks at this side as its run ended. Returns both screens.
 	/// </summary>
-	static (string here, string child) runPair(int frames, string[] input, int childFrames, string[] childInput, string scene = "NetworkTestBattle")
+	static (string here, string child) runPair(int frames, string[] input, int childFrames, string[] childInput, Action checkHere = null)
 	{
 		string dir = Path.Combine(Path.GetTempPath(), "game-net-" + Guid.NewGuid().ToString("N"));
 		string lobby = Path.Combine(dir, "lobby");
@@ -36,7 +36,7 @@ public class NetworkTests
 			RedirectStandardOutput = true,
 			RedirectStandardError = true,
 		};
-		foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--scene", scene, "--frames", childFrames.ToString(), "--input", childInputFile, "--screen" }) {
+		foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--frames", childFrames.ToString(), "--input", childInputFile, "--screen" }) {
 			info.ArgumentList.Add(a);
 		}
 		info.Environment["GAME_REALTIME"] = "1";
@@ -60,7 +60,8 @@ public class NetworkTests
 			child = Process.Start(info);
 			var childOut = child.StandardOutput.ReadToEndAsync();
 			var childErr = child.StandardError.ReadToEndAsync();
-			string here = HostRun.run("--scene " + scene + " --screen --frames " + frames, input);
+			string here = HostRun.run("--screen --frames " + frames, input);
+			checkHere?.Invoke();
 			bool exited = child.WaitForExit(CHILD_TIMEOUT_MS);
 			Assert.True(exited, "the second process did not end in time");
 			return (here, childOut.Result + childErr.Result);
@@ -124,31 +125,83 @@ public class NetworkTests
 		return presses.ToArray();
 	}
 
+	/// <summary>
+	/// To internet free battle, then create room, room type "by number" (down twice, left), one set
+	/// (down, left twice), decide, the first stage.
+	/// </summary>
+	static List<(int, string)> createRoomByNumber()
+	{
+		return new List<(int, string)>(TO_FREE_BATTLE) {
+			(1240, "DownArrow"), (1270, "Z"), (1330, "DownArrow"), (1340, "DownArrow"), (1350, "LeftArrow"), (1360, "DownArrow"),
+			(1370, "LeftArrow"), (1380, "LeftArrow"), (1390, "Z"), (1450, "Z") };
+	}
+
+	/// <summary>
+	/// To internet free battle, then search by number, open the keys, type the number that the
+	/// room gets.
+	/// </summary>
+	static List<(int, string)> searchRoomByNumber()
+	{
+		var search = new List<(int, string)>(TO_FREE_BATTLE) { (1240, "DownArrow"), (1250, "DownArrow"), (1270, "Z"), (1330, "Z") };
+		search.AddRange(typeRoomNumber(1360, "299312"));
+		return search;
+	}
+
 	//---------------------------------------------------------
 	[Fact]
 	public void aRoomByNumberCreatedInInternetFreeBattleIsJoinedFromTheOtherProcessAndBothPlayItToTheSameResult()
 	{
-		// Here: create room, room type "by number" (down twice, left), one set (down, left twice),
-		// decide, the first stage; then the character shown and the standard costume; once both
+		// Here: the room by number; then the character shown and the standard costume; once both
 		// are fixed, to battle. In battle a bomb to the right, then away from it, left and up.
-		var create = new List<(int, string)>(TO_FREE_BATTLE) {
-			(1240, "DownArrow"), (1270, "Z"), (1330, "DownArrow"), (1340, "DownArrow"), (1350, "LeftArrow"), (1360, "DownArrow"),
-			(1370, "LeftArrow"), (1380, "LeftArrow"), (1390, "Z"), (1450, "Z"), (2450, "Z"), (2480, "Z"), (2620, "Z") };
+		var create = createRoomByNumber();
+		create.AddRange(new[] { (2450, "Z"), (2480, "Z"), (2620, "Z") });
 		var here = new List<string>(keys(create.ToArray())) {
 			"4450 RightArrow down", "4480 RightArrow up", "4481 Z down", "4483 Z up", "4484 LeftArrow down", "4514 LeftArrow up",
 			"4515 UpArrow down", "4545 UpArrow up" };
-		// There: search by number, open the keys, type the number that the room got; the notice of
-		// the room's type, the character and costume; in battle a bomb where it stands.
-		var search = new List<(int, string)>(TO_FREE_BATTLE) { (1240, "DownArrow"), (1250, "DownArrow"), (1270, "Z"), (1330, "Z") };
-		search.AddRange(typeRoomNumber(1360, "299312"));
+		// There: the search by number; the notice of the room's type, the character and costume;
+		// in battle a bomb where it stands.
+		var search = searchRoomByNumber();
 		search.AddRange(new[] { (2480, "Z"), (2510, "Z"), (2540, "Z"), (4480, "Z") });
-		var (hereScreen, child) = runPair(5060, here.ToArray(), 5020, keys(search.ToArray()), "Entry");
+		var (hereScreen, child) = runPair(5060, here.ToArray(), 5020, keys(search.ToArray()));
 		foreach (var screen in new[] { hereScreen, child }) {
 			Assert.Contains("[Scene] load InetFreeBattle", screen);
 			Assert.Contains("[Scene] load InetFreeResult", screen);
 			// The winner on both: the one who got away from its bomb.
 			Assert.Contains("[Screen]\ntext: alice\n", screen);
 		}
+	}
+
+	[Fact]
+	public void aQuickMatchOnBothProcessesMeetsInOneSessionAndBothGoToItsBattle()
+	{
+		// Both pick quick match, there a little later, so that it finds the session opened here;
+		// the character shown, the standard costume, fixed; once both are fixed, here to battle.
+		var first = new List<(int, string)>(TO_FREE_BATTLE) { (1240, "Z"), (2100, "Z"), (2130, "Z"), (2160, "Z"), (2450, "Z") };
+		var second = new List<(int, string)>(TO_FREE_BATTLE) { (1400, "Z"), (2100, "Z"), (2130, "Z"), (2160, "Z") };
+		var (here, child) = runPair(4200, keys(first.ToArray()), 4160, keys(second.ToArray()));
+		foreach (var screen in new[] { here, child }) {
+			Assert.Contains("[Scene] load InetFreeBattle", screen);
+			// The ready sync and the battle's, each of both stations.
+			Assert.Equal(2, screen.Split("syncStart stations=0x3").Length - 1);
+		}
+	}
+
+	[Fact]
+	public void leavingTheRoomInCharacterSelectGoesBackToTheMenuAndEmptiesTheSeatOnTheOtherSide()
+	{
+		// Here: the room by number; once the other has joined, cancel in character select and
+		// leave. There: the search by number and the notice of the room's type.
+		var leave = createRoomByNumber();
+		leave.AddRange(new[] { (2550, "X"), (2600, "Z") });
+		var join = searchRoomByNumber();
+		join.Add((2480, "Z"));
+		var (_, child) = runPair(2800, keys(leave.ToArray()), 2760, keys(join.ToArray()), () => {
+			Assert.False(SingletonBaseWithGameObject<NetworkManager>.getInstance().isInRoom);
+			Assert.Equal("_freeTopPanel", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform.parent.name);
+		});
+		// There the station that left is gone and its seat empty; the room stays open for others.
+		Assert.Contains("member change: joined=0x0 left=0x1", child);
+		Assert.Contains("text: COMMON_PLAYER_1\ntext: bob\n", child);
 	}
 
 	/// <summary>
@@ -179,7 +232,7 @@ public class NetworkTests
 		foreach (int round in new[] { 4400, 6151, 7902 }) {
 			search.AddRange(new[] { (round + 30, "Z"), (round + 500, "Z"), (round + 970, "Z") });
 		}
-		var (hereScreen, child) = runPair(9720, keys(create.ToArray()), 9680, keys(search.ToArray()), "Entry");
+		var (hereScreen, child) = runPair(9720, keys(create.ToArray()), 9680, keys(search.ToArray()));
 		foreach (var screen in new[] { hereScreen, child }) {
 			Assert.Contains("[Scene] load GPInetFreeMultiBattle", screen);
 			// Both stations start the battle's frames together, once a round.
@@ -191,6 +244,20 @@ public class NetworkTests
 	}
 
 	[Fact]
+	public void aGrandPrixQuickMatchOnBothProcessesMeetsInOneRoom()
+	{
+		// Both pick quick match, there a little later, so that it finds the session opened here.
+		var first = new List<(int, string)>(TO_GP_FREE) { (1900, "Z") };
+		var second = new List<(int, string)>(TO_GP_FREE) { (2060, "Z") };
+		var (here, child) = runPair(2900, keys(first.ToArray()), 2860, keys(second.ToArray()));
+		foreach (var screen in new[] { here, child }) {
+			// Both in the room's first two seats, the others empty.
+			Assert.Contains("text: alice\ntext: NETWORKREADY_LEAGUE_GRADE_B\ntext: CASSETTE_DEFAULT:", screen);
+			Assert.Contains("text: bob\ntext: NETWORKREADY_LEAGUE_GRADE_B\ntext: COMMON_PLAYER_3\n", screen);
+		}
+	}
+
+	[Fact]
 	public void aSearchByNumberWithNoRoomOpenSaysNoneWasFoundAndItsOkGoesBackToTheMenu()
 	{
 		string lobby = Path.Combine(Path.GetTempPath(), "game-net-" + Guid.NewGuid().ToString("N"));
@@ -198,9 +265,7 @@ public class NetworkTests
 		try {
 			Environment.SetEnvironmentVariable("GAME_STEAM_LOBBY_DIR", lobby);
 			HostRun.newSaveFolder();
-			var search = new List<(int, string)>(TO_FREE_BATTLE) { (1240, "DownArrow"), (1250, "DownArrow"), (1270, "Z"), (1330, "Z") };
-			search.AddRange(typeRoomNumber(1360, "299312"));
-			string screen = HostRun.run("--screen --frames 2280", keys(search.ToArray()));
+			string screen = HostRun.run("--screen --frames 2280", keys(searchRoomByNumber().ToArray()));
 			// The search opened a session of its own, found no other station in it and left it.
 			Assert.Contains("text: NETWORKREADY_ROOMSEARCH_NO_ROOM\n", screen);
 			var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
@@ -211,59 +276,6 @@ public class NetworkTests
 			EngineRuntime.step();
 			Assert.Equal("_freeTopPanel", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform.parent.name);
 			UnityEngine.Object.DestroyImmediate(SingletonBaseWithGameObject<NetworkManager>.getInstance().gameObject);
-			EngineRuntime.reset();
-		}
-		finally {
-			Environment.SetEnvironmentVariable("GAME_STEAM_LOBBY_DIR", saved);
-			if (Directory.Exists(lobby)) {
-				Directory.Delete(lobby, true);
-			}
-		}
-	}
-
-	[Fact]
-	public void aRoomCreatedHereIsJoinedByASecondProcessAndEachSidesBattleInputReachesTheOther()
-	{
-		var (here, child) = runPair(1200,
-			new[] { "1 press Start", "10 press Create", "500 press Ready", "650 press Battle", "1000 LeftArrow down" },
-			1150,
-			new[] { "1 press Start", "60 press Match", "420 press Ready", "600 press Battle", "850 UpArrow down" });
-		foreach (var screen in new[] { here, child }) {
-			Assert.Contains("panel: stations : 2", screen);
-			Assert.Contains("panel: sync : True", screen);
-			Assert.Contains("panel: player 0 : 0 (-1.0, 0.0)", screen);
-			Assert.Contains("panel: player 1 : 0 (0.0, 1.0)", screen);
-		}
-		Assert.Contains("panel: host : True", here);
-		Assert.Contains("panel: host : False", child);
-	}
-
-	[Fact]
-	public void whenTheOtherSideEndsTheNetworkItsStationLeavesTheRoom()
-	{
-		var (here, child) = runPair(780,
-			new[] { "1 press Start", "10 press Create", "500 press Ready" },
-			650,
-			new[] { "1 press Start", "60 press Match", "420 press Ready", "600 press End" });
-		Assert.Contains("member change: joined=0x2 left=0x0", here);
-		Assert.Contains("member change: joined=0x0 left=0x2", here);
-		Assert.Contains("panel: stations : 1", here);
-		Assert.Contains("panel: in room : False", child);
-	}
-
-	[Fact]
-	public void aMatchWithNoRoomOpenFindsNoneAndOpensItsOwnRoom()
-	{
-		string lobby = Path.Combine(Path.GetTempPath(), "game-net-" + Guid.NewGuid().ToString("N"));
-		string saved = Environment.GetEnvironmentVariable("GAME_STEAM_LOBBY_DIR");
-		try {
-			Environment.SetEnvironmentVariable("GAME_STEAM_LOBBY_DIR", lobby);
-			string screen = HostRun.run("--scene NetworkTestBattle --screen --frames 60", "1 press Start", "10 press Match");
-			var network = SingletonBaseWithGameObject<NetworkManager>.getInstance();
-			// The platform part of the manager (a private class) counted the rooms found.
-			object steam = typeof(NetworkManager).GetField("_steamworksNetwork", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(network);
-			Assert.Equal(0, steam.GetType().GetMethod("getLobbyListCount").Invoke(steam, null));
-			Assert.Contains("panel: in room : True\npanel: host : True\npanel: stations : 1\n", screen);
 			EngineRuntime.reset();
 		}
 		finally {
