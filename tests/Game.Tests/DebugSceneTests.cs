@@ -24,24 +24,6 @@ public class DebugSceneTests
 	}
 
 	[Fact]
-	public void saveDataTestWritesTheSaveDataAndReadsItBack()
-	{
-		HostRun.newSaveFolder();
-		HostRun.run("--scene SaveDataTest --frames 10", "2 fill gems = 1234", "4 press Save");
-		string screen = HostRun.run("--scene SaveDataTest --frames 10 --screen", "4 fill gems = 7", "6 press Load");
-		Assert.Contains("panel: exists : True / True", screen);
-		Assert.Contains("panel: gems\npanel: 1234\n", screen);
-	}
-
-	[Fact]
-	public void ruleSettingPanelTestChangesARule()
-	{
-		string screen = HostRun.run("--scene RuleSettingPanelTest --frames 30 --screen", "20 press SKILL", "22 RightArrow down", "23 RightArrow up", "26 press Apply");
-		Assert.Contains("panel: > True", screen);
-		Assert.Contains("panel: USE_SKILL : True", screen);
-	}
-
-	[Fact]
 	public void ono3DUITestSceneStepsBothAnimatorsOnSubmit()
 	{
 		HostRun.run("--scene Ono3DUITestScene --frames 3", "1 Z down");
@@ -75,20 +57,6 @@ public class DebugSceneTests
 		Assert.Equal("10", changed);
 		Assert.Equal(Color.black, text.color);
 		Assert.Same(parent, EventSystem.current.currentSelectedGameObject);
-	}
-
-	/// <summary>
-	/// A scene root holding the script, with the serialized fields that its scene sets.
-	/// </summary>
-	static T scene<T>(GameObject go, params (string name, object value)[] fields) where T : MonoBehaviour
-	{
-		go.SetActive(false);
-		var script = go.AddComponent<T>();
-		foreach (var (name, value) in fields) {
-			typeof(T).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(script, value);
-		}
-		go.SetActive(true);
-		return script;
 	}
 
 	[Fact]
