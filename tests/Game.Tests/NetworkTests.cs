@@ -209,17 +209,21 @@ public class NetworkTests
 		}
 	}
 
-	public void aQuickMatchOnBothProcessesMeetsInOneSessionAndBothGoToItsBattle()
+	[Fact]
+	public void aQuickMatchOnBothProcessesMeetsInOneSessionAndBothPlayItToTheSameResult()
 	{
 		// Both pick quick match, there a little later, so that it finds the session opened here;
 		// the character shown, the standard costume, fixed; once both are fixed, here to battle.
+		// There a bomb where it stands in each of the three sets.
 		var first = new List<(int, string)>(TO_FREE_BATTLE) { (1240, "Z"), (2100, "Z"), (2130, "Z"), (2160, "Z"), (2450, "Z") };
-		var second = new List<(int, string)>(TO_FREE_BATTLE) { (1400, "Z"), (2100, "Z"), (2130, "Z"), (2160, "Z") };
-		var (here, child) = runPair(4200, keys(first.ToArray()), 4160, keys(second.ToArray()));
+		var second = new List<(int, string)>(TO_FREE_BATTLE) { (1400, "Z"), (2100, "Z"), (2130, "Z"), (2160, "Z"), (4230, "Z"), (4880, "Z"), (5530, "Z") };
+		var (here, child) = runPair(6100, keys(first.ToArray()), 6060, keys(second.ToArray()));
 		foreach (var screen in new[] { here, child }) {
-			Assert.Contains("[Scene] load InetFreeBattle", screen);
-			// The ready sync and the battle's, each of both stations.
-			Assert.Equal(2, screen.Split("syncStart stations=0x3").Length - 1);
+			// The ready sync and each set's, each of both stations.
+			Assert.Equal(4, screen.Split("syncStart stations=0x3").Length - 1);
+			Assert.Contains("[Scene] load InetFreeResult", screen);
+			// The winner on both: the one who stood still.
+			Assert.Contains("[Screen]\ntext: alice\n", screen);
 		}
 	}
 
@@ -302,12 +306,19 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void aGrandPrixQuickMatchOnBothProcessesMeetsInOneRoom()
+	public void aGrandPrixQuickMatchOnBothProcessesMeetsInOneRoomAndWaitsForItsFourEmptySeats()
 	{
-		// Both pick quick match, there a little later, so that it finds the session opened here.
-		var first = new List<(int, string)>(TO_GP_FREE) { (1900, "Z") };
-		var second = new List<(int, string)>(TO_GP_FREE) { (2060, "Z") };
-		var (here, child) = runPair(2900, keys(first.ToArray()), 2860, keys(second.ToArray()));
+		// Both pick quick match, there a little later, so that it finds the session opened here;
+		// then in character select the character, costume and head.
+		var first = new List<(int, string)>(TO_GP_FREE) { (1900, "Z"), (2520, "Z"), (2620, "Z"), (2720, "Z") };
+		var second = new List<(int, string)>(TO_GP_FREE) { (2060, "Z"), (2520, "Z"), (2620, "Z"), (2720, "Z") };
+		var (here, child) = runPair(2900, keys(first.ToArray()), 2860, keys(second.ToArray()), () => {
+			// Both are fixed, but the room's six seats must all be fixed before the match can go
+			// on to battle: the four empty ones hold it.
+			var panel = UnityEngine.Object.FindObjectOfType<GPNetworkCharacterSelectPanel>();
+			Assert.True(panel.getCharacterInfo(0).isFix && panel.getCharacterInfo(1).isFix);
+			Assert.False(panel.getCharacterInfo(2).isFix);
+		});
 		foreach (var screen in new[] { here, child }) {
 			// Both in the room's first two seats, the others empty.
 			Assert.Contains("text: alice\ntext: NETWORKREADY_LEAGUE_GRADE_B\ntext: CASSETTE_DEFAULT:", screen);
