@@ -214,9 +214,12 @@ public class NetworkTests
 	{
 		// Both pick quick match, there a little later, so that it finds the session opened here;
 		// the character shown, the standard costume, fixed; once both are fixed, here to battle.
-		// There a bomb where it stands in each of the three sets.
+		// There a bomb where it stands each second from the first set on, so in each of the three.
 		var first = new List<(int, string)>(TO_FREE_BATTLE) { (1240, "Z"), (2100, "Z"), (2130, "Z"), (2160, "Z"), (2450, "Z") };
-		var second = new List<(int, string)>(TO_FREE_BATTLE) { (1400, "Z"), (2100, "Z"), (2130, "Z"), (2160, "Z"), (4230, "Z"), (4880, "Z"), (5530, "Z") };
+		var second = new List<(int, string)>(TO_FREE_BATTLE) { (1400, "Z"), (2100, "Z"), (2130, "Z"), (2160, "Z") };
+		for (int f = 4200; f < 5700; f += 60) {
+			second.Add((f, "Z"));
+		}
 		var (here, child) = runPair(6100, keys(first.ToArray()), 6060, keys(second.ToArray()));
 		foreach (var screen in new[] { here, child }) {
 			// The ready sync and each set's, each of both stations.
