@@ -309,23 +309,30 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void aGrandPrixQuickMatchOnBothProcessesMeetsInOneRoomAndWaitsForItsFourEmptySeats()
+	public void aGrandPrixQuickMatchOfSixProcessesFillsItsRoomAndAllPlayTheMatchToTheSameResult()
 	{
-		// Both pick quick match, there a little later, so that it finds the session opened here;
-		// then in character select the character, costume and head.
-		var first = new List<(int, string)>(TO_GP_FREE) { (1900, "Z"), (2520, "Z"), (2620, "Z"), (2720, "Z") };
-		var second = new List<(int, string)>(TO_GP_FREE) { (2060, "Z"), (2520, "Z"), (2620, "Z"), (2720, "Z") };
-		var (here, child) = runPair(2900, keys(first.ToArray()), 2860, keys(second.ToArray()), () => {
-			// Both are fixed, but the room's six seats must all be fixed before the match can go
-			// on to battle: the four empty ones hold it.
-			var panel = UnityEngine.Object.FindObjectOfType<GPNetworkCharacterSelectPanel>();
-			Assert.True(panel.getCharacterInfo(0).isFix && panel.getCharacterInfo(1).isFix);
-			Assert.False(panel.getCharacterInfo(2).isFix);
-		});
-		foreach (var screen in new[] { here, child }) {
-			// Both in the room's first two seats, the others empty.
-			Assert.Contains("text: alice\ntext: NETWORKREADY_LEAGUE_GRADE_B\ntext: CASSETTE_DEFAULT:", screen);
-			Assert.Contains("text: bob\ntext: NETWORKREADY_LEAGUE_GRADE_B\ntext: COMMON_PLAYER_3\n", screen);
+		// Each: quick match, each 160 frames after the one before so that no two search at once:
+		// the first opens the session, the others join it. Then the character, each one more to the
+		// right than the one before, since no two of a team may fix the same; its costume and head.
+		// Once all six are fixed, here to battle. The crystal map's two rounds run out their time.
+		var stations = new List<string[]>();
+		for (int i = 0; i < 6; ++i) {
+			var presses = new List<(int, string)>(TO_GP_FREE) { (1900 + 160 * i, "Z"), (3750, "Z"), (3850, "Z"), (3950, "Z") };
+			for (int r = 0; r < i; ++r) {
+				presses.Add((3550 + 30 * r, "RightArrow"));
+			}
+			if (i == 0) {
+				presses.AddRange(new[] { (4350, "Z"), (4450, "Z"), (4550, "Z") });
+			}
+			stations.Add(keys(presses.ToArray()));
+		}
+		var (hereScreen, children) = runStations(30000, stations[0], stations.GetRange(1, 5).ConvertAll(input => (30000, input)).ToArray());
+		foreach (var screen in new List<string>(children) { hereScreen }) {
+			Assert.Contains("[Scene] load GPInetFreeMultiBattle", screen);
+			// All six stations start the battle's frames together, once a round.
+			Assert.Equal(2, screen.Split("syncStart stations=0x3f").Length - 1);
+			// The same totals on all: no crystal and no miss on either side, a draw.
+			Assert.Contains("[Screen]\ntext: GPBATTLE_ROUND_END\ntext: 0\ntext: 0\ntext: 0\ntext: 0\ntext: 0\ntext: 0\ntext: 0\ntext: GPBATTLE_CLYSTAL_TEXT\n", screen);
 		}
 	}
 
