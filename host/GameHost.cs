@@ -170,7 +170,8 @@ public static class GameHost
 	/// script: "FRAME KEY down|up" (a KeyCode or a button name), "FRAME axis NAME VALUE",
 	/// "FRAME mouse X Y" (the pointer on the screen),
 	/// "FRAME press LABEL" (a UI button or toggle named or labelled so, else a debug panel's button),
-	/// "FRAME fill LABEL = TEXT" (a UI input field named so, else a debug panel's field; TEXT may be empty).
+	/// "FRAME fill LABEL = TEXT" (a UI input field named so, which ends its edit, or the option of that text of
+	/// a UI dropdown named so, else a debug panel's field; TEXT may be empty).
 	/// With GAME_REALTIME=1 each frame takes at least 1/60 s of wall time, so that two processes
 	/// run at the same rate. Returns the number of frames run.
 	/// </summary>
@@ -236,12 +237,19 @@ public static class GameHost
 			// An empty TEXT leaves "LABEL =", the line's end trimmed.
 			string fill = string.Join(" ", a.Skip(1));
 			var rest = (fill.EndsWith(" =") ? fill + " " : fill).Split(" = ", 2);
+			string text = rest.Length > 1 ? rest[1] : "";
 			var field = findControl<UnityEngine.UI.InputField>(rest[0], c => c.name == rest[0]);
-			if (field == null) {
-				GUI.fillField(rest[0], rest.Length > 1 ? rest[1] : "");
+			var dropdown = field == null ? findControl<UnityEngine.UI.Dropdown>(rest[0], c => c.name == rest[0]) : null;
+			if (field != null) {
+				field.text = text;
+				field.onEndEdit.Invoke(text);
+			}
+			else if (dropdown != null) {
+				int index = dropdown.options.FindIndex(option => option.text == text);
+				dropdown.value = index >= 0 ? index : throw new ArgumentException($"no option \"{text}\" in {rest[0]}");
 			}
 			else {
-				field.text = rest.Length > 1 ? rest[1] : "";
+				GUI.fillField(rest[0], text);
 			}
 			break;
 		case "mouse":

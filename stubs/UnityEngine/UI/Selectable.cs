@@ -317,8 +317,11 @@ namespace UnityEngine.UI {
 	}
 
 	//--------------------------------------------------------------
-	/// <summary>A list of options with one chosen; the caption shows the chosen option's text.</summary>
+	/// <summary>A list of options with one chosen; the caption shows the chosen option's text, a change is announced.</summary>
 	public class Dropdown : Selectable {
+		[Serializable]
+		public class DropdownEvent : UnityEvent<int> {}
+
 		[Serializable]
 		public class OptionData {
 			[SerializeField] private string m_Text;
@@ -329,10 +332,12 @@ namespace UnityEngine.UI {
 		[SerializeField] private Text m_CaptionText;
 		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] private int m_Value;
+		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
 		[NonSerialized] private bool _shown;
 
 		public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
+		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		public int value {
 			get { return m_Value; }
@@ -342,6 +347,7 @@ namespace UnityEngine.UI {
 				}
 				m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1);
 				RefreshShownValue();
+				m_OnValueChanged.Invoke(m_Value);
 			}
 		}
 
@@ -361,17 +367,32 @@ namespace UnityEngine.UI {
 		public void Hide() { _shown = false; }
 	}
 
-	/// <summary>A single line of editable text, shown in its text component.</summary>
+	/// <summary>A single line of editable text, shown in its text component; a change is announced, and the end of an edit.</summary>
 	public class InputField : Selectable {
+		[Serializable]
+		public class OnChangeEvent : UnityEvent<string> {}
+
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string> {}
+
 		[SerializeField] private Text m_TextComponent;
 		[SerializeField] private string m_Text = string.Empty;
+		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+
+		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 
 		public string text {
 			get { return m_Text; }
 			set {
+				string old = m_Text;
 				m_Text = value ?? string.Empty;
 				if (m_TextComponent != null) {
 					m_TextComponent.text = m_Text;
+				}
+				if (m_Text != old) {
+					m_OnValueChanged.Invoke(m_Text);
 				}
 			}
 		}
