@@ -1878,11 +1878,13 @@ public partial class MapEditorScene : MonoBehaviour
           unselectAllObject();
         }
 
-        if (_selection.isSelectAny)
+        // Asked again, the selecting state would be left and re-entered, and its exit would hide
+        // the inspector just shown for the new selection.
+        if (_selection.isSelectAny && !_subFsm.isState(SELECTION_SUB_STATE.OBJECT_SELECTING))
         {
           _subFsm.setState(SELECTION_SUB_STATE.OBJECT_SELECTING);
         }
-        else
+        else if (!_selection.isSelectAny)
         {
           _subFsm.setState(SELECTION_SUB_STATE.UNSELECTED);
         }

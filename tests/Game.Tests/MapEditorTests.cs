@@ -9,8 +9,8 @@ using Xunit;
 /// <summary>
 /// The map editor started as its own scene and played by an input script: the Resource, New, Save
 /// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks, the
-/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, and a map saved and
-/// loaded again.
+/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, the inspector's
+/// edits of the clicked object, and a map saved and loaded again.
 /// </summary>
 public class MapEditorTests
 {
@@ -67,6 +67,23 @@ public class MapEditorTests
 		c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
 		Assert.Equal(all, placed(c));
 		Assert.Equal(108, c.getAllIndex().Length);
+	}
+
+	[Fact]
+	public void theInspectorSetsTheItemOfAnItemBoxAndABlocksToggleAndTheMapKeepsThemAfterLoad()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
+		// the item box and the block are placed, the eraser switched on and off again leaves the
+		// brush, and the block is clicked while the item box is selected
+		string[][] input = { NEW_MAP, new[] { "15 press HARD_A_1" }, click(16, CELL_2_3), new[] { "20 press アイテムボックス" }, click(21, CELL_4_3),
+			new[] { "25 press _eraserToggle", "27 press _eraserToggle" }, click(29, CELL_4_3), new[] { "33 fill ITEM_SELECTOR = BOMB_UP" },
+			click(35, CELL_2_3), new[] { "39 press DISP_SCOPE_BY_RIDDEN", "41 press SaveButton" } };
+		run(mapFile, 44, input);
+
+		var c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
+		Assert.Equal("(2,1,3)HARD_A_1 (4,1,3)ITEM_BOX", placed(c));
+		Assert.Equal(ItemTypedef.TYPE.BOMB_UP, c.getMapObjectInfo(4, 1, 3).itemType);
+		Assert.True(c.getMapObjectInfo(2, 1, 3).mapObjParams.isDispScopeByRidden);
 	}
 
 	[Fact]
