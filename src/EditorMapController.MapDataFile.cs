@@ -219,4 +219,28 @@ public partial class EditorMapController
 		setSerializedField(mapData, "_isClassic", _isClassic);
 		return mapData;
 	}
+
+	//------------------------------------------------------------
+	// 形状データの作成
+	//------------------------------------------------------------
+	/// <summary>
+	/// The shape of the placed map as a statue's shape data: the cells from minIndex to maxIndex,
+	/// [x][y][z], true where an object stands.
+	/// </summary>
+	private BlockShapeData createShapeData()
+	{
+		BlockShapeData shapeData = ScriptableObject.CreateInstance<BlockShapeData>();
+		shapeData.shapeDatas = BlockShapeData.createBoxShape(IntVector3.max(maxIndex - minIndex + IntVector3.ONE, IntVector3.ZERO));
+		for (int x = 0 ; x < shapeData.shapeDatas.Length ; ++x)
+		{
+			for (int y = 0 ; y < shapeData.shapeDatas[x].length ; ++y)
+			{
+				for (int z = 0 ; z < shapeData.shapeDatas[x][y].length ; ++z)
+				{
+					shapeData.shapeDatas[x][y][z] = isExistIndex(new IntVector3(x, y, z) + minIndex);
+				}
+			}
+		}
+		return shapeData;
+	}
 }

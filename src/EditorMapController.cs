@@ -3266,6 +3266,7 @@ public partial class EditorMapController
 
     public void outputShapeData(string filePath)
     {
+        System.IO.File.WriteAllText(filePath, JsonUtility.ToJson(createShapeData(), true));
     }
 
     //------------------------------------------------------------

@@ -14,4 +14,16 @@ public partial class MapEditorScene
       return resourceManager.getAsset<BlockCommonDataTable>(_comBattleResHdl, "BlockCommonDataTable");
     }
   }
+
+  /// <summary>
+  /// The statue data, which the battles read too, from the same pack; null until it is loaded.
+  /// </summary>
+  public StatueDataTable statueDataTable
+  {
+    get
+    {
+      var resourceManager = SingletonBaseWithGameObject<ResourceManager>.getInstance();
+      return resourceManager.getAsset<StatueDataTable>(_comBattleResHdl, "StatueDataTable");
+    }
+  }
 }

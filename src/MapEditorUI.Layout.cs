@@ -35,6 +35,46 @@ public partial class MapEditorUI
 		SceneLayout.button( transform, "NewButton", onClickNewButton );
 		SceneLayout.button( transform, "SaveButton", onClickSaveButton );
 		SceneLayout.button( transform, "LoadButton", onClickLoadButton );
+		layoutStatues();
+		layoutShapeDataOutput();
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// The shape data output button runs onClickOutputShapeDataButton.
+	/// </summary>
+	private void layoutShapeDataOutput()
+	{
+		SceneLayout.button( transform, "OutputShapeDataButton", onClickOutputShapeDataButton );
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// Each statue pallet's selector, named StatueSelector0 to 3, runs onSelectStatue.
+	/// </summary>
+	private void layoutStatues()
+	{
+		for( int i = 0; i < _statueInfos.Length; ++i ) {
+			Dropdown selector = _statueInfos[i].statueSelector;
+			selector.name = "StatueSelector" + i;
+			selector.onValueChanged.AddListener( _ => onSelectStatue( selector ) );
+		}
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// The scene's statue data is the game's, in the common battle pack, which the init state has
+	/// loaded when it shows the UI and calls initUI; each statue selector offers its statues.
+	/// </summary>
+	private void OnEnable()
+	{
+		if( _scene == null || _statueDataTable != null ) { return; }
+		_statueDataTable = _scene.statueDataTable;
+		foreach( StatueInfo info in _statueInfos ) {
+			foreach( StatueDataTable.StatueData data in _statueDataTable.statueDatas ) {
+				info.statueSelector.options.Add( new Dropdown.OptionData { text = data.statueName } );
+			}
+		}
 	}
 
 	//---------------------------------------------------------

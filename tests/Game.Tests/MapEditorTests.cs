@@ -2,6 +2,7 @@ namespace GameTests;
 
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,8 +10,8 @@ using Xunit;
 /// <summary>
 /// The map editor started as its own scene and played by an input script: the Resource, New, Save
 /// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks, the
-/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, and a map saved and
-/// loaded again.
+/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, a map saved and
+/// loaded again, a statue chosen and placed, and the map's shape data output.
 /// </summary>
 public class MapEditorTests
 {
@@ -87,5 +88,41 @@ public class MapEditorTests
 		string[][] input = { NEW_MAP, new[] { "15 fill _zSize = ", "16 press NewButton" } };
 		Assert.Equal(100, run(mapFile, 15, input).getAllIndex().Length);
 		Assert.Empty(run(mapFile, 18, input).getAllIndex());
+	}
+
+	[Fact]
+	public void aStatueChosenInItsSelectorIsPlacedSavedAndLoaded()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
+		string[][] input = { NEW_MAP, new[] { "15 fill StatueSelector0 = statue_b", "16 press STATUE_SLOT_0" }, click(17, CELL_2_3), new[] { "21 press SaveButton" } };
+		Assert.Equal("(2,1,3)STATUE_0", placed(run(mapFile, 23, input)));
+		Assert.Contains("\"statue_b\"", File.ReadAllText(mapFile));
+
+		// statue_b's shape takes 5 cells; the selector shows it again
+		var c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
+		Assert.Equal("(2,1,3)STATUE_0", placed(c));
+		Assert.Equal(105, c.getAllIndex().Length);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Dropdown>(), d => d.name == "StatueSelector0" && d.value == 1);
+	}
+
+	[Fact]
+	public void theShapeDataOfAMapIsReadBackAsAStatuesShape()
+	{
+		string shapeFile = Path.Combine(HostRun.newSaveFolder(), "statue_c_shape.json");
+		run(shapeFile, 22, NEW_MAP, new[] { "15 press HARD_A_1" }, click(16, CELL_2_3), new[] { "20 press OutputShapeDataButton" });
+
+		// a statue of the statue data names the file as its shape, an asset of the same bundle
+		var zip = new MemoryStream();
+		using (var bundle = new ZipArchive(zip, ZipArchiveMode.Create, true)) {
+			using (var w = new StreamWriter(bundle.CreateEntry("StatueDataTable.json").Open())) { w.Write("{\"_statueDatas\": [{\"statueName\": \"statue_c\", \"blockShapeData\": \"statue_c_shape\"}]}"); }
+			bundle.CreateEntryFromFile(shapeFile, "statue_c_shape.json");
+		}
+		var shape = AssetBundle.LoadFromMemory(zip.ToArray()).LoadAsset<StatueDataTable>("StatueDataTable").statueDatas[0].blockShapeData.shapeDatas;
+		var cells = from x in Enumerable.Range(0, shape.Length) from y in Enumerable.Range(0, shape[x].length) from z in Enumerable.Range(0, shape[x][y].length) where shape[x][y][z] select new IntVector3(x, y, z);
+
+		// the 10x10 floor and the block's two cells
+		Assert.Equal("10 3 10", $"{shape.Length} {shape[0].length} {shape[0][0].length}");
+		Assert.Equal(102, cells.Count());
+		Assert.Equal(new[] { new IntVector3(2, 1, 3), new IntVector3(2, 2, 3) }, cells.Where(i => i.y > 0));
 	}
 }

@@ -68,7 +68,8 @@ namespace UnityEngine
 	//---------------------------------------------------------------------------
 	/// <summary>
 	/// A zip of assets; an entry's asset name is its path without extension, and a name matches an entry
-	/// by its path or its file name, with or without extension, ignoring case. By extension: .json is a
+	/// by its path or its file name, with or without extension, or by the asset's full path (one that
+	/// ends in "/" and its path with extension), ignoring case. By extension: .json is a
 	/// data asset (a ScriptableObject filled from it, a TextAsset, or the manifest), .prefab a template
 	/// GameObject tree, .txt/.bytes/.csv/.xml a TextAsset, .unity a scene (one that is not empty is a prefab tree
 	/// that loading the scene makes), anything else a blank object of the asked type.
@@ -129,7 +130,7 @@ namespace UnityEngine
 			foreach (Entry e in _entries) {
 				if (eq(name, e.path) || eq(name, e.path + e.ext) || eq(name, e.file) || eq(name, e.file + e.ext)) { return e; }
 			}
-			return null;
+			return _entries.FirstOrDefault(e => name.EndsWith("/" + e.path + e.ext, StringComparison.OrdinalIgnoreCase));
 		}
 
 		private static bool eq(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
