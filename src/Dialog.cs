@@ -3,8 +3,9 @@ using UnityEngine.EventSystems;
 
 /// <summary>
 /// Base of the game's dialogs. open shows the dialog through its animator's IsActive flag and
-/// selects one of its items for input; close clears the flag. A dialog with no animator is shown
-/// and hidden by activating its GameObject. The UI sounds come from AbstractUIBase.
+/// selects one of its items for input; close clears the flag and gives the selection back. A
+/// dialog with no animator is shown and hidden by activating its GameObject. The UI sounds come
+/// from AbstractUIBase.
 /// </summary>
 public class Dialog : AbstractUIBase
 {
@@ -24,6 +25,9 @@ public class Dialog : AbstractUIBase
 	private GameObject[]	_selectObjects	= null;
 
 	private bool		_isOpen			= false;
+
+	/// <summary>The selection before open, given back on close</summary>
+	private GameObject	_returnObject	= null;
 
 	//--------------------------------------------------
 	// プロパティ
@@ -60,6 +64,11 @@ public class Dialog : AbstractUIBase
 	/// </summary>
 	public virtual void open( int initIdx = 0 )
 	{
+		EventSystem eventSystem = EventSystem.current;
+		if( eventSystem != null && !_isOpen )
+		{
+			_returnObject = eventSystem.currentSelectedGameObject;
+		}
 		_isOpen = true;
 
 		if( !gameObject.activeSelf )
@@ -68,7 +77,6 @@ public class Dialog : AbstractUIBase
 		}
 		UIUtility.setActive( _dialogAnimator, true );
 
-		EventSystem eventSystem = EventSystem.current;
 		if( eventSystem != null && _selectObjects != null && _selectObjects.isValidIndex( initIdx ) && _selectObjects[initIdx] != null )
 		{
 			eventSystem.SetSelectedGameObject( _selectObjects[initIdx] );
@@ -77,11 +85,17 @@ public class Dialog : AbstractUIBase
 
 	/// <summary>
 	/// Closes the dialog. Its animator plays the closing; with no animator the GameObject is
-	/// deactivated.
+	/// deactivated. A selection inside the dialog goes back to the one before open.
 	/// </summary>
 	public virtual void close()
 	{
 		_isOpen = false;
+
+		EventSystem eventSystem = EventSystem.current;
+		if( eventSystem != null && eventSystem.currentSelectedGameObject != null && eventSystem.currentSelectedGameObject.GetComponentInParent<Dialog>() == this )
+		{
+			eventSystem.SetSelectedGameObject( _returnObject );
+		}
 
 		if( _dialogAnimator == null )
 		{

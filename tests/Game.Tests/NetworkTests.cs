@@ -344,8 +344,14 @@ public class NetworkTests
 		try {
 			Environment.SetEnvironmentVariable("GAME_STEAM_LOBBY_DIR", lobby);
 			HostRun.newSaveFolder();
-			string screen = HostRun.run("--screen --frames 2280", keys(searchRoomByNumber().ToArray()));
-			// The search opened a session of its own, found no other station in it and left it.
+			// Before the number, the keys' OK with nothing typed gives the number field back: its Z
+			// opens the keys again.
+			var search = searchRoomByNumber().ConvertAll(p => p.Item1 < 1360 ? p : (p.Item1 + 200, p.Item2));
+			search.AddRange(typeRoomNumber(1360, ""));
+			string screen = HostRun.run("--screen --frames 2480", keys(search.ToArray()));
+			// The search for the number typed opened a session of its own, found no other station in
+			// it and left it.
+			Assert.Contains("text: 299312\n", screen);
 			Assert.Contains("text: NETWORKREADY_ROOMSEARCH_NO_ROOM\n", screen);
 			var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
 			Assert.Equal("_roomNotFoundDialog", selected.transform.parent.name);
