@@ -88,4 +88,17 @@ public class MapEditorTests
 		Assert.Equal(100, run(mapFile, 15, input).getAllIndex().Length);
 		Assert.Empty(run(mapFile, 18, input).getAllIndex());
 	}
+
+	[Fact]
+	public void areasAndCameraTargetsArePlacedSavedAndLoaded()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
+		string[][] input = { NEW_MAP, new[] { "15 press エリア" }, click(16, CELL_2_3), click(20, CELL_4_3),
+			new[] { "24 press カメラ対象" }, click(25, CELL_6_3), new[] { "29 press SaveButton" } };
+		var c = run(mapFile, 32, input);
+		Console.WriteLine(File.ReadAllText(mapFile));
+		Assert.Equal(new IntVector3(2, 0, 3), c.getArea(0).pivot);
+		Assert.Equal(new IntVector3(2, 0, 0), c.getArea(0).size);
+		Assert.Equal(new IntVector3(6, 0, 3), c.getCamTarget(0).mapIndex);
+	}
 }
