@@ -9,8 +9,8 @@ using Xunit;
 /// <summary>
 /// The map editor started as its own scene and played by an input script: the Resource, New, Save
 /// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks, the
-/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, and a map saved and
-/// loaded again.
+/// player, an enemy, an area and a camera target placed with the mouse, undo (Z) and redo (Y), the
+/// eraser, and a map saved and loaded again.
 /// </summary>
 public class MapEditorTests
 {
@@ -95,10 +95,17 @@ public class MapEditorTests
 		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
 		string[][] input = { NEW_MAP, new[] { "15 press エリア" }, click(16, CELL_2_3), click(20, CELL_4_3),
 			new[] { "24 press カメラ対象" }, click(25, CELL_6_3), new[] { "29 press SaveButton" } };
-		var c = run(mapFile, 32, input);
-		Console.WriteLine(File.ReadAllText(mapFile));
-		Assert.Equal(new IntVector3(2, 0, 3), c.getArea(0).pivot);
-		Assert.Equal(new IntVector3(2, 0, 0), c.getArea(0).size);
-		Assert.Equal(new IntVector3(6, 0, 3), c.getCamTarget(0).mapIndex);
+		Action<EditorMapController> both = c => {
+			Assert.Equal(new IntVector3(2, 0, 3), c.getArea(0).pivot);
+			Assert.Equal(new IntVector3(2, 0, 0), c.getArea(0).size);
+			Assert.Equal(new IntVector3(6, 0, 3), c.getCamTarget(0).mapIndex);
+		};
+		both(run(mapFile, 32, input));
+
+		// a camera target is saved in the areas chosen in its inspector: here the first area
+		File.WriteAllText(mapFile, File.ReadAllText(mapFile).Replace("\"camTargets\": []", "\"camTargets\": [{ \"x\": 6, \"y\": 0, \"z\": 3 }]"));
+		var loaded = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
+		both(loaded);
+		Assert.Equal(0, loaded.getCamTarget(0).getArea(0));
 	}
 }
