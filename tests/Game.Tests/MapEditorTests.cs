@@ -10,9 +10,9 @@ using Xunit;
 /// <summary>
 /// The map editor started as its own scene and played by an input script: the Resource, New, Save
 /// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks, the
-/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, the inspector's
-/// edits of the clicked object, a map saved and loaded again, a statue chosen and placed, and the
-/// map's shape data output.
+/// player, an enemy, an area and a camera target placed with the mouse, undo (Z) and redo (Y), the
+/// eraser, the inspector's edits of the clicked object, a map saved and loaded again, a statue
+/// chosen and placed, and the map's shape data output.
 /// </summary>
 public class MapEditorTests
 {
@@ -142,5 +142,23 @@ public class MapEditorTests
 		Assert.Equal("10 3 10", $"{shape.Length} {shape[0].length} {shape[0][0].length}");
 		Assert.Equal(102, cells.Count());
 		Assert.Equal(new[] { new IntVector3(2, 1, 3), new IntVector3(2, 2, 3) }, cells.Where(i => i.y > 0));
+
+	public void areasAndCameraTargetsArePlacedSavedAndLoaded()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
+		string[][] input = { NEW_MAP, new[] { "15 press エリア" }, click(16, CELL_2_3), click(20, CELL_4_3),
+			new[] { "24 press カメラ対象" }, click(25, CELL_6_3), new[] { "29 press SaveButton" } };
+		Action<EditorMapController> both = c => {
+			Assert.Equal(new IntVector3(2, 0, 3), c.getArea(0).pivot);
+			Assert.Equal(new IntVector3(2, 0, 0), c.getArea(0).size);
+			Assert.Equal(new IntVector3(6, 0, 3), c.getCamTarget(0).mapIndex);
+		};
+		both(run(mapFile, 32, input));
+
+		// a camera target is saved in the areas chosen in its inspector: here the first area
+		File.WriteAllText(mapFile, File.ReadAllText(mapFile).Replace("\"camTargets\": []", "\"camTargets\": [{ \"x\": 6, \"y\": 0, \"z\": 3 }]"));
+		var loaded = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
+		both(loaded);
+		Assert.Equal(0, loaded.getCamTarget(0).getArea(0));
 	}
 }
