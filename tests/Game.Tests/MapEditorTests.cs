@@ -142,7 +142,9 @@ public class MapEditorTests
 		Assert.Equal("10 3 10", $"{shape.Length} {shape[0].length} {shape[0][0].length}");
 		Assert.Equal(102, cells.Count());
 		Assert.Equal(new[] { new IntVector3(2, 1, 3), new IntVector3(2, 2, 3) }, cells.Where(i => i.y > 0));
+	}
 
+	[Fact]
 	public void areasAndCameraTargetsArePlacedSavedAndLoaded()
 	{
 		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
