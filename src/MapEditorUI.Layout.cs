@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -35,6 +36,41 @@ public partial class MapEditorUI
 		SceneLayout.button( transform, "NewButton", onClickNewButton );
 		SceneLayout.button( transform, "SaveButton", onClickSaveButton );
 		SceneLayout.button( transform, "LoadButton", onClickLoadButton );
+		layoutControls();
+	}
+
+	//---------------------------------------------------------
+	/// <summary>
+	/// The display and classic stage toggles, in no group (each switches on and off by itself), and
+	/// the revenge cart height field run their handlers; the OverWrite, Clear, OutputShapeData and
+	/// Help buttons theirs, the help menu (hidden) its close button; a tab a pallet names shows that
+	/// pallet. The UI panel, the screen's left column, tells the scene when the pointer enters and
+	/// leaves it.
+	/// </summary>
+	private void layoutControls()
+	{
+		Toggle dispArea = _dispArea, dispCamTarget = _dispCamTarget, classic = _classicStageToggle;
+		dispArea.group = null;
+		dispCamTarget.group = null;
+		classic.group = null;
+		dispArea.onValueChanged.AddListener( _ => onClickDispArea( dispArea ) );
+		dispCamTarget.onValueChanged.AddListener( _ => onClickDispCamTarget( dispCamTarget ) );
+		classic.onValueChanged.AddListener( _ => onClickClassic( classic ) );
+		_revengeCartIndexY.onValueChanged.AddListener( _ => onChangeRevengeCartIndexY( _revengeCartIndexY ) );
+		SceneLayout.button( transform, "OverWriteButton", onClickOverWrite );
+		SceneLayout.button( transform, "ClearButton", onClickClearButton );
+		SceneLayout.button( transform, "OutputShapeDataButton", onClickOutputShapeDataButton );
+		SceneLayout.button( transform, "HelpButton", onClickHelp );
+		SceneLayout.button( _helpMenu.transform, "HelpCloseButton", onClickHelpClose );
+		_helpMenu.SetActive( false );
+		foreach( string pallet in new[] { "Block", "Unit", "Gimmick", "Statue", "Conveyor" } ) {
+			SceneLayout.button( transform, pallet + "Tab", () => changeScrollView( pallet ) );
+		}
+		RectTransform panel = (RectTransform)SceneLayout.child( transform, "UIPanel" );
+		panel.pivot = Vector2.zero;
+		panel.sizeDelta = new Vector2( 400f, Screen.height );
+		SceneLayout.on( panel.gameObject, EventTriggerType.PointerEnter, () => _scene.onEnterUI() );
+		SceneLayout.on( panel.gameObject, EventTriggerType.PointerExit, () => _scene.onExitUI() );
 	}
 
 	//---------------------------------------------------------

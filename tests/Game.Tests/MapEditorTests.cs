@@ -88,4 +88,14 @@ public class MapEditorTests
 		Assert.Equal(100, run(mapFile, 15, input).getAllIndex().Length);
 		Assert.Empty(run(mapFile, 18, input).getAllIndex());
 	}
+
+	[Fact]
+	public void theClassicStageAndTheRevengeCartHeightSetAreOverwrittenAndLoaded()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
+		run(mapFile, 20, NEW_MAP, new[] { "15 press SaveButton", "16 press _classicStageToggle", "16 fill _revengeCartIndexY = 5", "17 press OverWriteButton" });
+		var c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
+		Assert.True(c.isClassic);
+		Assert.Equal(5, c.revengeCartIndexY);
+	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's EventSystem, UIBehaviour and BaseInputModule: the selection and the input module that turns input into events.
+// Stand-in for the engine's EventSystem, UIBehaviour and BaseInputModule: the selection, the pointer over the UI, and the input module that turns input into events.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems {
@@ -84,6 +84,29 @@ namespace UnityEngine.EventSystems {
 			base.OnDisable();
 		}
 
+		/// <summary>
+		/// Sends pointer exit to the event triggers whose rect the pointer has left and pointer enter to those it
+		/// has entered, as the engine's pointer module does over the UI that it hits; a rect lies at its
+		/// transform's position, in screen pixels.
+		/// </summary>
+		private void processPointer() {
+			Vector3 p = Input.mousePosition;
+			EventTrigger.s_Triggers.RemoveAll(t => t == null);
+			foreach (EventTrigger t in EventTrigger.s_Triggers.ToArray()) {
+				RectTransform rt = t.transform as RectTransform;
+				bool inside = rt != null && rt.rect.Contains(new Vector2(p.x - rt.position.x, p.y - rt.position.y));
+				if (inside == t.pointerInside) {
+					continue;
+				}
+				t.pointerInside = inside;
+				if (inside) {
+					t.OnPointerEnter(new PointerEventData(this));
+				} else {
+					t.OnPointerExit(new PointerEventData(this));
+				}
+			}
+		}
+
 		private void changeEventModule(BaseInputModule module) {
 			if (_currentInputModule == module) {
 				return;
@@ -102,6 +125,7 @@ namespace UnityEngine.EventSystems {
 			if (current != this) {
 				return;
 			}
+			processPointer();
 			// The engine refreshes the list when a module is enabled or disabled; once a frame is the same.
 			updateModules();
 			foreach (BaseInputModule m in _modules) {

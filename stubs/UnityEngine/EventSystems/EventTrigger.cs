@@ -1,10 +1,12 @@
-// Stand-in for the engine's EventTrigger: a component that runs the callbacks set for the UI events sent to its object.
+// Stand-in for the engine's EventTrigger: a component that runs the callbacks set for the UI events sent to its object, and for the pointer entering or leaving its rect.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems {
 	public enum EventTriggerType {
+		PointerEnter = 0,
+		PointerExit = 1,
 		Select = 9,
 		Deselect = 10,
 		Move = 11,
@@ -28,6 +30,13 @@ namespace UnityEngine.EventSystems {
 
 		public List<Entry> triggers { get { return m_Delegates; } set { m_Delegates = value; } }
 
+		/// <summary>The enabled triggers, which the event system sends the pointer's enter and exit to.</summary>
+		internal static readonly List<EventTrigger> s_Triggers = new List<EventTrigger>();
+		[NonSerialized] internal bool pointerInside;
+
+		private void OnEnable() { s_Triggers.Add(this); }
+		private void OnDisable() { s_Triggers.Remove(this); pointerInside = false; }
+
 		private void execute(EventTriggerType id, BaseEventData eventData) {
 			foreach (Entry e in m_Delegates.ToArray()) {
 				if (e.eventID == id && e.callback != null) {
@@ -36,6 +45,8 @@ namespace UnityEngine.EventSystems {
 			}
 		}
 
+		public virtual void OnPointerEnter(PointerEventData eventData) { execute(EventTriggerType.PointerEnter, eventData); }
+		public virtual void OnPointerExit(PointerEventData eventData) { execute(EventTriggerType.PointerExit, eventData); }
 		public virtual void OnSelect(BaseEventData eventData) { execute(EventTriggerType.Select, eventData); }
 		public virtual void OnDeselect(BaseEventData eventData) { execute(EventTriggerType.Deselect, eventData); }
 		public virtual void OnMove(AxisEventData eventData) { execute(EventTriggerType.Move, eventData); }

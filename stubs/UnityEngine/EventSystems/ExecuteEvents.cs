@@ -39,6 +39,10 @@ namespace UnityEngine.EventSystems {
 		public MoveDirection moveDir { get; set; }
 	}
 
+	public class PointerEventData : BaseEventData {
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) {}
+	}
+
 	//--------------------------------------------------------------
 	public interface IEventSystemHandler {}
 	public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
