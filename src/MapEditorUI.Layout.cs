@@ -44,7 +44,7 @@ public partial class MapEditorUI
 	/// The display and classic stage toggles, in no group (each switches on and off by itself), and
 	/// the revenge cart height field run their handlers; the OverWrite, Clear, OutputShapeData and
 	/// Help buttons theirs, the help menu (hidden) its close button; a tab a pallet names shows that
-	/// pallet. The UI panel, the screen's left column, tells the scene when the pointer enters and
+	/// pallet. The UI panel, the screen's right column, tells the scene when the pointer enters and
 	/// leaves it.
 	/// </summary>
 	private void layoutControls()
@@ -67,8 +67,9 @@ public partial class MapEditorUI
 			SceneLayout.button( transform, pallet + "Tab", () => changeScrollView( pallet ) );
 		}
 		RectTransform panel = (RectTransform)SceneLayout.child( transform, "UIPanel" );
-		panel.pivot = Vector2.zero;
-		panel.sizeDelta = new Vector2( 400f, Screen.height );
+		panel.pivot = Vector2.right;
+		panel.anchoredPosition = new Vector2( Screen.width, 0f );
+		panel.sizeDelta = new Vector2( 200f, Screen.height );
 		SceneLayout.on( panel.gameObject, EventTriggerType.PointerEnter, () => _scene.onEnterUI() );
 		SceneLayout.on( panel.gameObject, EventTriggerType.PointerExit, () => _scene.onExitUI() );
 	}

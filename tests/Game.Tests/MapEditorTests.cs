@@ -9,8 +9,9 @@ using Xunit;
 /// <summary>
 /// The map editor started as its own scene and played by an input script: the Resource, New, Save
 /// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks, the
-/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, and a map saved and
-/// loaded again.
+/// player and an enemy placed with the mouse, undo (Z) and redo (Y), the eraser, a map saved and
+/// loaded again, the classic stage and revenge cart height overwritten, a pallet tab, the pointer over
+/// the UI, and Clear.
 /// </summary>
 public class MapEditorTests
 {
@@ -18,6 +19,8 @@ public class MapEditorTests
 	// (8,0,3) from frame 43 (the camera draws back after New), and of (20,-1,20), outside it (the
 	// base collider below the map).
 	const string CELL_2_3 = "1122.9 654.2", CELL_4_3 = "1285.8 654.2", CELL_6_3 = "1448.7 654.2", CELL_8_3 = "1553.0 644.0", OUTSIDE = "1632.8 747.9";
+	// The screen point of the top face of cell (7,0,0), under the UI panel (the screen's right column).
+	const string CELL_7_0 = "1827.1 591.5";
 	static readonly string[] NEW_MAP = { "10 press ResourceButton", "12 fill _xSize = 10", "12 fill _zSize = 10", "13 press NewButton" };
 
 	//--------------------------------------------------
@@ -97,5 +100,15 @@ public class MapEditorTests
 		var c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
 		Assert.True(c.isClassic);
 		Assert.Equal(5, c.revengeCartIndexY);
+	}
+
+	[Fact]
+	public void aClickOverTheUIOrAfterAPalletTabPlacesNothingAndClearEmptiesTheMap()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_05.json");
+		string[][] input = { NEW_MAP, new[] { "15 press HARD_A_1" }, click(16, CELL_7_0), click(20, CELL_2_3),
+			new[] { "24 press UnitTab" }, click(25, CELL_4_3), new[] { "29 press ClearButton" } };
+		Assert.Equal("(2,1,3)HARD_A_1", placed(run(mapFile, 29, input)));
+		Assert.Empty(run(mapFile, 31, input).getAllIndex());
 	}
 }
