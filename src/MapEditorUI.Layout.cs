@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -37,16 +38,42 @@ public partial class MapEditorUI
 		SceneLayout.button( transform, "SaveButton", onClickSaveButton );
 		SceneLayout.button( transform, "LoadButton", onClickLoadButton );
 		layoutStatues();
-		layoutShapeDataOutput();
+		layoutControls();
 	}
 
 	//---------------------------------------------------------
 	/// <summary>
-	/// The shape data output button runs onClickOutputShapeDataButton.
+	/// The display and classic stage toggles, in no group (each switches on and off by itself), and
+	/// the revenge cart height field run their handlers; the OverWrite, Clear, OutputShapeData and
+	/// Help buttons theirs, the help menu (hidden) its close button; a tab a pallet names shows that
+	/// pallet. The UI panel, the screen's right column, tells the scene when the pointer enters and
+	/// leaves it.
 	/// </summary>
-	private void layoutShapeDataOutput()
+	private void layoutControls()
 	{
+		Toggle dispArea = _dispArea, dispCamTarget = _dispCamTarget, classic = _classicStageToggle;
+		dispArea.group = null;
+		dispCamTarget.group = null;
+		classic.group = null;
+		dispArea.onValueChanged.AddListener( _ => onClickDispArea( dispArea ) );
+		dispCamTarget.onValueChanged.AddListener( _ => onClickDispCamTarget( dispCamTarget ) );
+		classic.onValueChanged.AddListener( _ => onClickClassic( classic ) );
+		_revengeCartIndexY.onValueChanged.AddListener( _ => onChangeRevengeCartIndexY( _revengeCartIndexY ) );
+		SceneLayout.button( transform, "OverWriteButton", onClickOverWrite );
+		SceneLayout.button( transform, "ClearButton", onClickClearButton );
 		SceneLayout.button( transform, "OutputShapeDataButton", onClickOutputShapeDataButton );
+		SceneLayout.button( transform, "HelpButton", onClickHelp );
+		SceneLayout.button( _helpMenu.transform, "HelpCloseButton", onClickHelpClose );
+		_helpMenu.SetActive( false );
+		foreach( string pallet in new[] { "Block", "Unit", "Gimmick", "Statue", "Conveyor" } ) {
+			SceneLayout.button( transform, pallet + "Tab", () => changeScrollView( pallet ) );
+		}
+		RectTransform panel = (RectTransform)SceneLayout.child( transform, "UIPanel" );
+		panel.pivot = Vector2.right;
+		panel.anchoredPosition = new Vector2( Screen.width, 0f );
+		panel.sizeDelta = new Vector2( 200f, Screen.height );
+		SceneLayout.on( panel.gameObject, EventTriggerType.PointerEnter, () => _scene.onEnterUI() );
+		SceneLayout.on( panel.gameObject, EventTriggerType.PointerExit, () => _scene.onExitUI() );
 	}
 
 	//---------------------------------------------------------
