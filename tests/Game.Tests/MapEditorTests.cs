@@ -21,6 +21,8 @@ public class MapEditorTests
 	// (8,0,3) from frame 43 (the camera draws back after New), and of (20,-1,20), outside it (the
 	// base collider below the map).
 	const string CELL_2_3 = "1122.9 654.2", CELL_4_3 = "1285.8 654.2", CELL_6_3 = "1448.7 654.2", CELL_8_3 = "1553.0 644.0", OUTSIDE = "1632.8 747.9";
+	// The same cells (2,0,3), (4,0,3), (6,0,3) from frame 60, when the camera has drawn back.
+	const string BACK_2_3 = "1107.5 643.5", BACK_4_3 = "1255.0 643.5", BACK_6_3 = "1402.6 643.5";
 	// The screen point of the top face of cell (7,0,0), under the UI panel (the screen's right column).
 	const string CELL_7_0 = "1827.1 591.5";
 	static readonly string[] NEW_MAP = { "10 press ResourceButton", "12 fill _xSize = 10", "12 fill _zSize = 10", "13 press NewButton" };
@@ -148,23 +150,22 @@ public class MapEditorTests
 	}
 
 	[Fact]
-	public void areasAndCameraTargetsArePlacedSavedAndLoaded()
+	public void areasAndCameraTargetsArePlacedSetInTheInspectorSavedAndLoaded()
 	{
-		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
-		string[][] input = { NEW_MAP, new[] { "15 press エリア" }, click(16, CELL_2_3), click(20, CELL_4_3),
-			new[] { "24 press カメラ対象" }, click(25, CELL_6_3), new[] { "29 press SaveButton" } };
-		Action<EditorMapController> both = c => {
-			Assert.Equal(new IntVector3(2, 0, 3), c.getArea(0).pivot);
-			Assert.Equal(new IntVector3(2, 0, 0), c.getArea(0).size);
-			Assert.Equal(new IntVector3(6, 0, 3), c.getCamTarget(0).mapIndex);
-		};
-		both(run(mapFile, 32, input));
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_06.json");
+		// a target and two areas of a cell; the eraser switched on and off leaves the brush; the
+		// target is put in the first area, the second area made an escort goal
+		string[][] input = { NEW_MAP, new[] { "60 press カメラ対象" }, click(61, BACK_6_3), new[] { "65 press エリア" }, click(66, BACK_2_3), click(70, BACK_2_3),
+			click(74, BACK_4_3), click(78, BACK_4_3), new[] { "82 press _eraserToggle", "84 press _eraserToggle" }, click(86, BACK_6_3),
+			new[] { "90 fill CAM_TARGET_AREA_01 = フレッシュグリーン" }, click(92, BACK_4_3), new[] { "96 fill AREA_TYPE = ESCORT_TARGET_GOAL", "98 press SaveButton" } };
+		run(mapFile, 101, input);
 
-		// a camera target is saved in the areas chosen in its inspector: here the first area
-		File.WriteAllText(mapFile, File.ReadAllText(mapFile).Replace("\"camTargets\": []", "\"camTargets\": [{ \"x\": 6, \"y\": 0, \"z\": 3 }]"));
-		var loaded = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
-		both(loaded);
-		Assert.Equal(0, loaded.getCamTarget(0).getArea(0));
+		var c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
+		Assert.Equal(new IntVector3(2, 0, 3), c.getArea(0).pivot);
+		Assert.Equal(new IntVector3(4, 0, 3), c.getArea(1).pivot);
+		Assert.Equal(MapEditorArea.TYPE.ESCORT_TARGET_GOAL, c.getArea(1).type);
+		Assert.Equal(new IntVector3(6, 0, 3), c.getCamTarget(0).mapIndex);
+		Assert.Equal(0, c.getCamTarget(0).getArea(0));
 	}
 
 	[Fact]
