@@ -928,6 +928,8 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
 			this._syncStepFailed			= false;
 			this._playerCount				= 0;
 			this._fixedHostStationIndex		= -1;
+			// The synchronizer of the room left stops too: running on, it would send its last packets to the next room.
+			this._synchronizer?.reset();
 
 			this.baseFsm.setState( this.STATE.INIT );
 			this.baseFsm.execute();

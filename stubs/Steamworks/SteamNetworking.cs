@@ -14,11 +14,13 @@ namespace Steamworks
 	public static class SteamNetworking
 	{
 		private const int HEADER_SIZE = 12;
+		// A session with no packet either way for this long lapses, as the platform's do.
+		private const long SESSION_IDLE_MS = 5000;
 
 		private static Socket _socket;
 		private static readonly byte[] _buffer = new byte[65536];
-		// Users known to have a session: requested by their first packet, accepted, or sent to.
-		private static readonly HashSet<ulong> _sessions = new HashSet<ulong>();
+		// Users known to have a session (requested by their first packet, accepted, or sent to), with the time of its last packet.
+		private static readonly Dictionary<ulong, long> _sessions = new Dictionary<ulong, long>();
 		private static readonly Dictionary<ulong, int> _ports = new Dictionary<ulong, int>();
 		private static readonly List<(ulong sender, int channel, byte[] data)> _received = new List<(ulong, int, byte[])>();
 
@@ -48,7 +50,7 @@ namespace Steamworks
 			} catch (SocketException) {
 				return false;
 			}
-			_sessions.Add(remote);
+			_sessions[remote] = Environment.TickCount64;
 			return true;
 		}
 
@@ -86,7 +88,7 @@ namespace Steamworks
 
 		public static bool AcceptP2PSessionWithUser(CSteamID steamIDRemote)
 		{
-			_sessions.Add(steamIDRemote.m_SteamID);
+			_sessions[steamIDRemote.m_SteamID] = Environment.TickCount64;
 			return true;
 		}
 
@@ -122,7 +124,7 @@ namespace Steamworks
 
 		/// <summary>
 		/// Moves what the socket holds into the received list; the first packet from a user with no
-		/// session posts P2PSessionRequest_t.
+		/// session, or a lapsed one, posts P2PSessionRequest_t.
 		/// </summary>
 		internal static void receive()
 		{
@@ -139,9 +141,11 @@ namespace Steamworks
 				}
 				ulong sender = BitConverter.ToUInt64(_buffer, 0);
 				_received.Add((sender, BitConverter.ToInt32(_buffer, 8), _buffer.AsSpan(HEADER_SIZE, size - HEADER_SIZE).ToArray()));
-				if (_sessions.Add(sender)) {
+				long now = Environment.TickCount64;
+				if (!_sessions.TryGetValue(sender, out long last) || now - last > SESSION_IDLE_MS) {
 					CallbackDispatcher.post(new P2PSessionRequest_t { m_steamIDRemote = new CSteamID(sender) });
 				}
+				_sessions[sender] = now;
 			}
 		}
 	}

@@ -248,6 +248,21 @@ public class NetworkTests
 		Assert.Contains("text: COMMON_PLAYER_1\ntext: bob\n", child);
 	}
 
+	[Fact]
+	public void aStationThatLeftTheRoomInCharacterSelectJoinsItAgainBySearchingItsNumber()
+	{
+		// Here: the room by number. There: the search by number and the notice of the room's type;
+		// cancel in character select and leave; then search by number again, the number kept.
+		var join = searchRoomByNumber();
+		join.AddRange(new[] { (2480, "Z"), (2600, "X"), (2650, "Z"), (3000, "DownArrow"), (3010, "DownArrow"), (3030, "Z"), (3100, "DownArrow"), (3130, "Z") });
+		var (here, child) = runPair(3800, keys(createRoomByNumber().ToArray()), 3760, keys(join.ToArray()));
+		foreach (var screen in new[] { here, child }) {
+			// Both stations start character select together twice: before the leave and after the return.
+			Assert.Equal(2, screen.Split("sync->synchronized").Length - 1);
+			Assert.Contains("text: alice\ntext: NETWORKREADY_LEAGUE_GRADE_B\ntext: bob\n", screen);
+		}
+	}
+
 	/// <summary>
 	/// From a fresh save to the grand prix internet free menu: the title's grand prix, the multiplay
 	/// page, online, the policy's agree, the controller notice, then free.
