@@ -161,8 +161,7 @@ public partial class MapEditorUI
 	/// <summary>A new control of type T under root, named by its menu type, as the inspector's menu of that type.</summary>
 	private static T inspectorMenu<T>( Transform root, Inspector.MENU_TYPE type, List<Inspector.Menu> menus ) where T : Selectable
 	{
-		T menu = new GameObject( type.ToString(), typeof(RectTransform), typeof(T) ).GetComponent<T>();
-		menu.transform.SetParent( root, false );
+		T menu = SceneLayout.part<T>( root, type.ToString() );
 		menus.Add( new Inspector.Menu( type, menu ) );
 		return menu;
 	}
