@@ -9,11 +9,11 @@ using Xunit;
 
 /// <summary>
 /// The map editor started as its own scene and played by an input script: the Resource, New, Save
-/// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks, the
-/// player, an enemy, an area and a camera target placed with the mouse, undo (Z) and redo (Y), the
-/// eraser, the inspector's edits of the clicked object, a map saved and loaded again, a statue
-/// chosen and placed, the map's shape data output, the classic stage and revenge cart height
-/// overwritten, a pallet tab, the pointer over the UI, and Clear.
+/// and Load buttons and the pallets pressed by their labels, the map's size typed in, blocks (a
+/// random soft block among them), the player, an enemy, an area and a camera target placed with the
+/// mouse, undo (Z) and redo (Y), the eraser, the inspector's edits of the clicked object, a map
+/// saved and loaded again, a statue chosen and placed, the map's shape data output, the classic
+/// stage and revenge cart height overwritten, a pallet tab, the pointer over the UI, and Clear.
 /// </summary>
 public class MapEditorTests
 {
@@ -77,20 +77,25 @@ public class MapEditorTests
 	}
 
 	[Fact]
-	public void theInspectorSetsTheItemOfAnItemBoxAndABlocksToggleAndTheMapKeepsThemAfterLoad()
+	public void theInspectorSetsAnItemBoxAndASoftBlockARandomSoftBlockIsPlacedAndTheMapKeepsThemAfterLoad()
 	{
 		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_04.json");
-		// the item box and the block are placed, the eraser switched on and off again leaves the
-		// brush, and the block is clicked while the item box is selected
-		string[][] input = { NEW_MAP, new[] { "15 press HARD_A_1" }, click(16, CELL_2_3), new[] { "20 press アイテムボックス" }, click(21, CELL_4_3),
-			new[] { "25 press _eraserToggle", "27 press _eraserToggle" }, click(29, CELL_4_3), new[] { "33 fill ITEM_SELECTOR = BOMB_UP" },
-			click(35, CELL_2_3), new[] { "39 press DISP_SCOPE_BY_RIDDEN", "41 press SaveButton" } };
-		run(mapFile, 44, input);
+		// the soft block, the item box and a random soft block are placed, the eraser switched on
+		// and off again leaves the brush, and the soft block is clicked while the item box is selected
+		string[][] input = { NEW_MAP, new[] { "15 press SOFT_BLOCK_1" }, click(16, CELL_2_3), new[] { "20 press アイテムボックス" }, click(21, CELL_4_3),
+			new[] { "25 press ランダム1.0ブロック" }, click(26, CELL_6_3), new[] { "30 press _eraserToggle", "32 press _eraserToggle" }, click(34, CELL_4_3),
+			new[] { "38 fill ITEM_SELECTOR = BOMB_UP" }, click(40, CELL_2_3), new[] { "44 press DISP_SCOPE_BY_RIDDEN", "44 press ITEM_EXCLUDE", "44 fill ITEM_SELECTOR = FIRE_UP", "46 press SaveButton" } };
+		run(mapFile, 49, input);
+		// the soft block's inspector shows its item and ITEM_EXCLUDE
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>(), t => t.name == "ITEM_EXCLUDE" && t.gameObject.activeInHierarchy && t.isOn);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Dropdown>(), d => d.name == "ITEM_SELECTOR" && d.gameObject.activeInHierarchy && d.value == 1);
 
 		var c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
-		Assert.Equal("(2,1,3)HARD_A_1 (4,1,3)ITEM_BOX", placed(c));
+		Assert.Equal("(2,1,3)SOFT_BLOCK_A_1 (4,1,3)ITEM_BOX (6,1,3)RANDOM_SOFT_BLOCK_1", placed(c));
 		Assert.Equal(ItemTypedef.TYPE.BOMB_UP, c.getMapObjectInfo(4, 1, 3).itemType);
+		Assert.Equal(ItemTypedef.TYPE.FIRE_UP, c.getMapObjectInfo(2, 1, 3).itemType);
 		Assert.True(c.getMapObjectInfo(2, 1, 3).mapObjParams.isDispScopeByRidden);
+		Assert.True(c.getMapObjectInfo(2, 1, 3).mapObjParams.isItemExclude);
 	}
 
 	[Fact]
