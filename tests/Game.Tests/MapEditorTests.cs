@@ -13,7 +13,8 @@ using Xunit;
 /// player, an enemy, an area and a camera target placed with the mouse, undo (Z) and redo (Y), the
 /// eraser, the inspector's edits of the clicked object, a map saved and loaded again, a statue
 /// chosen and placed, the map's shape data output, the classic stage and revenge cart height
-/// overwritten, a pallet tab, the pointer over the UI, and Clear.
+/// overwritten, a pallet tab, the pointer over the UI, and Clear; the gimmick and conveyor pallets,
+/// a move floor's route, a shaft block and an enemy gate set in the inspector.
 /// </summary>
 public class MapEditorTests
 {
@@ -186,5 +187,29 @@ public class MapEditorTests
 			new[] { "24 press UnitTab" }, click(25, CELL_4_3), new[] { "29 press ClearButton" } };
 		Assert.Equal("(2,1,3)HARD_A_1", placed(run(mapFile, 29, input)));
 		Assert.Empty(run(mapFile, 31, input).getAllIndex());
+	}
+
+	[Fact]
+	public void gimmicksArePlacedSetInTheInspectorSavedAndLoaded()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_09.json");
+		// a move floor, a shaft block, and an enemy gate put on a hard block; the move floor's first
+		// route goes 3 along Z, its next 2 along X; the shaft extends; the gate sends enemy_walk every 5 s
+		string[][] input = { NEW_MAP, new[] { "60 press GimmickTab", "61 press MOVE_FLOOR" }, click(62, BACK_2_3), new[] { "66 press SHAFT_BLOCK_HORIZONTAL_A" }, click(67, BACK_4_3),
+			new[] { "71 press BlockTab", "72 press HARD_A_1" }, click(73, BACK_6_3), new[] { "77 press GimmickTab", "78 press ENEMY_GATE_A_0_5" }, click(79, BACK_6_3),
+			new[] { "83 press _eraserToggle", "85 press _eraserToggle" }, click(87, BACK_2_3),
+			new[] { "91 fill MOVE_FLOOR_ROUTE_DIR_SELECTOR = Z", "92 fill MOVE_FLOOR_ROUTE_MOVEMENT_INPUT = 3", "93 press MOVE_FLOOR_ROUTE_NEXT", "94 fill MOVE_FLOOR_ROUTE_MOVEMENT_INPUT = 2" },
+			click(95, BACK_4_3), new[] { "99 press SHAFT_EXTEND" }, click(101, BACK_6_3), new[] { "105 fill ENEMY_GATE_INTERVAL = 5", "106 fill ENEMY_GATE_KIND = enemy_walk", "108 press SaveButton" } };
+		run(mapFile, 110, input);
+		// the pallets offer every gimmick and conveyor of the resource types (an attach gimmick by its 0.5 key)
+		var shown = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Select(t => t.text);
+		Assert.Empty(MapResourceData.MAP_RESOURCE_TYPE_TABLE.SkipWhile(k => k != "SLOPE").Where(k => !k.EndsWith("_1")).Except(shown));
+
+		var c = run(mapFile, 15, new[] { "10 press ResourceButton", "12 press LoadButton" });
+		Assert.Equal("(2,1,3)MOVE_FLOOR (4,1,3)SHAFT_BLOCK_HORIZONTAL_A (6,1,3)ENEMY_GATE_A", placed(c));
+		Assert.Equal("Z 3, X 2", string.Join(", ", c.getMapObjectInfo(2, 1, 3).mapObjParams.moveFloorRoutes.Select(r => $"{r.dir} {r.movement}")));
+		Assert.True(c.getMapObjectInfo(4, 1, 3).mapObjParams.isShaftExtend);
+		var gate = c.getMapObjectInfo(6, 1, 3).mapObjParams;
+		Assert.Equal("enemy_walk 5", $"{gate.enemyGateEnemyName} {gate.enemyGateSpawnInterval}");
 	}
 }
