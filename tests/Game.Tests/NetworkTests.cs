@@ -166,6 +166,16 @@ public class NetworkTests
 		return search;
 	}
 
+	/// <summary>
+	/// In battle from this frame: to the right, a bomb, then away from it, left and up.
+	/// </summary>
+	static string[] bombAndGetAway(int frame)
+	{
+		return new[] {
+			frame + " RightArrow down", (frame + 30) + " RightArrow up", (frame + 31) + " Z down", (frame + 33) + " Z up",
+			(frame + 34) + " LeftArrow down", (frame + 64) + " LeftArrow up", (frame + 65) + " UpArrow down", (frame + 95) + " UpArrow up" };
+	}
+
 	//---------------------------------------------------------
 	[Fact]
 	public void aRoomByNumberCreatedInInternetFreeBattleIsJoinedFromTheOtherProcessAndBothPlayItToTheSameResult()
@@ -174,9 +184,8 @@ public class NetworkTests
 		// are fixed, to battle. In battle a bomb to the right, then away from it, left and up.
 		var create = createRoomByNumber();
 		create.AddRange(new[] { (2450, "Z"), (2480, "Z"), (2620, "Z") });
-		var here = new List<string>(keys(create.ToArray())) {
-			"4450 RightArrow down", "4480 RightArrow up", "4481 Z down", "4483 Z up", "4484 LeftArrow down", "4514 LeftArrow up",
-			"4515 UpArrow down", "4545 UpArrow up" };
+		var here = new List<string>(keys(create.ToArray()));
+		here.AddRange(bombAndGetAway(4450));
 		// There: the search by number; the notice of the room's type, the character and costume;
 		// in battle a bomb where it stands.
 		var search = searchRoomByNumber();
@@ -249,17 +258,29 @@ public class NetworkTests
 	}
 
 	[Fact]
-	public void aStationThatLeftTheRoomInCharacterSelectJoinsItAgainBySearchingItsNumber()
+	public void aStationThatLeftTheRoomInCharacterSelectJoinsItAgainBySearchingItsNumberAndBothPlayItToTheSameResult()
 	{
-		// Here: the room by number. There: the search by number and the notice of the room's type;
-		// cancel in character select and leave; then search by number again, the number kept.
+		// Here: the room by number; once the other is back, the character shown and the standard
+		// costume; once both are fixed, to battle. In battle a bomb to the right, then away from it.
+		var create = createRoomByNumber();
+		create.AddRange(new[] { (3750, "Z"), (3780, "Z"), (3920, "Z") });
+		var here = new List<string>(keys(create.ToArray()));
+		here.AddRange(bombAndGetAway(5750));
+		// There: the search by number and the notice of the room's type; cancel in character select
+		// and leave; then search by number again, the number kept. The notice shows again in the
+		// room joined again; then the character and costume; in battle a bomb where it stands.
 		var join = searchRoomByNumber();
-		join.AddRange(new[] { (2480, "Z"), (2600, "X"), (2650, "Z"), (3000, "DownArrow"), (3010, "DownArrow"), (3030, "Z"), (3100, "DownArrow"), (3130, "Z") });
-		var (here, child) = runPair(3800, keys(createRoomByNumber().ToArray()), 3760, keys(join.ToArray()));
-		foreach (var screen in new[] { here, child }) {
-			// Both stations start character select together twice: before the leave and after the return.
-			Assert.Equal(2, screen.Split("sync->synchronized").Length - 1);
-			Assert.Contains("text: alice\ntext: NETWORKREADY_LEAGUE_GRADE_B\ntext: bob\n", screen);
+		join.AddRange(new[] { (2480, "Z"), (2600, "X"), (2650, "Z"), (3000, "DownArrow"), (3010, "DownArrow"), (3030, "Z"), (3100, "DownArrow"), (3130, "Z"),
+			(3780, "Z"), (3810, "Z"), (3840, "Z"), (5780, "Z") });
+		var (hereScreen, child) = runPair(6360, here.ToArray(), 6320, keys(join.ToArray()));
+		foreach (var screen in new[] { hereScreen, child }) {
+			// Both stations start character select together twice, before the leave and after the
+			// return, then the battle's frames.
+			Assert.Equal(3, screen.Split("sync->synchronized").Length - 1);
+			Assert.Contains("[Scene] load InetFreeBattle", screen);
+			Assert.Contains("[Scene] load InetFreeResult", screen);
+			// The winner on both: the one who got away from its bomb.
+			Assert.Contains("[Screen]\ntext: alice\n", screen);
 		}
 	}
 
