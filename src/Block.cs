@@ -1597,7 +1597,9 @@ public partial class Block {
 		transmitMove(_index - cacheIndex, posDiff);
 		_moveRequestFlg = false;
 		fsm.setState(IDLE_STATE_INDEX);
-		return FsmSystem.ACTION.END;
+		// The old cells are released (exitMove) in this same frame, before a gimmick's next
+		// preUpdate can start another move and overwrite the cells still to release.
+		return FsmSystem.ACTION.CONTINUE;
 	}
 	
 	private void exitMove(FsmSystem fsm) {

@@ -196,6 +196,47 @@ public class BattleTests
 	}
 
 	//---------------------------------------------------------
+	// the gimmick map
+	//---------------------------------------------------------
+	/// <summary>
+	/// The gimmick map's front row (z = 1), from player 1's start (1,2,1) to the right: a belt
+	/// running to +x (x 2 to 4), a pit (x 6 to 9) that a move floor crosses back and forth on its
+	/// route (6,0,1) to (9,0,1), and a trampoline (10,0,1) before a soft block (11,2,1).
+	/// </summary>
+	[Fact]
+	public void onTheGimmickMapABeltAndAMoveFloorCarryThePlayerAndATrampolineThrowsIt()
+	{
+		startBattle(mapId: 3);
+		Player p = player(0);
+		var map = get<Map>(scene(), "map");
+		// A step onto the belt; with no key held, it carries the player off its end.
+		hold(KeyCode.RightArrow, 20);
+		frames(120);
+		Assert.Equal(new IntVector3(5, 2, 1), p.idx);
+
+		// Boarded at its start, the move floor carries the player across the pit to its route's end.
+		MoveFloor floor = null;
+		for (int x = 6; x <= 9 && floor == null; ++x) {
+			floor = map.getMapElement(x, 0, 1).block as MoveFloor;
+		}
+		framesUntil(() => floor.index.x != 6, 600);
+		framesUntil(() => floor.index.x == 6 && !floor.moveRequestFlg, 600);
+		hold(KeyCode.RightArrow, 30);
+		Assert.Equal(new IntVector3(6, 2, 1), p.idx);
+		framesUntil(() => floor.index.x == 9 && !floor.moveRequestFlg, 600);
+		Assert.Equal(new IntVector3(9, 2, 1), p.idx);
+
+		// A step onto the trampoline throws the player high and onto the soft block ahead.
+		float top = 0;
+		hold(KeyCode.RightArrow, 15);
+		framesUntil(() => { top = Math.Max(top, p.pos.y); return p.idx.y > 2; }, 120);
+		Assert.Equal(new IntVector3(11, 4, 1), p.idx);
+		Assert.True(top > MapUtility.indexToPos(new IntVector3(11, 8, 1)).y);
+
+		// The back half of the map (z >= 7): its gimmicks' checks follow here.
+	}
+
+	//---------------------------------------------------------
 	// helpers
 	//---------------------------------------------------------
 	/// <summary>From Entry to the title, in a new save folder.</summary>
@@ -207,13 +248,15 @@ public class BattleTests
 
 	/// <summary>
 	/// A one-minute battle of two players that only this test moves (player 1 on the keyboard),
-	/// on the default map, without the revenge cart and the pressure blocks; runs until "GO".
+	/// on the default map (or the built-in map of that id), without the revenge cart and the
+	/// pressure blocks; runs until "GO".
 	/// </summary>
-	static void startBattle(int setCount = 1)
+	static void startBattle(int setCount = 1, byte mapId = 0)
 	{
 		boot();
 		var gsm = GameSceneManager.getInstance();
-		gsm.param.mapParam.set(SingletonBase<MapDataManager>.getInstance().getMultiMapInfo(BattleDef.OFFLINE_MULTI_BATTLE_DEFAULT_MAP));
+		var map = new MapDataManager.MultiMapID { mapContentType = MultiMapInfoTypedef.CONTENT_TYPE.BUILTIN, mapId = mapId };
+		gsm.param.mapParam.set(SingletonBase<MapDataManager>.getInstance().getMultiMapInfo(map));
 		gsm.param.ruleParam.setSetCount(setCount);
 		gsm.param.ruleParam.setTimeLimit(1);
 		gsm.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.REVENGE_CART, false);
