@@ -196,6 +196,34 @@ public class BattleTests
 	}
 
 	//---------------------------------------------------------
+	// the gimmick map
+	//---------------------------------------------------------
+	/// <summary>
+	/// Player 2 starts at (13,2,11) beside the shaft switch set in the floor at (12,0,11). Its shaft
+	/// blocks: the horizontal one at (11,2,11), facing +x, reaches out into (10,2,11); the vertical
+	/// one at (13,2,9) reaches up to (13,5,9).
+	/// </summary>
+	[Fact]
+	public void aShaftSwitchSteppedOnTurnsItsShaftBlocksOutAndBackIn()
+	{
+		startBattle(map: GIMMICK_MAP);
+		var map = get<Map>(scene(), "map");
+		Func<int, int, int, bool> block = (x, y, z) => map.getMapElement(x, y, z).isExistBlock;
+		Assert.False(block(10, 2, 11) || block(10, 3, 11) || block(13, 4, 9) || block(13, 5, 9));
+		// Player 2 steps left onto the switch: both shaft blocks reach out.
+		stick(1, -1f, 0f, () => player(1).pos.x <= 12f);
+		frames(30);
+		Assert.True(block(10, 2, 11) && block(10, 3, 11) && block(13, 4, 9) && block(13, 5, 9));
+		// Off the switch, and on again once its interval has passed: both draw back in.
+		stick(1, 1f, 0f, () => player(1).pos.x >= 13f);
+		frames(200);
+		stick(1, -1f, 0f, () => player(1).pos.x <= 12f);
+		frames(30);
+		Assert.False(block(10, 2, 11) || block(10, 3, 11) || block(13, 4, 9) || block(13, 5, 9));
+		Assert.True(block(11, 2, 11) && block(11, 3, 11) && block(13, 2, 9) && block(13, 3, 9));
+	}
+
+	//---------------------------------------------------------
 	// helpers
 	//---------------------------------------------------------
 	/// <summary>From Entry to the title, in a new save folder.</summary>
@@ -205,15 +233,19 @@ public class BattleTests
 		HostRun.run("--frames 200");
 	}
 
+	/// <summary>The built-in map that holds one of each stage gimmick.</summary>
+	static readonly MapDataManager.MultiMapID GIMMICK_MAP = new MapDataManager.MultiMapID { mapContentType = MultiMapInfoTypedef.CONTENT_TYPE.BUILTIN, mapId = 3 };
+
 	/// <summary>
-	/// A one-minute battle of two players that only this test moves (player 1 on the keyboard),
-	/// on the default map, without the revenge cart and the pressure blocks; runs until "GO".
+	/// A one-minute battle of two players that only this test moves (player 1 on the keyboard,
+	/// player 2 on the second pad), on the default map or the one given, without the revenge cart
+	/// and the pressure blocks; runs until "GO".
 	/// </summary>
-	static void startBattle(int setCount = 1)
+	static void startBattle(int setCount = 1, MapDataManager.MultiMapID? map = null)
 	{
 		boot();
 		var gsm = GameSceneManager.getInstance();
-		gsm.param.mapParam.set(SingletonBase<MapDataManager>.getInstance().getMultiMapInfo(BattleDef.OFFLINE_MULTI_BATTLE_DEFAULT_MAP));
+		gsm.param.mapParam.set(SingletonBase<MapDataManager>.getInstance().getMultiMapInfo(map ?? BattleDef.OFFLINE_MULTI_BATTLE_DEFAULT_MAP));
 		gsm.param.ruleParam.setSetCount(setCount);
 		gsm.param.ruleParam.setTimeLimit(1);
 		gsm.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.REVENGE_CART, false);
@@ -307,6 +339,18 @@ public class BattleTests
 	}
 
 	static void press(KeyCode key) { hold(key, 1); }
+
+	/// <summary>Holds the stick of the pad (0 the first) that way until the condition holds (at most 2 s), then lets it go for a frame.</summary>
+	static void stick(int pad, float x, float y, Func<bool> done)
+	{
+		string joystick = "Joystick" + (pad + 1);
+		Input.setAxis(joystick + "X", x);
+		Input.setAxis(joystick + "Y", y);
+		framesUntil(done, 120);
+		Input.setAxis(joystick + "X", 0f);
+		Input.setAxis(joystick + "Y", 0f);
+		frames(1);
+	}
 
 	/// <summary>A press on a menu, then the frames it takes to settle.</summary>
 	static void tap(KeyCode key)
