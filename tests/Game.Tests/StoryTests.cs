@@ -70,6 +70,28 @@ public class StoryTests
 		}
 	}
 
+	/// <summary>
+	/// A story saved at the start of this world's stage on this difficulty (0 easy, 1 normal, 2
+	/// hard) with three lives: a run that continues goes to the world map at that stage.
+	/// </summary>
+	static void saveStoryAt(int worldId, int stageId, int difficulty)
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 300");
+		var save = SaveDataManager.getInstance();
+		save.storyData.setStoryFlowId(worldId, (stageId - 1) * 3);
+		save.storyData.difficulty = difficulty;
+		save.storyData.stock = 3;
+		save.startSaveAll();
+		for (int i = 0; i < 3; ++i) {
+			EngineRuntime.step();
+		}
+	}
+
+	/// <summary>Continued into the world map, the stage chosen and its set-up gone through to the battle.</summary>
+	static readonly object[] TO_SAVED_STAGE = { 300, "Z", 2, 480, "Z", 2, 540, "Z", 2, 660, "Z", 2, 780, "Z", 2,
+		1100, "Z", 2, 1200, "Z", 2, 1400, "Z", 2, 1460, "Z", 2, 1520, "Z", 2, 1580, "Z", 2, 1640, "Z", 2, 1700, "Z", 2 };
+
 	static string[] scenes(string log)
 	{
 		return Regex.Matches(log, @"\[Scene\] load (\S+)").Select(m => m.Groups[1].Value).ToArray();
