@@ -43,6 +43,9 @@ public class StoryTests
 		5000, "UpArrow", 70, 5075, "RightArrow", 100, 8500, "UpArrow", 110, 10100, "Z", 2, 10300, "Z", 2,
 	};
 
+	/// <summary>On world 2's map, back to the main menu: cancel and yes.</summary>
+	static readonly object[] WORLD_MAP_TO_MAIN_MENU = { 10900, "X", 2, 11000, "Z", 2 };
+
 	/// <summary>Each key pressed at its frame and held for its frames: FRAME, KEY, HOLD, ...</summary>
 	static string[] hold(params object[] keys)
 	{
@@ -101,13 +104,14 @@ public class StoryTests
 	public void theFirstWorldIsPlayedThroughByPresses()
 	{
 		HostRun.newSaveFolder();
-		string log = HostRun.run("--frames 12500 --screen", toFirstBattle().Concat(hold(SKIP_MOVIE)).Concat(hold(STAGE_1)).Concat(hold(STAGE_2)).ToArray());
+		string log = HostRun.run("--frames 12500 --screen", toFirstBattle().Concat(hold(SKIP_MOVIE)).Concat(hold(STAGE_1)).Concat(hold(STAGE_2)).Concat(hold(WORLD_MAP_TO_MAIN_MENU)).ToArray());
 		Assert.DoesNotContain("[Error]", log);
+		// World 1's end leads on to world 2's map.
 		Assert.Equal(new[] {
 			"Entry", "Title", "MainMenu", "SaveDataSelect", "MoviePlay",
 			"WorldMap", "StageSetup", "StoryBattle", "env_story_01",
 			"WorldMap", "StageSetup", "StoryBattle", "env_story_01",
-			"WorldResult", "MoviePlay", "MainMenu" }, scenes(log));
+			"WorldResult", "MoviePlay", "WorldMap", "MainMenu" }, scenes(log));
 		// The world's reward, the red character, may now be bought in the shop: the main menu
 		// tells so, and its OK closes the notice.
 		var red = CharacterDataManager.getInstance().getCharacterInfo(new CharacterDataManager.CharacterID { contentType = CharacterInfoTypedef.CONTENT_TYPE.BUILTIN, characterId = 2 });
@@ -118,9 +122,10 @@ public class StoryTests
 		// The world result added its gems; the clear of world 1 on normal and its score are saved.
 		var save = SaveDataManager.getInstance();
 		uint gems = save.systemData.getGems();
-		// The story saved at its end continues from the world's start: the world map, stage 1.
+		// The story saved at its end continues from the next world's start: the world map, world 2, stage 1.
 		log = HostRun.run("--frames 1000", hold(CONTINUE));
 		Assert.Equal("WorldMap", scenes(log).Last());
+		Assert.Equal(2, SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam.worldId);
 		Assert.Equal(1, SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam.stageId);
 		save = SaveDataManager.getInstance();
 		Assert.True(save.systemData.isCleared(1, 1));
