@@ -207,7 +207,7 @@ public class BattleTests
 	/// (10,2,11); the vertical one at (13,2,9) reaches up to (13,5,9).
 	/// </summary>
 	[Fact]
-	public void onTheGimmickMapABeltAndAMoveFloorCarryThePlayerATrampolineThrowsItAndAShaftSwitchTurnsItsBlocks()
+	public void onTheGimmickMapABeltAndAMoveFloorCarryThePlayerATrampolineThrowsItAndAShaftSwitchTurnsItsBlocksAndTheBelt()
 	{
 		startBattle(map: GIMMICK_MAP);
 		Player p = player(0);
@@ -239,17 +239,23 @@ public class BattleTests
 		// Player 2 and the shaft switch in the back half.
 		Func<int, int, int, bool> block = (x, y, z) => map.getMapElement(x, y, z).isExistBlock;
 		Assert.False(block(10, 2, 11) || block(10, 3, 11) || block(13, 4, 9) || block(13, 5, 9));
-		// Player 2 steps left onto the switch: both shaft blocks reach out.
+		// The switch is of the belt's kind.
+		Func<MapDef.DIR> beltDir = () => get<MapDef.DIR>(map.getMapElement(3, 1, 1).block, "_dir");
+		Assert.Equal(MapDef.DIR.AXIS_X_PLUS, beltDir());
+		// Player 2 steps left onto the switch: both shaft blocks reach out and the belt turns round.
 		stick(1, -1f, 0f, () => player(1).pos.x <= 12f);
 		frames(30);
 		Assert.True(block(10, 2, 11) && block(10, 3, 11) && block(13, 4, 9) && block(13, 5, 9));
-		// Off the switch, and on again once its interval has passed: both draw back in.
+		Assert.Equal(MapDef.DIR.AXIS_X_MINUS, beltDir());
+		// Off the switch, and on again once its interval has passed: both draw back in and the belt
+		// turns back.
 		stick(1, 1f, 0f, () => player(1).pos.x >= 13f);
 		frames(200);
 		stick(1, -1f, 0f, () => player(1).pos.x <= 12f);
 		frames(30);
 		Assert.False(block(10, 2, 11) || block(10, 3, 11) || block(13, 4, 9) || block(13, 5, 9));
 		Assert.True(block(11, 2, 11) && block(11, 3, 11) && block(13, 2, 9) && block(13, 3, 9));
+		Assert.Equal(MapDef.DIR.AXIS_X_PLUS, beltDir());
 	}
 
 	//---------------------------------------------------------
