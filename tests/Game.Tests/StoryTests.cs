@@ -232,4 +232,44 @@ public class StoryTests
 		fsm.execute();
 		Assert.True(fsm.isState("death"));
 	}
+
+	/// <summary>Each frame stepped with the key held for that many frames, then released.</summary>
+	static void holdKey(KeyCode key, int frames)
+	{
+		Input.setKey(key, true);
+		for (int i = 0; i < frames; ++i) {
+			EngineRuntime.step();
+		}
+		Input.setKey(key, false);
+	}
+
+	[Fact]
+	public void theEscortTargetsLedIntoTheGoalAreaOpenTheGoal()
+	{
+		// World 2, stage 2 (escort): up the left side through the two targets, which line up
+		// behind the player; the goal is still closed.
+		saveStoryAt(2, 2, 1);
+		HostRun.run("--frames 2210", hold(TO_SAVED_STAGE.Concat(new object[] { 2100, "UpArrow", 105 }).ToArray()));
+		var scene = Object.FindObjectOfType<StoryBattleScene>();
+		var goal = (Goal)typeof(StoryBattleScene).GetField("_goal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene);
+		var targets = scene.escortTarget.escortTargets;
+		Assert.Equal(2, targets.Length);
+		Assert.NotNull(targets[0].trackPlayer);
+		Assert.Same(targets[1], targets[0].behindEscortTarget);
+		Assert.False(goal.isOpend);
+		// Right into the goal area at the top right: with both targets in it, the goal opens and
+		// they stay there.
+		holdKey(KeyCode.RightArrow, 150);
+		Assert.True(scene.escortTargetGoal.isEnable());
+		Assert.True(goal.isOpend);
+		Assert.All(targets, t => Assert.True(t.isEntrust && t.pos.x >= 6f && t.pos.z >= 5f));
+		// Down to the goal at (9, 2): the stage is cleared and the world map offers the next one.
+		holdKey(KeyCode.DownArrow, 90);
+		Assert.True(goal.isGoaled);
+		for (int i = 0; i < 900; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(3, SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam.stageId);
+	}
 }
