@@ -232,4 +232,41 @@ public class StoryTests
 		fsm.execute();
 		Assert.True(fsm.isState("death"));
 	}
+
+	/// <summary>
+	/// World 2, stage 1 (start the switch), from its set-up: up the left row onto the switch set in
+	/// the floor at (1, 7), where the goal opens and the enemy gate at (7, 1) sends its first enemy;
+	/// then right along the top row into the goal at (7, 7), and on to the world map at stage 2.
+	/// </summary>
+	[Fact]
+	public void theSwitchOfWorld2Stage1OpensTheGoalWhileItsEnemyGateSendsAnEnemy()
+	{
+		saveStoryAt(2, 1, 1);
+		HostRun.run("--frames 1990", hold(TO_SAVED_STAGE).Concat(hold(1760, "UpArrow", 110)).ToArray());
+		var scene = Object.FindObjectOfType<StoryBattleScene>();
+		var sw = Enumerable.Range(0, scene.block.blockCnt).Select(scene.block.getBlock).OfType<OpenGoalSwitch>().Single();
+		Assert.True(sw.isOn);
+		Assert.Equal(1, scene.enemy.getLivingCount());
+		Input.setKey(KeyCode.RightArrow, true);
+		for (int i = 0; i < 110; ++i) {
+			EngineRuntime.step();
+		}
+		Input.setKey(KeyCode.RightArrow, false);
+		for (int i = 0; i < 600; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(2, SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam.stageId);
+	}
+
+	/// <summary>Stage 1 on hard: its two enemies are in the battle, with the hard table's two lives.</summary>
+	[Fact]
+	public void onHardTheEnemiesOfWorld1Stage1AreInBattleWithTheHardTable()
+	{
+		saveStoryAt(1, 1, 2);
+		HostRun.run("--frames 1800", hold(TO_SAVED_STAGE));
+		var enemy = Object.FindObjectOfType<StoryBattleScene>().enemy;
+		Assert.Equal(2, enemy.getLivingCount());
+		Assert.Equal(2, enemy.getEnemy(0).life);
+	}
 }
