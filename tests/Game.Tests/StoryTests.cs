@@ -232,4 +232,40 @@ public class StoryTests
 		fsm.execute();
 		Assert.True(fsm.isState("death"));
 	}
+
+	/// <summary>
+	/// World 2, stage 3 (the keys; no goal tile, the stage ends as the last key is taken): the bomb
+	/// at the start (1, 1), which the set-up's last press has already left there, breaks the soft
+	/// blocks at (3, 1) and (1, 3) that hold the keys; the player waits aside at (2, 2), then goes
+	/// down and right to the first key.
+	/// </summary>
+	static readonly object[] STAGE_2_3 = { 1705, "Z", 3, 1710, "UpArrow", 20, 1735, "RightArrow", 20, 1960, "DownArrow", 18, 1985, "RightArrow", 18 };
+
+	[Fact]
+	public void theKeysStageEndsWhenTheLastKeyIsTaken()
+	{
+		saveStoryAt(2, 3, 1);
+		HostRun.run("--frames 2010", hold(TO_SAVED_STAGE.Concat(STAGE_2_3).ToArray()));
+		var scene = Object.FindObjectOfType<StoryBattleScene>();
+		var keys = (IOpenGoalCondition)typeof(StoryBattleScene).GetField("_openGoalCondition", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene);
+		Assert.IsType<OpenGoalConditionCollect>(keys);
+		Assert.Equal(2, keys.openGoalValue);
+		Assert.Equal(1, keys.remainingValue);
+		// Up and left to the second key: the stage is cleared and the story goes on to stage 4.
+		foreach (var key in new[] { KeyCode.UpArrow, KeyCode.LeftArrow }) {
+			Input.setKey(key, true);
+			for (int i = 0; i < 36; ++i) {
+				EngineRuntime.step();
+			}
+			Input.setKey(key, false);
+		}
+		Assert.Equal(0, keys.remainingValue);
+		for (int i = 0; i < 400 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "WorldMap"; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		var story = SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam;
+		Assert.Equal(2, story.worldId);
+		Assert.Equal(4, story.stageId);
+	}
 }
