@@ -93,7 +93,7 @@ public class StoryTests
 
 	/// <summary>Continued into the world map, the stage chosen and its set-up gone through to the battle.</summary>
 	static readonly object[] TO_SAVED_STAGE = { 300, "Z", 2, 480, "Z", 2, 540, "Z", 2, 660, "Z", 2, 780, "Z", 2,
-		1100, "Z", 2, 1200, "Z", 2, 1400, "Z", 2, 1460, "Z", 2, 1520, "Z", 2, 1580, "Z", 2, 1640, "Z", 2, 1700, "Z", 2 };
+		1100, "Z", 2, 1200, "Z", 2, 1400, "Z", 2, 1460, "Z", 2, 1520, "Z", 2, 1580, "Z", 2 };
 
 	static string[] scenes(string log)
 	{
@@ -312,9 +312,8 @@ public class StoryTests
 	}
 
 	/// <summary>
-	/// World 2, stage 3 (the keys; no goal tile, the stage ends as the last key is taken): the bomb
-	/// at the start (1, 1), which the set-up's last press has already left there, breaks the soft
-	/// blocks at (3, 1) and (1, 3) that hold the keys; the player waits aside at (2, 2), then goes
+	/// World 2, stage 3 (the keys; no goal tile, the stage ends as the last key is taken): a bomb
+	/// at the start (1, 1) breaks the soft blocks at (3, 1) and (1, 3) that hold the keys; the player waits aside at (2, 2), then goes
 	/// down and right to the first key.
 	/// </summary>
 	static readonly object[] STAGE_2_3 = { 1705, "Z", 3, 1710, "UpArrow", 20, 1735, "RightArrow", 20, 1960, "DownArrow", 18, 1985, "RightArrow", 18 };
