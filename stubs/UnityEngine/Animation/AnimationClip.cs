@@ -32,16 +32,21 @@ namespace UnityEngine
 
 	/// <summary>
 	/// An animator controller: the clips that it plays and, for a controller that a scene would hold, the state
-	/// that layer 0 enters first and the transitions between states (from null: from any state).
+	/// that layer 0 enters first and the transitions between states (from null: from any state), and the states
+	/// that have a tag or state machine behaviours. A prefab's controller gives them as "_parameters",
+	/// "_transitions" and "_states".
 	/// </summary>
 	public class RuntimeAnimatorController : Object
 	{
 		/// <summary>A move to a state when a bool holds a value or a trigger is set, or once the state has played through.</summary>
-		internal class Transition { public string from, to, parameter; public bool value, exitTime; }
+		[System.Serializable] internal class Transition { public string from, to, parameter; public bool value = true, exitTime; }
+		/// <summary>A state's tag and the behaviours that it holds (each animator plays copies of them).</summary>
+		[System.Serializable] internal class State { public string name, tag; public StateMachineBehaviour[] behaviours; }
 
 		protected List<AnimationClip> _clips = new List<AnimationClip>();
-		internal readonly List<Transition> _transitions = new List<Transition>();
-		internal readonly List<AnimatorControllerParameter> _parameters = new List<AnimatorControllerParameter>();
+		[SerializeField] internal List<Transition> _transitions = new List<Transition>();
+		[SerializeField] internal List<AnimatorControllerParameter> _parameters = new List<AnimatorControllerParameter>();
+		[SerializeField] internal List<State> _states = new List<State>();
 
 		public RuntimeAnimatorController() { }
 		public RuntimeAnimatorController(string entryState) { this.entryState = entryState; }

@@ -10,6 +10,7 @@ namespace UnityEngine
 	public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
 	/// <summary>A parameter that the animator holds.</summary>
+	[Serializable]
 	public class AnimatorControllerParameter
 	{
 		public string name;
@@ -49,7 +50,8 @@ namespace UnityEngine
 	/// transitions out of the current state whose bool holds its value or whose trigger is set (using the trigger up); without
 	/// one, triggers and bools are only held, and a state changes only through Play.
 	/// Clip events are sent to the MonoBehaviours of the GameObject as their time passes; state machine behaviours get
-	/// Enter/Update/Exit.
+	/// Enter/Update/Exit: those of the animator for every state, and this animator's copies of those that the controller
+	/// gives a state for that state alone. A state reports the tag that the controller gives it.
 	/// </summary>
 	public class Animator : Behaviour
 	{
@@ -63,6 +65,8 @@ namespace UnityEngine
 		readonly List<Param> _params = new List<Param>();
 		readonly List<Layer> _layers = new List<Layer>();
 		readonly Dictionary<string, AnimationClip> _madeClips = new Dictionary<string, AnimationClip>();
+		Dictionary<string, List<StateMachineBehaviour>> _stateBehaviours;
+		RuntimeAnimatorController _stateBehavioursOf;
 
 		public Animator() { }
 
@@ -177,7 +181,7 @@ namespace UnityEngine
 			if (!l.entered) { return new AnimatorStateInfo(); }
 			float length = l.clip.length > 0f ? l.clip.length : 1f;
 			return new AnimatorStateInfo {
-				_fullPathHash = l.fullHash, _shortNameHash = l.shortHash, _tagHash = 0,
+				_fullPathHash = l.fullHash, _shortNameHash = l.shortHash, _tagHash = tagHashOf(l.name),
 				_normalizedTime = l.time / length, _length = length, _speed = 1f,
 			};
 		}
@@ -193,14 +197,48 @@ namespace UnityEngine
 			int shortHash = StringToHash(shortName);
 			bool timed = !float.IsNegativeInfinity(normalizedTime);
 			if (l.entered && l.shortHash == shortHash && !timed) { return; }
-			if (l.entered) { foreach (StateMachineBehaviour b in behaviours.ToArray()) { b.OnStateExit(this, info(layerIndex), layerIndex); } }
+			if (l.entered) { foreach (StateMachineBehaviour b in behavioursOf(l.name)) { b.OnStateExit(this, info(layerIndex), layerIndex); } }
 			l.name = shortName;
 			l.shortHash = shortHash;
 			l.fullHash = StringToHash(prefix + "." + shortName);
 			l.clip = clipOf(shortName);
 			l.time = (timed ? normalizedTime : 0f) * (l.clip.length > 0f ? l.clip.length : 1f);
 			l.entered = true;
-			foreach (StateMachineBehaviour b in behaviours.ToArray()) { b.OnStateEnter(this, info(layerIndex), layerIndex); }
+			foreach (StateMachineBehaviour b in behavioursOf(l.name)) { b.OnStateEnter(this, info(layerIndex), layerIndex); }
+		}
+
+		/// <summary>The hash of the tag that the controller gives the state (0, as for no tag, when it gives none).</summary>
+		int tagHashOf(string stateName)
+		{
+			RuntimeAnimatorController controller = runtimeAnimatorController;
+			RuntimeAnimatorController.State state = controller == null ? null : controller._states.Find(x => x.name == stateName);
+			return state == null || string.IsNullOrEmpty(state.tag) ? 0 : StringToHash(state.tag);
+		}
+
+		/// <summary>This animator's copies of the behaviours that the controller gives its states, by state name.</summary>
+		Dictionary<string, List<StateMachineBehaviour>> stateBehaviours()
+		{
+			RuntimeAnimatorController controller = runtimeAnimatorController;
+			if (_stateBehaviours != null && ReferenceEquals(_stateBehavioursOf, controller)) { return _stateBehaviours; }
+			_stateBehaviours = new Dictionary<string, List<StateMachineBehaviour>>();
+			_stateBehavioursOf = controller;
+			if (controller == null) { return _stateBehaviours; }
+			foreach (RuntimeAnimatorController.State state in controller._states) {
+				if (state.behaviours == null) { continue; }
+				List<StateMachineBehaviour> copies = new List<StateMachineBehaviour>();
+				foreach (StateMachineBehaviour b in state.behaviours) { if (b != null) { copies.Add(Instantiate(b)); } }
+				_stateBehaviours[state.name] = copies;
+			}
+			return _stateBehaviours;
+		}
+
+		/// <summary>The behaviours that a state's messages go to: the animator's, then the state's own.</summary>
+		StateMachineBehaviour[] behavioursOf(string stateName)
+		{
+			List<StateMachineBehaviour> result = new List<StateMachineBehaviour>(behaviours);
+			List<StateMachineBehaviour> own;
+			if (stateBehaviours().TryGetValue(stateName, out own)) { result.AddRange(own); }
+			return result.ToArray();
 		}
 
 		/// <summary>A state hash back to its name: the current state's, else any name hashed so far.</summary>
@@ -225,15 +263,22 @@ namespace UnityEngine
 			return l.entered ? new[] { new AnimatorClipInfo { _clip = l.clip, _weight = 1f } } : new AnimatorClipInfo[0];
 		}
 
+		/// <summary>The animator's behaviours, then its copies of the states' own.</summary>
+		List<StateMachineBehaviour> allBehaviours()
+		{
+			List<StateMachineBehaviour> result = new List<StateMachineBehaviour>(behaviours);
+			foreach (List<StateMachineBehaviour> own in stateBehaviours().Values) { result.AddRange(own); }
+			return result;
+		}
 		public T GetBehaviour<T>() where T : StateMachineBehaviour
 		{
-			foreach (StateMachineBehaviour b in behaviours) { if (b is T) { return (T)b; } }
+			foreach (StateMachineBehaviour b in allBehaviours()) { if (b is T) { return (T)b; } }
 			return null;
 		}
 		public T[] GetBehaviours<T>() where T : StateMachineBehaviour
 		{
 			List<T> result = new List<T>();
-			foreach (StateMachineBehaviour b in behaviours) { if (b is T) { result.Add((T)b); } }
+			foreach (StateMachineBehaviour b in allBehaviours()) { if (b is T) { result.Add((T)b); } }
 			return result.ToArray();
 		}
 
@@ -255,7 +300,7 @@ namespace UnityEngine
 				float from = l.time;
 				l.time += deltaTime * speed;
 				fireEvents(l.clip, from, l.time, i);
-				foreach (StateMachineBehaviour b in behaviours.ToArray()) { b.OnStateUpdate(this, info(i), i); }
+				foreach (StateMachineBehaviour b in behavioursOf(l.name)) { b.OnStateUpdate(this, info(i), i); }
 			}
 			if (controller != null && controller.entryState != null) { transit(controller); }
 		}
