@@ -232,4 +232,35 @@ public class StoryTests
 		fsm.execute();
 		Assert.True(fsm.isState("death"));
 	}
+
+	/// <summary>
+	/// World 2's last stage (defeat the boss robot): below the robot's route, a bomb under where it
+	/// comes back after firing at the player, fled aside, and one under where it turns back, fled;
+	/// then up to the goal at (5, 7) and on from the stage's clear.
+	/// </summary>
+	static readonly object[] BOSS_ROBOT_STAGE = {
+		1900, "RightArrow", 52, 2290, "UpArrow", 18, 2335, "Z", 3, 2340, "RightArrow", 17, 2360, "DownArrow", 18,
+		2545, "UpArrow", 18, 2565, "LeftArrow", 17, 2585, "Z", 3, 2590, "RightArrow", 17, 2610, "DownArrow", 18,
+		2950, "UpArrow", 110, 3190, "Z", 2,
+	};
+
+	[Fact]
+	public void theBombsDestroyTheBossRobotsCoreAndItsStageEndsTheSecondWorld()
+	{
+		saveStoryAt(2, 5, 1);
+		string[] input = hold(TO_SAVED_STAGE.Concat(BOSS_ROBOT_STAGE).ToArray());
+		// Stopped as the robot dies: it has come out of its demo, and the two blasts took its core.
+		HostRun.run("--frames 2800", input);
+		BossRobotController robot = Object.FindObjectOfType<StoryBattleScene>().bossRobot;
+		Assert.True(robot.isFinishedAppear);
+		Assert.Equal(0, robot.coreHp);
+		Assert.False(robot.isClear);
+		// Played on: the robot is cleared, the goal opens and clears the stage, the world's result follows.
+		saveStoryAt(2, 5, 1);
+		string log = HostRun.run("--frames 3400", input);
+		Assert.DoesNotContain("[Error]", log);
+		Assert.Equal(new[] {
+			"Entry", "Title", "MainMenu", "SaveDataSelect", "WorldMap", "StageSetup", "StoryBattle", "env_story_01_boss",
+			"WorldResult" }, scenes(log));
+	}
 }
