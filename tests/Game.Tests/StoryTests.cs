@@ -232,4 +232,50 @@ public class StoryTests
 		fsm.execute();
 		Assert.True(fsm.isState("death"));
 	}
+
+	/// <summary>
+	/// World 2, stage 4 (defeat the boss NPC) in its arena: the black bomber starts at (7, 7) and
+	/// bombs its way about by its AI; a blast of the player's where it stands defeats it, the goal
+	/// opens, and the player walks up from (1, 1) into the goal at (1, 7), which clears the stage.
+	/// </summary>
+	[Fact]
+	public void theBossNpcDefeatedOpensTheGoalOfItsStage()
+	{
+		saveStoryAt(2, 4, 1);
+		string log = HostRun.run("--frames 2400 --screen", hold(TO_SAVED_STAGE));
+		Assert.DoesNotContain("[Error]", log);
+		Assert.Equal(new[] { "StageSetup", "StoryBattle", "env_story_01" }, scenes(log).TakeLast(3));
+		Assert.Contains("image: icon_black_s", log);
+		var scene = Object.FindObjectOfType<StoryBattleScene>();
+		var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+		var goal = (Goal)typeof(StoryBattleScene).GetField("_goal", flags).GetValue(scene);
+		Assert.Equal(1, scene.npc.npcCount);
+		Player boss = scene.npc.getNPC(0).player;
+		Player me = scene.npc.getNPC(0).playerCtrl.getPlayer(0);
+		Assert.Equal(1, GameSceneManager.getInstance().param.characterParams[boss.playerIndex].characterId.characterId);
+		Assert.False(boss.isDead);
+		// Its own bombs have broken some of the five soft blocks of the arena's far half.
+		Map map = scene.npc.getNPC(0).map;
+		var soft = new[] { (3, 7), (5, 7), (7, 5), (7, 3), (5, 5) };
+		Assert.True(soft.Count(c => map.getMapElement(c.Item1, 2, c.Item2).block != null) < soft.Length);
+		Assert.False(goal.isOpend);
+		var fire = (FireController)typeof(AbstractBattleSceneBase).GetProperty("fire", flags).GetValue(scene);
+		fire.explosionRequest(boss.idx, 1, false, me);
+		for (int i = 0; i < 120; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.True(boss.isDead);
+		Assert.True(goal.isOpend);
+		Input.setKey(KeyCode.UpArrow, true);
+		for (int i = 0; i < 120; ++i) {
+			EngineRuntime.step();
+		}
+		Input.setKey(KeyCode.UpArrow, false);
+		Assert.True(goal.isGoaled);
+		for (int i = 0; i < 600; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(5, GameSceneManager.getInstance().param.storyParam.stageId);
+	}
 }
