@@ -233,13 +233,26 @@ public class StoryTests
 		Assert.True(fsm.isState("death"));
 	}
 
+	/// <summary>The key held for these frames, then a frame with it released.</summary>
+	static void holdKey(KeyCode key, int frames)
+	{
+		Input.setKey(key, true);
+		for (int i = 0; i < frames; ++i) {
+			EngineRuntime.step();
+		}
+		Input.setKey(key, false);
+		EngineRuntime.step();
+	}
+
 	/// <summary>
-	/// World 2, stage 4 (defeat the boss NPC) in its arena: the black bomber starts at (7, 7) and
-	/// bombs its way about by its AI; a blast of the player's where it stands defeats it, the goal
-	/// opens, and the player walks up from (1, 1) into the goal at (1, 7), which clears the stage.
+	/// World 2, stage 4 (defeat the boss NPC): the black bomber starts at the arena's far corner
+	/// (7, 7), bombs soft blocks away and, by its AI, comes down through the one opening (3, 2) into
+	/// the player's row. The player walks to (3, 1) under the opening, bombs it and goes round to
+	/// (1, 3): the boss, shut in the row, is defeated by the blast, the goal opens and the player
+	/// walks up into it at (1, 7), which clears the stage.
 	/// </summary>
 	[Fact]
-	public void theBossNpcDefeatedOpensTheGoalOfItsStage()
+	public void theBossNpcDefeatedByABombOpensTheGoalOfItsStage()
 	{
 		saveStoryAt(2, 4, 1);
 		string log = HostRun.run("--frames 2400 --screen", hold(TO_SAVED_STAGE));
@@ -247,30 +260,33 @@ public class StoryTests
 		Assert.Equal(new[] { "StageSetup", "StoryBattle", "env_story_01" }, scenes(log).TakeLast(3));
 		Assert.Contains("image: icon_black_s", log);
 		var scene = Object.FindObjectOfType<StoryBattleScene>();
-		var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-		var goal = (Goal)typeof(StoryBattleScene).GetField("_goal", flags).GetValue(scene);
+		var goal = (Goal)typeof(StoryBattleScene).GetField("_goal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene);
 		Assert.Equal(1, scene.npc.npcCount);
-		Player boss = scene.npc.getNPC(0).player;
-		Player me = scene.npc.getNPC(0).playerCtrl.getPlayer(0);
+		NPC npc = scene.npc.getNPC(0);
+		Player boss = npc.player;
+		Player me = npc.playerCtrl.getPlayer(0);
 		Assert.Equal(1, GameSceneManager.getInstance().param.characterParams[boss.playerIndex].characterId.characterId);
-		Assert.False(boss.isDead);
 		// Its own bombs have broken some of the five soft blocks of the arena's far half.
-		Map map = scene.npc.getNPC(0).map;
 		var soft = new[] { (3, 7), (5, 7), (7, 5), (7, 3), (5, 5) };
-		Assert.True(soft.Count(c => map.getMapElement(c.Item1, 2, c.Item2).block != null) < soft.Length);
+		Assert.True(soft.Count(c => npc.map.getMapElement(c.Item1, 2, c.Item2).block != null) < soft.Length);
+		// The boss comes to the player's side of the row.
+		for (int i = 0; i < 3000 && !(boss.idx.z == 1 && boss.idx.x < 3); ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal((1, 1), (me.idx.x, me.idx.z));
+		Assert.True(boss.idx.z == 1 && boss.idx.x < 3);
 		Assert.False(goal.isOpend);
-		var fire = (FireController)typeof(AbstractBattleSceneBase).GetProperty("fire", flags).GetValue(scene);
-		fire.explosionRequest(boss.idx, 1, false, me);
-		for (int i = 0; i < 120; ++i) {
+		holdKey(KeyCode.RightArrow, 34);
+		holdKey(KeyCode.Z, 2);
+		holdKey(KeyCode.UpArrow, 40);
+		holdKey(KeyCode.LeftArrow, 35);
+		for (int i = 0; i < 180; ++i) {
 			EngineRuntime.step();
 		}
 		Assert.True(boss.isDead);
+		Assert.False(me.isDead);
 		Assert.True(goal.isOpend);
-		Input.setKey(KeyCode.UpArrow, true);
-		for (int i = 0; i < 120; ++i) {
-			EngineRuntime.step();
-		}
-		Input.setKey(KeyCode.UpArrow, false);
+		holdKey(KeyCode.UpArrow, 120);
 		Assert.True(goal.isGoaled);
 		for (int i = 0; i < 600; ++i) {
 			EngineRuntime.step();
