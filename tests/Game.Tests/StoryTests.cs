@@ -371,4 +371,55 @@ public class StoryTests
 			"Entry", "Title", "MainMenu", "SaveDataSelect", "WorldMap", "StageSetup", "StoryBattle", "env_story_01_boss",
 			"WorldResult" }, scenes(log));
 	}
+
+	/// <summary>
+	/// World 2, stage 4 (defeat the boss NPC): the black bomber starts at the arena's far corner
+	/// (7, 7), bombs soft blocks away and, by its AI, comes down through the one opening (3, 2) into
+	/// the player's row. The player walks to (3, 1) under the opening, bombs it and goes round to
+	/// (1, 3): the boss, shut in the row, is defeated by the blast, the goal opens and the player
+	/// walks up into it at (1, 7), which clears the stage.
+	/// </summary>
+	[Fact]
+	public void theBossNpcDefeatedByABombOpensTheGoalOfItsStage()
+	{
+		saveStoryAt(2, 4, 1);
+		string log = HostRun.run("--frames 2400 --screen", hold(TO_SAVED_STAGE));
+		Assert.DoesNotContain("[Error]", log);
+		Assert.Equal(new[] { "StageSetup", "StoryBattle", "env_story_01" }, scenes(log).TakeLast(3));
+		Assert.Contains("image: icon_black_s", log);
+		var scene = Object.FindObjectOfType<StoryBattleScene>();
+		var goal = (Goal)typeof(StoryBattleScene).GetField("_goal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene);
+		Assert.Equal(1, scene.npc.npcCount);
+		NPC npc = scene.npc.getNPC(0);
+		Player boss = npc.player;
+		Player me = npc.playerCtrl.getPlayer(0);
+		Assert.Equal(1, GameSceneManager.getInstance().param.characterParams[boss.playerIndex].characterId.characterId);
+		// Its own bombs have broken some of the five soft blocks of the arena's far half.
+		var soft = new[] { (3, 7), (5, 7), (7, 5), (7, 3), (5, 5) };
+		Assert.True(soft.Count(c => npc.map.getMapElement(c.Item1, 2, c.Item2).block != null) < soft.Length);
+		// The boss comes to the player's side of the row.
+		for (int i = 0; i < 3000 && !(boss.idx.z == 1 && boss.idx.x < 3); ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal((1, 1), (me.idx.x, me.idx.z));
+		Assert.True(boss.idx.z == 1 && boss.idx.x < 3);
+		Assert.False(goal.isOpend);
+		holdKey(KeyCode.RightArrow, 34);
+		holdKey(KeyCode.Z, 2);
+		holdKey(KeyCode.UpArrow, 40);
+		holdKey(KeyCode.LeftArrow, 35);
+		for (int i = 0; i < 180; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.True(boss.isDead);
+		Assert.False(me.isDead);
+		Assert.True(goal.isOpend);
+		holdKey(KeyCode.UpArrow, 120);
+		Assert.True(goal.isGoaled);
+		for (int i = 0; i < 600; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(5, GameSceneManager.getInstance().param.storyParam.stageId);
+	}
 }
