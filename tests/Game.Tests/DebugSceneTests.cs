@@ -166,10 +166,10 @@ public class DebugSceneTests
 	[Fact]
 	public void unconvertedEffectTestListsTheEffectsOfItsPackAndTogglesThem()
 	{
-		// The 24 effects of the battles' common pack.
+		// The 25 effects of the battles' common pack.
 		string screen = HostRun.run("--scene UnconvertedEffectTest --frames 10 --screen");
 		string[] effects = System.Linq.Enumerable.ToArray(GUI.drawnLabels);
-		Assert.Equal(24, effects.Length);
+		Assert.Equal(25, effects.Length);
 		Assert.Contains("panel: eff_exp000\n", screen);
 		HostRun.run("--scene UnconvertedEffectTest --frames 12", System.Array.ConvertAll(effects, e => "10 press " + e));
 		Assert.True(field<GUILayoutUtils.ToggleList<Effect>>(UnityEngine.Object.FindObjectOfType<UnconvertedEffectTest>(), "_effects").isSelectedAll);
