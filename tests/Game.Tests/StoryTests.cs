@@ -248,6 +248,27 @@ public class StoryTests
 		Input.setKey(key, false);
 	}
 
+	/// <summary>
+	/// Frames stepped, at most this many, until the world map has loaded: it offers this stage of
+	/// world 2 next.
+	/// </summary>
+	static void assertWorldMapOffers(int stageId, int frames)
+	{
+		for (int i = 0; i < frames && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "WorldMap"; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		var story = SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam;
+		Assert.Equal(2, story.worldId);
+		Assert.Equal(stageId, story.stageId);
+	}
+
+	/// <summary>The story battle's goal.</summary>
+	static Goal goalOf(StoryBattleScene scene)
+	{
+		return (Goal)typeof(StoryBattleScene).GetField("_goal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene);
+	}
+
 	[Fact]
 	public void theEscortTargetsLedIntoTheGoalAreaOpenTheGoal()
 	{
@@ -256,7 +277,7 @@ public class StoryTests
 		saveStoryAt(2, 2, 1);
 		HostRun.run("--frames 2210", hold(TO_SAVED_STAGE.Concat(new object[] { 2100, "UpArrow", 105 }).ToArray()));
 		var scene = Object.FindObjectOfType<StoryBattleScene>();
-		var goal = (Goal)typeof(StoryBattleScene).GetField("_goal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene);
+		var goal = goalOf(scene);
 		var targets = scene.escortTarget.escortTargets;
 		Assert.Equal(2, targets.Length);
 		Assert.NotNull(targets[0].trackPlayer);
@@ -271,11 +292,7 @@ public class StoryTests
 		// Down to the goal at (9, 2): the stage is cleared and the world map offers the next one.
 		holdKey(KeyCode.DownArrow, 90);
 		Assert.True(goal.isGoaled);
-		for (int i = 0; i < 900; ++i) {
-			EngineRuntime.step();
-		}
-		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		Assert.Equal(3, SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam.stageId);
+		assertWorldMapOffers(3, 900);
 	}
 
 	/// <summary>
@@ -293,11 +310,7 @@ public class StoryTests
 		Assert.True(sw.isOn);
 		Assert.Equal(1, scene.enemy.getLivingCount());
 		holdKey(KeyCode.RightArrow, 110);
-		for (int i = 0; i < 600; ++i) {
-			EngineRuntime.step();
-		}
-		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		Assert.Equal(2, SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam.stageId);
+		assertWorldMapOffers(2, 600);
 	}
 
 	/// <summary>Stage 1 on hard: its two enemies are in the battle, with the hard table's two lives.</summary>
@@ -313,8 +326,8 @@ public class StoryTests
 
 	/// <summary>
 	/// World 2, stage 3 (the keys; no goal tile, the stage ends as the last key is taken): a bomb
-	/// at the start (1, 1) breaks the soft blocks at (3, 1) and (1, 3) that hold the keys; the player waits aside at (2, 2), then goes
-	/// down and right to the first key.
+	/// at the start (1, 1) breaks the soft blocks at (3, 1) and (1, 3) that hold the keys; the player
+	/// waits aside at (2, 2), then goes down and right to the first key.
 	/// </summary>
 	static readonly object[] STAGE_2_3 = { 1705, "Z", 3, 1710, "UpArrow", 20, 1735, "RightArrow", 20, 1960, "DownArrow", 18, 1985, "RightArrow", 18 };
 
@@ -332,13 +345,7 @@ public class StoryTests
 		holdKey(KeyCode.UpArrow, 36);
 		holdKey(KeyCode.LeftArrow, 36);
 		Assert.Equal(0, keys.remainingValue);
-		for (int i = 0; i < 400 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "WorldMap"; ++i) {
-			EngineRuntime.step();
-		}
-		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		var story = SingletonBaseWithGameObject<GameSceneManager>.getInstance().param.storyParam;
-		Assert.Equal(2, story.worldId);
-		Assert.Equal(4, story.stageId);
+		assertWorldMapOffers(4, 400);
 	}
 
 	/// <summary>
@@ -388,7 +395,7 @@ public class StoryTests
 		Assert.Equal(new[] { "StageSetup", "StoryBattle", "env_story_01" }, scenes(log).TakeLast(3));
 		Assert.Contains("image: icon_black_s", log);
 		var scene = Object.FindObjectOfType<StoryBattleScene>();
-		var goal = (Goal)typeof(StoryBattleScene).GetField("_goal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(scene);
+		var goal = goalOf(scene);
 		Assert.Equal(1, scene.npc.npcCount);
 		NPC npc = scene.npc.getNPC(0);
 		Player boss = npc.player;
@@ -416,10 +423,6 @@ public class StoryTests
 		Assert.True(goal.isOpend);
 		holdKey(KeyCode.UpArrow, 120);
 		Assert.True(goal.isGoaled);
-		for (int i = 0; i < 600; ++i) {
-			EngineRuntime.step();
-		}
-		Assert.Equal("WorldMap", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-		Assert.Equal(5, GameSceneManager.getInstance().param.storyParam.stageId);
+		assertWorldMapOffers(5, 600);
 	}
 }
