@@ -2004,10 +2004,11 @@ public abstract class AbstractBattleSceneBase : SceneBase {
 				if(!startPoints.isValidIndex(i)) {	continue;	}
 				
 				RuntimeMapData.PlayerStartPointData tmpData = startPoints[i];
-				// Each slot below playerCount is swapped with a random slot in [0, playerCount).
+				// Each slot below playerCount is swapped with a random slot below both playerCount
+				// and the start point count.
 				// Only the first playerCount start points are shuffled. The draw is not a uniform
 				// permutation, but every result is reachable.
-				int rndIdx = SingletonBase<RandomManager>.getInstance().range(0, playerCount);
+				int rndIdx = SingletonBase<RandomManager>.getInstance().range(0, Mathf.Min(playerCount, startPoints.Length));
 				
 				startPoints[i] = startPoints[rndIdx];
 				startPoints[rndIdx] = tmpData;
