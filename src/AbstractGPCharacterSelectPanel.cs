@@ -1033,8 +1033,8 @@ public abstract class AbstractGPCharacterSelectPanel : PanelButtonSelector, ICha
     }
 
     /// <summary>
-    /// Unconfirmed slots are skipped when their info is player-controlled. So, as written, only an
-    /// unconfirmed slot of any other control type prevents the check from passing.
+    /// Unconfirmed slots are skipped when their info is not player-controlled. So only an
+    /// unconfirmed player-controlled slot prevents the check from passing.
     /// </summary>
     protected virtual bool isAllPlayerFix()
     {
@@ -1045,7 +1045,7 @@ public abstract class AbstractGPCharacterSelectPanel : PanelButtonSelector, ICha
 
             if (!playerInfo.isFix)
             {
-                if(playerInfo.characterParam.controlType == BattleDef.CONTROL_TYPE.PLAYER)
+                if(playerInfo.characterParam.controlType != BattleDef.CONTROL_TYPE.PLAYER)
                 continue;
 
                 return false;
