@@ -353,7 +353,7 @@ public abstract partial class AbstractGPMultiBattleUIBase : AbstractBattleUIBase
 	/// </summary>
 	public void swapTeamUI(int round) {
 		var isSwapTeam = (round % 2) == 1;
-		if (_isSwapTeam ^ isSwapTeam) {
+		if (_isSwapTeam == isSwapTeam) {
 			return;
 		}
 		swapTeamUI();
