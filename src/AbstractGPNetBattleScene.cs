@@ -1453,12 +1453,12 @@ public abstract partial class AbstractGPNetBattleScene : AbstractGPBattleSceneBa
 	{
 		// The network step runs before the battle update, so allowBattleUpdate sees this frame's
 		// sync state.
-		_networkProcess.update();
+		if (_networkProcess != null) _networkProcess.update();
         base.mainUpdate();
 
 		// Skipped while already in an error state, so a state change does not restart that error's
 		// dialog.
-		if (!_networkProcess.isError)
+		if (_networkProcess != null && !_networkProcess.isError)
 		{
 			_networkProcess.updateErrorDetection();
 		}
