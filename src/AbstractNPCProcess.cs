@@ -61,6 +61,13 @@ public abstract class AbstractNPCProcess
                     {
                         continue;
                     }
+                    for (int j = i + 1; j < _processes.Length; ++j)
+                    {
+                        if (_processes[j] != null)
+                        {
+                            _processes[j].forceExit(npc);
+                        }
+                    }
                     return true;
                 }
             }
