@@ -253,8 +253,8 @@ public abstract partial class AbstractNetworkReadyUI : AbstractUIBase {
 	}
 
 	/// <summary>
-	/// Opens the shared confirmation dialog with the same connecting text used by
-	/// showConnectDialog; the error confirmations below reuse this dialog, so whichever opens last
+	/// Opens the shared confirmation dialog with the connect question; the error confirmations
+	/// below reuse this dialog, so whichever opens last
 	/// sets the text.
 	/// </summary>
 	public void showConnectConfirmation()
@@ -264,7 +264,7 @@ public abstract partial class AbstractNetworkReadyUI : AbstractUIBase {
 			return;
 		}
 
-		this._confirmation.open( UIUtility.getLocaleString(CONNECTING.CONNECTING_LOCALE, LocaleManager.getInstance()) );
+		this._confirmation.open( UIUtility.getLocaleString(ASK.CONNECT_LOCALE, LocaleManager.getInstance()) );
 	}
 
 	public void showErrorConfirmation()
