@@ -238,6 +238,7 @@ public abstract partial class AbstractParamSelector : MonoBehaviour
 	/// <param name="index">初期インデックス</param>
 	public virtual void setSelectType(int index)
 	{
+		_currentButtonIndex = INITIAL_INDEX;
 		setInvisibleOthers();
 		setContents(index);
 
