@@ -454,7 +454,7 @@ public abstract partial class AbstractResultUIBase : AbstractUIBase
         if (_totalGotGemText != null)
         {
             _totalGotGemText.text = null;
-            _totalGotGemText.text = getAddSignNumeric(_totalBonusGem);
+            _totalGotGemText.text = getAddSignNumeric(gemBonusAmount);
         }
 
         if (_possessionGemText != null)
