@@ -28,8 +28,8 @@ public abstract class AbstractSwitch : AbstractAttachGimmick
         public const string IDLE = "idle";        // 通常時。
         public const string EFFECT = "effect";      // 乗っている状態。
         /// <summary>
-        /// SLEEP is entered while a block rests on the switch. Its exit depends on isExistBlock
-        /// being overridden to disagree with MapElement.isExistBlock.
+        /// SLEEP is entered while a block rests on the switch. It is left once isExistBlock
+        /// no longer reports a block.
         /// </summary>
         public const string SLEEP = "sleep";
     }
@@ -268,16 +268,16 @@ public abstract class AbstractSwitch : AbstractAttachGimmick
         }
 
         Map.MapElement mapElem = _blockCtrl.map.getMapElement(upperIndex);
-        // While MapElement reports a block, the switch keeps sleeping. The wake check below needs
-        // an override of isExistBlock.
+        // While MapElement reports a block, the switch keeps sleeping. The wake check below uses
+        // isExistBlock.
         if (mapElem == null || mapElem.isExistBlock)
         {
             return FsmSystem.ACTION.END;
         }
 
-        // ターゲットのタイプが付いておらず、ブロックが存在していれば
+        // ターゲットのタイプが付いておらず、ブロックが存在していなければ
         if (!_checkTarget.isUp((int)BlockDef.Property.NON_MOVE)
-            && isExistBlock(mapElem))
+            && !isExistBlock(mapElem))
         {
             fsm.setState(STATE.IDLE);
         }
