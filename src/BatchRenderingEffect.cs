@@ -11,7 +11,7 @@ public class BatchRenderingEffect {
 
     /// <summary>
     /// Read by the controller each frame to skip idle instances; refreshed by update, play, stop,
-    /// isPlaying and reset.
+    /// resume, isPlaying and reset.
     /// </summary>
     public bool cachedIsPlaying;
 
@@ -132,6 +132,9 @@ public class BatchRenderingEffect {
                 continue;
             }
             e.resume();
+            if (e.isPlaying) {
+                cachedIsPlaying = true;
+            }
         }
     }
 
