@@ -409,7 +409,7 @@ public partial class BattleCameraController : SoundManager.IQuasi3DSoundListner
 
 	private bool isInFrustum( Vector3 point, float fov, out float distance )
 	{
-		point = camera.worldToCameraMatrix.MultiplyPoint( point );
+		point = wldToCameraPos( point );
 		Vector2 d;
 		bool isInFrustum = CollisionUtility.isHitFrustumAndPoint( fov, camera.aspect, point, out d );
 		// Distance reported is the smaller of the two axis results, as an absolute value.
