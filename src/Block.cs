@@ -458,7 +458,7 @@ public partial class Block {
 			new FsmState(BASE_STATE.MOVE,				null, this.executeMove, this.exitMove),
 			new FsmState(BASE_STATE.VANISH,				this.entryVanish, this.executeVanish, null),
 			new FsmState(BASE_STATE.POST_VANISH,		null, this.executePostVanish, null),
-			new FsmState(BASE_STATE.PRESSURE,			null, this.executePressure, null),
+			new FsmState(BASE_STATE.PRESSURE,			this.entryPressure, this.executePressure, null),
 			new FsmState(BASE_STATE.BROKEN,				this.entryBroken, null, null),
 			_repopState,
 		});
@@ -1273,12 +1273,21 @@ public partial class Block {
 				Map.MapElement srcElement = getMapElement(idx + IntVector3.AXIS_Y);
 				if (srcElement != null && srcElement.block != this) {
 					if (srcElement.isExistEnemies) {
-						_liftTarget.setLiftingEnemy(srcElement.enemyBits);
+						Bit32 enemyBits = srcElement.enemyBits;
+						for (int b = 0; b < 32; b++) {
+							if (enemyBits.isUp(b)) {
+								_liftTarget.addLiftingEnemy(b);
+							}
+						}
 					}
 					if (srcElement.isExistEscortTargets) {
 						Bit32 targetedEscortTargetBits = srcElement.escortTargetBits;
 						targetedEscortTargetBits = MapUtility.convToEscortTargetIndexBits(targetedEscortTargetBits);
-						_liftTarget.setLiftingEscortTarget(targetedEscortTargetBits);
+						for (int b = 0; b < 32; b++) {
+							if (targetedEscortTargetBits.isUp(b)) {
+								_liftTarget.addLiftingEscortTarget(b);
+							}
+						}
 					}
 
 					if (srcElement.isExistBomb(false)) {
