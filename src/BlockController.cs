@@ -565,7 +565,9 @@ public class BlockController {
             return null;
         }
         if( _blocks.Length <= _blockCount) {
-            System.Array.Resize( ref _blocks, _blockCount + 1);
+            Block[] resizedBlocks = new Block[ _blockCount + 1];
+            System.Array.Copy( _blocks, 0, resizedBlocks, resizedBlocks.Length - _blocks.Length, _blocks.Length);
+            _blocks = resizedBlocks;
         }
         string resourceType = info.resourceType;
         BlockController.ResourceInfo resourceInfo = this.getResourceInfo( resourceType);
@@ -576,7 +578,9 @@ public class BlockController {
         _blocks[ _blocks.Length - (_blockCount + 1)] = block;
         if( info.blockData.isDynamicUpdate) {
             if( _dynamicBlocks.Length <= _dynamicBlockCount) {
-                System.Array.Resize( ref _dynamicBlocks, _dynamicBlockCount + 1);
+                Block[] resizedDynamicBlocks = new Block[ _dynamicBlockCount + 1];
+                System.Array.Copy( _dynamicBlocks, 0, resizedDynamicBlocks, resizedDynamicBlocks.Length - _dynamicBlocks.Length, _dynamicBlocks.Length);
+                _dynamicBlocks = resizedDynamicBlocks;
             }
             _dynamicBlocks[ _dynamicBlocks.Length - (_dynamicBlockCount + 1)] = block;
             ++_dynamicBlockCount;
@@ -946,6 +950,7 @@ public class BlockController {
                 } else {
                     // 有効化フラグの差集合
                     runningSchedule.targetFlg.drop( srcSchedule.targetFlg);
+                    _runningGimmicks[ i].targetFlg = runningSchedule.targetFlg;
                     if( runningSchedule.targetFlg.bits == 0) {
                         runningSchedule.gimmick.onEndEffect();
                         _runningGimmicks[ i].isActive = false;
@@ -1000,6 +1005,7 @@ public class BlockController {
                 } else {
                     // 有効化フラグの差集合
                     schedule.targetFlg.drop( srcSchedule.targetFlg);
+                    _scheduleGimmicks[ i].targetFlg = schedule.targetFlg;
                 }
             } else {
                 if( srcGimmickData.priority > scheduleGimmickData.priority) {
