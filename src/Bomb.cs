@@ -1503,10 +1503,13 @@ public class Bomb : FallState.IFallable, AbstractFlyState.IFlyable, IEnemyTarget
 			needFixPos = true;
 		}
 
+		// A speed of 0 means none was given and falls back to kickMoveSpeed.
+		float slideSpeed = (slideRequestParam.speed == INVALID_SLIDE_SPEED) ? SingletonBase<DefineManager>.getInstance().bombDef.kickMoveSpeed : slideRequestParam.speed;
+
 		bool result = slide(
 			slideRequestParam.dir,
 			slideRequestParam.slideRequestDistance,
-			slideRequestParam.speed,
+			slideSpeed,
 			true,
 			actPriority,
 			EXIST_CHECK_PLAYERS_IN_SLIDE,
@@ -2614,6 +2617,7 @@ public class Bomb : FallState.IFallable, AbstractFlyState.IFlyable, IEnemyTarget
 	void entryExplosion(FsmSystem fsm)
 	{
 		_time = WAIT_UNEXPLODED_TIME;
+		_tmpTimer = WAIT_UNEXPLODED_TIME;
 
 		if (_fire != null)
 		{
@@ -2685,9 +2689,10 @@ public class Bomb : FallState.IFallable, AbstractFlyState.IFlyable, IEnemyTarget
 	/// </summary>
 	FsmSystem.ACTION execExplosion(FsmSystem fsm)
 	{
-		// _time was reused as a post-explosion wait of WAIT_UNEXPLODED_TIME in entryExplosion; the
+		// _tmpTimer holds a post-explosion wait of WAIT_UNEXPLODED_TIME set in entryExplosion; the
 		// bomb goes to HIDE when it runs out.
-		if (_time > 0f)
+		_tmpTimer -= SingletonBase<TimeAdapter>.getInstance().deltaTime;
+		if (_tmpTimer > 0f)
 		{
 			return FsmSystem.ACTION.END;
 		}
