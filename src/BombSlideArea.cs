@@ -240,8 +240,8 @@ public class BombSlideArea : AbstractInstant
     private bool checkDetonation(Bit32 curPlayerBits, Bit32 curEnemyBits, Bomb curBomb)
     {
         // キック後のスライフ開始直後にエリアを踏まれると起爆扱いしてしまうため無視する
-        return ((curBomb != null) && !curBomb.isSlide) ||
-            (curBomb != _prevBomb)
+        return (curBomb != null) &&
+            (!curBomb.isSlide || (curBomb != _prevBomb))
             ;
     }
 
