@@ -1481,8 +1481,8 @@ public class BossRobotController : BattleCameraController.ITargets
         else
         {
             // In the non-directional mode the boss turns toward the target at the capped rate and
-            // moves along its new forward, so its path curves. afterVec is a unit vector, so when
-            // the target is closer than one frame's step, the boss still moves a full unit.
+            // moves along its new forward, so its path curves. afterVec is a unit vector, scaled
+            // by one frame's step, or by the remaining distance when the target is closer.
             Vector3 prevVec = _referenceTrans.forward;
 
             Vector3 targetVec = _moveTargetPoint - _bossRobotObj.transform.position;
@@ -1505,6 +1505,10 @@ public class BossRobotController : BattleCameraController.ITargets
             if (targetVec.sqrMagnitude > distance * distance)
             {
                 afterVec *= distance;
+            }
+            else
+            {
+                afterVec *= targetVec.magnitude;
             }
 
             _position += afterVec;
