@@ -643,7 +643,6 @@ public class CharacterSelectObjectViewer : MonoBehaviour {
         }
 
         private void setActiveInternal(GameObject go, bool isActive) {
-            isActive = false;
             if (go == null || go.activeSelf == isActive) {
                 return;
             }
