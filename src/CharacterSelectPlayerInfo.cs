@@ -645,9 +645,8 @@ public class CharacterSelectPlayerInfo : AbstractCharacterSelectInfo
 		setActiveTopknotIndicators(false);
 		if(_ui != null)
 		{
-			// This uses controlPlayer, not the slot index; the two match only once control has
-			// returned to this slot.
-			_ui.setCharacterJoinState(controlPlayer, false, isTeamBattle);
+			// This uses the slot index, so only this slot is marked as not joined.
+			_ui.setCharacterJoinState(_characterIndex, false, isTeamBattle);
 		}
 
 		if (_waitingText != null)
