@@ -116,7 +116,7 @@ public class ConfirmGamertagDiralog : Dialog
 				// Explicit navigation links only the neighbouring visible buttons, so up and down
 				// never land on a hidden button; the first has no up and the last has no down.
 				navigation.mode = Navigation.Mode.Explicit;
-				if(i < gamertagCount-1) navigation.selectOnDown = _gamertagButton [i + 1].GetComponent<Button>();
+				if(i < gamertagCount-1 && i < _gamertagButton.Length-1) navigation.selectOnDown = _gamertagButton [i + 1].GetComponent<Button>();
 				if(i > 0) navigation.selectOnUp = _gamertagButton[i-1].GetComponent<Button>();
 				button.navigation = navigation;
 			}
