@@ -653,7 +653,7 @@ public class ContentManager : SingletonBaseWithGameObject<ContentManager>
     {
         float timeLimit = getTimeLimit();
         // If getPlayerSkillAssetsPaths returned null, _tmpPlayerSkillAssets is still null here.
-        for (int i = _createdPlayerSkills; i < _tmpPlayerSkillAssets.Length; ++i)
+        for (int i = _createdPlayerSkills; _tmpPlayerSkillAssets != null && i < _tmpPlayerSkillAssets.Length; ++i)
         {
             AbstractPlayerSkillAssets asset = _tmpPlayerSkillAssets[i];
             if (asset == null) { continue; }
@@ -896,8 +896,14 @@ public class ContentManager : SingletonBaseWithGameObject<ContentManager>
         base.resetInternal();
 
         _fsm.clearAll();
-        // Character handles are cleared here without being unloaded. Only the common pack is
+        // Character handles are unloaded and pooled models destroyed here. The common pack is
         // unloaded below.
+        ResourceManager charaResMgr = ResourceManager.getInstance();
+        foreach (CharacterResource charaRes in _charaResources.Values)
+        {
+            if (charaRes.model != null) { charaRes.model.destroyContent(); }
+            if (charaRes.resHdl != null && charaResMgr != null) { charaResMgr.unload(charaRes.resHdl); }
+        }
         _charaResources.Clear();
 
         for (int i = 0; i < _tmpPlayerEffPrefabs.Length; ++i)
@@ -906,7 +912,8 @@ public class ContentManager : SingletonBaseWithGameObject<ContentManager>
         }
         for (int i = 0; i < _playerEffects.Length; ++i)
         {
-            // Pooled effects are dropped here without destroyContent, unlike in OnDestroy.
+            // Pooled effects are destroyed here before their slots are cleared, as in OnDestroy.
+            if (_playerEffects[i] != null) { _playerEffects[i].destroyContent(); }
             _playerEffects[i] = null;
         }
         _tmpPlayerSkillAssets = null;
