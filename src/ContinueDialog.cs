@@ -100,12 +100,29 @@ public class ContinueDialog : Dialog
 			}
 			else
 			{
+				if (_gemLackObject != null)
+				{
+					_gemLackObject.SetActive(false);
+				}
+
+				if (_gemChangeObject != null)
+				{
+					_gemChangeObject.SetActive(true);
+				}
+
+				_continueConfirm.gameObject.SetActive(true);
+				if (_noCostcontinueText != null)
+				{
+					_noCostcontinueText.SetActive(false);
+				}
+
 				_preGem.text = preGem.ToString();
 				_postGem.text = postGem.ToString();
 			}
 
 			if (_continueButton != null)
 			{
+				_continueButton.enabled = true;
 				_continueButton.interactable = true;
 			}
 
