@@ -206,6 +206,7 @@ public class CreateBattleBlockTableState : AbstractCreateBattleState
   private FsmSystem.ACTION execCreateBlock(FsmSystem fsm)
   {
     RuntimeMapData mapData = _resourceInfo.mapData;
+    if (mapData == null) { fsm.next(); return FsmSystem.ACTION.END; }
     ResourceManager resMng = SingletonBaseWithGameObject<ResourceManager>.getInstance();
 
     // ブロック生成
