@@ -703,6 +703,7 @@ public partial class EditorMapController
                 {
                     continue;
                 }
+                Material[] rendererMaterials = new Material[materials.Length];
                 for (int j = 0;j < materials.Length;++j)
                 {
                     Material mat = materials[j];
@@ -718,6 +719,7 @@ public partial class EditorMapController
                     }
                     Material newMat = new Material(mat);
                     _materials[materialIndex] = newMat;
+                    rendererMaterials[j] = newMat;
 
                     if (newMat.shader.name == "Fuse/Custom/BatchingStandard" && standardShader != null)
                     {
@@ -727,7 +729,7 @@ public partial class EditorMapController
                     ++materialIndex;
                 }
 
-                render.sharedMaterials = _materials;
+                render.sharedMaterials = rendererMaterials;
             }
         }
 
@@ -1646,18 +1648,18 @@ public partial class EditorMapController
                     }
 
                     IntVector3  calcIndex = index - baseIndex;
-                    if (isValidIndex(
+                    if (!isValidIndex(
                         xIndex + calcIndex.x,
                         yIndex + calcIndex.y,
                         zIndex + calcIndex.z))
                     {
-                        return true;//１つでも有効なインデックスがあれば有効と判定
+                        return false;//１つでも無効なインデックスがあれば無効と判定
                     }
                 }
             }
         }
 
-        return false;
+        return (baseIndex != MapDef.INVALID_INDEX);
     }
 
     //------------------------------------------------------------
@@ -3495,6 +3497,9 @@ public partial class EditorMapController
                 return createBossStartPoint(index, dir);
             },
             (AbstractMapObjectInfo mapObjectInfo) => {
+                if (!mapObjectInfo.isParent) {
+                    return;
+                }
                 _bossStartPoint = null;
             }
         );
@@ -3511,6 +3516,9 @@ public partial class EditorMapController
                 return createGoalPoint(index);
             },
             (AbstractMapObjectInfo mapObjectInfo) => {
+                if (!mapObjectInfo.isParent) {
+                    return;
+                }
                 _goalPoint = null;
             }
         );
