@@ -297,22 +297,21 @@ public class Effect : MonoBehaviour
 	// アニメーターの再生中かの判定.
 	private bool isPlayingAnimator()
 	{
-		if ( _animator == null )
+		if ( _animator == null || !_animator.isActiveAndEnabled )
 		{
 			return false;
 		}
 
-		// Reads the state being transitioned to, not the current one. The result is true only
-		// while moving into "End" with normalized time at 1 or more.
-		AnimatorStateInfo stateInfo = _animator.GetNextAnimatorStateInfo( 0 );
+		// Reads the current state. The result is true until the animator reaches "End".
+		AnimatorStateInfo stateInfo = _animator.GetCurrentAnimatorStateInfo( 0 );
 
-		// 次のステートが「End」であるかと、再生率が1以上かで判定する.
-		if ( stateInfo.IsName( "End" ) && stateInfo.normalizedTime >= 1.0f )
+		// 現在のステートが「End」であるかで判定する.
+		if ( stateInfo.IsName( "End" ) )
 		{
-			return true;
+			return false;
 		}
 
-		return false;
+		return true;
 	}
 
 
