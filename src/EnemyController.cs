@@ -60,7 +60,7 @@ public class EnemyController {
 		}
 
 		// Resumes from _createdEnemyCount so creation can be split across frames by timeLimit.
-		for ( int i = _createdEnemyCount; i < enemyStartPointDatas.Length; i++ ) {
+		for ( int i = _createdEnemyCount; i < enemyStartPointDatas.Length && i < _enemies.Length; i++ ) {
 			RuntimeMapData.EnemyStartPointData data = enemyStartPointDatas[i];
 			if ( !_enemyInfos.ContainsKey( data.name ) ) {
 				continue;
@@ -94,9 +94,9 @@ public class EnemyController {
 	}
 
 	public bool isCreated( RuntimeMapData.EnemyStartPointData[] enemyStartPointDatas ) {
-		// Done only when every start point created; a point that is always skipped keeps this
-		// false.
-		return _enemies == null || enemyStartPointDatas.Length == _createdEnemyCount;
+		// Done only when every start point that fits the pool is created; a point that is always
+		// skipped keeps this false.
+		return _enemies == null || Mathf.Min( enemyStartPointDatas.Length, _enemies.Length ) == _createdEnemyCount;
 	}
 
 	public bool create( string name, IntVector3 idx, IntVector3 forward ) {
