@@ -175,8 +175,8 @@ public class EnemyProcessChangeParam : IEnemyProcess {
 	}
 	
 	public void exit(Enemy enemy) {
-		// Without a wrapped process the changes are never reverted.
-		if(_process == null || _changeParams == null) {
+		// The changes are reverted whether or not a process is wrapped.
+		if(_changeParams == null) {
 			return;
 		}
 		for(int i = 0; i < _changeParams.Length; ++i) {
