@@ -17,6 +17,6 @@ public partial class EnemyComponent
 		}
 		anim.runtimeAnimatorController = new RuntimeAnimatorController( "idle" )
 			.parameter( "Dead", AnimatorControllerParameterType.Trigger )
-			.transition( null, "death", "Dead" );
+			.transition( null, "Death", "Dead" );
 	}
 }

@@ -32,7 +32,7 @@ public class EnemyProcessDeath : IEnemyProcess {
     Animator anim = enemy.anim;
     if (anim == null || anim.runtimeAnimatorController == null) return;
     AnimatorStateInfo animStatus = anim.GetCurrentAnimatorStateInfo(0);
-    if (!animStatus.IsName("death")) return;
+    if (!animStatus.IsName("Death")) return;
     // normalizedTime reaches 1.0 when one full play of the state ends; dead() is called only after
     // that.
     if (animStatus.normalizedTime < 1.0f) return;

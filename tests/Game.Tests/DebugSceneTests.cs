@@ -67,7 +67,7 @@ public class DebugSceneTests
 		Assert.Contains("panel: enemy_walk\npanel: Reset\npanel: Dead\n", screen);
 		var test = UnityEngine.Object.FindObjectOfType<EnemyTest>();
 		Assert.NotNull(test.transform.Find("Enemy/model_enemy_walk(Clone)"));
-		Assert.True(field<Enemy>(test, "_enemy").anim.GetCurrentAnimatorStateInfo(0).IsName("death"));
+		Assert.True(field<Enemy>(test, "_enemy").anim.GetCurrentAnimatorStateInfo(0).IsName("Death"));
 
 		HostRun.run("--scene EnemyTest --frames 120", "30 press enemy_walk", "60 press Dead", "90 press Reset");
 		test = UnityEngine.Object.FindObjectOfType<EnemyTest>();
