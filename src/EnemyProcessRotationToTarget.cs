@@ -27,7 +27,11 @@ public class EnemyProcessRotationToTarget : IEnemyProcess {
 		if (
 			_turnAroundTime <= 0
 			|| direction == IntVector3.ZERO
-			|| IntVector3.dot( direction, enemy.forward ) >= 1
+			|| (
+				IntVector3.dot( direction, enemy.forward ) > 0
+				&& IntVector3.dot( direction, enemy.forward ) * IntVector3.dot( direction, enemy.forward )
+					== IntVector3.dot( direction, direction ) * IntVector3.dot( enemy.forward, enemy.forward )
+			)
 		) {
 			_t = 1;
 			_add = 0;
@@ -48,8 +52,8 @@ public class EnemyProcessRotationToTarget : IEnemyProcess {
 		else {
 			_t = 0;
 			// Rate of t per second; e.g. turnAroundTime 2 and a right-angle turn (dot 0.5) gives
-			// 4, so about 0.25 s.
-			_add = _turnAroundTime / dot;
+			// 1, so about 1 s.
+			_add = 1 / ( _turnAroundTime * dot );
 		}
 
 		return true;
