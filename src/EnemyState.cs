@@ -164,6 +164,11 @@ public class EnemyState : IFsmState
         {
             EnemyTransition tr = _transitions[i];
 
+            if (tr == null)
+            {
+                continue;
+            }
+
             if (tr.exec(fsm, _enemy, _process))
             {
                 act = tr.act;
