@@ -159,8 +159,11 @@ public partial class EnemyTest : MonoBehaviour {
 	//	敵のロードが完了したら
 	//============================================================
 	private void onLoadedEnemy(EnemyDataTable.EnemyData enemyData, GameObject prefab) {
-		if(_gui == null || 
-		   prefab == null) {
+		if(_gui == null) {
+			return;
+		}
+		if(prefab == null) {
+			_gui.onLoadedEnemy();
 			return;
 		}
 
@@ -181,12 +184,14 @@ public partial class EnemyTest : MonoBehaviour {
 
 		Animator anim = _enemy.anim;
 		if(anim == null) {
+			_gui.onLoadedEnemy();
 			return;
 		}
 
 		// アニメーションのパラメータと対となる変数を持ってくる
 		AnimatorControllerParameter[] animParams = anim.parameters;
 		if(animParams == null) {
+			_gui.onLoadedEnemy();
 			return;
 		}
 
@@ -236,8 +241,8 @@ public partial class EnemyTest : MonoBehaviour {
 		addMenu(animParams, AnimatorControllerParameterType.Bool, ANIM_PARAM.ATTACK, 
 				new AnimMenu(anim, new AnimMenuCommandBool("Attack", ANIM_PARAM.ATTACK, false))
 		);
-		// Switches the GUI back to the main view. The early returns above skip this, so the GUI
-		// then stays in INIT.
+		// Switches the GUI back to the main view. The early returns above also call this, so the
+		// GUI does not stay in INIT.
 		_gui.onLoadedEnemy();
 	}
 
@@ -409,6 +414,7 @@ public partial class EnemyTest : MonoBehaviour {
 			// modelFileName names the prefab inside the loaded model pack.
 			GameObject prefab = resMgr.getAsset<GameObject>(_enemyResHdl, _enemyData.modelFileName);
 			if(prefab == null) {
+				_enemyTest.onLoadedEnemy(_enemyData, null);
 				return;
 			}
 
