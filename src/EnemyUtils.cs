@@ -62,9 +62,9 @@ public static class EnemyUtils {
 			}
 
 			IntVector3 lastGround;
-			// The order matters: a reachable drop wins over the same-level step, which wins over a
+			// The order matters: the same-level step wins over a reachable drop, which wins over a
 			// climb, so each direction yields at most one landing cell.
-			if(!(isEnableGoToLower(enemy, vec, existCheckTargets, out lastGround) || isEnableGoToSide(enemy, vec, existCheckTargets, out lastGround) || isEnableGoToUpper(enemy, vec, existCheckTargets, out lastGround))) {
+			if(!(isEnableGoToSide(enemy, vec, existCheckTargets, out lastGround) || isEnableGoToLower(enemy, vec, existCheckTargets, out lastGround) || isEnableGoToUpper(enemy, vec, existCheckTargets, out lastGround))) {
 				continue;
 			}
 
