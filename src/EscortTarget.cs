@@ -384,7 +384,7 @@ public class EscortTarget : ITrackTarget, FallState.IFallable
 
     public bool startEntrust()
     {
-        if (fsm_.isState( STATE.ENTRUST ) || fsm_.isState( STATE.STUN ) || fsm_.isState( STATE.DYING ) || fsm_.isState( STATE.RESURRECTION ))
+        if (fsm_.isState( STATE.ENTRUST ) || fsm_.isState( STATE.STUN ) || fsm_.isState( STATE.DYING ) || fsm_.isState( STATE.RESURRECTION_WAIT ) || fsm_.isState( STATE.RESURRECTION ))
         {
             return false;
         }
@@ -532,6 +532,7 @@ public class EscortTarget : ITrackTarget, FallState.IFallable
 
         //強制移動先のインデックスを未指定.
         forceMoveToIdx_ = MapDef.INVALID_INDEX;
+        fsm_.setState( STATE.TRACT_IDLE );
     }
 
     /// <summary>
