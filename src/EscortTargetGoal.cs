@@ -35,13 +35,18 @@ public class EscortTargetGoal : Goal.IGoalListener
     /// </summary>
     public void init(EscortTargetController escortTarget, RuntimeMapData.EscortTargetGoalAreaData[] areas)
     {
-        // The effect array gets one slot per goal area, not per effect, so only one effect per
-        // area can be destroyed later.
+        // The effect array gets one slot per effect of every goal area, so each one can be
+        // destroyed later.
         _escortTarget = escortTarget;
         _areas = areas;
         if (_areas != null)
         {
-            _effects = new Effect[_areas.Length];
+            int effectCount = 0;
+            for (int i = 0; i < _areas.Length; ++i)
+            {
+                if (_areas[i].effectDatas != null) { effectCount += _areas[i].effectDatas.Length; }
+            }
+            _effects = new Effect[effectCount];
         }
     }
 
@@ -56,6 +61,7 @@ public class EscortTargetGoal : Goal.IGoalListener
         // Goal area bounds are recomputed from map indices every time create runs, and stay null
         // when prefab is null, which keeps isGoalAllEscortTarget returning false.
         _goalAreas = new Area[_areas.Length];
+        int effectIndex = 0;
 
         for (int i = 0; i < _areas.Length; ++i)
         {
@@ -84,11 +90,10 @@ public class EscortTargetGoal : Goal.IGoalListener
                 effect.play();
 
                 // 破棄時に削除できるよう保持
-                if (_effects != null && _effects.isValidIndex(i))
+                if (_effects != null && _effects.isValidIndex(effectIndex))
                 {
-                    // When an area has several effects, each one overwrites this slot and only the
-                    // last is kept for destroy.
-                    _effects[i] = effect;
+                    // Each effect gets its own slot so all of them are kept for destroy.
+                    _effects[effectIndex++] = effect;
                 }
             }
         }
