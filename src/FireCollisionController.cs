@@ -225,6 +225,7 @@ public class FireCollisionController : FireController.IExplosionListner
                     colliderLineDatas[colliderLineDatasCount] = colliderLineData;
                 }
             }
+            if (colliderLineDatasCount >= COLLIDER_MAX) { break; }
             colliderLineDatasCount++;
             if (colliderLineDatasCount >= COLLIDER_MAX) { break; }
         }
