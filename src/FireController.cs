@@ -727,6 +727,10 @@ public class FireController
         var tmpY = idx.y;
         while (!isExistBlock(idx.x, idx.y - 1, idx.z))
         {
+            var belowIdx = idx;
+            belowIdx.y--;
+            if (!_map.isValidIndex(belowIdx))
+                return false;
             idx.y--;
             // A negative canFallHeight means falls of any depth are allowed.
             if (!exsit && canFallHeight >= 0 && (tmpY - idx.y) > canFallHeight)
