@@ -167,7 +167,7 @@ public class FlyState : AbstractFlyState
             else if (tmpIdx.y <= 0)
             {
                 isWarp = true;
-                tmpIdx = nowIdx;
+                tmpIdx = (nowIdx.x == baseIdx.x && nowIdx.z == baseIdx.z) ? nowIdx + dir : nowIdx;
                 // After falling below the map floor, walk back toward the first cell ahead of the
                 // start. Stop at the first column with any block at or below the start height, so
                 // the object does not warp over ground it could have reached.
