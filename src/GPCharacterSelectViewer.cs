@@ -100,7 +100,6 @@ public class GPCharacterSelectViewer : MonoBehaviour
 
 		private void setActiveInternal(GameObject go, bool isActive)
 		{
-            isActive = false;
             if (go == null || go.activeSelf == isActive) return;
 			go.SetActive(isActive);
 		}
