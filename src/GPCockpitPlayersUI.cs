@@ -43,9 +43,8 @@ public class GPCockpitPlayersUI : AbstractCockpitPlayersUI
     
 
     /// <summary>
-    /// Deactivates every slot, then activates one per entry in playerIndices. Each entry is used
-    /// directly as a slot index here, while the other handlers map player indices through
-    /// _teamSort.
+    /// Deactivates every slot, then activates one per entry in playerIndices. Each entry is mapped
+    /// to its slot through _teamSort, as in the other handlers.
     /// </summary>
     public override void init(int[] playerIndices, int winNum, IHandle comHdl, IHandle comUIHdl)
     {
@@ -87,7 +86,7 @@ public class GPCockpitPlayersUI : AbstractCockpitPlayersUI
             // プレイヤー有効化+初期化
             //
 
-            GPBattlePlayerUI playerUI = _playerUIs[playerIndex].battlePlayerUI;
+            GPBattlePlayerUI playerUI = getBattlePlayerUI(playerIndex);
             if (playerUI == null)
             {
                 continue;
