@@ -1033,7 +1033,7 @@ public partial class GPEmblemSelectPanel : PanelButtonSelector, GPEmblemSelector
             // プレイヤーパラメータ
             int anyTeam = playerParams[i].team;
             // 参加するチームインデックスとパラメータのチームインデックスが一致しているか
-            if (BattleDef.GP_TEAMS[anyTeam] != teamIndex || !_isJoins.isValidIndex(i) || !_isJoins[i])
+            if (System.Array.IndexOf(BattleDef.GP_TEAMS, anyTeam) != teamIndex || !_isJoins.isValidIndex(i) || !_isJoins[i])
             {
                 continue;
             }
