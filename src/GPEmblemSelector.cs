@@ -141,15 +141,21 @@ public class GPEmblemSelector : AbstractParamSelector
 
         if (!isFound) {
             // When the emblem is not found, the default is chosen by team parity: display index 0
-            // gets item 0, index 1 gets item 1, index 2 gets item 0 again. This assumes _datas has
-            // at least two entries.
+            // gets item 0, index 1 gets item 1, index 2 gets item 0 again. With fewer than two
+            // entries, item 0 is used.
             select = _displayIndex % 2;
+            if (select >= _datas.Length) {
+                select = 0;
+            }
+        }
+
+        if (!_datas.isValidIndex(select)) {
+            return;
         }
 
         base.setSelectType(select);
 
-        // select is either a found index or 0 or 1, so this read relies on the array having enough
-        // entries in the fallback case.
+        // select is a valid index into the array at this point.
         GPBattleEmblemInfoDataTable.GPBattleEmblemInfoData emblemInfoData = _datas[select];
         EmblemDataManager manager = SingletonBase<EmblemDataManager>.getInstance();
         _emblemImage.sprite = manager.getEmblemIcon(emblemInfoData, EmblemDataManager.EMBLEM_TYPE.NORMAL);
