@@ -250,9 +250,9 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 
         STATE.END = _fsm.add(states[i++]);
 
-        // Sized for the seven sub-states added below; adding a sub-state needs this count raised
+        // Sized for the eight sub-states added below; adding a sub-state needs this count raised
         // as well.
-        _fsmSub.init(7);
+        _fsmSub.init(8);
         SUB_STATE.INIT = _fsmSub.add(new FsmState("init", null, null, null));
         SUB_STATE.GET_ROOM_INFO = _fsmSub.add(new FsmState("getRoomInfo", entryGetRoomInfo, execGetRoomInfo, null));
         SUB_STATE.GET_LOCAL_ROOM_INFO = _fsmSub.add(new FsmState("getLocalRoomInfo", entryGetLocalRoomInfo, execGetLocalRoomInfo, null));
