@@ -644,8 +644,8 @@ public partial class GPInternetResultUI : AbstractGPResultUIBase
         if (UIUtility.isInputAny())
         {
             playSubmitSE();
-            // ジェム演出に進む
-            fsm.setState(STATE.DISP_GEM_COUNT_VIEW);
+            // ジェム演出前の待ちに進む
+            fsm.setState(INET_STATE.WAIT_FOR_DISP_GEM);
         }
 
         return FsmSystem.ACTION.END;
