@@ -821,9 +821,8 @@ public class GPLocalNetReadyScene : SceneBase,
 		_isOpenedSession = true;
 
 		// This sub-machine call moves the sub machine back to its INIT, and the same happens in
-		// execCloseRoom. STATE.INIT and SUB_STATE.INIT are both the first sub registration, so
-		// both refer to the sub machine's idle state here.
-		fsm.setState((int)STATE.INIT);
+		// execCloseRoom. SUB_STATE.INIT is the sub machine's idle state.
+		fsm.setState((int)SUB_STATE.INIT);
 		return FsmSystem.ACTION.END;
 	}
 
@@ -1214,7 +1213,7 @@ public class GPLocalNetReadyScene : SceneBase,
 
 		_isOpenedSession = false;
 
-		fsm.setState((int)STATE.INIT);
+		fsm.setState((int)SUB_STATE.INIT);
 
 		return FsmSystem.ACTION.END;
 	}
