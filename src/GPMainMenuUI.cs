@@ -94,7 +94,7 @@ public class GPMainMenuUI : AbstractMainMenuUI, OnMoveMenuItem.IOnMoveListener
 
 		if (currentAnimator == null || nextAnimator == null) { return; }
 
-		// Up and Down keep trigger 0, so only Left and Right play slide animations.
+		// Up and Down only change the selection, so only Left and Right play slide animations.
 		int currentTrig = 0;
 		int nextTrig = 0;
 
@@ -111,6 +111,11 @@ public class GPMainMenuUI : AbstractMainMenuUI, OnMoveMenuItem.IOnMoveListener
 					currentTrig = ANIM.TRIG_CENTER_TO_LEFT;
 					nextTrig = ANIM.TRIG_RIGHT_TO_CENTER;
 					break;
+				}
+			default:
+				{
+					this.setSelectObject(next);
+					return;
 				}
 		}
 
