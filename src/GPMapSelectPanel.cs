@@ -482,9 +482,9 @@ public partial class GPMapSelectPanel : PanelButtonSelector, OnMoveMenuItem.IOnM
                     : resourceManager.load(mapInfoData.thumbnailPack);
 
                 // This compares references, so it relies on getGpMapInfo returning the same
-                // instance for the same map. The match sets _currentSelectMapIndex whatever the
-                // rule type, so the index may point into another rule's list.
-                if ((object)mapInfoData == (object)sceneParamMapInfo) {
+                // instance for the same map. Only a match in the current rule's list sets
+                // _currentSelectMapIndex.
+                if (ruleType == _ruleType && (object)mapInfoData == (object)sceneParamMapInfo) {
                     // 前回選択したマップを初期値とする.
                     _currentSelectMapIndex = j;
                 }
