@@ -256,9 +256,10 @@ public class GPNamePlateUI : MonoBehaviour, GPRuleCrystal.ITeamInfoListener, GPR
                     return;
                 }
                 // Digit count is the index of the first NUL, so the converter's string is expected
-                // to be NUL-padded; with no NUL, IndexOf gives -1 and the counter width turns
-                // negative.
-                countDigit = count.IndexOf("\0");
+                // to be NUL-padded; with no NUL, the whole string length is used as the digit
+                // count.
+                var nulIndex = count.IndexOf('\0');
+                countDigit = nulIndex >= 0 ? nulIndex : count.Length;
 
                 // Both cached generators are invalidated and the text set to null first, so the
                 // same reused string reference still forces a relayout when its contents change in
