@@ -86,13 +86,13 @@ public class GPNetworkTeamSelectPanel : PanelButtonSelector
     private bool _backFromAllFix;
 
     /// <summary>
-    /// reset runs before setPlayerNum, so the rows shown by reset follow the previous _maxPlayer
-    /// value rather than playerNum.
+    /// _maxPlayer is set before reset runs, so the rows shown by reset follow playerNum.
     /// </summary>
     public void init( AbstractGPNetworkReadyUI ui, int playerNum )
     {
         _ui = ui;
 
+        _maxPlayer = playerNum;
         reset();
 
         setPlayerNum( playerNum );
