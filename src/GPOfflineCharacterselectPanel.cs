@@ -905,7 +905,7 @@ public class GPOfflineCharacterselectPanel : AbstractGPCharacterSelectPanel, GPO
             }
 
             // 暫定操作位置を初期状態にする
-            controlIndices[controllerIndex] = -1;
+            controlIndices[controlViewers[controllerIndex]] = -1;
 
             // プレイヤーが選択中のキャラクターを確定など、操作できない状況であれば、
             // プレイヤー以外のCOMキャラが自動でキャラクターを選択するように状態を変更する
