@@ -351,9 +351,12 @@ public class InetLeagueBattleScene : AbstractNetBattleScene
 
         // 基本勝利ボーナスを補正してセット
         newLeagueScoreBonus.victoryBonus = inetBattleDef.leagueVictoryScoreBonus;
-        // currentLeagueData is dereferenced without a null check here, unlike the guarded lookups
+        // currentLeagueData is null-checked here, like the guarded lookups
         // above.
-        newGemsBonus.victoryBonus = currentLeagueData.victoryGemsBonus;
+        if (currentLeagueData != null)
+        {
+            newGemsBonus.victoryBonus = currentLeagueData.victoryGemsBonus;
+        }
 
         // 連勝カウントを1増やし、連勝数が一定回数にこえているか検証する
         systemData.leagueWinningStreakCount = (_leagueWinningStreakCount + 1);
