@@ -784,9 +784,8 @@ public class InetLeagueReadyState : IFsmState, InternetReadyUI.IInteractionMsgRe
 			}
 		}
 		// Ready needs every valid player index to be fixed and to have reached at least this
-		// state's index. With PLAYER_MAX at 4, fewer than four valid entries never count as ready,
-		// so a smaller room moves on only when the timer runs out.
-		bool isReady = readyPlayerCount >= PLAYER_MAX;
+		// state's index, with at least one valid entry for each connected station.
+		bool isReady = readyPlayerCount >= network.getStationCount() * PLAYER_COUNT_IN_STATION;
 
 		if(_ui != null)
 		{
