@@ -28,12 +28,13 @@ public class IntToStringConverter {
 			return _int32ToStringBuff.getString();
 		}
 		
-		// The digit count comes from log10, so 4567 gives (int)3.66 + 1 = 4 digits.
-		int digit = (int)Mathf.Log10(number) + 1;
+		// The digit count comes from repeated division by ten, so 4567 gives 4 digits.
+		int digit = 1;
+		for(int rest = number / 10; rest != 0; rest /= 10) digit++;
 		while(digit != 0) {
-			// The divisor for the leading digit: for 4 digits, 10^4 / 10 = 1000, and 4567 / 1000 =
+			// The divisor for the leading digit: for 4 digits, 10^(4 - 1) = 1000, and 4567 / 1000 =
 			// 4.
-			int mul = (int)Mathf.Pow(10, digit) / 10;
+			int mul = (int)Mathf.Pow(10, digit - 1);
 			int tmp = number / mul;
 			number -= tmp * mul;
 			digit--;
@@ -62,9 +63,10 @@ public class IntToStringConverter {
 			_int32ToStringBuff.Append('+');
 		}
 		
-		int digit = (int)Mathf.Log10(number) + 1;
+		int digit = 1;
+		for(int rest = number / 10; rest != 0; rest /= 10) digit++;
 		while(digit != 0) {
-			int mul = (int)Mathf.Pow(10, digit) / 10;
+			int mul = (int)Mathf.Pow(10, digit - 1);
 			int tmp = number / mul;
 			number -= tmp * mul;
 			digit--;
