@@ -351,7 +351,7 @@ public class InternetCharacterInfo : AbstractCharacterSelectInfo
         {
             // This line is not guarded like the one above, so controlPlayer must be a valid index
             // into playerParams whenever this is a team battle.
-            sceneManager.param.multiplayParam.playerParams[controlPlayer].team = teamController.getDataIndex();
+            sceneManager.param.networkMultiPlayParam.playerParams[controlPlayer].team = teamController.getDataIndex();
         }
     }
 
