@@ -498,7 +498,7 @@ public class InternetCharacterSelectPanel : PanelButtonSelector, ICharacterDataC
         characterViewer.setJoinState(isJoin, false, TeamInfoTypedef.TEAM_TYPE.WHITE);
 
         // 切り替えるプレイヤーが操作プレイヤーかどうか調べる.
-        int index = System.Array.IndexOf(_dispIndices, playerId);
+        int index = (_dispIndices == null) ? INVALID_DISP_INDEX : System.Array.IndexOf(_dispIndices, playerId);
         // Remote slots show the ready text while joined; local slots never show it.
         if(_dispIndices == null || index < 0) {
             // 非操作プレイヤーの場合.
