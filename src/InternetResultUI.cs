@@ -595,12 +595,12 @@ public class InternetResultUI : ResultUI
         {
             fsm.setState(INET_STATE.LEAGUE_SCORE_CHANGE);
         }
-        // Input skips the rest of the league animation and goes straight to the gem view. This is
+        // Input skips the rest of the league animation and goes straight to the final league view. This is
         // checked after the timer, so input wins when both happen in the same frame.
         if (UIUtility.isInputAny())
         {
             playSubmitSE();
-            fsm.setState(STATE.DISP_GEM_COUNT_VIEW);
+            fsm.setState(INET_STATE.WAIT_FOR_DISP_GEM);
         }
         return FsmSystem.ACTION.END;
     }
