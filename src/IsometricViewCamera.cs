@@ -113,9 +113,14 @@ public class IsometricViewCamera : MonoBehaviour {
     {
         _cameraMovePosition = cameraPos;
         transform.position = cameraPos;
-        // The orbit radius is recomputed from the given position, but the orbit angles in
-        // _cameraPos are left as they are.
+        // The orbit radius and the orbit angles in _cameraPos are recomputed from the given position.
         _targetLength = (_target - cameraPos).magnitude;
+        Vector3 offset = cameraPos - _target;
+        if (_targetLength > 0f)
+        {
+            _cameraPos.y = Mathf.Acos(Mathf.Clamp(offset.y / _targetLength, -1f, 1f)) / Mathf.PI;
+            _cameraPos.x = Mathf.Atan2(offset.z, offset.x) / Mathf.PI;
+        }
     }
 
 	public void resetTargetPosition(Vector3 targetPos)
