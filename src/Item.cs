@@ -1194,11 +1194,12 @@ public class Item
                 // 壊れるならば消え、壊れないならばブロックの上でバウンドする
                 if (_settings.breakable) {
                     // A breakable item inside a block is removed, and an unbreakable one bounces
-                    // out above the block. Neither path returns, so the loop goes on to the upper
-                    // cell.
+                    // out above the block. Once either happens, the idle check ends.
                     tryRemove();
+                    return FsmSystem.ACTION.END;
                 } else if (initBounceWithBlockTop(_idx, _dir, true)) {
                     fsm.setState(FlyState.STATE.FLY);
+                    return FsmSystem.ACTION.END;
                 }
             } else {
                 if (mapElem.isPressed || mapElem.isExistBomb(false)) {
@@ -1284,10 +1285,10 @@ public class Item
         if( mapElemUnder != null ) {
             if (mapElemUnder.isExistBlock) {
                 Block block = mapElemUnder.block;
-                // A pit-type block removes the item. After removal the method still goes on to the
-                // occupancy checks below.
+                // A pit-type block removes the item. After removal the method ends.
                 if (block.isHell) {
                     remove();
+                    return FsmSystem.ACTION.END;
                 } else if (!block.objRidable) {
                     IntVector3 vec = _dir;
                     // バウンドさせる優先度があるなら、そちらの方向を使う
