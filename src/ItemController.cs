@@ -743,8 +743,8 @@ public class ItemController : BattleCameraController.ITargets
 
 	/// <summary>
 	/// Picks a type by cumulative weight. For example, with weights 3 and 5 the roll falls in 0..7;
-	/// rolls 0 to 3 choose the first type and 4 to 7 the second. With _weightSum at 0 the first
-	/// entry is chosen, whatever its weight.
+	/// rolls 0 to 2 choose the first type and 3 to 7 the second. With _weightSum at 0 no type is
+	/// chosen and nothing is put.
 	/// </summary>
 	public bool putRandom(IntVector3 idx, out int itemId)
 	{
@@ -761,7 +761,7 @@ public class ItemController : BattleCameraController.ITargets
 		foreach (ItemInfo value in _itemInfos.Values)
 		{
 			num2 += value.appearanceRatioWeight;
-			if (num2 >= num)
+			if (num2 > num)
 			{
 				tYPE = value.type;
 				break;
