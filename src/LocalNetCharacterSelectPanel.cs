@@ -459,7 +459,7 @@ public class LocalNetCharacterSelectPanel : PanelButtonSelector, ICharacterDataC
         }
 
         viewer.setJoinState(isJoin, false, TeamInfoTypedef.TEAM_TYPE.WHITE);
-        int dispIndex = System.Array.IndexOf(_dispIndices, playerId);
+        int dispIndex = _dispIndices == null ? INVALID_DISP_INDEX : System.Array.IndexOf(_dispIndices, playerId);
         if (_dispIndices == null || dispIndex < 0) // 描画外
         {
             viewer.dispReadyText(isJoin);
