@@ -2771,16 +2771,23 @@ public partial class MapEditorScene : MonoBehaviour
     }
 
     Action undoOperation = null;
+    Action removeRebuilt = null;
+    bool isRebuilt = false;
     if (obj is MapEditorArea)
     {
       MapEditorArea area = (MapEditorArea)obj;
       var pivot = area.pivot;
       var size = area.size;
       var type = area.type;
+      int areaIndex = -1;
       undoOperation = ()=> {
         // The area is rebuilt from its pivot and pivot + size with the same type. A new area gets
         // a new index.
-        _mapController.addArea(pivot, pivot + size, type);
+        areaIndex = _mapController.addArea(pivot, pivot + size, type);
+        isRebuilt = true;
+      };
+      removeRebuilt = ()=> {
+        _mapController.rmArea(areaIndex);
       };
     }
     else
@@ -2796,8 +2803,10 @@ public partial class MapEditorScene : MonoBehaviour
         areas[i] = camTarget.getArea(i);
       }
 
+      int camIndex = -1;
       undoOperation = ()=> {
-        int camIndex = _mapController.addCamTarget(index);
+        camIndex = _mapController.addCamTarget(index);
+        isRebuilt = true;
         MapEditorCameraTarget target = _mapController.getCamTarget(camIndex);
         if (target != null)
         {
@@ -2806,6 +2815,9 @@ public partial class MapEditorScene : MonoBehaviour
             target.setArea(i, areas[i]);
           }
         }
+      };
+      removeRebuilt = ()=> {
+        _mapController.rmCamTarget(camIndex);
       };
     }
 
@@ -2816,6 +2828,11 @@ public partial class MapEditorScene : MonoBehaviour
 
     _undoRedoList.doCommand(
       ()=> {
+        if (isRebuilt)
+        {
+          removeRebuilt();
+          return;
+        }
         obj.remove();
       },
       undoOperation
