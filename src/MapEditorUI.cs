@@ -1838,15 +1838,14 @@ public partial class MapEditorUI : MonoBehaviour {
 			IHandle handle = _thumbnail3d.addThumbnail(blockThumbnail);
 			_statueInfos[palletIndex].thumbnailHandle = handle;
 
-			// do/while(false) allows an early break. Every exit path leaves the slot's thumbnail
-			// loaded with some statue model.
+			// do/while(false) allows an early break. With statue data, every exit path leaves the
+			// slot's thumbnail loaded with some statue model.
 			do {
 				// 彫刻の初期化
 				if( _statueDataTable == null ) {  break; }
 
 				StatueDataTable.StatueData[] datas = _statueDataTable.statueDatas;
-				if( datas == null ) {
-					refleshStatuePallet( palletIndex, 0 );
+				if( datas == null || datas.Length == 0 ) {
 					break;
 				}
 
