@@ -280,12 +280,12 @@ public class MapListController : MonoBehaviour {
         var playerMax = _mapInfo.maxPlayer;
         if (!PLAYER_MAX_LOCALE_STRING.ContainsKey(playerMax))
         {
-            return;
+            // Unknown player counts leave the label as it is; the thumbnail still loads below.
         }
 
         // A non-empty _replaceString overrides the player-count label; this branch is not guarded
         // against a null _maxPlayerText.
-        if (_replaceString != string.Empty)
+        else if (_replaceString != string.Empty)
         {
             _maxPlayerText.setLocaleString(_replaceString);
         }
