@@ -545,7 +545,11 @@ public class MeshBatchingRenderer : MonoBehaviour
       if(!_materialDatas.isValidIndex(materialId)) {
         return;
       }
-      _materialDatas[materialId].setData(_shapeMatrices);
+      Matrix4x4[] matrices = new Matrix4x4[_shapeMatrices.Length];
+      for(int i = 0; i < matrices.Length; i++) {
+        matrices[i] = ((cullingMask & (1 << _shapeParams[i].layer)) != 0) ? _shapeMatrices[i] : INVISIBLE;
+      }
+      _materialDatas[materialId].setData(matrices);
     }
 
 
