@@ -116,6 +116,7 @@ public class MoveFloor : AbstractGimmick
         {
             this.targetNext();
         }
+        this._moveVec = this.clampIntVector3(this._routes[this._targetRouteIndex] - this.index, new IntVector3(-1, -1, -1), new IntVector3(1, 1, 1));
         // A zero step means no waypoint differs from the current cell, so there is nothing to do.
         if (this._moveVec.sqrtMagnitude == 0)
         {
@@ -231,7 +232,7 @@ public class MoveFloor : AbstractGimmick
     }
 
     /// <summary>
-    /// After the pause, moves in the direction already chosen without checking for blockers again.
+    /// After the pause, returns to step selection so blockers are checked again before moving.
     /// </summary>
     private FsmSystem.ACTION executeStop(FsmSystem fsm)
     {
@@ -240,11 +241,9 @@ public class MoveFloor : AbstractGimmick
         {
             return FsmSystem.ACTION.END;
         }
-        GimmickDefData gimmickDef = SingletonBase<DefineManager>.getInstance().gimmickDef;
-        this.requestMove(this._moveVec, gimmickDef.moveFloorSpeed);
-        fsm.setState("checkMoveFinished");
+        fsm.setState("moveDeterminate");
         this.playSe("SE_btl_yuka");
-        return FsmSystem.ACTION.END;
+        return FsmSystem.ACTION.CONTINUE;
     }
 
     /// <summary>
