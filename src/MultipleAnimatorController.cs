@@ -36,10 +36,11 @@ public class MultipleAnimatorController : MonoBehaviour
 				continue;
 			
 			// The first animator gets the largest offset. With 3 animators and an offset of 0.1,
-			// they are advanced to time + 0.2, + 0.1 and + 0, with each one's current normalized
-			// time subtracted.
+			// they are advanced to time + 0.2, + 0.1 and + 0, with each one's current state
+			// time in seconds subtracted.
 			int offsetNum = loopCount - 1 - i;
-			animator.Update( ( float )( time + precedenceOffsetTime * offsetNum ) - animator.GetCurrentAnimatorStateInfo( 0 ).normalizedTime );
+			AnimatorStateInfo stateInfo = animator.GetCurrentAnimatorStateInfo( 0 );
+			animator.Update( ( float )( time + precedenceOffsetTime * offsetNum ) - stateInfo.normalizedTime * stateInfo.length );
 		}
 	}
 }
