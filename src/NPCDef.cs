@@ -464,9 +464,6 @@ public static class NPCDef
 		{
 			Map.MapElement elem = node.elem;
 			if( elem == null ) return INVALID_VAL;
-			// A positive precomputed distance value takes precedence over the per-cell occupancy
-			// scan below.
-			if( mapInfo != null && 0.0f < mapInfo.otherPlayerDistanceInv ) return mapInfo.otherPlayerDistanceInv;
 			for( int i = 0; i < 8; i++ ){
 				if( i == _excludePlayerIndex ) continue;
 				// Team members are skipped unless the constructor asked to include them.
