@@ -137,6 +137,7 @@ public class NPCProcessMove : AbstractNPCProcess
             // With no danger nearby, scores are damped by the temporary per-NPC value, e.g. 0.8
             // with 0.25 becomes 0.6.
             startResult.val = startResult.val * (1f - startResult.tmpMapVal);
+            res.val = startResult.val;
             for(int i = 0; i < _tmpSearchResults.Length; ++i)
             {
                 _tmpSearchResults[i].val = _tmpSearchResults[i].val * (1f - _tmpSearchResults[i].tmpMapVal);
