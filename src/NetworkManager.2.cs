@@ -453,7 +453,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
     {
         if (this.isRoomMigrating || this.isRoomJointed)
         {
-            _fsm.setState(NetworkManager.STATE_DISCONNET);
+            _fsm.setState(NetworkManager.STATE_LEAVE_JOINT);
         }
         else
         {
@@ -693,6 +693,12 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
     FsmSystem.ACTION execCreateSession(FsmSystem fsm)
     {
         if (!_steamworksNetwork.getCreateSessionAsyncState().isCompleted)
+        {
+            return FsmSystem.ACTION.END;
+        }
+
+        this._tmpResultSteam = _steamworksNetwork.getCreateSessionAsyncState().result;
+        if (this.checkErrorSteam(this._tmpResultSteam, "Network manager create session failed."))
         {
             return FsmSystem.ACTION.END;
         }
@@ -946,6 +952,13 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
 	{
 		if (!_steamworksNetwork.getCreateSessionAsyncState().isCompleted)
 		{
+			return FsmSystem.ACTION.END;
+		}
+
+		this._tmpResultSteam = _steamworksNetwork.getCreateSessionAsyncState().result;
+		if (this.checkErrorSteam(this._tmpResultSteam, "Network manager create session failed."))
+		{
+			fsm.setState (JOINT_STATE.INIT);
 			return FsmSystem.ACTION.END;
 		}
 
