@@ -619,7 +619,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
         private void updatePing()
         {
             // Pings go out about every 3 seconds of accumulated deltaTime. A member still waiting
-            // for a pong is skipped, so each member has at most one ping outstanding.
+            // for a pong is skipped until 3 seconds have passed since its last ping.
             if (_nextPing >= 3f)
             {
                 _nextPing = 0.0f;
@@ -627,7 +627,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
                 NetworkManager.Member[] memberList = NetworkManager.getInstance().getMember();
                 foreach (NetworkManager.Member member in memberList)
                 {
-                    if (member == null || member._steamPing._waitingForPong || member.IsMe)
+                    if (member == null || (member._steamPing._waitingForPong && Time.unscaledTime - member._steamPing._lastPingTime < 3f) || member.IsMe)
                     {
                         continue;
                     }
@@ -639,7 +639,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
 
                     byte[] b = System.Text.Encoding.ASCII.GetBytes(FUSE_PING);
                     // Pings are sent unreliably. If a ping or its pong is lost, _waitingForPong
-                    // stays true and that member receives no further pings.
+                    // stays true until the member is pinged again after 3 seconds.
                     SteamNetworking.SendP2PPacket(member.RoomMemberId, b, (uint)b.Length, EP2PSend.k_EP2PSendUnreliable);
                 }
             }
