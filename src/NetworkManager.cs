@@ -964,7 +964,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
             }
         }
         return new ScreenName() {
-            name = createPlayerNameWithSubIndex(SteamManager.getInstance().getFriendPersonaName(members[ctrlId.stationIndex].RoomMemberId), ctrlId.subIndex),
+            name = createPlayerNameWithSubIndex(members[ctrlId.stationIndex] != null ? SteamManager.getInstance().getFriendPersonaName(members[ctrlId.stationIndex].RoomMemberId) : string.Empty, ctrlId.subIndex),
             lang = LocaleManager.LANGUAGE.EN_US,
         };
     }
