@@ -294,9 +294,9 @@ public partial class NetworkManager
         /// </summary>
         private bool updateClone()
         {
-            // The player count is reset to one here and recomputed from the rebuilt host table
-            // near the end of the update.
-            _playerCount = 1;
+            // The player count starts from the current host table here and is recomputed from the
+            // rebuilt host table near the end of the update.
+            _playerCount = AbstractTransportState.countPlayers(getPlayerIndices());
             PiaPluginClone.SetMyStationIndex(myStationIndex);
             
             // The station index must be set before Update so that packets produced this frame
