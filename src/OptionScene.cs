@@ -200,9 +200,9 @@ public partial class OptionScene : SceneBase
 		// Volumes are compared with float.Epsilon tolerance, so any real change counts as a
 		// difference.
 		bool flag = MathUtility.isNearlyEqual(masterVolume, systemData.bgmVolume, float.Epsilon) && MathUtility.isNearlyEqual(masterVolume2, systemData.seVolume, float.Epsilon) && MathUtility.isNearlyEqual(masterVolume3, systemData.voiceVolume, float.Epsilon) && isVibratable == systemData.getVariousSetting(SaveDataManager.SystemData.VARIOUS_SETTING.VIBRATION) && _isMatchWithAnyone == systemData.getVariousSetting(SaveDataManager.SystemData.VARIOUS_SETTING.MATCH_WITH_ANYONE) && _isFixMultiBattleCamera == systemData.getVariousSetting(SaveDataManager.SystemData.VARIOUS_SETTING.FIX_MULTI_BATTLE_CAMERA) && (byte)_networkRandomMatching == systemData.networkRandomMatchingType && _storyCamera == systemData.storyCameraOperationType;
-		// Steam slot 1 (resolution) is never compared, so a resolution change alone will not
-		// trigger a save; slot 6 is stored as 0/1 for the FPS warning.
-		flag &= _envEasySetting == systemData.getSteamSettingAt(0) && _envTextureSetting == systemData.getSteamSettingAt(2) && _envAntiAliasSetting == systemData.getSteamSettingAt(3) && _envShadowSetting == systemData.getSteamSettingAt(4) && _envLightSetting == systemData.getSteamSettingAt(5) && _envWarningFPSSetting == (systemData.getSteamSettingAt(6) != 0);
+		// Every steam slot, including slot 1 (resolution), is compared; slot 6 is stored as 0/1
+		// for the FPS warning.
+		flag &= _envEasySetting == systemData.getSteamSettingAt(0) && _envResolutionSetting == systemData.getSteamSettingAt(1) && _envTextureSetting == systemData.getSteamSettingAt(2) && _envAntiAliasSetting == systemData.getSteamSettingAt(3) && _envShadowSetting == systemData.getSteamSettingAt(4) && _envLightSetting == systemData.getSteamSettingAt(5) && _envWarningFPSSetting == (systemData.getSteamSettingAt(6) != 0);
 		if (flag)
 		{
 			movePreviousScene();
