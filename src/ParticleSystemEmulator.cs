@@ -328,8 +328,8 @@ public class ParticleSystemEmulator
 
 		// The init offset is added here, so _wldPos is the actual emission centre.
 		_wldPos					= wldPos + _offset;
-		_time					= 0.0f;
-		_toEmitAccumulator		= getDelay();
+		_time					= -getDelay();
+		_toEmitAccumulator		= 0.0f;
 	}
 
 	public void stop()
