@@ -1187,7 +1187,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 		//--爆弾に衝突したとき--
 		//Z方向に爆弾があり、かつ衝突方向に移動している
 		if (hiddenZHit && (hitZPlus & COH.BOMB) != 0 && zDirDot >  def.kickDirDot	|| 
-		                  (hitZMinus & COH.BOMB) != 0 && zDirDot < -def.kickDirDot	)
+		    hiddenZHit && (hitZMinus & COH.BOMB) != 0 && zDirDot < -def.kickDirDot	)
 		{
 			//蹴れるなら、蹴る　蹴ったら移動不可
 			if (tryKickBomb(nowDiffIdx, IntVector3.AXIS_Z * hiddenHitIdx.z))
@@ -1199,7 +1199,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 		
 		//X方向に爆弾があり、かつ衝突方向に移動している
 		if (hiddenXHit && (hitXPlus & COH.BOMB) != 0 && xDirDot >  def.kickDirDot	|| 
-		                  (hitXMinus & COH.BOMB) != 0 && xDirDot < -def.kickDirDot	)
+		    hiddenXHit && (hitXMinus & COH.BOMB) != 0 && xDirDot < -def.kickDirDot	)
 		{
 			//蹴れるなら、蹴る　蹴ったら移動不可
 			if (tryKickBomb(nowDiffIdx, IntVector3.AXIS_X * hiddenHitIdx.x))
