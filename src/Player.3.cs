@@ -53,6 +53,7 @@ public partial class Player : IEnemyTarget ,ITrackTarget ,Fire.IInvoker ,Bomb.IB
             else
             if( dot < 0.0f ){  slidedDiff = Vector3.back * diff.magnitude; }
         }
+        nextPos = pos + slidedDiff;
 
         // The clamps use slidedDiff, so a step turned away from a wall is no longer pinned to the
         // cell centre on that axis.
@@ -1140,8 +1141,8 @@ public partial class Player : IEnemyTarget ,ITrackTarget ,Fire.IInvoker ,Bomb.IB
         Bomb b = findBomb( index, dir, 2,false );
         if( b == null ){   return false;   }
 
-        // The result is the inverse of kickBombRequest, so a true request gives false here.
-        return !_bomb.kickBombRequest( b, dir, this, specialSkillType );
+        // The result is that of kickBombRequest, so a true request gives true here.
+        return _bomb.kickBombRequest( b, dir, this, specialSkillType );
     }
     //--------------------------------------------------------------------------------
     // 外的コンディションに対するチェック
