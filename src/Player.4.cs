@@ -266,7 +266,11 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
             // present on entry.
             for (int c = 0; c < cLen; c++)
             {
-                Transform clone = _topKnotRoot.GetChild(0);
+                Transform clone = _topKnotRoot.GetChild(c);
+                if (clone.gameObject == _orgTopKnot || clone.gameObject == _orgTopRod)
+                {
+                    continue;
+                }
                 Object.Destroy(clone.gameObject);
             }
 
@@ -313,7 +317,11 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
             int cLen = _topKnotRoot.childCount;
             for (int c = 0; c < cLen; c++)
             {
-                Transform clone = _topKnotRoot.GetChild(0);
+                Transform clone = _topKnotRoot.GetChild(c);
+                if (clone.gameObject == _orgTopKnot || clone.gameObject == _orgTopRod)
+                {
+                    continue;
+                }
                 Object.Destroy(clone.gameObject);
             }
 
