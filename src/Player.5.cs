@@ -400,8 +400,9 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 
 			// 入力優先チェック
 			bool isEnd = ( this._param.len <= float.Epsilon );
-			// If the knockback is cut short while nothing blocks it, the player is stunned by
-			// their own index and a sound plays.
+			// If the knockback is blocked before its distance is spent, the player is stunned by
+			// their own index and a sound plays. slipMove sets isMoveBlocked true when nothing was
+			// cut, so a blocked move reads false here.
 			if ( !isEnd && !isMoveBlocked ) {
 				// 入力優先で操作を奪われる
 				this._player.playSe( "SE_btl_cmn_50" );
@@ -506,6 +507,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 			if ( !ignoreDie ) {
 				this._requestDie.reset();
 			}
+			this._requestBreak.reset();
 			this._requestStun.reset();
 			this._requestKB.reset();
 
