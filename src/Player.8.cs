@@ -805,7 +805,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
             // At the limit, no new instant is activated. The oldest live area, at the head of the
             // used-ID ring, is reused and moved to the new cell. registerArea then sees the same
             // idx and only moves it to the tail.
-            if (_areaCnt >= aDef.layCount) {
+            if (_areaCnt >= aDef.layCount || (_asset != null && _areaCnt >= _asset.detonationEffIdEnd - _asset.detonationEffIdStart)) {
                 aArea = getHeadArea();
             } else {
                 aArea = aInstMana.activateInstant<BombSlideArea>(InstantController.INSTANT_TYPE.BOMB_SLIDE_AREA);
