@@ -35,7 +35,7 @@ public class PlayerItemBase
 
 	delegate void AddItem(ItemTypedef.TYPE t);
 	/// <summary>
-	/// Indexed by POS_TYPE. SKUL has no entry, so addItem quietly ignores that position type.
+	/// Indexed by POS_TYPE. SKUL has no entry; no item info uses that position type.
 	/// </summary>
 	readonly AddItem[] ADD_ITEM_METHODS;
 
@@ -182,6 +182,10 @@ public class PlayerItemBase
 				break;
 			}
 		}
+		if (itemIndex < 0)
+		{
+			return true;
+		}
 
 		// 参照位置を1つ下げる
 		if (_anyOneIndex != INVALID_ITEMS_INDEX && itemIndex < _anyOneIndex)
@@ -269,21 +273,25 @@ public class PlayerItemBase
 	{
 		if ( _itemInfos == null ) return ItemTypedef.TYPE.INVALID;
 
-		for( int i = _multiIndex-1; i >= 0; --i )
+		for( int i = _multiIndex; i >= 0; --i )
 		{
 			ItemTypedef.TYPE t = ItemTypedef.TYPE.INVALID;
+			if ( i < _multiIndex )
+			{
+				t = _multiItems[i];
+				if( t != ItemTypedef.TYPE.SKULL )
+				{
+					return t;
+				}
+			}
+
 			if ( i == _anyOneIndex )
 			{
 				t = _anyOne;
-			}
-			else
-			{
-				t = _multiItems[i];
-			}
-
-			if( t != ItemTypedef.TYPE.SKULL )
-			{
-				return t;
+				if( t != ItemTypedef.TYPE.INVALID && t != ItemTypedef.TYPE.SKULL )
+				{
+					return t;
+				}
 			}
 		}
 		return ItemTypedef.TYPE.INVALID;
