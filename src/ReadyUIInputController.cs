@@ -188,6 +188,9 @@ public class ReadyUIInputController : MonoBehaviour
 	{
 		public float _inputTimer = 0.0f;
 
+		// Set on the frame the delay restarts, so that frame still reports the direction.
+		private bool _inputRestarted = false;
+
 		public int _controllerIndex = INVALID_CONTROLLER_INDEX;
 
 		public ReadyUIController()
@@ -200,6 +203,7 @@ public class ReadyUIInputController : MonoBehaviour
 			// The timer counts down every frame, even while a direction is held. Letting go sets
 			// it to zero, so the next press is read at once.
 			_inputTimer -= Time.deltaTime;
+			_inputRestarted = false;
 
 			UnityEngine.EventSystems.MoveDirection dir = UIUtility.getInputDirection(_controllerIndex);
 
@@ -214,6 +218,7 @@ public class ReadyUIInputController : MonoBehaviour
 				if (_inputTimer <= 0.0f)
 				{
 					_inputTimer = inputModule != null ? inputModule.inputInterval : 0.0f;
+					_inputRestarted = true;
 				}
 			}
 		}
@@ -259,7 +264,7 @@ public class ReadyUIInputController : MonoBehaviour
 		{
 			// While the repeat delay is running, a held direction reads as none.
 			// moveDirectionNoInterval skips this delay.
-			if (_inputTimer > 0.0f)
+			if (_inputTimer > 0.0f && !_inputRestarted)
 			{
 				return MoveDirection.None;
 			}
