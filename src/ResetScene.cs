@@ -25,9 +25,8 @@ public class ResetScene : MonoBehaviour
     IEnumerator reset()
     {
         SaveDataManager sdMgr = SaveDataManager.getInstance();
-        // Waits only a single frame here, not until the save finishes; the resource waits below
-        // use a loop instead.
-        if ( sdMgr.isWorking ) {
+        // Waits until the save finishes, like the resource waits below.
+        while ( sdMgr.isWorking ) {
             yield return null;
         }
 
