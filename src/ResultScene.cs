@@ -94,7 +94,10 @@ public partial class ResultScene : SceneBase {
   CharacterLinesDataTable.CharacterLinesData linesData =
    linesDataTable.findByCharKey( _characterData.charKey );
 
-  // linesData is used without a null check, unlike the voice lookup in setVoice.
+  // linesData is checked for null, like the voice lookup in setVoice.
+  if ( linesData == null ) {
+   return string.Empty;
+  }
   string[] winLines = linesData.result;
 
   // Lines and voices share _showIndex, so a line appears only when both arrays have an entry at
