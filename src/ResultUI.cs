@@ -142,7 +142,7 @@ public partial class ResultUI : AbstractResultUIBase {
                 string prefabPath = _scene.getCharacterLines();
                 _characterLines.setLocaleString(prefabPath);
             }
-        } else {
+        } else if (_characterImage != null) {
             _characterImage.enabled = false;
         }
     }
@@ -250,7 +250,7 @@ public partial class ResultUI : AbstractResultUIBase {
                 string prefabPath = _scene.getCharacterLines();
                 _characterLines.setLocaleString(prefabPath);
             }
-        } else {
+        } else if (_characterImage != null) {
             _characterImage.enabled = false;
         }
 
