@@ -66,6 +66,9 @@ public class RollCounter : MonoBehaviour {
 		if (duration <= 0.0f) {
 			_textComponent.text = endNum.ToString();
 			_currentValue = (int)endNum;
+			if (_fsm.isState(STATE.ROLL) == true) {
+				_fsm.setState(STATE.WAIT);
+			}
 			return;
 		}
 
