@@ -264,7 +264,7 @@ public class SearchRoomInfo : MonoBehaviour
 		}
 
 		// 右端以外
-		if (4 != horzIndex || roomIndex == roomCount)
+		if (4 != horzIndex && roomIndex + 1 < roomCount)
 		{
 			_downIndex = roomIndex + 1;
 		}
