@@ -365,6 +365,10 @@ public class StageSetupScene : SceneBase
 				SaveDataManager.StoryData.CharacterData.CharacterID		charaId	= charaDatas[unUseCharacterIndex].characterId;
 				if( CharacterDataManager.CharacterID.INVALID_ID == charaId )
 				{
+					charaParams[unUseCharacterIndex].controlType	= BattleDef.CONTROL_TYPE.NONE;
+					charaParams[unUseCharacterIndex].characterId	= CharacterDataManager.CharacterID.INVALID_ID;
+					charaParams[unUseCharacterIndex].topKnotId		= CharacterDataManager.TopKnotID.INVALID_ID;
+					charaParams[unUseCharacterIndex].statusId		= 0;
 					continue;
 				}
 
