@@ -2674,10 +2674,9 @@ public class StoryBattleScene : AbstractBattleSceneBase
 
 		// 敵リソース.
 		ResourceInfo[] oldEnemyResInfos = _enemyResInfos;
-		// This dereferences enemyNames without a null check, so the reload path expects every map
-		// to list its enemies.
-		_enemyResInfos	= new ResourceInfo[enemyNames.Length];
-		for(int i = 0; i < enemyNames.Length; i++)
+		// A map with no enemy list gets an empty array, as the first load allows such maps.
+		_enemyResInfos	= new ResourceInfo[enemyNames != null ? enemyNames.Length : 0];
+		for(int i = 0; i < _enemyResInfos.Length; i++)
 		{
 			string enemyName = enemyNames[i];
 			EnemyDataTable.EnemyData enemyData	= _enemyDataTable.findByName(enemyName);
