@@ -128,9 +128,19 @@ public class TopKnotlistController : AbstractParamSelector
         // カテゴリIDが存在しない場合は先頭扱い。
         if (!isExistsEstimatedColor)
         {
-            // Falls back to total index 0, which is not necessarily the piece shown in list slot
-            // 0.
-            topknotInfo = SingletonBase<CharacterDataManager>.getInstance().getTopKnotInfoByTotalIndex(targetIndex);
+            // Falls back to the piece shown in list slot 0.
+            if (_usableTopKnotCategories.Length == 0 || _usableTopKnotCategories[targetIndex].topKnotCategoryInfo == null)
+            {
+                return;
+            }
+            topknotInfo = SingletonBase<CharacterDataManager>.getInstance().getTopKnotInfo(new CharacterDataManager.TopKnotID(){
+                contentType = _usableTopKnotCategories[targetIndex].contentType,
+                topKnotId   = (ushort)_usableTopKnotCategories[targetIndex].topKnotCategoryInfo.topKnotId,
+            });
+            if (topknotInfo == null)
+            {
+                return;
+            }
         }
 
         base.setSelectType(targetIndex);
@@ -301,9 +311,14 @@ public class TopKnotlistController : AbstractParamSelector
 
         // Steps one grade at a time with wrap-around until a usable piece is found. Example: with
         // 3 grades, moving Right from index 2 goes to index 0. If no grade is usable, this loop
-        // never ends.
+        // stops after one full cycle.
+        int stepCount = 0;
         do
         {
+            if (stepCount++ >= length)
+            {
+                return;
+            }
 
             // The wrap uses the length of _topknotIds, while the category list is read only to
             // check that the current index is valid.
