@@ -985,7 +985,7 @@ public class Trampoline : AbstractAttachGimmick {
                 return;
             }
 
-            _isFailure = _bomb.idx == baseIndex;
+            _isFailure = _bomb.idx == ( baseIndex + EXTEND_VECTOR );
             if ( _isFailure ) {
                 _rideBomb = _bomb;
             }
