@@ -23,9 +23,10 @@ public class UIAnimationEvent : MonoBehaviour {
 			return;
 		}
 
-		// Reads enabled and sets the opposite, so two calls in a row bring the original state
-		// back.
-		bool enabled = eventSystem.enabled;
+		// Reads the current input module's enabled flag and sets the opposite, so two calls in a
+		// row bring the original state back.
+		BaseInputModule inputModule = eventSystem.currentInputModule;
+		bool enabled = inputModule != null ? inputModule.enabled : eventSystem.enabled;
 		UIUtility.setInputActive( eventSystem, !enabled );
 	}
 
