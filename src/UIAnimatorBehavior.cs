@@ -19,7 +19,8 @@ public class UIAnimatorBehavior : StateMachineBehaviour
 		{
 			UIAnimatorsConnector.DataPair pair = _array[i];
 			// Clips are matched by name only, so two clips sharing a name both trigger the pair.
-			if(pair == null || animator.GetCurrentAnimatorClipInfo(0)[0].clip.name != pair.key.name)continue;
+			AnimatorClipInfo[] clipInfos = animator.GetCurrentAnimatorClipInfo(0);
+			if(pair == null || clipInfos.Length == 0 || clipInfos[0].clip.name != pair.key.name)continue;
 
 			Animator anima = pair.value;
 			if(anima == null || !anima.isActiveAndEnabled)continue;
