@@ -275,9 +275,9 @@ public static class MathUtility
     /// <returns>(v - min) % (max - min) + min</returns>
     public static int repeat( int v, int min, int max )
     {
-        if ( max == 0 )
+        if ( max == min )
         {
-            return 0;
+            return min;
         }
 
         // Shifts the range to start at 0. max is exclusive.
