@@ -175,12 +175,12 @@ public class uGUITextCustom : Text {
 
 		// 作成中の一行の情報
 		LineInfo _tempLineInfo = default(LineInfo);
-		int[] _actualRubyStart = new int[32];
+		int[] _actualRubyStart = new int[64];
 		public int[] actualRubyStart {
 			get { return _actualRubyStart; }
 		}
 
-		int[] _actualRubyEnd = new int[32];
+		int[] _actualRubyEnd = new int[64];
 		public int[] actualRubyEnd {
 			get { return _actualRubyEnd; }
 		}
@@ -271,6 +271,8 @@ public class uGUITextCustom : Text {
 
 			generateVertex(inputText);
 
+			mapRubyToGlyphs(inputText);
+
 			return _settings.textGenerationSettings.scaleFactor;
 		}
 
@@ -312,7 +314,7 @@ public class uGUITextCustom : Text {
 						if (type == HYPHNATION_TYPE.SPACE) {
 							// When a wrap falls on a space run, the new line starts after the
 							// leading spaces, and ruby indices recorded for this step are moved
-							// back by the same count so they still match vertex order.
+							// back by the same count.
 							oldIndex += spaceCount;
 							// The dropped spaces no longer count toward the width carried into the
 							// new line.
@@ -449,6 +451,41 @@ public class uGUITextCustom : Text {
 					return; // 終了 
 				}
 				chrCount++;
+			}
+		}
+
+		// Converts ruby character indices into glyph indices in the order generateVertex emits
+		// them. A ruby starts at its first emitted glyph; one whose last glyph was not emitted
+		// gets the glyph count.
+		private void mapRubyToGlyphs(string dispText) {
+			Font font = _settings.textGenerationSettings.font;
+			if (font == null) {
+				return;
+			}
+			int rubyCount = Mathf.Min(_settings.rubyLength, _actualRubyStart.Length);
+			int glyphCount = _verts.Count / VERTEXNUM;
+			for (int r = 0; r < rubyCount; r++) {
+				_actualRubyStart[r] = glyphCount;
+				_actualRubyEnd[r] = glyphCount;
+			}
+			int glyph = 0;
+			int lineMax = getLineMax();
+			for (int line = 0; line < lineMax; line++) {
+				for (int chr = _lineInfos[line].startIndex; chr <= _lineInfos[line].endIndex; chr++) {
+					CharacterInfo chrInfo;
+					if (!font.GetCharacterInfo(dispText[chr], out chrInfo)) {
+						continue;
+					}
+					for (int r = 0; r < rubyCount; r++) {
+						if (_actualRubyStart[r] == glyphCount && _settings.rubyStartIndex[r] <= chr) {
+							_actualRubyStart[r] = glyph;
+						}
+						if (_settings.rubyEndIndex[r] == chr) {
+							_actualRubyEnd[r] = glyph;
+						}
+					}
+					glyph++;
+				}
 			}
 		}
 
@@ -728,14 +765,18 @@ public class uGUITextCustom : Text {
 			for (int i = 0; i < regateResults.Count; i++) {
 				int baseTextStartIndex = regateResults[i].Groups["base"].Index;
 				int baseTextLength = regateResults[i].Groups["base"].Length;
-				_text[i] = regateResults[i].Groups["ruby"].Value;
-				// Base indices refer to positions in the tag-free string that is returned, which
-				// is the string laid out and turned into vertices.
-				_baseStartIndex[i] = resultText.Length;
-				// An empty base makes Value[0] throw.
-				_baseStartChar[i] = regateResults[i].Groups["base"].Value[0];
+				if (i < _length) {
+					_text[i] = regateResults[i].Groups["ruby"].Value;
+					// Base indices refer to positions in the tag-free string that is returned, which
+					// is the string laid out and turned into vertices.
+					_baseStartIndex[i] = resultText.Length;
+					// An empty base makes Value[0] throw.
+					_baseStartChar[i] = regateResults[i].Groups["base"].Value[0];
+				}
 				resultText += inputText.Substring(baseTextStartIndex, baseTextLength);
-				_baseEndIndex[i] = resultText.Length - 1;
+				if (i < _length) {
+					_baseEndIndex[i] = resultText.Length - 1;
+				}
 				// Skips the closing tag, whose length is POSTFIX_RUBY_TAG.
 				tempIndex = baseTextStartIndex + baseTextLength + POSTFIX_RUBY_TAG;
 				if (i + 1 < regateResults.Count) {
@@ -1012,9 +1053,8 @@ public class uGUITextCustom : Text {
 			// Ruby text never wraps, so each reading stays on one line above its base.
 			rubyTextSetting.textGenerationSettings.horizontalOverflow = HorizontalWrapMode.Overflow;
 			for (int i = 0; i < _rubyText.length; i++) {
-				// These indices are only valid after createDispLines above, because analysisString
-				// copies them from the ruby settings and shifts them by any spaces dropped at a
-				// wrap.
+				// These indices are only valid after createDispLines above, because it maps them
+				// from the ruby settings to the order in which glyph vertices were emitted.
 				int totalPos1 = _textCache.actualRubyStart[i];
 				int totalPos2 = _textCache.actualRubyEnd[i];
 
