@@ -854,7 +854,7 @@ public class ClassicFlyState : AbstractFlyState
 				isWarp = true;
 
 				// toIdxをもとめる
-				targetIdx = tempIdx;
+				targetIdx = ( tempIdx.x == baseIdx.x && tempIdx.z == baseIdx.z ) ? tempIdx + dir : tempIdx;
 				// Walks back toward the cell next to the thrower and stops at the first column
 				// that has a block at or below the throw height.
 				while ( targetIdx.x != ( baseIdx.x + dir.x ) || targetIdx.z != ( baseIdx.z + dir.z ) )
