@@ -52,7 +52,8 @@ public class MapEditorCameraTarget : AbstractMapEditorObject
 		if( _anim == null ){ return; }
 
 		//アニメーションを先頭に戻す。
-		_anim.Update( -_anim.GetCurrentAnimatorStateInfo( 0 ).normalizedTime );
+		AnimatorStateInfo stateInfo = _anim.GetCurrentAnimatorStateInfo( 0 );
+		_anim.Update( -stateInfo.normalizedTime * stateInfo.length );
 	}
 
 	/**
