@@ -281,6 +281,25 @@ public class GrandPrixTests
 		Assert.Equal(AbstractGPRule.CAUSE_OF_SETTLEMENT.DEATH_COUNT, cause);
 	}
 
+	[Fact]
+	public void inCharacterSelectPlayer1sViewerShowsTheIconOfItsPadStyle()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 1830", TO_READY);
+		var ui = UnityEngine.Object.FindObjectOfType<GPOfflineReadyUI>();
+		pressWithPanels("DownArrow", "LeftArrow", "Z", "Z");
+		foreach (string team in new[] { "LeftArrow", "LeftArrow", "RightArrow", "RightArrow" }) {
+			pressWithPanels(team, "Z");
+		}
+		pressWithPanels("Z", "RightArrow", "RightArrow", "Z", "Z", "Z");
+		var characters = panel<GPOfflineCharacterselectPanel>(ui);
+		Assert.True(characters.isOpen);
+		var viewer = ((GPCharacterSelectViewer[])field(characters, typeof(AbstractGPCharacterSelectPanel), "_characterViewers"))[0];
+		object icons = field(viewer, typeof(GPCharacterSelectViewer), "_padStyleIcons");
+		Assert.Contains(new[] { "fullKey", "handheld", "joyDual", "joyLeft", "joyRight" },
+			name => ((GameObject)icons.GetType().GetField(name).GetValue(icons)).activeSelf);
+	}
+
 	//---------------------------------------------------------
 	// helpers
 	//---------------------------------------------------------
