@@ -425,4 +425,30 @@ public class StoryTests
 		Assert.True(goal.isGoaled);
 		assertWorldMapOffers(5, 600);
 	}
+
+	/// <summary>
+	/// World 2, stage 1 again: a block rests on its switch for a few frames before the walk up the
+	/// left row; once the block has gone, the player turns the switch on all the same.
+	/// </summary>
+	[Fact]
+	public void theSwitchOfWorld2Stage1TurnsOnOnceABlockThatRestedOnItHasGone()
+	{
+		saveStoryAt(2, 1, 1);
+		HostRun.run("--frames 1760", hold(TO_SAVED_STAGE));
+		var scene = Object.FindObjectOfType<StoryBattleScene>();
+		var blocks = Enumerable.Range(0, scene.block.blockCnt).Select(scene.block.getBlock).Where(b => b != null).ToArray();
+		var sw = blocks.OfType<OpenGoalSwitch>().Single();
+		var upper = (IntVector3)typeof(AbstractAttachGimmick).GetProperty("upperIndex", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(sw);
+		Map.MapElement top = scene.block.map.getMapElement(upper);
+		top.put(blocks.First(b => b != sw));
+		for (int i = 0; i < 5; ++i) {
+			EngineRuntime.step();
+		}
+		top.removeBlock();
+		holdKey(KeyCode.UpArrow, 110);
+		for (int i = 0; i < 120; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.True(sw.isOn);
+	}
 }
