@@ -451,4 +451,39 @@ public class StoryTests
 		}
 		Assert.True(sw.isOn);
 	}
+
+	/// <summary>
+	/// A story saved by one player holds no character in its second slot: on the stage set-up
+	/// that slot is empty, not kept as a stage before left it (an NPC stage puts its boss there as
+	/// the computer).
+	/// </summary>
+	[Fact]
+	public void aSaveSlotWithNoCharacterIsEmptyOnTheStageSetUp()
+	{
+		saveStoryAt(1, 2, 1);
+		var save = SaveDataManager.getInstance();
+		var none = CharacterDataManager.CharacterID.INVALID_ID;
+		save.storyData.characterDatas[1].characterId.set((sbyte)none.contentType, none.characterId);
+		save.startSaveAll();
+		for (int i = 0; i < 3; ++i) {
+			EngineRuntime.step();
+		}
+		HostRun.run("--frames 1100", hold(CONTINUE));
+		var characters = GameSceneManager.getInstance().param.characterParams;
+		characters[1].controlType = BattleDef.CONTROL_TYPE.COM;
+		characters[1].characterId = new CharacterDataManager.CharacterID { contentType = CharacterInfoTypedef.CONTENT_TYPE.BUILTIN, characterId = 1 };
+		// The stage chosen on the world map, on to its set-up.
+		pressZ();
+		pressZ();
+		FsmSystem fsm = null;
+		for (int i = 0; i < 600 && !(fsm != null && fsm.isState("main")); ++i) {
+			EngineRuntime.step();
+			var setup = Object.FindObjectOfType<StageSetupScene>();
+			fsm = setup == null ? null : (FsmSystem)typeof(StageSetupScene).GetField("_fsm", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(setup);
+		}
+		Assert.True(fsm.isState("main"));
+		Assert.Equal(BattleDef.CONTROL_TYPE.NONE, characters[1].controlType);
+		Assert.Equal(CharacterDataManager.CharacterID.INVALID_ID, characters[1].characterId);
+		Assert.Equal(1, GameSceneManager.getInstance().param.playerCount);
+	}
 }
