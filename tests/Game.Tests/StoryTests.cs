@@ -486,4 +486,30 @@ public class StoryTests
 		Assert.Equal(CharacterDataManager.CharacterID.INVALID_ID, characters[1].characterId);
 		Assert.Equal(1, GameSceneManager.getInstance().param.playerCount);
 	}
+
+	/// <summary>
+	/// A counter still rolling when the world result's skip sets it again with no duration shows
+	/// the end value from then on.
+	/// </summary>
+	[Fact]
+	public void aRollingCounterSetWithNoDurationKeepsTheEndValue()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 300");
+		var go = new GameObject("RollCounter");
+		var text = go.AddComponent<uGUITextCustom>();
+		var counter = go.AddComponent<RollCounter>();
+		typeof(RollCounter).GetField("_textComponent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(counter, text);
+		counter.startRoll(0, 1000, 2f);
+		for (int i = 0; i < 10; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.NotEqual("1000", text.text);
+		counter.startRoll(0, 1000, 0f);
+		for (int i = 0; i < 10; ++i) {
+			EngineRuntime.step();
+		}
+		Assert.Equal("1000", text.text);
+		Assert.Equal(1000, counter.currentValue);
+	}
 }
