@@ -218,4 +218,19 @@ public class MapEditorTests
 		var gate = c.getMapObjectInfo(6, 1, 3).mapObjParams;
 		Assert.Equal("enemy_walk 5", $"{gate.enemyGateEnemyName} {gate.enemyGateSpawnInterval}");
 	}
+
+	[Fact]
+	public void twoAreasErasedAndTheLastEraseUndoneAndRedoneLeaveNoArea()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_10.json");
+		// two areas of a cell; the eraser takes both; the undo rebuilds the second in the first's
+		// slot, and the redo takes that rebuilt area away again
+		string[][] input = { NEW_MAP, new[] { "60 press エリア" }, click(61, BACK_2_3), click(65, BACK_2_3), click(69, BACK_4_3), click(73, BACK_4_3),
+			new[] { "77 press _eraserToggle" }, click(78, BACK_2_3), click(82, BACK_4_3), key(86, "Z"), key(90, "Y") };
+		var c = run(mapFile, 89, input);
+		Assert.NotNull(c.getArea(0));
+		c = run(mapFile, 93, input);
+		Assert.Null(c.getArea(0));
+		Assert.Null(c.getArea(1));
+	}
 }
