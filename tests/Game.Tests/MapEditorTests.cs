@@ -233,4 +233,15 @@ public class MapEditorTests
 		Assert.Null(c.getArea(0));
 		Assert.Null(c.getArea(1));
 	}
+
+	[Fact]
+	public void aBossOnTheMapsTopRowIsRefusedAndOneARowLowerIsPlaced()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_10.json");
+		run(mapFile, 15, NEW_MAP);
+		var scene = UnityEngine.Object.FindObjectOfType<MapEditorScene>();
+		// the boss takes two cells upward, so on the top row its upper cell would be outside the map
+		Assert.Null(scene.addMapObject(new IntVector3(2, MapDef.MAX_SIZE.y - 1, 3), MapEditorUI.PALLET_ID.BOSS));
+		Assert.NotNull(scene.addMapObject(new IntVector3(2, MapDef.MAX_SIZE.y - 2, 3), MapEditorUI.PALLET_ID.BOSS));
+	}
 }
