@@ -110,4 +110,19 @@ public class OptionTests
 		Assert.Equal("Title", SceneManager.GetActiveScene().name);
 		Assert.False(File.Exists(Path.Combine(dir, "system.json")));
 	}
+
+	[Fact]
+	public void aChangedResolutionAloneIsSaved()
+	{
+		string dir = HostRun.newSaveFolder();
+		OptionUI ui = openOptions();
+		File.Delete(Path.Combine(dir, "system.json"));
+		// The 1920x1080 screen is entry 2; 1600x900 is entry 1.
+		Object.FindObjectOfType<OptionScene>().envResolutionSetting = 1;
+		ui.movePreviousScene();
+		steps(120);
+		Assert.Equal("Title", SceneManager.GetActiveScene().name);
+		Assert.True(File.Exists(Path.Combine(dir, "system.json")));
+		Assert.Equal(1, SaveDataManager.getInstance().systemData.getSteamSettingAt(1));
+	}
 }
