@@ -394,4 +394,31 @@ public class BattleTests
 		frames(30);
 	}
 
+	[Fact]
+	public void aChangedTopKnotReplacesTheLastCopyAndKeepsTheModelsOwnKnotAndRod()
+	{
+		HostRun.newSaveFolder();
+		HostRun.run("--frames 1");
+		// As in the characters' model prefabs: knot_root holds the model's own top_knot and top_rod.
+		var prefab = new GameObject("model");
+		var knotRoot = new GameObject("knot_root");
+		knotRoot.transform.SetParent(prefab.transform, false);
+		new GameObject("top_knot").transform.SetParent(knotRoot.transform, false);
+		new GameObject("top_rod").transform.SetParent(knotRoot.transform, false);
+		var model = new Player.CharacterModel(new CharacterDataManager.CharacterID());
+		model.create(prefab);
+		Transform root = model.model.transform.Find("knot_root");
+		var hair = new GameObject("hair");
+		model.changeTopKnot(hair, true);
+		frames(1);
+		model.changeTopKnot(hair, true);
+		frames(1);
+		Assert.Equal(3, root.childCount);
+		Assert.False(root.Find("top_knot").gameObject.activeSelf);
+		Assert.True(root.Find("top_rod").gameObject.activeSelf);
+		model.defaultTopKnot();
+		frames(1);
+		Assert.Equal(2, root.childCount);
+		Assert.True(root.Find("top_knot").gameObject.activeSelf);
+	}
 }
