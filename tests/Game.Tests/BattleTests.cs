@@ -421,4 +421,17 @@ public class BattleTests
 		Assert.Equal(2, root.childCount);
 		Assert.True(root.Find("top_knot").gameObject.activeSelf);
 	}
+
+	[Fact]
+	public void theItemDroppedNextIsTheLastOneTakenWhetherOnTheStackOrTheRemoteSlot()
+	{
+		var items = new PlayerItemBattle();
+		items.init(PlayerController.createPlayerItem(PlayerController.SCENE_TYPE.BATTLE), 128);
+		// A remote bomb, then a fire up: the fire up comes off first, then the remote.
+		items.addItem(ItemTypedef.TYPE.REMOTE);
+		items.addItem(ItemTypedef.TYPE.FIRE_UP);
+		Assert.Equal(ItemTypedef.TYPE.FIRE_UP, items.getNextDetachItemTypeExcludeSkull());
+		Assert.True(items.subItem(ItemTypedef.TYPE.FIRE_UP));
+		Assert.Equal(ItemTypedef.TYPE.REMOTE, items.getNextDetachItemTypeExcludeSkull());
+	}
 }
