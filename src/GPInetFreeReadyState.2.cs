@@ -1219,8 +1219,8 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
                 EmblemDataManager.EmblemID emblemId = EmblemDataManager.EmblemID.INVALID_ID;
                 bool onEntered = false;
                 bool onFixed = false;
-                // In this call the received status id is written into score, and that value is
-                // what is passed as the name score below.
+                // In this call the received status id is written into recievedScore and the league
+                // score into score, which is what is passed as the name score below.
                 recieveData(i, out cid, out topknotId, out recievedScore,
                     out gpTeamType, out emblemId, out score, out onEntered, out onFixed);
                 _ui.setOtherPlayerDisplayInfo(charaSelDispIndex, onEntered, cid, topknotId, recievedScore, onFixed);
