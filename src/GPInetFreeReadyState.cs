@@ -57,7 +57,7 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
     private bool _isTeamRoom = false;
     #endregion
     #region PRIVATE_ENUM
-    // DISCONNECT_REASON stands again in GPInetFreeReadyState.7.cs; that copy is built.
+    // DISCONNECT_REASON stands again in GPInetFreeReadyState.ReCloneAndDisconnectStates.cs; that copy is built.
 #if DUPLICATE_DEFINITION
     public enum DISCONNECT_REASON
     {
@@ -71,7 +71,7 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
         FOR_INPUT_DEVICE_ERROR,
     };
 #endif
-    // START_TYPE stands again in GPInetFreeReadyState.7.cs; that copy is built.
+    // START_TYPE stands again in GPInetFreeReadyState.ReCloneAndDisconnectStates.cs; that copy is built.
 #if DUPLICATE_DEFINITION
     public enum START_TYPE
     {

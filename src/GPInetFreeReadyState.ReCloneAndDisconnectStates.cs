@@ -27,7 +27,7 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 
 		}
 
-		// RETURN_REASON stands again in GPInetFreeReadyState.6.cs; that copy is built.
+		// RETURN_REASON stands again in GPInetFreeReadyState.CloneStates.cs; that copy is built.
 #if DUPLICATE_DEFINITION
 		/// <summary>
 		/// ルームを戻る理由
@@ -41,7 +41,7 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 		}
 #endif
 
-		// State stands again in GPInetFreeReadyState.6.cs; that copy is built.
+		// State stands again in GPInetFreeReadyState.CloneStates.cs; that copy is built.
 #if DUPLICATE_DEFINITION
 		/// <summary>
 		/// 部隊参加での状態遷移の番号

@@ -529,7 +529,7 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 
 	private partial class CloneTeamState : GPInetFreeReadyState.AbstractState, GPInternetReadyUI.IInteractionMsgReceiver
 	{
-		// START_TYPE stands again in GPInetFreeReadyState.7.cs; that copy is built.
+		// START_TYPE stands again in GPInetFreeReadyState.ReCloneAndDisconnectStates.cs; that copy is built.
 #if DUPLICATE_DEFINITION
 		public enum START_TYPE
 		{
