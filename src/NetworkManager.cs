@@ -45,7 +45,7 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
     private const int START_CLONE_ARG_READY_SEND_PERIOD = 2;
 
     // 共同プレイ中のステート
-    // JointState stands again in NetworkManager.8.cs as the struct the code uses; that copy is built.
+    // JointState stands again in NetworkManager.SyncStateAndTypes.cs as the struct the code uses; that copy is built.
 #if DUPLICATE_DEFINITION
     private enum JointState : uint {
         INVALID, // ステートが無効
