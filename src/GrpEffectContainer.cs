@@ -1,5 +1,6 @@
 // The graphic effect container's namespaces. The scripts import GrpEffectContainer and alias
-// GrpEffectContainer.Def (Player.9.cs) but use nothing from them, so they declare nothing.
+// GrpEffectContainer.Def (Player.SkillsGolemBombToShield.cs) but use nothing from them, so they
+// declare nothing.
 namespace GrpEffectContainer.Def
 {
 }

@@ -3,8 +3,8 @@ using UnityEngine;
 public partial class Player
 {
 	/// <summary>
-	/// The state of one character's model that ContentManager lends out (Player.4.cs has its
-	/// building, shading and animation work): which character it is, the model object and the
+	/// The state of one character's model that ContentManager lends out (Player.ModelAndEffects.cs
+	/// has its building, shading and animation work): which character it is, the model object and the
 	/// nodes and components found on it, the renderers and their saved materials.
 	/// </summary>
 	public partial class CharacterModel

@@ -1,5 +1,5 @@
-// The player costumes' namespace. Player.9.cs imports it and uses nothing from it, so it declares
-// nothing.
+// The player costumes' namespace. Player.SkillsGolemBombToShield.cs imports it and uses nothing
+// from it, so it declares nothing.
 namespace PlayerCostume
 {
 }

@@ -1,5 +1,6 @@
 // The sprite animation control data's namespaces. The scripts alias SpriteAnimCtrlData.Root,
-// .Anim and .Pattern (Player.10.cs) but use nothing from them, so they declare nothing.
+// .Anim and .Pattern (Player.SkillsShieldToTemptationField.cs) but use nothing from them, so they
+// declare nothing.
 namespace SpriteAnimCtrlData.Root
 {
 }

@@ -1,5 +1,5 @@
-// The sprite data definitions' namespace. The scripts import it (Player.8.cs) and use nothing
-// from it, so it declares nothing.
+// The sprite data definitions' namespace. The scripts import it
+// (Player.SkillSlideMineAndContinuousBomb.cs) and use nothing from it, so it declares nothing.
 namespace SpriteDataDef
 {
 }

@@ -573,7 +573,7 @@ public partial class Player : IEnemyTarget, ITrackTarget, Fire.IInvoker, Bomb.IB
 		/// <summary>
 		/// 状態
 		/// </summary>
-		// SkillTemptationField.State stands again in Player.10.cs; that copy is built.
+		// SkillTemptationField.State stands again in Player.SkillsShieldToTemptationField.cs; that copy is built.
 #if DUPLICATE_DEFINITION
 		private struct State
 		{

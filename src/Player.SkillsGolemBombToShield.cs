@@ -1595,7 +1595,7 @@ public partial class Player :
 
         private readonly State STATE;
 
-        // SkillShield.State stands again in Player.10.cs; that copy is built.
+        // SkillShield.State stands again in Player.SkillsShieldToTemptationField.cs; that copy is built.
 #if DUPLICATE_DEFINITION
         private struct State
         {
