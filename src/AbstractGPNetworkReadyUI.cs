@@ -550,7 +550,7 @@ public abstract partial class AbstractGPNetworkReadyUI :
 		}
 	}
 	
-	/** #520:見つかったカウントだけ反映 */
+	/** 見つかったカウントだけ反映 */
 	public void showSearchRoomResult()
 	{
 		// This checks _searchRoomDialog, yet the code that follows uses _searchRoomResultDialog.
