@@ -35,7 +35,7 @@ public abstract partial class AbstractGPNetworkReadyUI
 			_mapPanel.layout( onSubmitStageSelect, onCancelStageSelect );
 		}
 		if( _teamPanel != null ) {
-			GPNetworkTeamSelector[] selectors = new GPNetworkTeamSelector[6];
+			GPNetworkTeamSelector[] selectors = new GPNetworkTeamSelector[BattleDef.GP_PLAYER_MAX];
 			for( int i = 0; i < selectors.Length; ++i ) {
 				selectors[i] = SceneLayout.part<GPNetworkTeamSelector>( _teamPanel.transform, "TeamSelector" + i );
 			}

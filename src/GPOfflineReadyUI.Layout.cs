@@ -45,7 +45,7 @@ public partial class GPOfflineReadyUI
 	internal static void layoutCharacterPanel<T>( AbstractGPCharacterSelectPanel characterPanel ) where T : AbstractGPCharacterSelectInfo
 	{
 		Transform panel = characterPanel.transform;
-		var infos = new AbstractGPCharacterSelectInfo[6];
+		var infos = new AbstractGPCharacterSelectInfo[BattleDef.GP_PLAYER_MAX];
 		var viewers = new GPCharacterSelectViewer[infos.Length];
 		var emblems = new Image[infos.Length];
 		for( int i = 0; i < infos.Length; ++i ) {

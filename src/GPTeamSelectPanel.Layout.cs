@@ -11,7 +11,7 @@ public partial class GPTeamSelectPanel
 	/// </summary>
 	public void layout()
 	{
-		_teamSelectors = new GPTeamSelector[6];
+		_teamSelectors = new GPTeamSelector[BattleDef.GP_PLAYER_MAX];
 		for( int i = 0; i < _teamSelectors.Length; ++i ) {
 			GameObject go = new GameObject( "TeamSelector" + i, typeof(RectTransform) );
 			go.transform.SetParent( transform, false );
