@@ -140,19 +140,19 @@ public class Slope : AbstractGimmick
 
 	public override bool isExistsNext(ref IntVector3 nextIndex, MapDef.DIR dir)
 	{
-		int num = (int)this._dir;
-		int num2 = (int)dir;
-		if (num < 0 || Slope.SEARCH_SLOPE_OFFSET_TBL.Length <= num)
+		int slopeDir = (int)this._dir;
+		int searchDir = (int)dir;
+		if (slopeDir < 0 || Slope.SEARCH_SLOPE_OFFSET_TBL.Length <= slopeDir)
 		{
 			return false;
 		}
-		IntVector3[] array = Slope.SEARCH_SLOPE_OFFSET_TBL[num];
-		if (num2 < 0 || array.Length <= num2)
+		IntVector3[] searchOffsets = Slope.SEARCH_SLOPE_OFFSET_TBL[slopeDir];
+		if (searchDir < 0 || searchOffsets.Length <= searchDir)
 		{
 			return false;
 		}
 		Slope slope;
-		IntVector3 idx = this.index + array[num2];
+		IntVector3 idx = this.index + searchOffsets[searchDir];
 		if (this.isExistsEnableEntrySlope(idx, out slope))
 		{
 			nextIndex = slope.getCenterIdx();
@@ -164,16 +164,16 @@ public class Slope : AbstractGimmick
 	public override float getUnitOnPosY(Vector3 pos)
 	{
 		var centerIdx = this.getCenterIdx();
-		Vector3 a = centerIdx.indexToPos();
-		var vector = this._dir.getVector();
-		Vector3 lhs = new Vector3((float)vector.x, (float)vector.y, (float)vector.z);
-		Vector3 vector2 = pos - a;
-		vector2.y = 0f;
+		Vector3 centerPos = centerIdx.indexToPos();
+		var dirVec = this._dir.getVector();
+		Vector3 forward = new Vector3((float)dirVec.x, (float)dirVec.y, (float)dirVec.z);
+		Vector3 offset = pos - centerPos;
+		offset.y = 0f;
 		// Height follows the offset along the facing. For a point 0.5 ahead of the centre, the
 		// height is centre y plus 0.49. The 0.98 factor keeps the result just short of a full
 		// level.
-		float num = Vector3.Dot(vector2.normalized, lhs);
-		return a.y + num * vector2.magnitude * 0.98f;
+		float forwardRate = Vector3.Dot(offset.normalized, forward);
+		return centerPos.y + forwardRate * offset.magnitude * 0.98f;
 	}
 
 	public override bool enableEntryObj(MapDef.DIR dir)
