@@ -127,35 +127,35 @@ public partial class OfflineRuleSelectPanel : PanelButtonSelector, IRuleSelect
 		{
 			return;
 		}
-		int data = _setCountButton.getData<int>();
-		int data2 = _timeLimitButton.getData<int>();
-		int data3 = _playerMaxButton.getData<int>();
-		bool data4 = _startPointButton.getData<bool>();
-		bool data5 = _revengeCartButton.getData<bool>();
-		bool data6 = _pressureBlockButton.getData<bool>();
-		bool data7 = _skullButton.getData<bool>();
-		bool data8 = _skillButton.getData<bool>();
-		bool flag = false;
+		int setCount = _setCountButton.getData<int>();
+		int timeLimit = _timeLimitButton.getData<int>();
+		int playerMax = _playerMaxButton.getData<int>();
+		bool useDefaultStartPoint = _startPointButton.getData<bool>();
+		bool useRevengeCart = _revengeCartButton.getData<bool>();
+		bool usePressureBlock = _pressureBlockButton.getData<bool>();
+		bool skullEnable = _skullButton.getData<bool>();
+		bool useSkill = _skillButton.getData<bool>();
+		bool useTeamBattle = false;
 		// Battle type and NPC type are optional; with no battle type button, team battle is
 		// switched off.
 		if (_battleTypeButton != null)
 		{
-			flag = _battleTypeButton.getData<bool>();
+			useTeamBattle = _battleTypeButton.getData<bool>();
 		}
 		GameSceneManager instance = SingletonBaseWithGameObject<GameSceneManager>.getInstance();
-		instance.param.ruleParam.setSetCount(data);
-		instance.param.ruleParam.setTimeLimit(data2);
-		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_DEFAULT_START_POINT, data4);
-		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_PRESSURE_BLOCK, data6);
-		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.SKULL_ENABLE, data7);
-		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_SKILL, data8);
-		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.REVENGE_CART, data5);
-		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_TEAM_BATTLE, flag);
+		instance.param.ruleParam.setSetCount(setCount);
+		instance.param.ruleParam.setTimeLimit(timeLimit);
+		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_DEFAULT_START_POINT, useDefaultStartPoint);
+		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_PRESSURE_BLOCK, usePressureBlock);
+		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.SKULL_ENABLE, skullEnable);
+		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_SKILL, useSkill);
+		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.REVENGE_CART, useRevengeCart);
+		instance.param.ruleParam.setRuleFlag(MoveSceneParam.RuleParam.RULE_FLAG.USE_TEAM_BATTLE, useTeamBattle);
 		if (_npcTypeButton != null)
 		{
 			instance.param.localBattleRuleParam.npcType = _npcTypeButton.getData<MoveSceneParam.LocalBattleRuleParam.NPC_TYPE>();
 		}
-		instance.param.multiplayParam.maxPlayer = data3;
+		instance.param.multiplayParam.maxPlayer = playerMax;
 		base.close();
 	}
 
@@ -168,18 +168,18 @@ public partial class OfflineRuleSelectPanel : PanelButtonSelector, IRuleSelect
 			{
 				// Button top in mask space: above 0 it sits over the top edge. For example, rect y
 				// -40 with content y 60 gives 20, so the content moves down 20 to 40.
-				float num = rect.anchoredPosition.y + _contentTransform.anchoredPosition.y;
-				if (num > 0f)
+				float buttonTop = rect.anchoredPosition.y + _contentTransform.anchoredPosition.y;
+				if (buttonTop > 0f)
 				{
-					float newY = 0f - num;
+					float newY = 0f - buttonTop;
 					// setWork gets a new routine for each selection; overlapping selections rely
 					// on the worker's handling.
 					_worker.setWork(smoothMove(newY + _contentTransform.anchoredPosition.y));
 				}
-				else if (num - rect.sizeDelta.y < 0f - _maskTransform.sizeDelta.y)
+				else if (buttonTop - rect.sizeDelta.y < 0f - _maskTransform.sizeDelta.y)
 				{
-					float num2 = num - rect.sizeDelta.y - (0f - _maskTransform.sizeDelta.y);
-					_worker.setWork(smoothMove(-1f * num2 + _contentTransform.anchoredPosition.y));
+					float overBottom = buttonTop - rect.sizeDelta.y - (0f - _maskTransform.sizeDelta.y);
+					_worker.setWork(smoothMove(-1f * overBottom + _contentTransform.anchoredPosition.y));
 				}
 			}
 		}
