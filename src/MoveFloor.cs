@@ -122,7 +122,7 @@ public class MoveFloor : AbstractGimmick
         {
             return FsmSystem.ACTION.END;
         }
-        bool flag = false;
+        bool isBlocked = false;
         // Moving sideways or down needs every destination cell empty of anything but this block.
         if (this._moveVec.y <= 0)
         {
@@ -132,14 +132,14 @@ public class MoveFloor : AbstractGimmick
                 Map.MapElement mapElement = this.getMapElement(containIndex + this._moveVec);
                 if (mapElement == null)
                 {
-                    flag = true;
+                    isBlocked = true;
                     break;
                 }
                 if (mapElement.block != this)
                 {
                     if (mapElement.isExistBlock || mapElement.isExistBomb(false) || mapElement.isExistEnemies || mapElement.isExistItem || mapElement.isExistPlayer || mapElement.isPressed)
                     {
-                        flag = true;
+                        isBlocked = true;
                         break;
                     }
                 }
@@ -152,40 +152,40 @@ public class MoveFloor : AbstractGimmick
             // stops the move.
             for (int i = 0; i < this.indexCount; i++)
             {
-                IntVector3 containIndex2 = this.getContainIndex(i);
-                int num = 1;
-                bool flag2 = false;
+                IntVector3 containIndex = this.getContainIndex(i);
+                int distance = 1;
+                bool isUnitBelow = false;
                 for (;;)
                 {
-                    Map.MapElement mapElement2 = this.getMapElement(containIndex2 + this._moveVec * num);
-                    if (mapElement2 == null)
+                    Map.MapElement mapElement = this.getMapElement(containIndex + this._moveVec * distance);
+                    if (mapElement == null)
                     {
-                        flag = true;
+                        isBlocked = true;
                         break;
                     }
-                    if (mapElement2.isExistBlock)
+                    if (mapElement.isExistBlock)
                     {
-                        if (mapElement2.block == this)
+                        if (mapElement.block == this)
                         {
                             break;
                         }
-                        if (flag2 || !mapElement2.block.fallable || mapElement2.block.moveRequestFlg || mapElement2.block.fallRequestFlg || mapElement2.block.isVanishing)
+                        if (isUnitBelow || !mapElement.block.fallable || mapElement.block.moveRequestFlg || mapElement.block.fallRequestFlg || mapElement.block.isVanishing)
                         {
-                            flag = true;
+                            isBlocked = true;
                             break;
                         }
                     }
-                    else if (mapElement2.isExistPlayer || mapElement2.isExistEnemies || mapElement2.isExistEscortTargets)
+                    else if (mapElement.isExistPlayer || mapElement.isExistEnemies || mapElement.isExistEscortTargets)
                     {
-                        flag2 = true;
+                        isUnitBelow = true;
                     }
                     else
                     {
                         break;
                     }
-                    num++;
+                    distance++;
                 }
-                if (flag)
+                if (isBlocked)
                 {
                     break;
                 }
@@ -193,7 +193,7 @@ public class MoveFloor : AbstractGimmick
         }
         // When blocked, the floor reverses at once and waits in the stop state before moving the
         // other way.
-        if (flag)
+        if (isBlocked)
         {
             this.turn();
             fsm.setState("stop");
