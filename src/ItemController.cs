@@ -149,62 +149,62 @@ public class ItemController : BattleCameraController.ITargets
 			if (_requestedRequests != null && _tmpRequests != null && !(_item == null) && !(_player == null))
 			{
 				RandomManager instance = SingletonBase<RandomManager>.getInstance();
-				int num = _currentIndex;
+				int requestCount = _currentIndex;
 				// Swaps each slot with a random slot in the whole range; this is not a uniform
 				// shuffle, but it does remove any bias from arrival order.
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < requestCount; i++)
 				{
-					int id = instance.range(0, num);
-					AddItemToPlayerRequest addItemToPlayerRequest = _requestedRequests[id];
+					int id = instance.range(0, requestCount);
+					AddItemToPlayerRequest swapped = _requestedRequests[id];
 					_requestedRequests[id] = _requestedRequests[i];
-					_requestedRequests[i] = addItemToPlayerRequest;
+					_requestedRequests[i] = swapped;
 				}
-				for (int j = 0; j < num; j++)
+				for (int j = 0; j < requestCount; j++)
 				{
-					AddItemToPlayerRequest addItemToPlayerRequest2 = _requestedRequests[j];
-					if (addItemToPlayerRequest2 != null && addItemToPlayerRequest2.enable)
+					AddItemToPlayerRequest request = _requestedRequests[j];
+					if (request != null && request.enable)
 					{
 						// Slots are nulled as they are taken so the inner scan never groups the
 						// same request twice.
 						_requestedRequests[j] = null;
-						int num2 = addItemToPlayerRequest2.calcTargetValue();
-						if (num2 != -1)
+						int targetValue = request.calcTargetValue();
+						if (targetValue != -1)
 						{
-							int num3 = 0;
-							_tmpRequests[num3] = addItemToPlayerRequest2;
-							num3++;
+							int groupCount = 0;
+							_tmpRequests[groupCount] = request;
+							groupCount++;
 							// Gathers every later request for the same item index into one group
 							// together with the current one.
-							for (int k = j + 1; k < num; k++)
+							for (int k = j + 1; k < requestCount; k++)
 							{
-								AddItemToPlayerRequest addItemToPlayerRequest3 = _requestedRequests[k];
-								if (addItemToPlayerRequest3 != null && addItemToPlayerRequest3.enable && addItemToPlayerRequest3.calcTargetValue() == num2)
+								AddItemToPlayerRequest other = _requestedRequests[k];
+								if (other != null && other.enable && other.calcTargetValue() == targetValue)
 								{
 									_requestedRequests[k] = null;
-									_tmpRequests[num3] = addItemToPlayerRequest3;
-									num3++;
+									_tmpRequests[groupCount] = other;
+									groupCount++;
 								}
 							}
-							bool flag = false;
-							AddItemToPlayerRequest addItemToPlayerRequest4 = null;
-							for (int l = 0; l < num3; l++)
+							bool isTaken = false;
+							AddItemToPlayerRequest lastTried = null;
+							for (int l = 0; l < groupCount; l++)
 							{
-								AddItemToPlayerRequest addItemToPlayerRequest5 = _tmpRequests[l];
-								if (addItemToPlayerRequest5 != null && addItemToPlayerRequest5.enable)
+								AddItemToPlayerRequest member = _tmpRequests[l];
+								if (member != null && member.enable)
 								{
-									addItemToPlayerRequest4 = addItemToPlayerRequest5;
-									if (addItemToPlayerRequest5.execute(_item, _player))
+									lastTried = member;
+									if (member.execute(_item, _player))
 									{
-										flag = true;
+										isTaken = true;
 										break;
 									}
 								}
 							}
 							// When nobody in the group could take the item, it bounces off using
 							// the facing of the last player that tried.
-							if (!flag)
+							if (!isTaken)
 							{
-								startBounceItem(addItemToPlayerRequest4);
+								startBounceItem(lastTried);
 							}
 						}
 					}
