@@ -231,13 +231,13 @@ public class ItemController : BattleCameraController.ITargets
 				}
 				// Clamped because init sets the cursor to the array length, and add can leave it
 				// there when the arrays are full.
-				int num = Mathf.Min(_currentIndex, _requestedRequests.Length);
-				for (int j = 0; j < num; j++)
+				int clearCount = Mathf.Min(_currentIndex, _requestedRequests.Length);
+				for (int j = 0; j < clearCount; j++)
 				{
 					_requestedRequests[j] = null;
 				}
-				num = Mathf.Min(_currentIndex, _tmpRequests.Length);
-				for (int k = 0; k < num; k++)
+				clearCount = Mathf.Min(_currentIndex, _tmpRequests.Length);
+				for (int k = 0; k < clearCount; k++)
 				{
 					_tmpRequests[k] = null;
 				}
@@ -491,18 +491,18 @@ public class ItemController : BattleCameraController.ITargets
 			_items[i] = item;
 		}
 		_createdItemCount = 0;
-		int num = 17;
-		_models = new Item.Model[num][];
-		_lastUseItemModelIndices = new int[num];
-		for (int j = 0; j < num; j++)
+		int typeCount = 17;
+		_models = new Item.Model[typeCount][];
+		_lastUseItemModelIndices = new int[typeCount];
+		for (int j = 0; j < typeCount; j++)
 		{
 			_lastUseItemModelIndices[j] = 0;
 			if (ITEM_CREATE_COUNTS.isValidIndex(j))
 			{
-				int num2 = ITEM_CREATE_COUNTS[j];
-				if (num2 > 0)
+				int createCount = ITEM_CREATE_COUNTS[j];
+				if (createCount > 0)
 				{
-					_models[j] = new Item.Model[num2];
+					_models[j] = new Item.Model[createCount];
 				}
 			}
 		}
@@ -549,14 +549,14 @@ public class ItemController : BattleCameraController.ITargets
 		}
 		for (int j = 0; j < _models.Length; j++)
 		{
-			Item.Model[] array = _models[j];
-			if (array == null)
+			Item.Model[] models = _models[j];
+			if (models == null)
 			{
 				continue;
 			}
-			for (int k = 0; k < array.Length; k++)
+			for (int k = 0; k < models.Length; k++)
 			{
-				Item.Model model = array[k];
+				Item.Model model = models[k];
 				if (model != null)
 				{
 					model.setParent(_itemRoot);
@@ -601,20 +601,20 @@ public class ItemController : BattleCameraController.ITargets
 				return;
 			}
 			ItemTypedef.TYPE type = (ItemTypedef.TYPE)_createdItemType;
-			Item.Model[] array = _models[_createdItemType];
-			int num = array.Length;
+			Item.Model[] models = _models[_createdItemType];
+			int modelCount = models.Length;
 			Item.CreateInfo.Prefabs prefabs = createInfo.prefabs[_createdItemType];
 			// A type with a pool but no model prefab is skipped, leaving its pool empty.
 			if (prefabs.modelPrefab != null)
 			{
-				for (int j = _createdItemCount; j < num; j++)
+				for (int j = _createdItemCount; j < modelCount; j++)
 				{
 					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(prefabs.modelPrefab);
 					Animator component = gameObject.GetComponent<Animator>();
 					Item.Model model = new Item.Model(type, j, gameObject, component);
 					model.setParent(_itemRoot);
 					model.setActive(isActive: false);
-					array[j] = model;
+					models[j] = model;
 					_createdItemCount++;
 					if (Time.realtimeSinceStartup >= timeLimit)
 					{
@@ -691,17 +691,17 @@ public class ItemController : BattleCameraController.ITargets
 	public void update()
 	{
 		_addItemToPlayerRequestExecuter.execute();
-		int num = 0;
-		int num2 = 0;
-		while (num < _items.Length && num2 < _activeItemCount)
+		int index = 0;
+		int updatedCount = 0;
+		while (index < _items.Length && updatedCount < _activeItemCount)
 		{
-			Item item = _items[num];
+			Item item = _items[index];
 			if (item != null && item.isVisible)
 			{
 				item.update();
-				num2++;
+				updatedCount++;
 			}
-			num++;
+			index++;
 		}
 	}
 
