@@ -177,8 +177,8 @@ public class PlayerController : BattleCameraController.ITargets
 			return;
 		}
 		
-		int num = _players.Length;
-		for( int i = _createdPlayerCount; i < num; i++ )
+		int playerCount = _players.Length;
+		for( int i = _createdPlayerCount; i < playerCount; i++ )
 		{
 			if( i >= infos.Length )
 			{
@@ -335,8 +335,8 @@ public class PlayerController : BattleCameraController.ITargets
 			return;
 		}
 		
-		int num = _players.Length;
-		for( int i = 0; i < num; i++ )
+		int playerCount = _players.Length;
+		for( int i = 0; i < playerCount; i++ )
 		{
 			if( i >= startPointDatas.Length )
 			{
@@ -361,8 +361,8 @@ public class PlayerController : BattleCameraController.ITargets
 			return;
 		}
 		
-		int num = _players.Length;
-		for( int i = 0; i < num; i++ )
+		int playerCount = _players.Length;
+		for( int i = 0; i < playerCount; i++ )
 		{
 			if( _players[i] == null )
 			{
@@ -379,8 +379,8 @@ public class PlayerController : BattleCameraController.ITargets
 			return;
 		}
 		
-		int num = _players.Length;
-		for( int iPlayer = 0; iPlayer < num; iPlayer++ )
+		int playerCount = _players.Length;
+		for( int iPlayer = 0; iPlayer < playerCount; iPlayer++ )
 		{
 			Player player = _players[iPlayer];
 			if( player == null )
@@ -398,8 +398,8 @@ public class PlayerController : BattleCameraController.ITargets
 			return;
 		}
 		
-		int num = _players.Length;
-		for( int i = 0; i < num; i++ )
+		int playerCount = _players.Length;
+		for( int i = 0; i < playerCount; i++ )
 		{
 			Player player = _players[i];
 			if( player == null )
@@ -417,8 +417,8 @@ public class PlayerController : BattleCameraController.ITargets
 			return;
 		}
 		
-		int num = _players.Length;
-		for( int i = 0; i < num; i++ )
+		int playerCount = _players.Length;
+		for( int i = 0; i < playerCount; i++ )
 		{
 			Player player = _players[i];
 			if( player == null )
@@ -474,7 +474,7 @@ public class PlayerController : BattleCameraController.ITargets
 			return 0;
 		}
 		
-		int num = 0;
+		int writtenCount = 0;
 		for( int i = 0; i < _players.Length; i++ )
 		{
 			Player player = _players[i];
@@ -483,11 +483,11 @@ public class PlayerController : BattleCameraController.ITargets
 				continue;
 			}
 			
-			int takeIndex = startIndex + num;
+			int takeIndex = startIndex + writtenCount;
 			if( targets.Length <= takeIndex )
 			{
 				// バッファが足りないので打ち切る
-				return num;
+				return writtenCount;
 			}
 			
 			// The capacity check runs before this skip, so a full buffer ends the loop even when
@@ -509,21 +509,21 @@ public class PlayerController : BattleCameraController.ITargets
 					for( int iTg = 0; iTg < area.camTargets.Length; iTg++ )
 					{
 						targets[takeIndex] = MapUtility.indexToPos( area.camTargets[iTg] );
-						num++;
-						takeIndex = startIndex + num;
+						writtenCount++;
+						takeIndex = startIndex + writtenCount;
 						if( targets.Length <= takeIndex )
 						{
 							// バッファが足りないので打ち切る
-							return num;
+							return writtenCount;
 						}
 					}
 				}
 			}
 			targets[takeIndex] = player.pos;
-			num++;
+			writtenCount++;
 		}
 		
-		return num;
+		return writtenCount;
 	}
 
 	public AbstractBattleUIBase.IUILink getUILink( int playerIndex )
