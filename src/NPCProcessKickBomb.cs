@@ -181,7 +181,7 @@ public class NPCProcessKickBomb : AbstractNPCProcess
         // Sized for the four directions; only those with free cells on both sides qualify.
         MapDef.DIR[] dirs = new MapDef.DIR[4];
 
-        int num = 0;
+        int dirCount = 0;
         for (int i = 0; i < MapDef.DIRS.Length && i < dirs.Length; ++i)
         {
             MapDef.DIR checkDir = MapDef.DIRS[i];
@@ -189,17 +189,17 @@ public class NPCProcessKickBomb : AbstractNPCProcess
             {
                 continue;
             }
-            dirs[num] = checkDir;
-            ++num;
+            dirs[dirCount] = checkDir;
+            ++dirCount;
         }
 
-        if (num <= 0)
+        if (dirCount <= 0)
         {
             return false;
         }
         // Picks uniformly among the qualifying directions, e.g. with 2 valid directions index 0 or
         // 1.
-        MapDef.DIR dir = dirs[SingletonBase<RandomManager>.getInstance().range(0, num)];
+        MapDef.DIR dir = dirs[SingletonBase<RandomManager>.getInstance().range(0, dirCount)];
         setParam(node, dir);
         _fsm.setState(STATE.AWAY_FROM_BOMB);
 

@@ -253,7 +253,7 @@ public class NPCProcessPunchBomb : AbstractNPCProcess
             return false;
         }
 
-        int num = 0;
+        int dirCount = 0;
         float weightSum = 0f;
         for (int i = 0; i < MapDef.DIRS.Length && i < _tmpWeightDirs.Length; ++i)
         {
@@ -265,7 +265,7 @@ public class NPCProcessPunchBomb : AbstractNPCProcess
             {
                 continue;
             }
-            _tmpWeightDirs[num].dir = checkDir;
+            _tmpWeightDirs[dirCount].dir = checkDir;
             float weight = 0f;
 
             NPC.AbstractMapInfo mapInfo = npc.getAroundMapInfoByDir(checkDir);
@@ -277,14 +277,14 @@ public class NPCProcessPunchBomb : AbstractNPCProcess
                 weight = 1f - mapInfo.otherPlayerDistanceInv;
             }
 
-            _tmpWeightDirs[num].weight = weight;
+            _tmpWeightDirs[dirCount].weight = weight;
 
-            ++num;
+            ++dirCount;
 
             weightSum += weight;
         }
 
-        if (num <= 0)
+        if (dirCount <= 0)
         {
             return false;
         }
@@ -295,7 +295,7 @@ public class NPCProcessPunchBomb : AbstractNPCProcess
         // weights 0.7, 0.2 and draw 0.8 pick the second.
         float targetRandVal = SingletonBase<RandomManager>.getInstance().range(0f, weightSum);
         float val = 0f;
-        for (int i = 0; i < num; ++i)
+        for (int i = 0; i < dirCount; ++i)
         {
             val += _tmpWeightDirs[i].weight;
             // If all weights are zero the draw is 0 and the first entry is chosen.

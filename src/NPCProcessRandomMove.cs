@@ -115,7 +115,7 @@ public class NPCProcessRandomMove : AbstractNPCProcess
 
         NPC.AbstractMapInfo curMapInfo = npc.curMapInfo;
 
-        int num = 0;
+        int enableCount = 0;
         float weightSum = 0f;
 
         for (int i = 0; i < _tmpVecs.Length; ++i)
@@ -130,20 +130,20 @@ public class NPCProcessRandomMove : AbstractNPCProcess
             // 中央に向かう方向に比重を変える
             _tmpVecs[i].weight = Vector3.Dot(MapUtility.indexToPos(_tmpVecs[i].vec), toCenterVec) * 0.5f + 0.5f;
 
-            _tmpEnableVecs[num] = _tmpVecs[i];
-            ++num;
+            _tmpEnableVecs[enableCount] = _tmpVecs[i];
+            ++enableCount;
 
             weightSum += _tmpVecs[i].weight;
         }
 
-        if (num > 0)
+        if (enableCount > 0)
         {
             float targetRandVal = SingletonBase<RandomManager>.getInstance().range(0f, weightSum);
 
             IntVector3 dstVec = _tmpEnableVecs[0].vec;
 
             float val = 0f;
-            for (int i = 0; i < num; ++i)
+            for (int i = 0; i < enableCount; ++i)
             {
                 val += _tmpEnableVecs[i].weight;
                 if (val < targetRandVal)
