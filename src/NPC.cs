@@ -673,17 +673,17 @@ public class NPC
 
     private void createMapInfos(int searchRange, Bit32 teamMemberPlayerBits, bool calcEmptyCountAvg)
     {
-        int num = MapDef.DIRS.Length;
+        int dirCount = MapDef.DIRS.Length;
 
-        _aroundMapInfos = new AbstractMapInfo[num];
-        for (int i = 0; i < num; ++i)
+        _aroundMapInfos = new AbstractMapInfo[dirCount];
+        for (int i = 0; i < dirCount; ++i)
         {
             _aroundMapInfos[i] = new MapInfoAround(searchRange);
             _aroundMapInfos[i].init(_player.playerIndex, teamMemberPlayerBits);
         }
 
-        _aroundMapInfosByDir = new AbstractMapInfo[num];
-        for (int i = 0; i < num; ++i)
+        _aroundMapInfosByDir = new AbstractMapInfo[dirCount];
+        for (int i = 0; i < dirCount; ++i)
         {
             _aroundMapInfosByDir[i] = _aroundMapInfos[i];
         }
