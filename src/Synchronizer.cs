@@ -1127,7 +1127,7 @@ public class Synchronizer
         int bufferSize = DATA_HEADER_SIZE;
 
         // search how many frame can we store the packet to send.
-        int num = 0;
+        int frameCount = 0;
         uint headFramesBitmap = 0;
         for (int frameId = Math.Min(frameBufferSize, _frameBufferOffset) - 1; frameId >= 0; frameId--)
         {
@@ -1143,7 +1143,7 @@ public class Synchronizer
 
                 headFramesBitmap |= (1u << frameId);
 
-                num++;
+                frameCount++;
                 bufferSize = newSize;
             }
         }
@@ -1353,20 +1353,20 @@ public class Synchronizer
     
     private int getStationIdBitmapFromStationInfo(out int stationCount)
     {
-        int num = 0;
+        int stationBits = 0;
         int cnt = 0;
         for (int i = 0; i < _stationInfo.Length; i++)
         {
             if (_stationInfo[i].valid)
             {
                 cnt++;
-                num |= (1 << i);
+                stationBits |= (1 << i);
             }
         }
 
         stationCount = cnt;
 
-        return num;
+        return stationBits;
     }
 
     // set packet exchanged to all stations
