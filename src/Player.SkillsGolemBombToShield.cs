@@ -608,8 +608,8 @@ public partial class Player :
         }
 
         /// <summary>
-        /// Reused scratch buffer of 8 slots to avoid per-grant allocation. Stale entries past num
-        /// are ignored because randArray is given the range 0 to num.
+        /// Reused scratch buffer of 8 slots to avoid per-grant allocation. Stale entries past
+        /// targetCount are ignored because randArray is given the range 0 to targetCount.
         /// </summary>
         private Player[] _tmpRandomTargets = new Player[8];
 
@@ -647,7 +647,7 @@ public partial class Player :
                 return;
             }
             
-            int num = 0;
+            int targetCount = 0;
             for(int i=0; i<8; ++i){
                 if(!playerBits.isUp(i)){
                     continue;
@@ -657,18 +657,18 @@ public partial class Player :
                     continue;
                 }
                 
-                this._tmpRandomTargets[num] = tmpPlayer;
-                ++num;
-                // Stops once the buffer is full, so num never exceeds the array length of 8.
-                if(!this._tmpRandomTargets.isValidIndex(num)){
+                this._tmpRandomTargets[targetCount] = tmpPlayer;
+                ++targetCount;
+                // Stops once the buffer is full, so targetCount never exceeds the array length of 8.
+                if(!this._tmpRandomTargets.isValidIndex(targetCount)){
                     break;
                 }
             }
-            if(num <= 0){
+            if(targetCount <= 0){
                 return;
             }
             
-            Player target = RandomManager.getInstance().randArray<Player>(this._tmpRandomTargets, 0, num);
+            Player target = RandomManager.getInstance().randArray<Player>(this._tmpRandomTargets, 0, targetCount);
             if(target == null){
                 return;
             }
