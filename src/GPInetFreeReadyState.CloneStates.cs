@@ -128,12 +128,12 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 		{
 			// Starts as one member per station; the host keeps this unless parent supplies its own
 			// count.
-			int num = 1;
+			int memberNum = 1;
 			if (parent != null)
 			{
 				parent.resetRecieveData();
 				parent.setSendRandomSeed(UnityEngine.Random.Range(0, RANDOM_SEED_MAX));
-				num = parent.getMemberNumInStation();
+				memberNum = parent.getMemberNumInStation();
 			}
 			if (ui != null)
 			{
@@ -152,14 +152,14 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 				// Zeroed so the first checkPlayerCount after cloning always reports a change and
 				// pushes the real count to parent.
 				_playerCount = 0;
-				num = playerMax / stationMax;
+				memberNum = playerMax / stationMax;
 				if (parent != null)
 				{
-					parent.setMemberNumInStation(num);
+					parent.setMemberNumInStation(memberNum);
 				}
 			}
 			// Cloning starts only after the member count is settled, because it is passed in here.
-			instance.startCloneInReady(num);
+			instance.startCloneInReady(memberNum);
 		}
 
 		private FsmSystem.ACTION execStartClone(FsmSystem fsm)
@@ -803,14 +803,14 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 
 		private void entryStartClone(FsmSystem fsm)
 		{
-			int num = 1;
+			int memberNum = 1;
 			if (parent != null)
 			{
 				parent.resetRecieveData();
 				// Full non-negative int range; Random.Range with int arguments never returns the
 				// upper bound.
 				parent.setSendRandomSeed(UnityEngine.Random.Range(0, 2147483647));
-				num = parent.getMemberNumInStation();
+				memberNum = parent.getMemberNumInStation();
 			}
 			if (ui != null)
 			{
@@ -825,13 +825,13 @@ public partial class GPInetFreeReadyState : IFsmState, GPInternetReadyUI.IIntera
 				_playerCount = 0;
 				// Members per station derived from the room info, e.g. 6 players over 3 stations
 				// gives 2. A zero station max would throw on the division.
-				num = playerMaxFromRoomInfo / stationMaxFromRoomInfo;
+				memberNum = playerMaxFromRoomInfo / stationMaxFromRoomInfo;
 				if (parent != null)
 				{
-					parent.setMemberNumInStation(num);
+					parent.setMemberNumInStation(memberNum);
 				}
 			}
-			instance.startCloneInReady(num);
+			instance.startCloneInReady(memberNum);
 		}
 
 		private FsmSystem.ACTION execStartClone(FsmSystem fsm)
