@@ -38,8 +38,8 @@ public class InternetLeagueInfo : MonoBehaviour
 		}
 		// The bool is written only when it differs from the current value, so calling this
 		// repeatedly with the same state does not touch the animator.
-		bool flag = _animator.GetBool(InternetLeagueInfo.ANIMATOR_ACTIVE_FLAG);
-		if (flag != isActive)
+		bool wasActive = _animator.GetBool(InternetLeagueInfo.ANIMATOR_ACTIVE_FLAG);
+		if (wasActive != isActive)
 		{
 			_animator.SetBool(InternetLeagueInfo.ANIMATOR_ACTIVE_FLAG, isActive);
 		}
@@ -197,7 +197,7 @@ public class InternetLeagueInfo : MonoBehaviour
 			{
 				return;
 			}
-			int num = (int)InternetLeagueInfo.LeagueInfo.LEAGUE_TYPE_TO_ICON_INDEX[leagueType];
+			int iconIndex = (int)InternetLeagueInfo.LeagueInfo.LEAGUE_TYPE_TO_ICON_INDEX[leagueType];
 			if (this.leagueIcons != null)
 			{
 				// Exactly one slot is highlighted and every other slot is dimmed and shrunk. If
@@ -208,7 +208,7 @@ public class InternetLeagueInfo : MonoBehaviour
 					Image image = this.leagueIcons[i];
 					if (!(image == null))
 					{
-						if (i == num)
+						if (i == iconIndex)
 						{
 							image.color = InternetLeagueInfo.LeagueInfo.HIGHLIGHTED_ICON_COLOR;
 							image.rectTransform.localScale = InternetLeagueInfo.LeagueInfo.HIGHLIGHTED_ICON_SCALE;
@@ -228,7 +228,7 @@ public class InternetLeagueInfo : MonoBehaviour
 					GameObject gameObject = this.leagueIndicators[j];
 					if (!(gameObject == null))
 					{
-						bool active = j == num;
+						bool active = j == iconIndex;
 						gameObject.SetActive(active);
 					}
 				}
@@ -245,7 +245,7 @@ public class InternetLeagueInfo : MonoBehaviour
 			{
 				return;
 			}
-			int num = (int)InternetLeagueInfo.LeagueInfo.GP_LEAGUE_TYPE_TO_ICON_INDEX[leagueType];
+			int iconIndex = (int)InternetLeagueInfo.LeagueInfo.GP_LEAGUE_TYPE_TO_ICON_INDEX[leagueType];
 			if (this.leagueIcons != null)
 			{
 				for (int i = 0; i < this.leagueIcons.Length; i++)
@@ -253,7 +253,7 @@ public class InternetLeagueInfo : MonoBehaviour
 					Image image = this.leagueIcons[i];
 					if (!(image == null))
 					{
-						if (i == num)
+						if (i == iconIndex)
 						{
 							image.color = InternetLeagueInfo.LeagueInfo.HIGHLIGHTED_ICON_COLOR;
 							image.rectTransform.localScale = InternetLeagueInfo.LeagueInfo.HIGHLIGHTED_ICON_SCALE;
@@ -273,7 +273,7 @@ public class InternetLeagueInfo : MonoBehaviour
 					GameObject gameObject = this.leagueIndicators[j];
 					if (!(gameObject == null))
 					{
-						bool active = j == num;
+						bool active = j == iconIndex;
 						gameObject.SetActive(active);
 					}
 				}
@@ -309,15 +309,15 @@ public class InternetLeagueInfo : MonoBehaviour
 			}
 			if (this.scoreGauge != null)
 			{
-				float num = 1f;
+				float fillRate = 1f;
 				if (leagueTargetScore != 0u)
 				{
 					// Integer division would truncate, so one operand is cast to float first. For
 					// example, 150 of 200 gives 0.75. A current score above the target gives a
 					// ratio above 1, which Image.fillAmount clamps to a full bar.
-					num = (float)currentScore / leagueTargetScore;
+					fillRate = (float)currentScore / leagueTargetScore;
 				}
-				this.scoreGauge.fillAmount = num;
+				this.scoreGauge.fillAmount = fillRate;
 			}
 		}
 
