@@ -1031,9 +1031,9 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
                 // Each station sends three sub-player slots, indices 0 to 2, to match CloneDatas.
                 for( int i = 0; i < 3; ++i )
                 {
-                    bool flag = false;
-                    cb.ctrlEnable( i, ref flag );
-                    data.setCtrlEnable( i, flag );
+                    bool isCtrlEnable = false;
+                    cb.ctrlEnable( i, ref isCtrlEnable );
+                    data.setCtrlEnable( i, isCtrlEnable );
                 }
             }
 
