@@ -59,16 +59,16 @@ public class DebugInputFieldFloat : AbstractDebuginputField
 
         // The text must parse as a float or this throws.
         var oldVal = float.Parse(this.inputField.text);
-        float flag = 0;
+        float step = 0;
 
         switch (eventData.moveDir)
         {
             case MoveDirection.Down:
-                flag = -this._stepValue;
+                step = -this._stepValue;
                 break;
 
             case MoveDirection.Up:
-                flag = this._stepValue;
+                step = this._stepValue;
                 break;
 
             default:
@@ -76,7 +76,7 @@ public class DebugInputFieldFloat : AbstractDebuginputField
         }
 
         // Example: 0.95 with step 0.1 and max 1 becomes 1.
-        var newVal = Mathf.Clamp(oldVal + flag, this._minValue, this._maxValue);
+        var newVal = Mathf.Clamp(oldVal + step, this._minValue, this._maxValue);
 
         this.inputField.text = newVal.ToString();
 

@@ -59,16 +59,16 @@ public class DebugInputFieldInt : AbstractDebuginputField
 
         // The text must parse as an int or this throws.
         var oldVal = int.Parse(this.inputField.text);
-        int flag = 0;
+        int step = 0;
 
         switch (eventData.moveDir)
         {
             case MoveDirection.Down:
-                flag = -this._stepValue;
+                step = -this._stepValue;
                 break;
 
             case MoveDirection.Up:
-                flag = this._stepValue;
+                step = this._stepValue;
                 break;
 
             default:
@@ -77,7 +77,7 @@ public class DebugInputFieldInt : AbstractDebuginputField
 
         // The sum is taken before clamping and can overflow near int limits. Example: 9 with step
         // 1 and max 10 becomes 10.
-        var newVal = Mathf.Clamp(oldVal + flag, this._minValue, this._maxValue);
+        var newVal = Mathf.Clamp(oldVal + step, this._minValue, this._maxValue);
 
         this.inputField.text = newVal.ToString();
 
