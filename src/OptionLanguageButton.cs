@@ -21,23 +21,23 @@ public class OptionLanguageButton : MonoBehaviour, IMoveHandler, IEventSystemHan
 	{
 		if (!(_optionUi == null))
 		{
-			int num = 0;
+			int offset = 0;
 			switch (eventData.moveDir)
 			{
 			case MoveDirection.Left:
 				UIUtility.startAnimation(_leftArrowAnim);
-				num = -1;
+				offset = -1;
 				UIUtility.playUISE("SE_sys_cmn_02");
 				break;
 			case MoveDirection.Right:
 				UIUtility.startAnimation(_rightArrowAnim);
-				num = 1;
+				offset = 1;
 				UIUtility.playUISE("SE_sys_cmn_02");
 				break;
 			default:
 				return;
 			}
-			_optionUi.changeDispLanguage(num);
+			_optionUi.changeDispLanguage(offset);
 		}
 	}
 }
