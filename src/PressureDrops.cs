@@ -112,9 +112,9 @@ public static class PressureDrops {
 			}
 			// t is the fraction of the drop that is done. With a 5 by 5 stage (sum 25) and t 0.5,
 			// the total should be 12, so 12 minus count more columns drop this frame.
-			int num = (int)(sum * t) - count;
-			if (num > 0) {
-				for (int i = 0; i < num; i++) {
+			int dropCount = (int)(sum * t) - count;
+			if (dropCount > 0) {
+				for (int i = 0; i < dropCount; i++) {
 					startDrop(_idx);
 					
 					// If all four directions are blocked the spiral has finished; _idx then moves
