@@ -58,9 +58,9 @@ public partial class ParticleBatchRenderingTest : MonoBehaviour
         // とりあえず点が 255 * 255 描画.
         int count   = 255;
         count       = 255;
-        int num     = count * count;
-        _mesh.vertices  = new Vector3[num];
-        int[] indices   = new int[num];
+        int particleCount     = count * count;
+        _mesh.vertices  = new Vector3[particleCount];
+        int[] indices   = new int[particleCount];
         for (int i = 0; i < indices.Length; ++i)
         {
             indices[i] = i;
@@ -69,12 +69,12 @@ public partial class ParticleBatchRenderingTest : MonoBehaviour
 
         // Stride comes from Marshal.SizeOf of the struct, so adding a field changes the buffer
         // stride automatically.
-        _computeBuffer  = new ComputeBuffer(num, Marshal.SizeOf(typeof(ParticleInfo)));
-        _particleInfos  = new ParticleInfo[num];
+        _computeBuffer  = new ComputeBuffer(particleCount, Marshal.SizeOf(typeof(ParticleInfo)));
+        _particleInfos  = new ParticleInfo[particleCount];
         Vector3 min     = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
         Vector3 max     = new Vector3(float.MinValue, float.MinValue, float.MinValue);
 
-        for (int n = 0; n < num; ++n)
+        for (int n = 0; n < particleCount; ++n)
         {
             // n maps to a grid cell: x is n / 255 and y is n % 255, so n = 256 lands at (1, 0, 1).
             int x               = n / count;

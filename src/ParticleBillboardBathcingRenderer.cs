@@ -90,19 +90,19 @@ public class ParticleBillboardBathcingRenderer : MonoBehaviour {
 		
 		_emitParticleCount = emitCount + burstCount;
 
-		int num = _emitParticleCount  * count;
+		int particleCount = _emitParticleCount  * count;
 		// Capped at 65535 points, so setters past that index are never handed out.
-		num = Mathf.Min(65535,num);
+		particleCount = Mathf.Min(65535,particleCount);
 
-		_particleInfos = new ParticleDrawInfo[ num ];
+		_particleInfos = new ParticleDrawInfo[ particleCount ];
 
 		_mesh = new Mesh();
 
 		// Vertex positions stay at zero; the shader places each point from the buffer by its
 		// index.
-		_mesh.vertices = new Vector3[ num ];
-		int[] indices = new int[ num ];
-		for(var i=0; i<num; i++){
+		_mesh.vertices = new Vector3[ particleCount ];
+		int[] indices = new int[ particleCount ];
+		for(var i=0; i<particleCount; i++){
 			indices[i] = i;
 		}
 
@@ -111,7 +111,7 @@ public class ParticleBillboardBathcingRenderer : MonoBehaviour {
 		// the buffer.
 		_mesh.bounds = new Bounds( Vector3.zero, new Vector3( float.MaxValue, float.MaxValue, float.MaxValue ) );
 
-		_particleInfoBuffer = new ComputeBuffer( num, Marshal.SizeOf( typeof( ParticleDrawInfo ) ));
+		_particleInfoBuffer = new ComputeBuffer( particleCount, Marshal.SizeOf( typeof( ParticleDrawInfo ) ));
 		// A copy is made so binding the buffer does not alter the shared material used by other
 		// renderers.
 		_material = new Material(psr.sharedMaterial);
