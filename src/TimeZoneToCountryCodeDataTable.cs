@@ -78,13 +78,13 @@ public class TimeZoneToCountryCodeDataTable : AbstractExcelData<TimeZoneToCountr
 	//------------------------------------
 	// データをクローン.
 	private TimeZoneToCountryCodeData[] cloneTimeZoneToCountryCodeData() {
-		int num = this.timeZoneToCountryCodeDataCount;
+		int dataCount = this.timeZoneToCountryCodeDataCount;
 		// An empty source clones to a null array, not a zero-length one, so the clone's count
 		// reads 0 either way.
-		if( num <= 0 ) return null;
+		if( dataCount <= 0 ) return null;
 
-		TimeZoneToCountryCodeData[] datas = new TimeZoneToCountryCodeData[num];
-		for( int i = 0; i < num; i++ ) {
+		TimeZoneToCountryCodeData[] datas = new TimeZoneToCountryCodeData[dataCount];
+		for( int i = 0; i < dataCount; i++ ) {
 			TimeZoneToCountryCodeData data = this.getTimeZoneToCountryCodeData( i );
 			if( data == null ) continue;
 			datas[i] = data.clone();
@@ -107,8 +107,8 @@ public class TimeZoneToCountryCodeDataTable : AbstractExcelData<TimeZoneToCountr
 			_timeZoneToDataTbl.Clear();
 		}
 				
-		int num = this.timeZoneToCountryCodeDataCount;
-		for( int i = 0; i < num; i++ ) {
+		int dataCount = this.timeZoneToCountryCodeDataCount;
+		for( int i = 0; i < dataCount; i++ ) {
 			TimeZoneToCountryCodeData data = this.getTimeZoneToCountryCodeData( i );
 			if( data == null ) continue;
 			string key = this.createTimeZoneToDataTblKey( data.timeZone );
