@@ -967,22 +967,22 @@ public class ItemController : BattleCameraController.ITargets
 		{
 			return 0;
 		}
-		int num = 0;
+		int writtenCount = 0;
 		for (int i = 0; i < _items.Length; i++)
 		{
 			Item item = _items[i];
 			if (item != null && item.isVisible)
 			{
-				int num2 = startIndex + num;
-				if (targets.Length <= num2)
+				int takeIndex = startIndex + writtenCount;
+				if (targets.Length <= takeIndex)
 				{
 					break;
 				}
-				targets[num2] = item.pos;
-				num++;
+				targets[takeIndex] = item.pos;
+				writtenCount++;
 			}
 		}
-		return num;
+		return writtenCount;
 	}
 
 	public Item getItem(int itemId)
@@ -1096,20 +1096,20 @@ public class ItemController : BattleCameraController.ITargets
 	/// </summary>
 	private Item.Model getModel(ItemTypedef.TYPE type)
 	{
-		int num = (int)type;
-		if (_models == null || !_models.isValidIndex(num) || _models[num] == null || _lastUseItemModelIndices == null || !_lastUseItemModelIndices.isValidIndex(num))
+		int typeIndex = (int)type;
+		if (_models == null || !_models.isValidIndex(typeIndex) || _models[typeIndex] == null || _lastUseItemModelIndices == null || !_lastUseItemModelIndices.isValidIndex(typeIndex))
 		{
 			return null;
 		}
-		Item.Model[] array = _models[num];
-		int num2 = array.Length;
-		int num3 = _lastUseItemModelIndices[num];
-		for (int i = 0; i < num2; i++, num3 = (num3 + 1) % num2)
+		Item.Model[] models = _models[typeIndex];
+		int modelCount = models.Length;
+		int modelIndex = _lastUseItemModelIndices[typeIndex];
+		for (int i = 0; i < modelCount; i++, modelIndex = (modelIndex + 1) % modelCount)
 		{
-			Item.Model model = array[num3];
+			Item.Model model = models[modelIndex];
 			if (model != null)
 			{
-				_lastUseItemModelIndices[num] = (num3 + 1) % num2;
+				_lastUseItemModelIndices[typeIndex] = (modelIndex + 1) % modelCount;
 				return model;
 			}
 		}
