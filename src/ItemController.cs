@@ -794,8 +794,8 @@ public class ItemController : BattleCameraController.ITargets
 		{
 			return false;
 		}
-		int num = findPuttableItemId();
-		if (num == -1)
+		int puttableId = findPuttableItemId();
+		if (puttableId == -1)
 		{
 			return false;
 		}
@@ -812,7 +812,7 @@ public class ItemController : BattleCameraController.ITargets
 			Animator component = gameObject.GetComponent<Animator>();
 			model = new Item.Model(itemType, -1, gameObject, component);
 		}
-		Item item = getItem(num);
+		Item item = getItem(puttableId);
 		if (item == null)
 		{
 			return false;
@@ -830,7 +830,7 @@ public class ItemController : BattleCameraController.ITargets
 		// Clears the pool slot only after the item has accepted the model, so a failed put leaves
 		// the pool as it was.
 		onTransferModelToItem(model);
-		itemId = num;
+		itemId = puttableId;
 		return true;
 	}
 
@@ -857,8 +857,8 @@ public class ItemController : BattleCameraController.ITargets
 		{
 			return false;
 		}
-		int num = findPuttableItemId();
-		if (num == -1)
+		int puttableId = findPuttableItemId();
+		if (puttableId == -1)
 		{
 			return false;
 		}
@@ -874,7 +874,7 @@ public class ItemController : BattleCameraController.ITargets
 			Animator component = gameObject.GetComponent<Animator>();
 			model = new Item.Model(itemType, -1, gameObject, component);
 		}
-		Item item = getItem(num);
+		Item item = getItem(puttableId);
 		if (item == null)
 		{
 			return false;
@@ -890,7 +890,7 @@ public class ItemController : BattleCameraController.ITargets
 			return false;
 		}
 		onTransferModelToItem(model);
-		itemId = num;
+		itemId = puttableId;
 		return true;
 	}
 
@@ -1011,10 +1011,10 @@ public class ItemController : BattleCameraController.ITargets
 			model = null;
 			return;
 		}
-		int num = (int)model.type;
-		if (_models != null && _models.isValidIndex(num) && _models[num] != null && _models[num].isValidIndex(id))
+		int typeIndex = (int)model.type;
+		if (_models != null && _models.isValidIndex(typeIndex) && _models[typeIndex] != null && _models[typeIndex].isValidIndex(id))
 		{
-			_models[num][id] = model;
+			_models[typeIndex][id] = model;
 			model.setParent(_itemRoot);
 			model.setActive(isActive: false);
 		}
@@ -1069,16 +1069,16 @@ public class ItemController : BattleCameraController.ITargets
 		{
 			return 0;
 		}
-		int num = 0;
+		int itemCount = 0;
 		for (int i = 0; i < _items.Length; i++)
 		{
 			Item item = _items[i];
 			if (item != null && item.type == itemType)
 			{
-				num++;
+				itemCount++;
 			}
 		}
-		return num;
+		return itemCount;
 	}
 
 	private Map.MapElement getMapElement(IntVector3 idx)
@@ -1122,8 +1122,8 @@ public class ItemController : BattleCameraController.ITargets
 	/// </summary>
 	private int findPuttableItemId()
 	{
-		int num = _items.Length;
-		for (int i = 0; i < num; i++, _lastUseItemIndex = (_lastUseItemIndex + 1) % num)
+		int itemCount = _items.Length;
+		for (int i = 0; i < itemCount; i++, _lastUseItemIndex = (_lastUseItemIndex + 1) % itemCount)
 		{
 			Item item = _items[_lastUseItemIndex];
 			if (item.isPuttable)
@@ -1140,14 +1140,14 @@ public class ItemController : BattleCameraController.ITargets
 		{
 			return;
 		}
-		int num = (int)model.type;
-		if (_models != null && _models.isValidIndex(num))
+		int typeIndex = (int)model.type;
+		if (_models != null && _models.isValidIndex(typeIndex))
 		{
 			int id = model.id;
-			Item.Model[] array = _models[num];
-			if (array != null && array.isValidIndex(id))
+			Item.Model[] models = _models[typeIndex];
+			if (models != null && models.isValidIndex(id))
 			{
-				array[id] = null;
+				models[id] = null;
 			}
 		}
 	}
