@@ -41,7 +41,7 @@ public static class EnemyUtils {
 		_tmpDirs[3] = -forwardDir;	// 後ろ方向
 
 		// 進める方向を詰める
-		int num = 0;
+		int enableCount = 0;
 		var bit = new Bit32();
 		// Bit i of targetDirs selects _tmpDirs[i]: bit 0 forward, 1 left, 2 right, 3 back.
 		bit.up(0);
@@ -77,19 +77,20 @@ public static class EnemyUtils {
 				}
 			}
 
-			_tmpEnableDirs[num] = _tmpDirs[i];
-			_tmpGrounds[num] = lastGround;
+			_tmpEnableDirs[enableCount] = _tmpDirs[i];
+			_tmpGrounds[enableCount] = lastGround;
 			
-			num++;
+			enableCount++;
 		}
 				
 		// 見つからなかった場合は空を返す
-		if(num <= 0) {
+		if(enableCount <= 0) {
 			return false;
 		}
 
-		// range(0, num) is used as an index into the num entries filled, so it must exclude num.
-		int rand_idx = SingletonBase<RandomManager>.getInstance().range(0, num);
+		// range(0, enableCount) is used as an index into the enableCount entries filled, so it must
+		// exclude enableCount.
+		int rand_idx = SingletonBase<RandomManager>.getInstance().range(0, enableCount);
 		emptyDir = _tmpEnableDirs[rand_idx];
 		Vector3 current_pos = (enemy.go != null) ? enemy.go.transform.position : Vector3.zero;
 		IntVector3 ground = _tmpGrounds[rand_idx];
@@ -131,7 +132,7 @@ public static class EnemyUtils {
 		baseIdx.y += heightOffset;
 		
 		// 進める方向を詰める
-		int num = 0;
+		int enableCount = 0;
 		var bit = new Bit32();
 		bit.up(0);
 		for(int i = 0; i < _tmpDirs.Length; i++, bit.shiftL(1)) {
@@ -146,18 +147,18 @@ public static class EnemyUtils {
 				continue;
 			}
 
-			_tmpEnableDirs[num] = _tmpDirs[i];
-			_tmpGrounds[num] = targetIdx;
+			_tmpEnableDirs[enableCount] = _tmpDirs[i];
+			_tmpGrounds[enableCount] = targetIdx;
 			
-			num++;
+			enableCount++;
 		}
 				
 		// 見つからなかった場合は空を返す
-		if(num <= 0) {
+		if(enableCount <= 0) {
 			return false;
 		}
 
-		int idx = SingletonBase<RandomManager>.getInstance().range(0, num);
+		int idx = SingletonBase<RandomManager>.getInstance().range(0, enableCount);
 		emptyDir = _tmpEnableDirs[idx];
 		moveDir = (MapUtility.indexToPos(_tmpGrounds[idx]) - current_pos).normalized;
 
@@ -188,7 +189,7 @@ public static class EnemyUtils {
 		int checkHeightNum = enemy.canClimbHeight + enemy.canFallHeight + 1;
 		
 		// 進める方向を詰める
-		int num = 0;
+		int enableCount = 0;
 		var bit = new Bit32();
 		bit.up(0);
 		for(int i = 0; i < _tmpDirs.Length; i++, bit.shiftL(1)) {
@@ -219,11 +220,11 @@ public static class EnemyUtils {
 				continue;
 			}
 
-			num++;
+			enableCount++;
 		}
 				
 		// 見つからなかった場合はfalseを返す
-		return (num > 0);
+		return (enableCount > 0);
 	}
 		
 	// baseIdx部分と上に１ブロックだけの大きさの空間が空いているかを返す
