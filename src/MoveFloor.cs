@@ -212,10 +212,10 @@ public class MoveFloor : AbstractGimmick
 
     private FsmSystem.ACTION executeCheckMoveFinished(FsmSystem fsm)
     {
-        Vector3 vector = this.index.indexToPos();
+        Vector3 cellPos = this.index.indexToPos();
         // Waits until the rendered position has reached the grid cell (within about 0.003 units)
         // before choosing the next step.
-        if ((vector - this.getPosition(false)).sqrMagnitude > 1E-05f)
+        if ((cellPos - this.getPosition(false)).sqrMagnitude > 1E-05f)
         {
             return FsmSystem.ACTION.END;
         }
