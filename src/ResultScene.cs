@@ -450,10 +450,10 @@ public partial class ResultScene : SceneBase {
    for ( int i = 0; i < 8; ++i ) {
     // Each slot is swapped with any of the 8 positions, so some orders come up more often than
     // others.
-    int num = randomMgr.range( 0, 8 );
+    int swapIndex = randomMgr.range( 0, 8 );
     int temp = order[i];
-    order[i] = order[num];
-    order[num] = temp;
+    order[i] = order[swapIndex];
+    order[swapIndex] = temp;
    }
 
    // チーム戦の場合は順位上位のチーム
