@@ -1108,7 +1108,7 @@ public class uGUITextCustom : Text {
 			outlineColor = outlineColor.linear;
 		}
 
-		int num = 0;
+		int quadVertCount = 0;
 		for (int i = 0; i < verts.Count; i++) {
 			UIVertex vert2 = verts[i].vertex;
 			vert2.color = color;
@@ -1140,9 +1140,9 @@ public class uGUITextCustom : Text {
 
 			toFill.AddVert(vert2);
 
-			num++;
+			quadVertCount++;
 			// 四角形の設定なので VERTEXNUM で判断する。4 頂点単位で Index を設定する。
-			if (num != VERTEXNUM) {
+			if (quadVertCount != VERTEXNUM) {
 				continue;
 			}
 
@@ -1151,7 +1151,7 @@ public class uGUITextCustom : Text {
 			// top-left.
 			toFill.AddTriangle(arrayPosition - 4, arrayPosition - 3, arrayPosition - 2);
 			toFill.AddTriangle(arrayPosition - 2, arrayPosition - 1, arrayPosition - 4);
-			num = 0;
+			quadVertCount = 0;
 		}
 	}
 
