@@ -832,10 +832,10 @@ public partial class MapEditorUI : MonoBehaviour {
 		string text = field.text;
 		if( string.IsNullOrEmpty( text ) ) { return; }
 
-		int num = 0;
-		if( !int.TryParse( text, out num ) ) { return; }
+		int indexY = 0;
+		if( !int.TryParse( text, out indexY ) ) { return; }
 		
-		mapController.revengeCartIndexY = num;
+		mapController.revengeCartIndexY = indexY;
 	}
 
 	public void onSelectCamTargetArea01() {
