@@ -188,13 +188,13 @@ public class EscortTargetController
 		// 生存している護衛対象数の加算
 		int liveCount = 0;
 
-		// Counts non-null slots only, so a target that is dead but still present is included.
+		// A target that is dead but still in its slot is not counted.
 		for ( int i = 0; i < _escortTargets.Length; i++ )
 		{
 			EscortTarget escortTarget = _escortTargets[ i ];
 
 			// 護衛対象が居ない時はスキップ
-			if ( escortTarget == null ) { continue; }
+			if ( escortTarget == null || escortTarget.isDead ) { continue; }
             liveCount++;
 		}
 
