@@ -66,12 +66,7 @@ public class InternetLeagueInfo : MonoBehaviour
 
 	public void setScoreGauge(uint leagueTargetScore, uint currentScore)
 	{
-		// A zero target leaves the texts and the bar as they were, so LeagueInfo.setScoreGauge
-		// never sees zero from here and its fallback of 1 is not reached by this path.
-		if (leagueTargetScore == 0u)
-		{
-			return;
-		}
+		// A zero target shows a full bar (LeagueInfo.setScoreGauge).
 		_leagueInfo.setScoreGauge(leagueTargetScore, currentScore);
 	}
 
