@@ -419,10 +419,10 @@ public partial class NetworkManager : SingletonBaseWithGameObject<NetworkManager
 
         public ERROR_TYPE showErrorAplet()
         {
-            // Both branches return ROOM_MAX, so the result does not depend on the stored error.
+            // No connection is a lost connection; any other stored error gives ROOM_MAX.
             if (_steamworksNetworkError.resultValue == Steamworks.EResult.k_EResultNoConnection)
             {
-                return ERROR_TYPE.ROOM_MAX;
+                return ERROR_TYPE.LOST_CONNECT;
             }
             return ERROR_TYPE.ROOM_MAX;
         }
