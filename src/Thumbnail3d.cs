@@ -98,10 +98,13 @@ public class Thumbnail3d
     ThumbnailHandle thumbnailHandle = handle as ThumbnailHandle;
     int index = thumbnailHandle.index;
     IOverrideObject overrideObject = _thumbnails[index].overrideObject;
-    if(overrideObject == null) {
-      return;
+    if(overrideObject != null) {
+      overrideObject.onDestroy(this, _thumbnails[index].handle);
     }
-    overrideObject.onDestroy(this, _thumbnails[index].handle);
+    // The slot is free for the next addThumbnail, and the old handle no longer names it.
+    _thumbnails[index].isActive = false;
+    _thumbnails[index].overrideObject = null;
+    thumbnailHandle.clear();
   }
 
 
