@@ -130,9 +130,9 @@ public class EnemyProcessMove : IEnemyProcess {
     //// 移動先が足場かどうかの判定
     IntVector3 downGroundIndex = _nextIdx - IntVector3.AXIS_Y;
     Map.MapElement elemDwon = map.getMapElement(downGroundIndex);
-    int diffHeight = _nextIdx.y - downGroundIndex.y;
+    int diffHeight = enemy.idx.y - downGroundIndex.y;
     // Walking needs a block under the next cell that can be ridden and entered from this
-    // direction.
+    // direction and from the enemy's height above it.
     bool ground = ((elemDwon != null) && elemDwon.isExistBlock &&
       elemDwon.block.ridableUnit(dir) &&
       elemDwon.block.enableEntryUnit(dir, diffHeight));
