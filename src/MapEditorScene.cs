@@ -594,7 +594,8 @@ public partial class MapEditorScene : MonoBehaviour
 
   /// <summary>
   /// Deletes the whole multi-cell object that owns the given cell, as an undoable command. The undo
-  /// re-adds it at the parent cell with the same pallet id and direction.
+  /// re-adds it at the parent cell as it was: pallet id, direction, resource, item, parameters and
+  /// enemy model.
   /// </summary>
   public void removeMapObject(IntVector3 index)
   {
@@ -617,13 +618,24 @@ public partial class MapEditorScene : MonoBehaviour
 
     var dir = info.mapObjParams.direction;
     var palletId = info.palletId;
+    var itemType = info.itemType;
+    var mapObjParams = info.mapObjParams;
+    var resourceType = info.resourceType;
 
     _undoRedoList.doCommand(
       ()=> {
         _mapController.destroyMapObject(index);
       },
       ()=> {
-        _mapController.addMapObjectInfo(palletId, index, dir);
+        _mapController.resourceType = resourceType;
+        var restored = _mapController.addMapObjectInfo(palletId, index, dir);
+        _mapController.createItem(restored, itemType);
+        restored.mapObjParams = mapObjParams;
+        var enemyData = _enemyDataTable.findByName(mapObjParams.enemyName);
+        if (enemyData != null)
+        {
+          restored.changeModel(enemyData.modelPackName, enemyData.modelFileName);
+        }
       }
     );
   }
