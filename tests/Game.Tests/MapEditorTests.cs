@@ -112,6 +112,19 @@ public class MapEditorTests
 	}
 
 	[Fact]
+	public void aSoftBlockErasedAndUndoneComesBackWithItsItemAndFlag()
+	{
+		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_02.json");
+		string[][] input = { NEW_MAP, new[] { "15 press SOFT_BLOCK_1" }, click(16, CELL_2_3), new[] { "20 press _eraserToggle", "22 press _eraserToggle" },
+			click(24, CELL_2_3), new[] { "28 fill ITEM_SELECTOR = FIRE_UP", "28 press ITEM_EXCLUDE", "30 press _eraserToggle" }, click(32, CELL_2_3), key(36, "Z") };
+		Assert.Equal("", placed(run(mapFile, 35, input)));
+		var c = run(mapFile, 40, input);
+		Assert.Equal("(2,1,3)SOFT_BLOCK_A_1", placed(c));
+		Assert.Equal(ItemTypedef.TYPE.FIRE_UP, c.getMapObjectInfo(2, 1, 3).itemType);
+		Assert.True(c.getMapObjectInfo(2, 1, 3).mapObjParams.isItemExclude);
+	}
+
+	[Fact]
 	public void aNewMapOfASizeTypedEmptyTakesTheFloorAway()
 	{
 		string mapFile = Path.Combine(HostRun.newSaveFolder(), "map_03.json");
