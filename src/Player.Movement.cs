@@ -433,8 +433,9 @@ public partial class Player : IEnemyTarget ,ITrackTarget ,Fire.IInvoker ,Bomb.IB
 
         IntVector3 lowerIdx = curIndex;                             // 足元のインデックス
         --lowerIdx.y;
-        // permitHeight starts at the floor index y, so getUnderIndex can scan down to y 0. A warp
-        // exit to the neighbour sets it to 0, so only the raised cell itself is checked.
+        // permitHeight is the lowest y that the scan reaches: the floor index y for a step. Where
+        // the floor block leads on to the neighbour (a slope) it is 0, so the scan from the raised
+        // cell reaches down to y 0.
         int permitHeight = lowerIdx.y;
         IntVector3 toIndex = posToIndex( to );                      // 現在の座標から求めたインデックス
         IntVector3 idxDiff = toIndex - curIndex;                    // 位置差分
