@@ -173,12 +173,16 @@ public static class GameHost
 	/// "FRAME fill LABEL = TEXT" (a UI input field named so, which ends its edit, or the option of that text of
 	/// a UI dropdown named so, else a debug panel's field; TEXT may be empty).
 	/// With GAME_REALTIME=1 each frame takes at least 1/60 s of wall time, so that two processes
-	/// run at the same rate. Returns the number of frames run.
+	/// run at the same rate; GAME_REALTIME_START (Unix time in milliseconds) is when frame 0 is due,
+	/// so that processes started one after another run in step (one that starts late runs without
+	/// pause until it is level). Returns the number of frames run.
 	/// </summary>
 	public static int run(Options o)
 	{
 		var script = o.input == null ? new List<(int, string[])>() : readInput(o.input);
 		bool realtime = Environment.GetEnvironmentVariable("GAME_REALTIME") == "1";
+		var late = long.TryParse(Environment.GetEnvironmentVariable("GAME_REALTIME_START"), out long start)
+			? TimeSpan.FromMilliseconds(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - start) : TimeSpan.Zero;
 		var clock = System.Diagnostics.Stopwatch.StartNew();
 		// The event system that each scene of the engine holds, with the game's own input module.
 		var eventSystem = new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(CryptoUtility).Assembly.GetType("CustomInputModule"));
@@ -194,7 +198,7 @@ public static class GameHost
 				break;
 			}
 			if (realtime) {
-				var due = TimeSpan.FromSeconds((frame + 1) / 60.0) - clock.Elapsed;
+				var due = TimeSpan.FromSeconds((frame + 1) / 60.0) - clock.Elapsed - late;
 				if (due > TimeSpan.Zero) {
 					System.Threading.Thread.Sleep(due);
 				}

@@ -16,7 +16,7 @@ public class NetworkTests
 {
 	const int CHILD_TIMEOUT_MS = 60000;
 
-	static readonly string[] ENV = { "GAME_REALTIME", "GAME_STEAM_ID", "GAME_STEAM_NAME", "GAME_PERSISTENT_PATH", "GAME_STEAM_LOBBY_DIR" };
+	static readonly string[] ENV = { "GAME_REALTIME", "GAME_REALTIME_START", "GAME_STEAM_ID", "GAME_STEAM_NAME", "GAME_PERSISTENT_PATH", "GAME_STEAM_LOBBY_DIR" };
 
 	//---------------------------------------------------------
 	/// <summary>
@@ -40,6 +40,8 @@ public class NetworkTests
 		string dir = Path.Combine(Path.GetTempPath(), "game-net-" + Guid.NewGuid().ToString("N"));
 		string lobby = Path.Combine(dir, "lobby");
 		Directory.CreateDirectory(lobby);
+		// Frame 0 of every side is due now, however long each takes to start.
+		string start = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString();
 		var infos = new List<ProcessStartInfo>();
 		for (int i = 0; i < others.Length; ++i) {
 			string childInputFile = Path.Combine(dir, "child-input" + i + ".txt");
@@ -53,6 +55,7 @@ public class NetworkTests
 				info.ArgumentList.Add(a);
 			}
 			info.Environment["GAME_REALTIME"] = "1";
+			info.Environment["GAME_REALTIME_START"] = start;
 			info.Environment["GAME_STEAM_ID"] = (1002 + i).ToString();
 			info.Environment["GAME_STEAM_NAME"] = i == 0 ? "bob" : "bob" + (i + 1);
 			info.Environment["GAME_PERSISTENT_PATH"] = Path.Combine(dir, "save-child" + i);
@@ -68,6 +71,7 @@ public class NetworkTests
 		var children = new List<(Process process, System.Threading.Tasks.Task<string> output, System.Threading.Tasks.Task<string> error)>();
 		try {
 			Environment.SetEnvironmentVariable("GAME_REALTIME", "1");
+			Environment.SetEnvironmentVariable("GAME_REALTIME_START", start);
 			Environment.SetEnvironmentVariable("GAME_STEAM_ID", "1001");
 			Environment.SetEnvironmentVariable("GAME_STEAM_NAME", "alice");
 			Environment.SetEnvironmentVariable("GAME_PERSISTENT_PATH", Path.Combine(dir, "save"));
